@@ -1,0 +1,59 @@
+using System;
+using System.Runtime.CompilerServices;
+using System.Runtime.ExceptionServices;
+using System.Runtime.InteropServices;
+
+namespace ZendeLor
+{
+	/// <summary>
+	/// Holds this item's frame buffer next to the image it animates; Release frees only the frame
+	/// buffer.
+	/// </summary>
+	internal class TDPictureAnimationImageItem : IDisposable
+	{
+		public TDPictureAnimationImage ImageItem;
+
+		public TDAnimateMemory Memory;
+
+		public TDPictureAnimationImageItem(TDPictureAnimationImage ImageItem, TDAnimateMemory Memory)
+		{
+			this.ImageItem = ImageItem;
+			this.Memory = Memory;
+		}
+
+		public void Release()
+		{
+			TDAnimateMemory tDAnimateMemory;
+			unsafe
+			{
+				TDAnimateMemory memory = Memory;
+				if (memory != null)
+				{
+					tDAnimateMemory = memory;
+					// MyFrames is reset with the buffer so no frame count outlives its memory.
+					if (tDAnimateMemory.pMem != null)
+					{
+						Module1.free(tDAnimateMemory.pMem);
+						tDAnimateMemory.pMem = null;
+						tDAnimateMemory.MyFrames = 0;
+					}
+				}
+				Memory = null;
+			}
+			// The image is shared, so only the reference is dropped.
+			ImageItem = null;
+		}
+
+		[HandleProcessCorruptedStateExceptions]
+		protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
+		{
+			Release();
+		}
+
+		public void Dispose()
+		{
+			Dispose(true);
+			GC.SuppressFinalize(this);
+		}
+	}
+}

@@ -1,0 +1,1485 @@
+using System;
+using System.Runtime.InteropServices;
+using System.Drawing;
+
+namespace ZendeLor
+{
+    public partial class ZendeLorGraphics
+    {
+        #region 变量定义
+
+        /// <summary>
+        /// Lookup table from packed (V, U, Y) bytes to a 32-bit pixel, indexed as ((V * 256 + U) *
+        /// 256 + Y), so it must hold 256 * 256 * 256 entries. Every YUY2 and NV12 drawing method
+        /// reads through this pointer, so StartUp must run before any of them.
+        /// </summary>
+        private static unsafe uint* pYUVMemory;
+        /// <summary>
+        /// Exposes the lookup table address as an IntPtr; it is only as valid as pYUVMemory is when
+        /// read.
+        /// </summary>
+        public static unsafe IntPtr YUVMemory
+        {
+            get
+            {
+                return new IntPtr(pYUVMemory);
+            }
+        }
+
+        #endregion
+
+
+        #region private method
+
+        /// <summary>
+        /// Turns a source-to-target size ratio into a whole scaling step, clamped to [1,
+        /// MaxFactor]. QualityFactor is first clamped to [1, 100] and MaxFactor to [1, 200].
+        /// </summary>
+        private static int GetStretchQuality(double QualityFactor, int MaxFactor, int ScrValue, int DestValue)
+        {
+            if (QualityFactor < 1)
+            {
+                QualityFactor = 1;
+            }
+            else if (QualityFactor > 100)
+            {
+                QualityFactor = 100;
+            }
+
+            if (MaxFactor < 1)
+            {
+                MaxFactor = 1;
+            }
+            else if (MaxFactor > 200)
+            {
+                MaxFactor = 200;
+            }
+
+            int ReturnValue;
+            double DoubleDestValue = DestValue;
+            // Computes ceil(((Q - 1) * Dest + Src) / (Dest * Q)), which rounds Src / Dest up once
+            // the remainder passes a share of Dest set by Q. Example: Q = 4, Src = 300, Dest = 100
+            // gives ceil((300 + 300) / 400) = ceil(1.5) = 2. A zero DestValue divides by zero in
+            // double and makes Convert.ToInt32 throw on infinity or NaN.
+            ReturnValue = Convert.ToInt32(Math.Ceiling((
+                (QualityFactor - 1.0) * DoubleDestValue + ScrValue) / (DoubleDestValue * QualityFactor)));
+
+            // Guards against a zero or negative result when ScrValue is small or negative.
+            if (ReturnValue < 1)
+            {
+                ReturnValue = 1;
+            }
+
+            if (ReturnValue > MaxFactor)
+            {
+                ReturnValue = MaxFactor;
+            }
+
+            return ReturnValue;
+        }
+
+
+
+        /// <summary>
+        /// Nearest-pixel copy of a 32-bit source into the clipped target rows Yb..Ye and columns
+        /// Xb..Xe. The placed image starts at (PosX, PosY) and is Width by Height. Source
+        /// coordinates come from integer ratios, so no floating point is used per pixel.
+        /// </summary>
+        private static unsafe void DrawImage32BitStretch1X(uint* pScrMem, int ScrWidth, int ScrHeight,
+            uint* pDestMem, int DestWidth, int DestHeight, int PosX, int PosY, int Width, int Height, int Xb, int Xe, int Yb, int Ye)
+        {
+            // The row loop is do/while and would run once even with an empty range, so this test
+            // must stay in front of it.
+            if (Yb < Ye)
+            {
+                int x;
+                int tx;
+                int xx;
+                uint* pDestAddress;
+                uint* pScrLineMem;
+                // Fixed-point row accumulator: the source row is yy / Height, and yy grows by
+                // ScrHeight per target row. Example: ScrHeight 100, Height 200 maps target rows 0,
+                // 1, 2, 3 to source rows 0, 0, 1, 1.
+                int yy = (Yb - PosY) * ScrHeight;
+                int DestWidthBytes = DestWidth * 4;
+
+                // Pointers are cast to int for byte arithmetic, so this code only works in a
+                // 32-bit process.
+                pDestAddress = (uint*)((Yb * DestWidth * 4) + (int)pDestMem);
+                tx = Ye - Yb;
+
+                do
+                {
+                    // The row stride is ScrWidth, so the source buffer must be tightly packed with
+                    // no row padding.
+                    pScrLineMem = (uint*)((yy / Height * ScrWidth * 4) + (int)pScrMem);
+
+                    x = Xb;
+                    if (Xb < Xe)
+                    {
+                        // Same accumulator on the horizontal axis: the source column is xx /
+                        // Width. Starting from Xb - PosX keeps clipped-off columns from shifting
+                        // the image.
+                        xx = (Xb - PosX) * ScrWidth;
+                        do
+                        {
+                            *(int*)(x * 4 + (int)pDestAddress) = *(int*)(xx / Width * 4 + (int)pScrLineMem);
+                            ++x;
+                            xx += ScrWidth;
+                        } while (x < Xe);
+                    }
+
+                    yy += ScrHeight;
+                    pDestAddress = (uint*)(DestWidthBytes + (int)pDestAddress);
+                    --tx;
+                } while (tx > 0);
+            }
+        }
+
+        /// <summary>
+        /// Full-buffer form of the nearest-pixel copy: the whole source is stretched over the whole
+        /// target with no offset or clipping.
+        /// </summary>
+        private static unsafe void DrawImage32BitStretch1X(uint* pScrMem, int ScrWidth, int ScrHeight,
+            uint* pDestMem, int DestWidth, int DestHeight)
+        {
+            // DestHeight also serves as the divisor below, so zero or a negative value must never
+            // reach the loop.
+            if (0 < DestHeight)
+            {
+                int x;
+                int tx;
+                int xx;
+                uint* pDestAddress;
+                uint* pScrLineMem;
+                int yy = 0;
+                int DestWidthBytes = DestWidth * 4;
+
+                pDestAddress = pDestMem;
+                tx = DestHeight;
+
+                do
+                {
+                    // The source row is yy / DestHeight. Example: ScrHeight 3, DestHeight 6 gives
+                    // rows 0, 0, 1, 1, 2, 2.
+                    pScrLineMem = (uint*)((yy / DestHeight * ScrWidth * 4) + (int)pScrMem);
+
+                    x = 0;
+                    if (0 < DestWidth)
+                    {
+                        xx = 0;
+                        do
+                        {
+                            *(int*)(x * 4 + (int)pDestAddress) = *(int*)(xx / DestWidth * 4 + (int)pScrLineMem);
+                            ++x;
+                            xx += ScrWidth;
+                        } while (x < DestWidth);
+                    }
+
+                    pDestAddress = (uint*)(DestWidthBytes + (int)pDestAddress);
+                    yy += ScrHeight;
+                    --tx;
+                } while (tx > 0);
+            }
+        }
+
+
+
+
+
+
+        /// <summary>
+        /// Picks a 24-bit routine by the per-axis quality step. It returns false when either step
+        /// is above 4, so the caller has to use another path. The U1 marshalling makes the result a
+        /// one-byte bool for native callers.
+        /// </summary>
+        [return: MarshalAs(UnmanagedType.U1)]
+        private static unsafe bool DrawImage24BitStretch1XCompress4X(int QualityX, int QualityY, byte* pScrMem, int ScrMemWidth, int ScrWidth, int ScrHeight,
+            uint* pDestMem, int DestWidth, int DestHeight)
+        {
+            if (QualityX > 4 || QualityY > 4)
+            {
+                return false;
+            }
+
+            // Each branch requires both axes to be under its limit. The larger of the two steps
+            // therefore decides, for example (1, 3) takes the Compress3X branch.
+            if (QualityX < 2 && QualityY < 2)
+            {
+                // A step of 1 on both axes means no shrinking, so a plain nearest-pixel stretch is
+                // enough.
+                DrawImage24BitStretch1X(pScrMem, ScrMemWidth, ScrWidth, ScrHeight, pDestMem, DestWidth, DestHeight);
+            }
+            else if (QualityX < 3 && QualityY < 3)
+            {
+                DrawImage24BitCompress2X(pScrMem, ScrMemWidth, ScrWidth, ScrHeight, pDestMem, DestWidth, DestHeight);
+            }
+            else if (QualityX < 4 && QualityY < 4)
+            {
+                DrawImage24BitCompress3X(pScrMem, ScrMemWidth, ScrWidth, ScrHeight, pDestMem, DestWidth, DestHeight);
+            }
+            else
+            {
+                DrawImage24BitCompress4X(pScrMem, ScrMemWidth, ScrWidth, ScrHeight, pDestMem, DestWidth, DestHeight);
+            }
+
+            return true;
+        }
+
+        /// <summary>
+        /// This is the 32-bit counterpart of the 24-bit dispatcher, with the same thresholds and
+        /// the same false return for steps above 4. There is no ScrMemWidth here, so the source
+        /// rows must be tightly packed.
+        /// </summary>
+        [return: MarshalAs(UnmanagedType.U1)]
+        private static unsafe bool DrawImage32BitStretch1XCompress4X(int QualityX, int QualityY, uint* pScrMem, int ScrWidth, int ScrHeight,
+            uint* pDestMem, int DestWidth, int DestHeight)
+        {
+            if (QualityX > 4 || QualityY > 4)
+            {
+                return false;
+            }
+
+            if (QualityX < 2 && QualityY < 2)
+            {
+                DrawImage32BitStretch1X(pScrMem, ScrWidth, ScrHeight, pDestMem, DestWidth, DestHeight);
+            }
+            else if (QualityX < 3 && QualityY < 3)
+            {
+                DrawImage32BitCompress2X(pScrMem, ScrWidth, ScrHeight, pDestMem, DestWidth, DestHeight);
+            }
+            else if (QualityX < 4 && QualityY < 4)
+            {
+                DrawImage32BitCompress3X(pScrMem, ScrWidth, ScrHeight, pDestMem, DestWidth, DestHeight);
+            }
+            else
+            {
+                DrawImage32BitCompress4X(pScrMem, ScrWidth, ScrHeight, pDestMem, DestWidth, DestHeight);
+            }
+
+            return true;
+        }
+
+
+        /// <summary>
+        /// Nearest-pixel NV12 draw, selected by DrawImageNV12 when the target is less than twice
+        /// the source on either axis. The source has a Y plane SrcSampleMemWidth wide, followed by
+        /// an interleaved UV plane at half height.
+        /// </summary>
+        private static unsafe void DrawImageNV12Stretch2X(TDVideoPosition Position, int SrcSampleMemWidth, 
+            int SrcSampleHeight, IntPtr SrcMemory, int SrcWidth, int SrcHeight, RectangleF SrcRect, 
+            IntPtr DestMemory, int DestWidth, int DestHeight, RectangleF DestRect)
+        {
+            
+            // Rectangles are truncated toward zero, so fractional positions and sizes lose their
+            // fraction before clipping.
+            int WrideValue = (int)(double)DestRect.Width;
+            int HighValue = (int)(double)DestRect.Height;
+            int SrcWideValue = (int)(double)SrcRect.Width;
+            int SrcHighValue = (int)(double)SrcRect.Height;
+
+            int Xe = (int)(double)DestRect.X;
+            int Ye = (int)(double)DestRect.Y;
+            int SrcXe = (int)(double)SrcRect.X;
+            int SrcYe = (int)(double)SrcRect.Y;
+
+            // Returns early when the target rectangle lies entirely off the buffer or the source
+            // rectangle lies entirely outside the frame. Partial overlap is clipped below.
+            if (Xe >= DestWidth || Xe + WrideValue <= 0 || Ye >= DestHeight || Ye + HighValue <= 0 ||
+                SrcXe >= SrcWidth || SrcXe + SrcWideValue <= 0 || SrcYe >= SrcHeight || SrcYe + SrcHighValue <= 0) return;
+
+
+            int Xb;
+            int Xbe;
+            int Yb;
+            int Ybe;
+
+            // Clamps the target span to [0, DestWidth) x [0, DestHeight). The unclipped origin
+            // Xe/Ye is kept so source mapping still measures from the real image edge.
+            if (Xe < 0)
+            {
+                Xb = 0;
+            }
+            else
+            {
+                Xb = Xe;
+            }
+
+            if (Xe + WrideValue > DestWidth)
+            {
+                Xbe = DestWidth;
+            }
+            else
+            {
+                Xbe = WrideValue + Xe;
+            }
+
+            if (Ye < 0)
+            {
+                Yb = 0;
+            }
+            else
+            {
+                Yb = Ye;
+            }
+
+            if (Ye + HighValue > DestHeight)
+            {
+                Ybe = DestHeight;
+            }
+            else
+            {
+                Ybe = HighValue + Ye;
+            }
+
+            int* pYUVAddress;
+            int py;
+            int* pYAddress;
+            int* pUAddress;
+            int* pVAddress;
+            byte* pScrMemYY;
+            int DestAddressDinc;
+            int PY;
+            int yInc;
+            int xInc;
+            byte* pScrMemYC;
+            byte* pScrLineY;
+            byte* pScrLineC;
+            int value3;
+            int y;
+            double Value1;
+            double Value2;
+            double Value3;
+            int Value4;
+            int UUPixel;
+            byte* pUUAddress;
+            byte* pVVAddress;
+            byte* pY;
+            uint* pDestAddress;
+            // Cache of the last converted pixel. It starts as opaque black but is always written
+            // before it is used, because value3 starts at -1.
+            uint UVPixel = 0xff000000;
+            uint* pYUVMemory = ZendeLorGraphics.pYUVMemory;
+            int DestWidthBytes = DestWidth * 4;
+
+            // Fills per-column tables in Position: Y byte offsets plus U and V byte offsets within
+            // a chroma row, for target columns Xb..Xbe. The tables must be rebuilt on every call
+            // because they depend on the clipping.
+            Position.SetNV12Stretch(Xb, Xbe, SrcRect.X, SrcRect.Width, DestRect.X, DestRect.Width);
+
+            pYAddress = (int*)(Position.MemoryY.ToPointer());
+            pUAddress = (int*)(Position.MemoryU.ToPointer());
+            pVAddress = (int*)(Position.MemoryV.ToPointer());
+
+            pDestAddress = (uint*)(DestMemory.ToPointer());
+            pScrMemYY = (byte*)(SrcMemory.ToPointer());
+            // The chroma plane begins right after SrcSampleHeight rows of luma. It is indexed by
+            // py / 2 because NV12 has one chroma row for every two luma rows.
+            pScrMemYC = (byte*)(SrcSampleMemWidth * SrcSampleHeight + (int)pScrMemYY);
+
+            y = Yb;
+            if (Yb < Ybe)
+            {
+                // Bias between the column-table address and the target pixel, so one pointer
+                // (pYUVAddress) walks both the table and the output row. It is advanced by one row
+                // width for each target row.
+                DestAddressDinc = (Yb * DestWidth * 4) - (int)pYAddress + (int)pDestAddress;
+                
+
+                do
+                {
+                    // Source row in floating point: SrcRect.Y + (y - DestRect.Y) * SrcRect.Height
+                    // / DestRect.Height, truncated. Example: Src height 100, Dest height 150, y 3
+                    // gives row 2.
+                    Value1 = y - (double)DestRect.Y;
+                    Value2 = SrcRect.Height * Value1;
+                    Value3 = Value2 / (double)DestRect.Height;
+
+                    py = (int)(SrcRect.Y + Value3);
+
+                    pScrLineY = (byte*)(py * SrcSampleMemWidth + (int)pScrMemYY);
+                    pScrLineC = (byte*)(py / 2 * SrcSampleMemWidth + (int)pScrMemYC);
+
+                    // -1 never matches a real Y offset, so the first column of each row always
+                    // does a table lookup.
+                    value3 = -1;
+
+                    if (Xb < Xbe)
+                    {
+                        pYUVAddress = (int*)(Xb * 4 + (int)pYAddress);
+                        // Distances from the Y table to the V and U tables, in bytes. The code
+                        // assumes all three tables were allocated together by Position.
+                        xInc = (int)((int)pVAddress - (int)pYAddress);
+                        yInc = (int)((int)pUAddress - (int)pYAddress);
+                        PY = Xbe - Xb;
+                        do
+                        {
+                            Value4 = *pYUVAddress;
+                            // When the column maps to the same source Y offset as the previous
+                            // one, the cached pixel is reused. This skips the lookup while
+                            // stretching.
+                            if (Value4 == value3)
+                            {
+                                *(int*)((int)DestAddressDinc + (int)pYUVAddress) = (int)UVPixel;
+                            }
+                            else
+                            {
+                                value3 = Value4;
+
+                                pUUAddress = (byte*)(*(int*)((int)yInc + (int)pYUVAddress) + pScrLineC);
+                                pVVAddress = (byte*)(*(int*)((int)xInc + (int)pYUVAddress) + pScrLineC);
+                                pY = (byte*)(value3 + pScrLineY);
+
+                                // Forms the lookup index from V, U and Y bytes, (V * 256 + U) *
+                                // 256 + Y, and scales it by 4 for the 32-bit table entry.
+                                UUPixel = *(int*)(((*pVVAddress * 256 + *pUUAddress) * 256 + *pY) * 4 + (int)pYUVMemory);
+
+                                UVPixel = (uint)UUPixel;
+                                *(int*)((int)DestAddressDinc + (int)pYUVAddress) = (int)UVPixel;
+                            }
+                            pYUVAddress = (int*)((int)pYUVAddress + 4);
+                            --PY;
+                        } while (PY > 0);
+                    }
+
+                    ++y;
+                    DestAddressDinc = DestWidthBytes + DestAddressDinc;
+                } while (y < Ybe);
+            }
+        }
+
+        /// <summary>
+        /// Enlarging NV12 draw: each source pixel is converted once and filled as a block into the
+        /// target. DrawImageNV12 selects it for scales of at least 2x but under 5x on some axis.
+        /// </summary>
+        private static unsafe void DrawImageNV12Stretch5X(TDVideoPosition Position, int SrcSampleMemWidth,
+            int SrcSampleHeight, IntPtr SrcMemory, int SrcWidth, int SrcHeight, RectangleF SrcRect,
+            IntPtr DestMemory, int DestWidth, int DestHeight, RectangleF DestRect)
+        {
+            float DestWide = DestRect.Width;
+            float DestHigh = DestRect.Height;
+            float SrcWide = SrcRect.Width;
+            float SrcHigh = SrcRect.Height;
+
+            float DestX = DestRect.X;
+            float DestY = DestRect.Y;
+            float SrcX = SrcRect.X;
+            float SrcY = SrcRect.Y;
+
+            if (DestX >= DestWidth || (double)DestX + DestWide <= 0 || DestY >= DestHeight || (double)DestY + DestHigh <= 0 ||
+                SrcX >= SrcWidth || (double)SrcX + SrcWide <= 0 || SrcY >= SrcHeight || (double)SrcY + SrcHigh <= 0)
+                return;
+
+            // This loop runs over source pixels, not target pixels. The +2 overscan covers target
+            // edges that truncation would otherwise leave unpainted, and the clamp to
+            // SrcWidth/SrcHeight keeps the reads inside the frame.
+            int Xb = (int)(double)SrcX;
+            int Xe = (int)((double)SrcX + SrcWide) + 2;
+
+            int Yb = (int)(double)SrcY;
+            int Ye = (int)((double)SrcY + SrcHigh) + 2;
+
+            if (Xb < 0) Xb = 0;
+            if (Xe > SrcWidth) Xe = SrcWidth;
+            if (Yb < 0) Yb = 0;
+            if (Ye > SrcHeight) Ye = SrcHeight;
+
+            uint iSrcValue;
+            int iSrcXbX;
+            int iDestX;
+            int iDestXe;
+            int* pEndXAddress;
+            int* pBeginX;
+            int* pEndX;
+            int x;
+            int xx;
+            int y;
+            int xInc;
+            int xxInc;
+            int yHigh;
+            double YSub;
+            int iDestSrcYb;
+            int iDestSrcYe;
+            uint* pDestAddress;
+            uint* pDestMemory = (uint*)(DestMemory.ToPointer());
+            byte* pScrMemYY = (byte*)(SrcMemory.ToPointer());
+            byte* pScrMemYC = (byte*)(SrcSampleMemWidth * SrcSampleHeight + (int)pScrMemYY);
+            byte* pSrcYAddress;
+            byte* pScrMemUU;
+            byte* pScrMemVV;
+            uint* pYUVMemory = ZendeLorGraphics.pYUVMemory;
+
+            int DestYb = (int)(double)DestRect.Top;
+            // Target row limit has the same +2 overscan, clamped to the buffer.
+            int DestYe = (int)(double)DestRect.Bottom + 2;
+
+            if (DestYb < 0) DestYb = 0;
+            if (DestYe > DestHeight) DestYe = DestHeight;
+
+            // The extra 0.5 rows widens each block slightly, so adjacent source rows overlap
+            // rather than leave gaps. Example: Dest 300, Src 100 gives 3.005 rows per source row.
+            float DestSrcHighScale = (float)((DestHigh + 0.5) / SrcHigh);
+
+            // Fills the BeginX and EndX tables: for each source column, the target column span
+            // [BeginX, EndX) it covers, clipped to DestWidth.
+            Position.SetNV12StretchX2(Xb, Xe, SrcX, SrcWide, DestX, DestWide, DestWidth);
+            pBeginX = (int*)Position.MemoryBeginX.ToPointer();
+            pEndX = (int*)Position.MemoryEndX.ToPointer();
+
+            y = Yb;
+            if (Yb < Ye)
+            {
+                pSrcYAddress = (byte*)(Yb * SrcSampleMemWidth + (int)pScrMemYY);
+
+                do
+                {
+                    pScrMemUU = (byte*)(y / 2 * SrcSampleMemWidth + (int)pScrMemYC);
+
+                    YSub = y - (double)SrcY;
+                    // Target row span for source row y is [DestY + YSub * scale, DestY + (YSub +
+                    // 1) * scale), truncated and clipped to [DestYb, DestYe).
+                    iDestSrcYb = (int)(DestSrcHighScale * YSub + DestY);
+                    iDestSrcYe = (int)((YSub + 1) * DestSrcHighScale + DestY);
+
+                    if (iDestSrcYb < DestYb) iDestSrcYb = DestYb;
+                    if (iDestSrcYe > DestYe) iDestSrcYe = DestYe;
+
+                    x = Xb;
+                    if (Xb < Xe)
+                    {
+                        pScrMemVV = (byte*)(pScrMemUU + 1);
+
+                        pEndXAddress = (int*)(Xb * 4 + (int)pEndX);
+                        // Offset from the EndX table to the BeginX table, so a single pointer
+                        // reads both.
+                        xInc = (int)((int)pBeginX - (int)pEndX);
+
+                        do
+                        {
+                            // Rounds x down to even, because a U,V byte pair in an NV12 chroma row
+                            // serves two luma columns.
+                            iSrcXbX = x / 2 * 2;
+
+                            iSrcValue = (uint)(*(int*)(((*(pScrMemVV + iSrcXbX) * 256 + *(pScrMemUU + iSrcXbX)) * 256 + *(pSrcYAddress + x)) * 4 + (int)pYUVMemory));
+
+                            iDestX = *(int*)(xInc + (int)pEndXAddress);
+                            iDestXe = *pEndXAddress;
+
+                            // An empty or inverted span after clipping paints nothing for this
+                            // source pixel.
+                            if (iDestSrcYb < iDestSrcYe)
+                            {
+                                xxInc = DestWidth * 4;
+                                pDestAddress = (uint*)(iDestSrcYb * DestWidth * 4 + (int)pDestMemory);
+                                yHigh = iDestSrcYe - iDestSrcYb;
+                                do
+                                {
+                                    xx = iDestX;
+                                    if (iDestX < iDestXe)
+                                    {
+                                        do
+                                        {
+                                            *(int*)(xx * 4 + (int)pDestAddress) = (int)iSrcValue;
+                                            ++xx;
+                                        } while (xx < iDestXe);
+                                    }
+                                    pDestAddress = (uint*)(xxInc + (int)pDestAddress);
+                                    --yHigh;
+                                } while (yHigh > 0);
+                            }
+                            ++x;
+                            pEndXAddress = (int*)((int)pEndXAddress + 4);
+                        } while (x < Xe);
+                    }
+                    ++y;
+                    pSrcYAddress = (byte*)(SrcSampleMemWidth + (int)pSrcYAddress);
+                } while (y < Ye);
+            }
+        }
+
+
+        #endregion
+
+
+        #region public method
+
+        /// <summary>
+        /// Must be called before any YUV drawing, because it builds the table behind pYUVMemory.
+        /// </summary>
+        public static void StartUp()
+        {
+            CreateYUVMemory();
+        }
+
+
+
+        /// <summary>
+        /// Nearest-pixel draw of a packed YUY2 frame. SrcMemWidth is the row stride in bytes. The
+        /// per-column byte offsets of Y, U and V within a row come from Position.SetYUY2.
+        /// </summary>
+        public static unsafe void DrawImageYUY2(TDVideoPosition Position, IntPtr SrcMemory, int SrcMemWidth, 
+            int SrcWidth, int SrcHeight, RectangleF SrcRect, IntPtr DestMemory, int DestWidth, int DestHeight, RectangleF DestRect)
+        {
+            int Xe = (int)(double)DestRect.X;
+            int Ye = (int)(double)DestRect.Y;
+            int WrideValue = (int)(double)DestRect.Width;
+            int HighValue = (int)(double)DestRect.Height;
+            int SrcXe = (int)(double)SrcRect.X;
+            int SrcYe = (int)(double)SrcRect.Y;
+            int SrcWideValue = (int)(double)SrcRect.Width;
+            int SrcHighValue = (int)(double)SrcRect.Height;
+
+            // Sizes under 1 would be zero after truncation and would divide by zero below
+            // (HighValue is a divisor).
+            if (WrideValue < 1 || HighValue < 1 || SrcWideValue < 1 || SrcHighValue < 1 ||
+                SrcWidth < 1 || SrcHeight < 1 || DestWidth < 1 || DestHeight < 1) return;
+
+            if (Xe >= DestWidth || Xe + WrideValue <= 0 || Ye >= DestHeight || Ye + HighValue <= 0 ||
+                SrcXe >= SrcWidth || SrcXe + SrcWideValue <= 0 || SrcYe >= SrcHeight || SrcYe + SrcHighValue <= 0) return;
+
+            int Xb;
+            int Xbe;
+            int Yb;
+            int Ybe;
+
+            if (Xe < 0)
+            {
+                Xb = 0;
+            }
+            else
+            {
+                Xb = Xe;
+            }
+
+            if (Xe + WrideValue > DestWidth)
+            {
+                Xbe = DestWidth;
+            }
+            else
+            {
+                Xbe = WrideValue + Xe;
+            }
+
+            if (Ye < 0)
+            {
+                Yb = 0;
+            }
+            else
+            {
+                Yb = Ye;
+            }
+
+            if (Ye + HighValue > DestHeight)
+            {
+                Ybe = DestHeight;
+            }
+            else
+            {
+                Ybe = HighValue + Ye;
+            }
+
+            int* pYUVAddress;
+            int* pYAddress;
+            int* pUAddress;
+            int* pVAddress;
+            uint* pDestAddress;
+            byte* pScrMemY;
+            int DestAddressDinc;
+            int PY;
+            int Xs;
+            int yInc;
+            int xInc;
+            int Interx;
+            byte* pSrcAddress;
+
+            uint* pYUVMemory = ZendeLorGraphics.pYUVMemory;
+            int DestWidthBytes = DestWidth * 4;
+
+            Position.SetYUY2(Xb, Xbe, SrcXe, SrcWideValue, Xe, WrideValue);
+            pYAddress = (int*)(Position.MemoryY.ToPointer());
+            pUAddress = (int*)(Position.MemoryU.ToPointer());
+            pVAddress = (int*)(Position.MemoryV.ToPointer());
+
+            pDestAddress = (uint*)(DestMemory.ToPointer());
+            pSrcAddress = (byte*)(SrcMemory.ToPointer());
+
+            if ((Yb < Ybe))
+            {
+                // Fixed-point row accumulator: the source row is PY / HighValue + SrcYe, and PY
+                // starts at the clipped-off row count so the image is not shifted.
+                PY = (Yb - Ye) * SrcHighValue;
+                // Target and U table addresses are biased so one pointer walks both, in the same
+                // way as the NV12 routine.
+                DestAddressDinc = (int)(Yb * DestWidth * 4 + (int)pDestAddress) - (int)pUAddress;
+                Interx = Ybe - Yb;
+                do
+                {
+                    pScrMemY = (byte*)((PY / HighValue + SrcYe) * SrcMemWidth + (int)pSrcAddress);
+
+                    if (Xb < Xbe)
+                    {
+                        pYUVAddress = (int*)(Xb * 4 + (int)pUAddress);
+                        xInc = (int)((int)pVAddress - (int)pUAddress);
+                        yInc = (int)((int)pYAddress - (int)pUAddress);
+                        Xs = Xbe - Xb;
+                        do
+                        {
+                            *(int*)(DestAddressDinc + (int)pYUVAddress) =
+                                *(int*)(((*(byte*)(*(int*)(xInc + (int)pYUVAddress) + (int)pScrMemY) * 256 +
+                                          *(byte*)(pScrMemY + *pYUVAddress)) * 256 +
+                                         *(byte*)(*(int*)(yInc + (int)pYUVAddress) + (int)pScrMemY)) * 4 +
+                                (int)pYUVMemory);
+                            pYUVAddress = (int*)((int)pYUVAddress + 4);
+                            --Xs;
+                        } while (Xs > 0);
+                    }
+
+                    PY += SrcHighValue;
+                    DestAddressDinc = DestWidthBytes + DestAddressDinc;
+                    --Interx;
+                } while (Interx > 0);
+            }
+        }
+
+
+        /// <summary>
+        /// Chooses a YUY2 routine by scale. Shrinking past 2x on either axis uses CompressX2.
+        /// Between 2x shrinking and 1x it uses plain nearest-pixel. Enlarging picks the Quality2X
+        /// to 5X routine by the smallest whole factor both axes reach.
+        /// </summary>
+        public static void DrawImageYUY2Quality(TDVideoPosition Position, IntPtr SrcMemory, int SrcMemWidth, 
+            int SrcWidth, int SrcHeight, RectangleF SrcRect, IntPtr DestMemory, int DestWidth, int DestHeight, RectangleF DestRect)
+        {
+            float WrideValue = DestRect.Width;
+            float HighValue = DestRect.Height;
+            float SrcWideValue = SrcRect.Width;
+            float SrcHighValue = SrcRect.Height;
+
+            if (WrideValue < 1 || HighValue < 1 || SrcWideValue < 1 || SrcHighValue < 1 ||
+                SrcWidth < 1 || SrcHeight < 1 || DestWidth < 1 || DestHeight < 1) 
+                return;
+
+            if (SrcWideValue <= WrideValue * 2 && SrcHighValue <= HighValue * 2)
+            {
+                // Enlarging only when both axes are at least 1:1, and 1:1 itself takes the 2X
+                // stretch path unless it also reaches 2x. A mix of shrinking and enlarging falls
+                // to DrawImageYUY2.
+                if (SrcWideValue <= WrideValue && SrcHighValue <= HighValue)
+                {
+                    if (SrcWideValue * 2 <= WrideValue && SrcHighValue * 2 <= HighValue)
+                    {
+                        if (SrcWideValue * 3 <= WrideValue && SrcHighValue * 3 <= HighValue)
+                        {
+                            if (SrcWideValue * 4 <= WrideValue && SrcHighValue * 4 <= HighValue)
+                            {
+                                DrawImageYUY2StretchQuality5X(Position, SrcMemory, SrcMemWidth, SrcWidth, SrcHeight, 
+                                    SrcRect, DestMemory, DestWidth, DestHeight, DestRect);
+                            }
+                            else
+                            {
+                                DrawImageYUY2StretchQuality4X(Position, SrcMemory, SrcMemWidth, SrcWidth, SrcHeight,
+                                    SrcRect, DestMemory, DestWidth, DestHeight, DestRect);
+                            }
+                        }
+                        else
+                        {
+                            DrawImageYUY2StretchQuality3X(Position, SrcMemory, SrcMemWidth, SrcWidth, SrcHeight,
+                                SrcRect, DestMemory, DestWidth, DestHeight, DestRect);
+                        }
+                    }
+                    else
+                    {
+                        DrawImageYUY2StretchQuality2X(Position, SrcMemory, SrcMemWidth, SrcWidth, SrcHeight,
+                            SrcRect, DestMemory, DestWidth, DestHeight, DestRect);
+                    }
+                }
+                else
+                {
+                    DrawImageYUY2(Position, SrcMemory, SrcMemWidth, SrcWidth, SrcHeight, SrcRect, DestMemory,
+                        DestWidth, DestHeight, DestRect);
+                }
+            }
+            else
+            {
+                DrawImageYUY2CompressX2(Position, SrcMemory, SrcMemWidth, SrcWidth, SrcHeight, SrcRect, DestMemory,
+                   DestWidth, DestHeight, DestRect);
+            }
+
+        }
+
+
+
+        /// <summary>
+        /// Draws NV12 into a target rectangle. Under 2x on either axis it uses Stretch2X. At least
+        /// 5x on both axes uses the inline nearest-pixel loop below. Anything in between uses the
+        /// block-filling Stretch5X.
+        /// </summary>
+        public static unsafe void DrawImageNV12(TDVideoPosition Position, int SrcSampleMemWidth, int SrcSampleHeight,
+            IntPtr SrcMemory, int SrcWidth, int SrcHeight, RectangleF SrcRect, IntPtr DestMemory, int DestWidth, int DestHeight, RectangleF DestRect)
+        {
+            int Xe = (int)(double)DestRect.X;
+            int Ye = (int)(double)DestRect.Y;
+            int WrideValue = (int)(double)DestRect.Width;
+            int HighValue = (int)(double)DestRect.Height;
+            int SrcXe = (int)(double)SrcRect.X;
+            int SrcYe = (int)(double)SrcRect.Y;
+            int SrcWideValue = (int)(double)SrcRect.Width;
+            int SrcHighValue = (int)(double)SrcRect.Height;
+
+            if (WrideValue < 1 || HighValue < 1 || SrcWideValue < 1 || SrcHighValue < 1 ||
+                SrcWidth < 1 || SrcHeight < 1 || DestWidth < 1 || DestHeight < 1)
+                return;
+
+            if (SrcWideValue * 2 <= WrideValue && SrcHighValue * 2 <= HighValue)
+            {
+                if (SrcWideValue * 5 <= WrideValue && SrcHighValue * 5 <= HighValue)
+                {
+                    if (Xe >= DestWidth || Xe + WrideValue <= 0 || Ye >= DestHeight || Ye + HighValue <= 0 ||
+                        SrcXe >= SrcWidth || SrcXe + SrcWideValue <= 0 || SrcYe >= SrcHeight || SrcYe + SrcHighValue <= 0) return;
+
+                    int Xb;
+                    int Xbe;
+                    int Yb;
+                    int Ybe;
+
+                    if (Xe < 0)
+                    {
+                        Xb = 0;
+                    }
+                    else
+                    {
+                        Xb = Xe;
+                    }
+
+                    if (Xe + WrideValue > DestWidth)
+                    {
+                        Xbe = DestWidth;
+                    }
+                    else
+                    {
+                        Xbe = WrideValue + Xe;
+                    }
+
+                    if (Ye < 0)
+                    {
+                        Yb = 0;
+                    }
+                    else
+                    {
+                        Yb = Ye;
+                    }
+
+                    if (Ye + HighValue > DestHeight)
+                    {
+                        Ybe = DestHeight;
+                    }
+                    else
+                    {
+                        Ybe = HighValue + Ye;
+                    }
+
+                    int* pYUVAddress;
+                    int tx;
+                    int* pYAddress;
+
+                    int* pUAddress;
+                    int* pVAddress;
+                    uint* pDestAddress;
+                    byte* pScrMemY;
+                    byte* pScrMemYC;
+                    byte* pScrMemYCLine;
+                    int DestAddressDinc;
+                    int PY;
+                    int yInc;
+                    int yInc2;
+                    uint* pYUVMemory;
+
+                    byte* pSrcAddress;
+                    pDestAddress = (uint*)(DestMemory.ToPointer());
+                    pYUVMemory = ZendeLorGraphics.pYUVMemory;
+                    int DestWidthBytes = DestWidth * 4;
+
+                    pSrcAddress = (byte*)(SrcMemory.ToPointer());
+
+                    Position.SetNV12Stretch(Xb, Xbe, SrcXe, SrcWideValue, Xe, WrideValue);
+                    pYAddress = (int*)(Position.MemoryY.ToPointer());
+                    pUAddress = (int*)(Position.MemoryU.ToPointer());
+                    pVAddress = (int*)(Position.MemoryV.ToPointer());
+
+                    pScrMemYC = (byte*)(SrcSampleMemWidth * SrcSampleHeight + (int)pSrcAddress);
+
+                    // Chroma row base is half the source top row, because there is one chroma row
+                    // for every two luma rows.
+                    int True = (int)SrcYe / 2;
+                    int tt = Yb - Ye;
+
+                    int Stretch = tt *SrcHighValue;
+                    int Fypot = tt;
+
+                    if ((Yb < Ybe))
+                    {
+                        DestAddressDinc = (int)(Yb * DestWidth * 4 + (int)pDestAddress) - (int)pUAddress;
+                        tx = Ybe - Yb;
+                        do
+                        {
+                            pScrMemY = (byte*)((Stretch / HighValue + SrcYe) * SrcSampleMemWidth + (int)pSrcAddress);
+                            // Chroma row = (Fypot / 2) * SrcHigh / High + SrcYe / 2. This halves
+                            // the target offset before scaling instead of halving the luma row, so
+                            // it follows the luma row only roughly.
+                            pScrMemYCLine = (byte*)((Fypot / 2 * SrcHighValue / HighValue + True) * SrcSampleMemWidth + (int)pScrMemYC);
+
+                            if (Xb < Xbe)
+                            {
+                                pYUVAddress = (int*)(Xb * 4 + (int)pUAddress);
+                                yInc = (int)((int)pVAddress - (int)pUAddress);
+                                yInc2 = (int)((int)pYAddress - (int)pUAddress);
+                                PY = Xbe - Xb;
+                                do
+                                {
+                                    *(int*)(DestAddressDinc + (int)pYUVAddress) =
+                                        *(int*)(((*(byte*)(*(int*)(yInc + (int)pYUVAddress) + (int)pScrMemYCLine) * 256 +
+                                                  *(byte*)(*pYUVAddress + (int)pScrMemYCLine)) * 256 +
+                                                 *(byte*)(*(int*)(yInc2 + (int)pYUVAddress) + (int)pScrMemY)) * 4 +
+                                        (int)pYUVMemory);
+                                    pYUVAddress = (int*)((int)pYUVAddress + 4);
+                                    --PY;
+                                } while (PY > 0);
+                            }
+
+                            ++Fypot;
+                            Stretch += SrcHighValue;
+                            DestAddressDinc = DestWidthBytes + DestAddressDinc;
+                            --tx;
+                        } while (tx > 0);
+                    }
+                }
+                else
+                {
+                    DrawImageNV12Stretch5X(Position, SrcSampleMemWidth, SrcSampleHeight, SrcMemory,
+                       SrcWidth, SrcHeight, SrcRect, DestMemory, DestWidth, DestHeight, DestRect);
+                }
+            }
+            else
+            {
+                DrawImageNV12Stretch2X(Position, SrcSampleMemWidth, SrcSampleHeight, SrcMemory,
+                    SrcWidth, SrcHeight, SrcRect, DestMemory, DestWidth, DestHeight, DestRect);
+            }
+
+            
+
+        }
+
+
+
+        /// <summary>
+        /// Unscaled NV12 draw: target pixel (x, y) takes luma (x, y) and chroma row y / 2. The
+        /// source frame must be at least DestWidth by DestHeight. SrcWidth and SrcHeight are only
+        /// checked to be positive.
+        /// </summary>
+        public static unsafe void DrawImageNV12(TDVideoPosition Position, int SrcSampleMemWidth, int SrcSampleHeight, IntPtr SrcMemory,
+            int SrcWidth, int SrcHeight, IntPtr DestMemory, int DestWidth, int DestHeight)
+        {
+            if (SrcWidth < 1 || SrcHeight < 1 || DestWidth < 1 || DestHeight < 1)
+                return;
+
+            int px_chuqo;
+            int ty;
+            byte* pScrMemYY;
+            byte* pScrMemYC;
+            int DestTaRowWidth;
+            byte* pScrMemydd;
+            int* pYAddress;
+            int* pUAddress;
+            int* pVAddress;
+            uint* pDestAddress;
+            int yInc;
+            int xInc;
+            uint* pYUVMemory;
+
+            pDestAddress = (uint*)(DestMemory.ToPointer());
+            pScrMemYY = (byte*)(SrcMemory.ToPointer());
+            pYUVMemory = ZendeLorGraphics.pYUVMemory;
+            // Builds the U and V byte offsets for columns 0..DestWidth.
+            Position.SetNV12(0, DestWidth);
+            pUAddress = (int*)(Position.MemoryU.ToPointer());
+            pVAddress = (int*)(Position.MemoryV.ToPointer());
+
+            pScrMemYC = (byte*)(SrcSampleMemWidth * SrcSampleHeight + (int)pScrMemYY);
+            px_chuqo = 0;
+
+            if (px_chuqo < DestHeight)
+            {
+                pScrMemYY = (byte*)(SrcMemory.ToPointer());
+                DestTaRowWidth = DestWidth * 4;
+
+                // Bias from the U table to the current target row, so pYAddress addresses the
+                // output. It is advanced by one row per iteration.
+                xInc = (int)((int)pDestAddress - (int)pUAddress);
+
+                do
+                {
+                    pScrMemydd = (byte*)((px_chuqo >> 1) * SrcSampleMemWidth + (int)pScrMemYC);
+
+                    ty = 0;
+                    if (0 < DestWidth)
+                    {
+                        pYAddress = (int*)((int)pUAddress);
+                        yInc = (int)((int)pVAddress - (int)pUAddress);
+                        do
+                        {
+                            *(int*)(xInc + (int)pYAddress) =
+                                *(int*)(((*(byte*)(*(int*)(yInc + (int)pYAddress) + (int)pScrMemydd) * 256 +
+                                         *(byte*)(*pYAddress + (int)pScrMemydd)) * 256 + *(byte*)(pScrMemYY + ty)) * 4 +
+                                (int)pYUVMemory);
+                            ++ty;
+                            pYAddress = (int*)((int)pYAddress + 4);
+                        } while (ty < DestWidth);
+                    }
+
+                    ++px_chuqo;
+                    xInc = DestTaRowWidth + xInc;
+                    pScrMemYY = (byte*)(SrcSampleMemWidth + (int)pScrMemYY);
+                } while (px_chuqo < DestHeight);
+            }
+        }
+
+
+        /// <summary>
+        /// NV12 counterpart of DrawImageYUY2Quality, with the same scale thresholds and the same
+        /// routine choice.
+        /// </summary>
+        public static void DrawImageNV12Quality(TDVideoPosition Position, int SrcSampleMemWidth,
+            int SrcSampleHeight, IntPtr SrcMemory, int SrcWidth, int SrcHeight, RectangleF SrcRect, 
+            IntPtr DestMemory, int DestWidth, int DestHeight, RectangleF DestRect)
+        {
+            float WrideValue = DestRect.Width;
+            float HighValue = DestRect.Height;
+            float SrcWideValue = SrcRect.Width;
+            float SrcHighValue = SrcRect.Height;
+
+            if (WrideValue < 1 || HighValue < 1 || SrcWideValue < 1 || SrcHighValue < 1 ||
+                SrcWidth < 1 || SrcHeight < 1 || DestWidth < 1 || DestHeight < 1)
+                return;
+
+            if (SrcWideValue <= WrideValue * 2 && SrcHighValue <= HighValue * 2)
+            {
+                if (SrcWideValue <= WrideValue && SrcHighValue <= HighValue)
+                {
+                    if (SrcWideValue * 2 <= WrideValue && SrcHighValue * 2 <= HighValue)
+                    {
+                        if (SrcWideValue * 3 <= WrideValue && SrcHighValue * 3 <= HighValue)
+                        {
+                            if (SrcWideValue * 4 <= WrideValue && SrcHighValue * 4 <= HighValue)
+                            {
+                                DrawImageNV12StretchQuality5X(Position, SrcSampleMemWidth, SrcSampleHeight, SrcMemory,
+                                    SrcWidth, SrcHeight, SrcRect, DestMemory, DestWidth, DestHeight, DestRect);
+                            }
+                            else
+                            {
+                                DrawImageNV12StretchQuality4X(Position, SrcSampleMemWidth, SrcSampleHeight, SrcMemory,
+                                    SrcWidth, SrcHeight, SrcRect, DestMemory, DestWidth, DestHeight, DestRect);
+                            }
+                        }
+                        else
+                        {
+                            DrawImageNV12StretchQuality3X(Position, SrcSampleMemWidth, SrcSampleHeight, SrcMemory,
+                                    SrcWidth, SrcHeight, SrcRect, DestMemory, DestWidth, DestHeight, DestRect);
+                        }
+                    }
+                    else
+                    {
+                        DrawImageNV12StretchQuality2X(Position, SrcSampleMemWidth, SrcSampleHeight, SrcMemory,
+                                     SrcWidth, SrcHeight, SrcRect, DestMemory, DestWidth, DestHeight, DestRect);
+                    }
+                }
+                else
+                {
+                    DrawImageNV12(Position, SrcSampleMemWidth, SrcSampleHeight, SrcMemory, SrcWidth, SrcHeight, SrcRect, DestMemory,
+                        DestWidth, DestHeight, DestRect);
+                }
+            }
+            else
+            {
+                DrawImageNV12CompressX2(Position, SrcSampleMemWidth, SrcSampleHeight, SrcMemory, SrcWidth, SrcHeight, SrcRect, DestMemory,
+                   DestWidth, DestHeight, DestRect);
+            }
+
+        }
+
+
+
+
+        /// <summary>
+        /// Draws a 32-bit image. When the size is equal or at least 5x on both axes, it copies
+        /// nearest pixels inline through a column table from Position.SetStretch. Between 1x and 2x
+        /// on either axis it uses Quality2X. Otherwise it uses Quality5X. SrcMemWidth is the row
+        /// stride in pixels.
+        /// </summary>
+        public static unsafe void DrawImage(TDVideoPosition Position, IntPtr SrcMemory, int SrcMemWidth, int SrcWidth, int SrcHeight, RectangleF SrcRect,
+            IntPtr DestMemory, int DestWidth, int DestHeight, RectangleF DestRect)
+        {
+            int Xe = (int)(double)DestRect.X;
+            int Ye = (int)(double)DestRect.Y;
+            int WrideValue = (int)(double)DestRect.Width;
+            int HighValue = (int)(double)DestRect.Height;
+            int SrcXe = (int)(double)SrcRect.X;
+            int SrcYe = (int)(double)SrcRect.Y;
+            int SrcWideValue = (int)(double)SrcRect.Width;
+            int SrcHighValue = (int)(double)SrcRect.Height;
+
+            if (WrideValue < 1 || HighValue < 1 || SrcWideValue < 1 || SrcHighValue < 1 ||
+                SrcWidth < 1 || SrcHeight < 1 || DestWidth < 1 || DestHeight < 1) return;
+
+            // A shrinking source that does not match the target size fails both tests and is sent
+            // to Quality2X, because SrcWide * 2 exceeds the target.
+            if (SrcWideValue == WrideValue && SrcHighValue == HighValue || SrcWideValue * 5 <= WrideValue && SrcHighValue * 5 <= HighValue)
+            {
+                if (Xe >= DestWidth || Xe + WrideValue <= 0 || Ye >= DestHeight || Ye + HighValue <= 0 ||
+                SrcXe >= SrcWidth || SrcXe + SrcWideValue <= 0 || SrcYe >= SrcHeight || SrcYe + SrcHighValue <= 0) return;
+
+                int Xb;
+                int Xbe;
+                int Yb;
+                int Ybe;
+
+                if (Xe < 0)
+                {
+                    Xb = 0;
+                }
+                else
+                {
+                    Xb = Xe;
+                }
+
+                if (Xe + WrideValue > DestWidth)
+                {
+                    Xbe = DestWidth;
+                }
+                else
+                {
+                    Xbe = WrideValue + Xe;
+                }
+
+                if (Ye < 0)
+                {
+                    Yb = 0;
+                }
+                else
+                {
+                    Yb = Ye;
+                }
+
+                if (Ye + HighValue > DestHeight)
+                {
+                    Ybe = DestHeight;
+                }
+                else
+                {
+                    Ybe = HighValue + Ye;
+                }
+
+                uint* pDestAddress = (uint*)(DestMemory.ToPointer());
+                uint* pScrMem = (uint*)(SrcMemory.ToPointer());
+                Position.SetStretch(Xb, Xbe, SrcXe, SrcWideValue, Xe, WrideValue);
+                int* pYAddress = (int*)(Position.MemoryY.ToPointer());
+
+                if (Yb < Ybe)
+                {
+                    uint* puScrMemLine;
+                    uint* pByAddress;
+                    int Xs;
+                    int PYI = (Yb - Ye) * SrcHighValue;
+                    int DestWidthBytes = DestWidth * 4;
+                    int DestAddressDinc = Yb * DestWidth * 4;
+                    uint* puDestLineAddress = (uint*)(DestAddressDinc + (int)pDestAddress);
+                    // Negative row stride, because InterGlvw must stay pointing at the same table
+                    // entry while the target pointer moves down one row.
+                    int xInc = DestWidth * -4;
+                    // Bias from the target pixel address to its column-table entry, which holds
+                    // the source column index.
+                    int InterGlvw = (int)((int)pYAddress - DestAddressDinc - (int)pDestAddress);
+                    int Interx = Ybe - Yb;
+                    do
+                    {
+                        puScrMemLine = (uint*)(((int)PYI / HighValue + SrcYe) * SrcMemWidth * 4 + (int)pScrMem);
+                        if (Xb < Xbe)
+                        {
+                            pByAddress = (uint*)(Xb * 4 + (int)puDestLineAddress);
+                            Xs = Xbe - Xb;
+                            do
+                            {
+                                *(int*)pByAddress = *(int*)(*(int*)(InterGlvw + (int)pByAddress) * 4 + (int)puScrMemLine);
+
+                                pByAddress = (uint*)((int)pByAddress + 4);
+                                --Xs;
+                            } while (Xs > 0);
+                        }
+                        PYI += SrcHighValue;
+                        puDestLineAddress = (uint*)(DestWidthBytes + (int)puDestLineAddress);
+                        InterGlvw = xInc + InterGlvw;
+                        --Interx;
+                    } while (Interx > 0);
+                }
+            }
+            else if (SrcWideValue << 1 > WrideValue || SrcHighValue << 1 > HighValue)
+            {
+                DrawImageStretchQuality2X(Position, SrcMemory, SrcMemWidth, SrcWidth, SrcHeight, SrcRect,
+                    DestMemory, DestWidth, DestHeight, DestRect);
+            }
+            else
+            {
+                DrawImageStretchQuality5X(Position, SrcMemory, SrcMemWidth, SrcWidth, SrcHeight, SrcRect,
+                    DestMemory, DestWidth, DestHeight, DestRect);
+            }
+        }
+
+
+
+
+        /// <summary>
+        /// Same flow as DrawImage, but it falls back to the Alpha stretch routines. The inline copy
+        /// itself writes the source pixel, alpha included, with no blending.
+        /// </summary>
+        public static unsafe void DrawImageAlpha(TDVideoPosition Position, IntPtr SrcMemory, int SrcMemWidth, int SrcWidth, int SrcHeight, RectangleF SrcRect,
+            IntPtr DestMemory, int DestWidth, int DestHeight, RectangleF DestRect)
+        {
+            int Xe = (int)(double)DestRect.X;
+            int Ye = (int)(double)DestRect.Y;
+            int WrideValue = (int)(double)DestRect.Width;
+            int HighValue = (int)(double)DestRect.Height;
+            int SrcXe = (int)(double)SrcRect.X;
+            int SrcYe = (int)(double)SrcRect.Y;
+            int SrcWideValue = (int)(double)SrcRect.Width;
+            int SrcHighValue = (int)(double)SrcRect.Height;
+
+            if (WrideValue < 1 || HighValue < 1 || SrcWideValue < 1 || SrcHighValue < 1 ||
+                SrcWidth < 1 || SrcHeight < 1 || DestWidth < 1 || DestHeight < 1) return;
+
+            if (SrcWideValue == WrideValue && SrcHighValue == HighValue || SrcWideValue * 5 <= WrideValue && SrcHighValue * 5 <= HighValue)
+            {
+                if (Xe >= DestWidth || Xe + WrideValue <= 0 || Ye >= DestHeight || Ye + HighValue <= 0 ||
+                SrcXe >= SrcWidth || SrcXe + SrcWideValue <= 0 || SrcYe >= SrcHeight || SrcYe + SrcHighValue <= 0) return;
+
+                int Xb;
+                int Xbe;
+                int Yb;
+                int Ybe;
+
+                if (Xe < 0)
+                {
+                    Xb = 0;
+                }
+                else
+                {
+                    Xb = Xe;
+                }
+
+                if (Xe + WrideValue > DestWidth)
+                {
+                    Xbe = DestWidth;
+                }
+                else
+                {
+                    Xbe = WrideValue + Xe;
+                }
+
+                if (Ye < 0)
+                {
+                    Yb = 0;
+                }
+                else
+                {
+                    Yb = Ye;
+                }
+
+                if (Ye + HighValue > DestHeight)
+                {
+                    Ybe = DestHeight;
+                }
+                else
+                {
+                    Ybe = HighValue + Ye;
+                }
+
+                uint* pDestAddress = (uint*)(DestMemory.ToPointer());
+                uint* pScrMem = (uint*)(SrcMemory.ToPointer());
+                Position.SetStretch(Xb, Xbe, SrcXe, SrcWideValue, Xe, WrideValue);
+                int* pYAddress = (int*)(Position.MemoryY.ToPointer());
+
+                if (Yb < Ybe)
+                {
+                    uint* puScrMemLine;
+                    uint* pByAddress;
+                    int Xs;
+                    int PYI = (Yb - Ye) * SrcHighValue;
+                    int DestWidthBytes = DestWidth * 4;
+                    int DestAddressDinc = Yb * DestWidth * 4;
+                    uint* puDestLineAddress = (uint*)(DestAddressDinc + (int)pDestAddress);
+                    int xInc = DestWidth * -4;
+                    int InterGlvw = (int)((int)pYAddress - DestAddressDinc - (int)pDestAddress);
+                    int Interx = Ybe - Yb;
+                    do
+                    {
+                        puScrMemLine = (uint*)(((int)PYI / HighValue + SrcYe) * SrcMemWidth * 4 + (int)pScrMem);
+                        if (Xb < Xbe)
+                        {
+                            pByAddress = (uint*)(Xb * 4 + (int)puDestLineAddress);
+                            Xs = Xbe - Xb;
+                            do
+                            {
+                                *(int*)pByAddress = *(int*)(*(int*)(InterGlvw + (int)pByAddress) * 4 + (int)puScrMemLine);
+
+                                pByAddress = (uint*)((int)pByAddress + 4);
+                                --Xs;
+                            } while (Xs > 0);
+                        }
+                        PYI += SrcHighValue;
+                        puDestLineAddress = (uint*)(DestWidthBytes + (int)puDestLineAddress);
+                        InterGlvw = xInc + InterGlvw;
+                        --Interx;
+                    } while (Interx > 0);
+                }
+            }
+            else
+            {
+                if (SrcWideValue * 2 > WrideValue || SrcHighValue * 2 > HighValue)
+                {
+                    DrawImageStretchQuality2XAlpha(Position, SrcMemory, SrcMemWidth, SrcWidth, SrcHeight, SrcRect,
+                        DestMemory, DestWidth, DestHeight, DestRect);
+                }
+                else
+                {
+                    DrawImageStretchQuality5XAlpha(Position, SrcMemory, SrcMemWidth, SrcWidth, SrcHeight, SrcRect,
+                        DestMemory, DestWidth, DestHeight, DestRect);
+                }
+            }
+        }
+
+
+        /// <summary>
+        /// Chooses a 32-bit image routine by scale. Shrinking past 2x uses CompressX2. Enlarging
+        /// picks Quality2X to 5X by the smallest whole factor both axes reach. Otherwise it uses
+        /// DrawImage.
+        /// </summary>
+        public static void DrawImageQuality(TDVideoPosition Position, IntPtr SrcMemory, int SrcMemWidth, int SrcWidth, int SrcHeight, RectangleF SrcRect,
+            IntPtr DestMemory, int DestWidth, int DestHeight, RectangleF DestRect)
+        {
+
+            float WrideValue = DestRect.Width;
+            float HighValue = DestRect.Height;
+            float SrcWideValue = SrcRect.Width;
+            float SrcHighValue = SrcRect.Height;
+
+            if (WrideValue < 1 || HighValue < 1 || SrcWideValue < 1 || SrcHighValue < 1 ||
+                SrcWidth < 1 || SrcHeight < 1 || DestWidth < 1 || DestHeight < 1) return;
+
+            if (SrcWideValue <= WrideValue * 2 && SrcHighValue <= HighValue * 2)
+            {
+                // The test is strict here, unlike in the YUY2 and NV12 choosers, so an exact 1:1
+                // size goes to DrawImage and its direct copy.
+                if (SrcWideValue < WrideValue && SrcHighValue < HighValue)
+                {
+                    if (SrcWideValue * 2 <= WrideValue && SrcHighValue * 2 <= HighValue)
+                    {
+                        if (SrcWideValue * 3 <= WrideValue && SrcHighValue * 3 <= HighValue)
+                        {
+                            if (SrcWideValue * 4 <= WrideValue && SrcHighValue * 4 <= HighValue)
+                            {
+                                DrawImageStretchQuality5X(Position, SrcMemory, SrcMemWidth, SrcWidth, SrcHeight, SrcRect,
+                                     DestMemory, DestWidth, DestHeight, DestRect);
+                            }
+                            else
+                            {
+                                DrawImageStretchQuality4X(Position, SrcMemory, SrcMemWidth, SrcWidth, SrcHeight, SrcRect,
+                                     DestMemory, DestWidth, DestHeight, DestRect);
+                            }
+                        }
+                        else
+                        {
+                            DrawImageStretchQuality3X(Position, SrcMemory, SrcMemWidth, SrcWidth, SrcHeight, SrcRect,
+                                     DestMemory, DestWidth, DestHeight, DestRect);
+                        }
+                    }
+                    else
+                    {
+                        DrawImageStretchQuality2X(Position, SrcMemory, SrcMemWidth, SrcWidth, SrcHeight, SrcRect,
+                                     DestMemory, DestWidth, DestHeight, DestRect);
+                    }
+                }
+                else
+                {
+                    DrawImage(Position, SrcMemory, SrcMemWidth, SrcWidth, SrcHeight, SrcRect,
+                        DestMemory, DestWidth, DestHeight, DestRect);
+                }
+            }
+            else
+            {
+                DrawImageCompressX2(Position, SrcMemory, SrcMemWidth, SrcWidth, SrcHeight, SrcRect,
+                     DestMemory, DestWidth, DestHeight, DestRect);
+            }
+        }
+
+
+        /// <summary>
+        /// Alpha version of DrawImageQuality, with the same thresholds, routing to the Alpha
+        /// routines.
+        /// </summary>
+        public static void DrawImageQualityAlpha(TDVideoPosition Position, IntPtr SrcMemory, int SrcMemWidth, int SrcWidth, int SrcHeight, RectangleF SrcRect,
+            IntPtr DestMemory, int DestWidth, int DestHeight, RectangleF DestRect)
+        {
+
+            float WrideValue = DestRect.Width;
+            float HighValue = DestRect.Height;
+            float SrcWideValue = SrcRect.Width;
+            float SrcHighValue = SrcRect.Height;
+
+            if (WrideValue < 1 || HighValue < 1 || SrcWideValue < 1 || SrcHighValue < 1 ||
+                SrcWidth < 1 || SrcHeight < 1 || DestWidth < 1 || DestHeight < 1) return;
+
+            if (SrcWideValue <= WrideValue * 2 && SrcHighValue <= HighValue * 2)
+            {
+                if (SrcWideValue < WrideValue && SrcHighValue < HighValue)
+                {
+                    if (SrcWideValue * 2 <= WrideValue && SrcHighValue * 2 <= HighValue)
+                    {
+                        if (SrcWideValue * 3 <= WrideValue && SrcHighValue * 3 <= HighValue)
+                        {
+                            if (SrcWideValue * 4 <= WrideValue && SrcHighValue * 4 <= HighValue)
+                            {
+                                DrawImageStretchQuality5XAlpha(Position, SrcMemory, SrcMemWidth, SrcWidth, SrcHeight, SrcRect,
+                                     DestMemory, DestWidth, DestHeight, DestRect);
+                            }
+                            else
+                            {
+                                DrawImageStretchQuality4XAlpha(Position, SrcMemory, SrcMemWidth, SrcWidth, SrcHeight, SrcRect,
+                                     DestMemory, DestWidth, DestHeight, DestRect);
+                            }
+                        }
+                        else
+                        {
+                            DrawImageStretchQuality3XAlpha(Position, SrcMemory, SrcMemWidth, SrcWidth, SrcHeight, SrcRect,
+                                     DestMemory, DestWidth, DestHeight, DestRect);
+                        }
+                    }
+                    else
+                    {
+                        DrawImageStretchQuality2XAlpha(Position, SrcMemory, SrcMemWidth, SrcWidth, SrcHeight, SrcRect,
+                                     DestMemory, DestWidth, DestHeight, DestRect);
+                    }
+                }
+                else
+                {
+                    DrawImageAlpha(Position, SrcMemory, SrcMemWidth, SrcWidth, SrcHeight, SrcRect,
+                        DestMemory, DestWidth, DestHeight, DestRect);
+                }
+            }
+            else
+            {
+                DrawImageCompressX2Alpha(Position, SrcMemory, SrcMemWidth, SrcWidth, SrcHeight, SrcRect,
+                     DestMemory, DestWidth, DestHeight, DestRect);
+            }
+        }
+
+        #endregion
+    }
+}

@@ -1,0 +1,516 @@
+using System;
+using System.IO;
+using System.Runtime.ExceptionServices;
+using System.Runtime.InteropServices;
+
+namespace ZendeLor
+{
+
+    public partial class TDDownloadMemory : IDisposable
+    {
+
+        /// <summary>
+        /// Layout used throughout: byte 0 cancel flag, bytes 2-5 data pointer, bytes 6-13 position,
+        /// bytes 14-21 size.
+        /// </summary>
+        internal unsafe DOWNLOADMEMORY* pDownload;
+
+        public unsafe bool HasMemory
+        {
+            [return: MarshalAs(UnmanagedType.U1)]
+            get
+            {
+                if (pDownload != null)
+                {
+                    return true;
+                }
+                else
+                {
+                    return false;
+                }
+            }
+        }
+
+        public unsafe bool Cancel
+        {
+            [return: MarshalAs(UnmanagedType.U1)]
+            get
+            {
+                if (pDownload == null)
+                {
+                    return true;
+                }
+                else
+                {
+                    // Byte 0 of the block holds the cancel flag; any nonzero value reads as
+                    // cancelled, and with no block the getter reports cancelled.
+                    return (*((Byte*)pDownload) & ((Byte)0xff)) != 0;
+                }
+            }
+            [param: MarshalAs(UnmanagedType.U1)]
+            set
+            {
+                if (pDownload != null)
+                {
+                    *((Boolean*)pDownload) = value;
+                }
+                return;
+            }
+        }
+
+        public unsafe bool Complete
+        {
+            [return: MarshalAs(UnmanagedType.U1)]
+            get
+            {
+                if (pDownload == null)
+                {
+                    return true;
+                }
+                else
+                {
+                    // The block is complete when the Int64 at offset 6 (bytes received) equals the
+                    // Int64 at offset 14 (total size); a block of size 0 with nothing received
+                    // also counts as complete.
+                    if (*((Int64*)(((Byte*)pDownload) + 6)) == *((Int64*)(((Byte*)pDownload) + 14)))
+                    {
+                        return true;
+
+                    }
+                    else
+                    {
+                        return false;
+                    }
+                }
+            }
+        }
+
+        public unsafe IntPtr Memory
+        {
+            get
+            {
+                return new IntPtr(pDownload);
+            }
+        }
+
+        public unsafe IntPtr InternalMemory
+        {
+            get
+            {
+                // Bytes 2 to 5 of the block hold the data pointer as a 32-bit value, so this only
+                // works in a 32-bit process; unlike the other properties it dereferences the block
+                // without first checking it for null.
+                return new IntPtr(*((Int32*)(((Byte*)pDownload) + 2)));
+            }
+        }
+
+        public unsafe Int64 Position
+        {
+            get
+            {
+                if (pDownload == null)
+                {
+                    return 0;
+                }
+                else
+                {
+                    return *((Int64*)(((Byte*)pDownload) + 6));
+                }
+            }
+        }
+
+        public unsafe Int64 Size
+        {
+            get
+            {
+                if (pDownload == null)
+                {
+                    return 0;
+                }
+                else
+                {
+                    return *((Int64*)(((Byte*)pDownload) + 14));
+                }
+            }
+        }
+
+
+
+        private unsafe void ReleaseOnDispose()
+        {
+            UInt32 buffer;
+            DOWNLOADMEMORY* download = pDownload;
+            if (null != download)
+            {
+                // The data buffer is freed before the block, because its pointer lives inside the
+                // block and cannot be read once the block is gone.
+                buffer = (UInt32)(*((Int32*)(((Byte*)download) + 2)));
+                if (0 != buffer)
+                {
+                    Module1.free(buffer);
+
+                }
+                Module1.free(pDownload);
+                // Clearing the field makes a second release a no-op, so Release, Dispose and the
+                // finalizer may all run without freeing twice.
+                pDownload = null;
+            }
+            return;
+        }
+        private unsafe void ReleaseOnFinalize()
+        {
+            UInt32 buffer;
+            DOWNLOADMEMORY* download = pDownload;
+            if (null != download)
+            {
+                buffer = (UInt32)(*((Int32*)(((Byte*)download) + 2)));
+                if (0 != buffer)
+                {
+                    Module1.free(buffer);
+
+                }
+                Module1.free(pDownload);
+                pDownload = null;
+            }
+            return;
+        }
+
+        public unsafe void Release()
+        {
+            UInt32 buffer;
+            DOWNLOADMEMORY* download = pDownload;
+            if (null != download)
+            {
+                buffer = (UInt32)(*((Int32*)(((Byte*)download) + 2)));
+                if (0 != buffer)
+                {
+                    Module1.free(buffer);
+
+                }
+                Module1.free(pDownload);
+                pDownload = null;
+            }
+            return;
+        }
+
+        public unsafe byte[] ToArray()
+        {
+            long size;
+            IntPtr source;
+            byte[] result;
+            DOWNLOADMEMORY* download = pDownload;
+            if (null != download)
+            {
+                if (*((Int32*)(((Byte*)download) + 2)) != 0)
+                {
+                    size = *((Int64*)(((Byte*)download) + 14));
+                    if (0 != size)
+                    {
+                        // Data is returned only after the whole block has arrived, so a partial
+                        // download yields null rather than a short array.
+                        if (*((Int64*)(((Byte*)download) + 6)) == size)
+                        {
+                            // The size is cast to int, so the copy holds at most Int32.MaxValue
+                            // bytes.
+                            result = new Byte[(int)size];
+                            source = new IntPtr(*((Int32*)(((Byte*)download) + 2)));
+                            Marshal.Copy(source, result, 0, (Int32)(*((Int64*)(((Byte*)pDownload) + 14))));
+                            return result;
+
+                        }
+                        else
+                        {
+                            return null;
+                        }
+                    }
+                    else
+                    {
+                        return null;
+                    }
+                }
+                else
+                {
+                    return null;
+                }
+            }
+            else
+            {
+                return null;
+            }
+        }
+
+        public unsafe static TDDownloadMemory FromStream(Stream Stream, Int32 Size)
+        {
+            Int32 chunk;
+            Int32 offset;
+            Int32 remaining;
+            Int32 read;
+            byte[] buffer;
+            IntPtr destination;
+            // A null stream or a size below 1 returns null instead of throwing.
+            if (null == Stream || Size < 1)
+            {
+                return null;
+            }
+            else
+            {
+                TDDownloadMemory memory = new TDDownloadMemory(Size);
+                if (null == memory)
+                {
+                    return null;
+                }
+                else
+                {
+                    DOWNLOADMEMORY* download = memory.pDownload;
+                    if (null == download)
+                    {
+                        return null;
+                    }
+                    else
+                    {
+                        // The stream is copied through a 10000-byte managed buffer; for example,
+                        // Size 25000 takes reads of 10000, 10000 and 5000.
+                        chunk = 10000;
+                        offset = 0;
+                        buffer = new Byte[10000];
+                        byte* target = (byte*)(*((Int32*)(((Byte*)download) + 2)));
+                        try
+                        {
+                            while (offset < Size)
+                            {
+                                remaining = Size - offset;
+                                // The last read is shrunk so the copy never writes past Size bytes
+                                // of the native buffer.
+                                if (chunk > remaining)
+                                {
+                                    chunk = remaining;
+
+                                }
+                                read = Stream.Read(buffer, 0, chunk);
+                                // A stream that ends early stops the loop, but the tail of the
+                                // buffer is left unfilled.
+                                if (read <= 0)
+                                {
+                                    break;
+                                }
+                                destination = new IntPtr(target + offset);
+                                Marshal.Copy(buffer, 0, destination, read);
+                                offset = read + offset;
+                            }
+                        }
+                        catch (Exception)
+                        {
+                            // On a read failure the native memory is freed here and null is
+                            // returned, so the caller never receives a half-built object.
+                            memory.Release();
+                            return null;
+                        }
+                        // Position is set equal to Size even after a short read, so Complete and
+                        // ToArray treat the buffer as fully filled.
+                        download = memory.pDownload;
+                        *((Int64*)(((Byte*)download) + 6)) = *((Int64*)(((Byte*)download) + 14));
+                        return memory;
+                    }
+                }
+            }
+        }
+
+        public unsafe static TDDownloadMemory FromBinaryReader(BinaryReader Reader, Int32 Size)
+        {
+            Int32 chunk;
+            Int32 offset;
+            Int32 remaining;
+            Int32 read;
+            byte[] buffer;
+            IntPtr destination;
+            // Works the same way as FromStream, but reads through a BinaryReader.
+            if (null == Reader || Size < 1)
+            {
+                return null;
+            }
+            else
+            {
+                TDDownloadMemory memory = new TDDownloadMemory(Size);
+                if (null == memory)
+                {
+                    return null;
+                }
+                else
+                {
+                    DOWNLOADMEMORY* download = memory.pDownload;
+                    if (null == download)
+                    {
+                        return null;
+                    }
+                    else
+                    {
+                        chunk = 10000;
+                        offset = 0;
+                        buffer = new Byte[10000];
+                        byte* target = (byte*)(*((Int32*)(((Byte*)download) + 2)));
+                        try
+                        {
+                            while (offset < Size)
+                            {
+                                remaining = Size - offset;
+                                if (chunk > remaining)
+                                {
+                                    chunk = remaining;
+                                }
+                                read = Reader.Read(buffer, 0, chunk);
+                                if (read <= 0)
+                                {
+                                    break;
+                                }
+                                destination = new IntPtr(target + offset);
+                                Marshal.Copy(buffer, 0, destination, read);
+                                offset = read + offset;
+                            }
+                        }
+                        catch (Exception)
+                        {
+                            memory.Release();
+                            return null;
+                        }
+                        // As in FromStream, the buffer is marked complete even if the reader ended
+                        // early.
+                        download = memory.pDownload;
+                        *((Int64*)(((Byte*)download) + 6)) = *((Int64*)(((Byte*)download) + 14));
+                        return memory;
+                    }
+                }
+            }
+        }
+
+        public unsafe static TDDownloadMemory FromByteArray(byte[] ByteArray)
+        {
+            DOWNLOADMEMORY* download;
+            IntPtr destination;
+            // An empty array returns null, so no zero-size block is ever created here.
+            if (null == ByteArray || ByteArray.LongLength < 1)
+            {
+                return null;
+            }
+            else
+            {
+                TDDownloadMemory memory = new TDDownloadMemory(ByteArray.Length);
+                if (null == memory || null == memory.pDownload)
+                {
+                    return null;
+                }
+                else
+                {
+                    try
+                    {
+                        destination = new IntPtr(*((Int32*)(((Byte*)memory.pDownload) + 2)));
+                        Marshal.Copy(ByteArray, 0, destination, ByteArray.Length);
+                    }
+                    catch (Exception)
+                    {
+                        memory.Release();
+                        return null;
+                    }
+                    download = memory.pDownload;
+                    *((Int64*)(((Byte*)download) + 6)) = *((Int64*)(((Byte*)download) + 14));
+                    return memory;
+                }
+            }
+        }
+
+        /// <summary>
+        /// This attribute lets the method catch corrupted-state exceptions raised while native
+        /// memory is being freed.
+        /// </summary>
+        [HandleProcessCorruptedStateExceptions]
+        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
+        {
+            if (disposing)
+            {
+                ReleaseOnDispose();
+
+            }
+            else
+            {
+                ReleaseOnFinalize();
+            }
+            return;
+        }
+
+        public void Dispose()
+        {
+            Dispose(true);
+            // Everything was released explicitly, so the finalizer need not run again.
+            GC.SuppressFinalize(this);
+            return;
+        }
+
+    }
+
+    public partial class TDRenderTarget : IDisposable
+    {
+        internal unsafe ID2D1RenderTarget* pRenderTarget;
+        internal unsafe IWICBitmap* pBitmap;
+        internal Int32 MyWidth;
+        internal Int32 MyHeight;
+
+        public Int32 Width
+        {
+            get
+            {
+                return MyWidth;
+            }
+        }
+        public Int32 Height
+        {
+            get
+            {
+                return MyHeight;
+            }
+        }
+
+        /// <summary>
+        /// Width and height are set only through Resize; the parameterless constructor leaves both
+        /// pointers unset and both sizes at 0.
+        /// </summary>
+        public TDRenderTarget(Int32 Width, Int32 Height)
+        {
+            Resize(Width, Height);
+        }
+        public TDRenderTarget()
+        {
+        }
+        private void ReleaseOnDispose()
+        {
+            Release();
+        }
+        private void ReleaseOnFinalize()
+        {
+            Release();
+        }
+
+        /// <summary>
+        /// Both branches call Release, so disposal and finalization behave the same way.
+        /// </summary>
+        [HandleProcessCorruptedStateExceptions]
+        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
+        {
+            if (disposing)
+            {
+                Release();
+
+            }
+            else
+            {
+                Release();
+            }
+        }
+
+        public void Dispose()
+        {
+            Dispose(true);
+            GC.SuppressFinalize(this);
+        }
+
+    }
+
+}
