@@ -86,6 +86,28 @@ namespace ZendeLor
         {
         }
 
+        /// <summary>
+        /// Allocates a trigger table of Frames positions, all idle (-1), for sounds that last
+        /// FrameCount frames.
+        /// </summary>
+        public unsafe TDAnimateSoundMemory(int Frames, int FrameCount)
+        {
+            if (Frames >= 1 && FrameCount >= 1)
+            {
+                int* p = (int*)Module1.malloc((uint)(Frames << 2));
+                if (p != null)
+                {
+                    for (int i = 0; i < Frames; i++)
+                    {
+                        p[i] = -1;
+                    }
+                    this.pPosition = p;
+                    this.MyFrames = Frames;
+                    this.MyFrameCount = FrameCount;
+                }
+            }
+        }
+
         private void ReleaseOnDispose()
         {
             this.Release();

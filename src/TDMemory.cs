@@ -255,7 +255,7 @@ namespace ZendeLor
     public class ZendeLorMemory : System.IDisposable
     {
         /// <summary>
-        /// This instance owns pMem and frees it with zendelor.free. It is created only internally,
+        /// This instance owns pMem and frees it with Module1.free. It is created only internally,
         /// through the internal constructor.
         /// </summary>
         internal unsafe System.Byte* pMem;
@@ -319,6 +319,24 @@ namespace ZendeLor
         }
 
         /// <summary>
+        /// Allocates ByteSize bytes, zero-filled when ZeroMemory is true. A failed allocation
+        /// leaves the instance empty.
+        /// </summary>
+        internal unsafe ZendeLorMemory(System.Int64 ByteSize, System.Boolean ZeroMemory)
+        {
+            System.Byte* p = (System.Byte*)Module1.malloc((System.UInt32)ByteSize);
+            if (p != null)
+            {
+                if (ZeroMemory)
+                {
+                    for (System.Int64 i = 0; i < ByteSize; i++) p[i] = 0;
+                }
+                pMem = p;
+                MyByteSize = ByteSize;
+            }
+        }
+
+        /// <summary>
         /// 釋放資料記憶體，這個方法不會執行範圍安全檢查，建議弄清楚每一個記憶體的用途之後，盡量用這個方法來取代屬性或範圍安全性的方法。
         /// </summary>
         unsafe ~ZendeLorMemory()
@@ -328,7 +346,7 @@ namespace ZendeLor
             System.Byte* p = pMem;
             if (p != null)
             {
-                zendelor.free(p);
+                Module1.free(p);
                 pMem = (System.Byte*)System.IntPtr.Zero.ToPointer();
                 MyByteSize = 0;
             }
@@ -344,7 +362,7 @@ namespace ZendeLor
             System.Byte* p = pMem;
             if (p != null)
             {
-                zendelor.free(p);
+                Module1.free(p);
                 pMem = (System.Byte*)System.IntPtr.Zero.ToPointer();
                 MyByteSize = 0;
             }
@@ -355,7 +373,7 @@ namespace ZendeLor
             System.Byte* p = pMem;
             if (p != null)
             {
-                zendelor.free(p);
+                Module1.free(p);
                 pMem = (System.Byte*)System.IntPtr.Zero.ToPointer();
                 MyByteSize = 0;
             }
@@ -366,7 +384,7 @@ namespace ZendeLor
             System.Byte* p = pMem;
             if (p != null)
             {
-                zendelor.free(p);
+                Module1.free(p);
                 pMem = (System.Byte*)System.IntPtr.Zero.ToPointer();
                 MyByteSize = 0;
             }
@@ -382,7 +400,7 @@ namespace ZendeLor
                 System.Byte* p = pMem;
                 if (p != null)
                 {
-                    zendelor.free(p);
+                    Module1.free(p);
                     pMem = (System.Byte*)System.IntPtr.Zero.ToPointer();
                     MyByteSize = 0;
                 }
@@ -407,13 +425,41 @@ namespace ZendeLor
 
 
     /// <summary>
+    /// Windows' 64-bit file time: the low 32 bits, then the high 32 bits.
+    /// </summary>
+    internal struct _FILETIME
+    {
+        internal System.UInt32 dwLowDateTime;
+        internal System.UInt32 dwHighDateTime;
+    }
+
+    /// <summary>
+    /// The kinds of file header that <seealso cref="TDFileReader"/> tells apart.
+    /// </summary>
+    public enum TDHeaderType
+    {
+        Nothing = 0,
+        RiffWave,
+        ID3,
+        Exe,
+        RiffAcon,
+        Icon,
+        HelpWriter,
+        TextWriter,
+        PicturePaintImage,
+        PicturePaintProject,
+        PicturePaintCollection,
+        PicturePaintAnimation,
+    }
+
+    /// <summary>
     /// 類別 <seealso cref="ZendeLorTime"/> 是時間值的轉換類別，由最下層動態連結程式庫所傳回的時間值為是 Windows 的 64-Bit 時間結構，因此需要使用這個類別進行轉換。
     /// </summary>
     public class ZendeLorTime
     {
-        private static System.UInt64 MyFileTimeRef = 0;
-        private static System.UInt64 MyDateTimeMax = 0;
-        private static DateTime MyFileDateTimeMin;
+        private static System.UInt64 MyFileTimeRef = 504911232000000000;
+        private static System.UInt64 MyDateTimeMax = (System.UInt64)DateTime.MaxValue.Ticks;
+        private static DateTime MyFileDateTimeMin = new System.DateTime(0x1B6D3B126E9FFEA);
 
         /// <summary>
         /// Windows 64-Bit 時間值與 Visual Studio 時間值之間的參考比較值。
@@ -455,9 +501,9 @@ namespace ZendeLor
         {
             get
             {
-                // The value is a millisecond count from zendelor.GetTickCount64, cast to Int64. It
+                // The value is a millisecond count from Module1.GetTickCount64, cast to Int64. It
                 // only measures elapsed time and has no calendar meaning.
-                return (System.Int64)zendelor.GetTickCount64();
+                return (System.Int64)Module1.GetTickCount64();
             }
         }
 
@@ -580,7 +626,7 @@ namespace ZendeLor
             if (ByteSize >= 1)
             {
                 MyMemory = new TDMemoryPointer
-                    ((System.Byte*)zendelor.malloc((System.UInt32)ByteSize), ByteSize);
+                    ((System.Byte*)Module1.malloc((System.UInt32)ByteSize), ByteSize);
             }
         }
 
@@ -631,7 +677,7 @@ namespace ZendeLor
             // instance reads as fully empty.
             if (MyMemory.pMem != null)
             {
-                zendelor.free(MyMemory.pMem);
+                Module1.free(MyMemory.pMem);
                 MyMemory.pMem = (System.Byte*)System.IntPtr.Zero.ToPointer();
                 MyMemory.MyByteSize = 0;
                 MyMemory.MyOffset = 0;
@@ -680,7 +726,7 @@ namespace ZendeLor
                             // i3 is the distance between the two blocks. Adding it to p3, the
                             // cursor in the other block, reads the byte at the same position in
                             // this block.
-                            System.Int32 i3 = (Int32)(p1 - p2);
+                            System.Int64 i3 = p1 - p2;
                             while (b1 <= b2)
                             {
                                 // The loop ends with true only after the last byte has matched.
@@ -750,7 +796,7 @@ namespace ZendeLor
             // A null stream or a Size below 1 returns null before any allocation is made.
             if (Stream != null && Size >= 1)
             {
-                System.Byte* p = (System.Byte*)zendelor.malloc((System.UInt32)Size);
+                System.Byte* p = (System.Byte*)Module1.malloc((System.UInt32)Size);
                 if (p == null)
                 {
                     return null;
@@ -782,7 +828,7 @@ namespace ZendeLor
                 {
                     // On any exception the native block is freed here, because no owner exists yet
                     // to release it.
-                    zendelor.free(p);
+                    Module1.free(p);
                     return null;
                 }
                 TDFileMemory Memory = new TDFileMemory();
@@ -805,7 +851,7 @@ namespace ZendeLor
             {
                 // This follows the same pattern as FromStream: allocate the full Size, copy in
                 // 10000-byte chunks, and free the block if any exception occurs.
-                System.Byte* p = (System.Byte*)zendelor.malloc((System.UInt32)Size);
+                System.Byte* p = (System.Byte*)Module1.malloc((System.UInt32)Size);
                 if (p == null)
                 {
                     return null;
@@ -829,7 +875,7 @@ namespace ZendeLor
                 }
                 catch (Exception)
                 {
-                    zendelor.free(p);
+                    Module1.free(p);
                     return null;
                 }
                 TDFileMemory Memory = new TDFileMemory();
@@ -855,7 +901,7 @@ namespace ZendeLor
                 if (ByteSize >= 1)
                 {
                     System.Byte* p = (System.Byte*)
-                        zendelor.malloc((System.UInt32)ByteArray.Length);
+                        Module1.malloc((System.UInt32)ByteArray.Length);
                     if (p == null)
                     {
                         return null;
@@ -868,7 +914,7 @@ namespace ZendeLor
                     {
                         // The block is freed on failure so a partly copied buffer is never handed
                         // out.
-                        zendelor.free(p);
+                        Module1.free(p);
                         return null;
                     }
                     TDFileMemory Memory = new TDFileMemory();
@@ -1221,7 +1267,7 @@ namespace ZendeLor
         {
            // A fixed 2000000-byte header buffer is allocated once per reader. Release keeps it, so
            // the reader can be reused after Release.
-           pHeader = (System.Byte*)zendelor.malloc(2000000);
+           pHeader = (System.Byte*)Module1.malloc(2000000);
         }
 
         /// <summary>
@@ -1235,7 +1281,7 @@ namespace ZendeLor
             System.Byte* p = pHeader;
             if (p != null)
             {
-                zendelor.free(p);
+                Module1.free(p);
                 pHeader = (System.Byte*)System.IntPtr.Zero.ToPointer();
             }
         }
@@ -1246,7 +1292,7 @@ namespace ZendeLor
             System.Byte* p = pHeader;
             if (p != null)
             {
-                zendelor.free(p);
+                Module1.free(p);
                 pHeader = (System.Byte*)System.IntPtr.Zero.ToPointer();
             }
         }
@@ -1257,9 +1303,69 @@ namespace ZendeLor
             System.Byte* p = pHeader;
             if (p != null)
             {
-                zendelor.free(p);
+                Module1.free(p);
                 pHeader = (System.Byte*)System.IntPtr.Zero.ToPointer();
             }
+        }
+
+        /// <summary>
+        /// Opens the file, reads its first bytes (at most the 2000000-byte header buffer) and
+        /// tells its header type from them. The file stays open until Release.
+        /// </summary>
+        /// <returns>true when the header type is known.</returns>
+        [return: MarshalAsAttribute(UnmanagedType.U1)]
+        public unsafe System.Boolean OpenSource(System.String FilePath)
+        {
+            Release();
+            if (pHeader == null || !File.Exists(FilePath))
+            {
+                return false;
+            }
+            FileStream Stream = new FileStream(FilePath, FileMode.Open, FileAccess.Read, FileShare.Read);
+            hFile = Module1.CreateHandle(Stream);
+            MyByteSize = Stream.Length;
+            System.Byte[] Buffer = new System.Byte[Math.Min(MyByteSize, 2000000)];
+            System.Int32 Read = 0, n;
+            while (Read < Buffer.Length && (n = Stream.Read(Buffer, Read, Buffer.Length - Read)) > 0)
+            {
+                Read += n;
+            }
+            Marshal.Copy(Buffer, 0, new System.IntPtr(pHeader), Read);
+            MyReadSize = Read;
+            pMem = pHeader;
+            MyHeaderType = GetHeaderType(pHeader, (System.UInt64)MyByteSize, Read);
+            return MyHeaderType != TDHeaderType.Nothing;
+        }
+
+        private unsafe TDHeaderType GetHeaderType(System.Byte* pMem, System.UInt64 ByteSize, System.Int32 ReadSize)
+        {
+            System.UInt32 HeaderSize = 0;
+            System.UInt32 Signature = ReadSize >= 4 ? *(System.UInt32*)pMem : 0;
+            if (Signature == 1179011410)
+            {
+                // "RIFF" is followed by the declared size and the form type.
+                if (IsRiffWaveHeader(pMem, 4, ByteSize)) return TDHeaderType.RiffWave;
+                if (IsRiffAconHeader(pMem, ByteSize)) return TDHeaderType.RiffAcon;
+                return TDHeaderType.Nothing;
+            }
+            if ((Signature & 0xFFFFFF) == 0x334449 && IsID3Header(pMem, 3, ByteSize, ref HeaderSize)) return TDHeaderType.ID3;
+            switch (Signature)
+            {
+                case 1380467796u: // TDHR
+                case 1464353876u: // TDHW
+                    return IsHelpWriterHeader(pMem, ByteSize) ? TDHeaderType.HelpWriter : TDHeaderType.Nothing;
+                case 1465140308u: // TDTW
+                    return IsTextWriterHeader(pMem, ByteSize) ? TDHeaderType.TextWriter : TDHeaderType.Nothing;
+                case 1347437652u: // TDPP
+                    return IsPicturePaintProject(pMem, ByteSize) ? TDHeaderType.PicturePaintProject : TDHeaderType.Nothing;
+                case 1129333844u: // TDPC
+                    return IsPicturePaintCollection(pMem, ByteSize) ? TDHeaderType.PicturePaintCollection : TDHeaderType.Nothing;
+            }
+            if (IsExeHeader(pMem, ByteSize)) return TDHeaderType.Exe;
+            if (IsIconHeader(pMem, ByteSize)) return TDHeaderType.Icon;
+            if (IsPicturePaintImage(pMem, ByteSize)) return TDHeaderType.PicturePaintImage;
+            if (IsPicturePaintAnimation(pMem, ByteSize)) return TDHeaderType.PicturePaintAnimation;
+            return TDHeaderType.Nothing;
         }
 
         [return: MarshalAsAttribute(UnmanagedType.U1)]
@@ -1501,14 +1607,14 @@ namespace ZendeLor
             if (_hFile != null)
             {
                 // 先將檔案關閉掉
-                zendelor.CloseHandle(_hFile);
+                Module1.CloseHandle(_hFile);
                 hFile = (void*)System.IntPtr.Zero.ToPointer();
             }
             byte* p = pNewMem;
             if (p != null)
             {
                 // 再從記憶體中移除掉
-                zendelor.free(p);
+                Module1.free(p);
                 pNewMem = (System.Byte*)System.IntPtr.Zero.ToPointer();
             }
             // The header type is reset so HasHeader reads false after Release.
@@ -1534,7 +1640,7 @@ namespace ZendeLor
                 System.Byte* p = pHeader;
                 if (p != null)
                 {
-                    zendelor.free(p);
+                    Module1.free(p);
                     pHeader = (System.Byte*)System.IntPtr.Zero.ToPointer();
                 }
             }
@@ -1640,7 +1746,7 @@ namespace ZendeLor
                 {
                     // A failed malloc leaves pMem null and MyByteSize 0, so the instance reads as
                     // empty instead of throwing.
-                    System.Byte* p = (System.Byte*)zendelor.malloc((System.UInt32)ByteSize);
+                    System.Byte* p = (System.Byte*)Module1.malloc((System.UInt32)ByteSize);
                     pMem = p;
                     if (p != null)
                     {
@@ -1660,7 +1766,7 @@ namespace ZendeLor
             if (ByteSize >= 1)
             {
                 // The buffer is not zeroed here. Its content is whatever malloc returned.
-                System.Byte* p = (System.Byte*)zendelor.malloc((System.UInt32)ByteSize);
+                System.Byte* p = (System.Byte*)Module1.malloc((System.UInt32)ByteSize);
                 pMem = p;
                 if (p != null)
                 {
@@ -1679,7 +1785,7 @@ namespace ZendeLor
             byte* p = pMem;
             if (p != null)
             {
-                zendelor.free(p);
+                Module1.free(p);
                 pMem = (System.Byte*)System.IntPtr.Zero.ToPointer();
                 MyByteSize = 0;
             }
@@ -1690,7 +1796,7 @@ namespace ZendeLor
             byte* p = pMem;
             if (p != null)
             {
-                zendelor.free(p);
+                Module1.free(p);
                 pMem = (System.Byte*)System.IntPtr.Zero.ToPointer();
                 MyByteSize = 0;
             }
@@ -1701,7 +1807,7 @@ namespace ZendeLor
             byte* p = pMem;
             if (p != null)
             {
-                zendelor.free(p);
+                Module1.free(p);
                 pMem = (System.Byte*)System.IntPtr.Zero.ToPointer();
                 MyByteSize = 0;
             }
@@ -1715,7 +1821,7 @@ namespace ZendeLor
             byte* p = pMem;
             if (p != null)
             {
-                zendelor.free(p);
+                Module1.free(p);
                 pMem = (System.Byte*)System.IntPtr.Zero.ToPointer();
                 MyByteSize = 0;
             }
@@ -1755,7 +1861,7 @@ namespace ZendeLor
                         System.Byte b2 = *p3;
                         if (b1 >= b2)
                         {
-                            System.Int32 i3 = (Int32)(p2 - p1);
+                            System.Int64 i3 = p2 - p1;
                             while (b1 <= b2)
                             {
                                 if (ulSize == 1)
@@ -1813,7 +1919,7 @@ namespace ZendeLor
                 byte * p = pMem;
                 if (p != null)
                 {
-                    zendelor.free(p);
+                    Module1.free(p);
                     pMem = (System.Byte*)System.IntPtr.Zero.ToPointer();
                     MyByteSize = 0;
                 }

@@ -4,6 +4,18 @@ using System.Runtime.InteropServices;
 
 namespace ZendeLor;
 
+// • 动画帧的一条记录，共 11 字节，没有填充
+[StructLayout(LayoutKind.Sequential, Pack = 1)]
+internal struct ANIMATEMEMORY
+{
+	public byte Type;
+	public short PosX;
+	public short PosY;
+	public short Width;
+	public short Height;
+	public short Index;
+}
+
 // • 获取指定位置的值
 public struct TDAnimateMemoryValue
 {
@@ -48,6 +60,22 @@ public unsafe class TDAnimateMemory: IDisposable
 	public TDAnimateMemory()
 	{
 	}
+	// • 分配指定数量的动画帧，所有记录清零
+	// 参数：Frames - 动画帧数量
+	public TDAnimateMemory(Int32 Frames)
+	{
+		if (Frames >= 1)
+		{
+			byte* p = (byte*)Module1.malloc((uint)(Frames * sizeof(ANIMATEMEMORY)));
+			if (p != null)
+			{
+				for (Int32 i = 0; i < Frames * sizeof(ANIMATEMEMORY); i++)
+					p[i] = 0;
+				this.pMem = (ANIMATEMEMORY*)p;
+				this.MyFrames = Frames;
+			}
+		}
+	}
 	~TDAnimateMemory()
 	{
 		this.Dispose(false);
@@ -56,7 +84,7 @@ public unsafe class TDAnimateMemory: IDisposable
 	{
 		if (this.pMem != null)
 		{
-			ZendeLorLib.free(this.pMem);
+			Module1.free(this.pMem);
 			this.pMem = null;
 			this.MyFrames = 0;
 		}
@@ -65,7 +93,7 @@ public unsafe class TDAnimateMemory: IDisposable
 	{
 		if (this.pMem != null)
 		{
-			ZendeLorLib.free(this.pMem);
+			Module1.free(this.pMem);
 			this.pMem = null;
 			this.MyFrames = 0;
 		}
@@ -76,7 +104,7 @@ public unsafe class TDAnimateMemory: IDisposable
 	{
 		if (this.pMem != null)
 		{
-			ZendeLorLib.free(this.pMem);
+			Module1.free(this.pMem);
 			this.pMem = null;
 			this.MyFrames = 0;
 		}
@@ -717,7 +745,7 @@ public unsafe class TDAnimateMemory: IDisposable
 		{
 			if (this.pMem != null)
 			{
-				ZendeLorLib.free(this.pMem);
+				Module1.free(this.pMem);
 				this.pMem = null;
 				this.MyFrames = 0;
 			}

@@ -14,7 +14,7 @@ namespace ZendeLor
         {
             double w = Width + 2;
             double h = Height + 2;
-            return Convert.ToInt32(Math.Pow(h * h + w * w, 0.5) + 0.5);
+            return Convert.ToInt32(Math.Pow(h * h + w * w, 0.5));
         }
 
         public static PointF GetRotationPoint(float PosX, float PosY,
