@@ -380,6 +380,97 @@ namespace ZendeLor
             Release();
         }
 
+        /* Release: clears what an open set (not the Use... settings) */
+        public unsafe void Release()
+        {
+            if (pBitmap != null) { pBitmap->Release(); pBitmap = null; }
+            if (MyImage != null) { MyImage.Dispose(); MyImage = null; }
+            if (MyInfoExtraList != null) MyInfoExtraList.Clear();
+            MyHasError = false; MyHasInfoText = false;
+            MyArtist = MyBand = MyGenre = MyTitle = MyAlbum = MyNumber = MyYear = MyCopyright = null;
+            MyImageMIME = MyImageDescription = null; MyImageType = TDAudioImageType.Other;
+            MyHasMP3SyncWord = false; MyMP3Mpeg = 0; MyMP3Layer = 0; MyMP3ProtectedByCRC = false; MyMP3Mode = 0;
+            MyMP3BitRateMpeg1 = 0; MyMP3BitRateMpeg2 = 0; MyMP3SampleFreq = 0; MyMP3Copyright = false; MyMP3Orginal = 0;
+            MyAudioHeaderType = TDAudioHeaderType.Unknown;
+            MyHasID3v2TagHeader = false; MyID3v2TagHeaderSize = 0; MyID3v2TagVersion = MyID3v2TagRevision = MyID3v2TagFlags = 0;
+            MyHasRiffHeader = MyHasRiffInfoText = MyHasInfoAudio = false;
+            MyAudioFormat = MyNumChannels = MyBlockAlign = MyBitsPerSample = 0; MySampleRate = MyByteRate = 0;
+            MyHasAsfHeader = MyHasAsfContent = MyHasAsfExtendedContent = false;
+        }
+
+        /* Open */
+        private static readonly Guid AsfHeaderID = new Guid("75B22630-668E-11CF-A6D9-00AA0062CE6C");
+        private static readonly Guid AsfContentID = new Guid("75B22633-668E-11CF-A6D9-00AA0062CE6C");
+        private static readonly Guid AsfExtendedContentID = new Guid("D2D0A440-E307-11D2-97F0-00A0C95EA850");
+
+        [return: MarshalAs(UnmanagedType.U1)]
+        public unsafe bool OpenSource(string FilePath)
+        {
+            Release();
+            long ByteSize = 0;
+            byte* p = TDFileMemory.LoadFile(FilePath, ref ByteSize);
+            if (p == null) return false;
+            bool b = OpenSource(new TDMemoryPointer(p, ByteSize));
+            Module1.free(p);
+            return b;
+        }
+
+        /// <summary>
+        /// Reads an ID3v2 tag and the MPEG frame header after it, a bare MPEG frame header, a RIFF
+        /// WAVE file's fmt and INFO chunks, or an ASF header's content descriptions. Returns whether
+        /// the data was one of them; HasError tells of a damaged part.
+        /// </summary>
+        [return: MarshalAs(UnmanagedType.U1)]
+        public unsafe bool OpenSource(TDMemoryPointer Memory)
+        {
+            Release();
+            byte* pMem = Memory.pMem;
+            ulong ByteSize = (ulong)Memory.MyByteSize;
+            if (pMem == null) return false;
+            uint HeaderSize = 0;
+            if ((ByteSize > 10) && (pMem[0] == 'I') && (pMem[1] == 'D') && (pMem[2] == '3'))
+            {
+                if (IsID3Header(pMem, 3, ByteSize, ref HeaderSize))
+                {
+                    MyAudioHeaderType = TDAudioHeaderType.ID3;
+                    GetID3Header(pMem, 10, HeaderSize + 10);
+                    GetMP3Header(pMem, HeaderSize + 10UL);
+                    return true;
+                }
+            }
+            else if ((ByteSize > 12) && (*(uint*)pMem == 0x46464952) && IsRiffHeader(pMem, 4, ByteSize))
+            {
+                /* RIFF */
+                MyAudioHeaderType = TDAudioHeaderType.Riff;
+                GetRiffHeader(pMem, 12, ByteSize);
+                return true;
+            }
+            else if ((ByteSize > 30) && (*(Guid*)pMem == AsfHeaderID))
+            {
+                MyAudioHeaderType = TDAudioHeaderType.Asf;
+                MyHasAsfHeader = true;
+                ulong HeaderEnd = Math.Min(*(ulong*)(pMem + 16), ByteSize);
+                ulong Offset = 30;
+                while (Offset + 24 <= HeaderEnd)
+                {
+                    ulong ObjectSize = *(ulong*)(pMem + Offset + 16);
+                    if ((ObjectSize < 24) || (ObjectSize > HeaderEnd - Offset)) { MyHasError = true; break; }
+                    Guid ID = *(Guid*)(pMem + Offset);
+                    if (ID == AsfContentID) { if (MyUseInfoText) GetAsfContentDescription(pMem, Offset, HeaderEnd); }
+                    else if (ID == AsfExtendedContentID) GetAsfExtendedContentDescription(pMem, Offset, HeaderEnd);
+                    Offset = Offset + ObjectSize;
+                }
+                return true;
+            }
+            else if ((ByteSize >= 4) && GetMP3Header(pMem, 0))
+            {
+                MyAudioHeaderType = TDAudioHeaderType.MP3;
+                return true;
+            }
+            Release();
+            return false;
+        }
+
         /* Private functions */
         private unsafe string GetAsfText(byte* pMem, ulong Offset, uint Size)
         {
@@ -813,7 +904,7 @@ namespace ZendeLor
                 else
                 {
                     if (Size <= 2) return string.Empty;
-                    else result = new string((char*)(pSource + 1), 0, (int)Size - 1);
+                    else result = new string((char*)(pSource + 1), 0, ((int)Size - 1) >> 1);
                     if ((result.Length > 0) && (result[0] == 0)) return string.Empty;
                     MyHasInfoText = true;
                     return result;
@@ -979,6 +1070,7 @@ namespace ZendeLor
             drawGraph.DrawImage(MyImage, DestRectF, SourceRectF, GraphicsUnit.Pixel);
             if(drawGraph != null)
                 drawGraph.Dispose();
+            bmpToDraw.UnlockBits(bmpToDraw.LockBits(new Rectangle(0, 0, MemoryWidth, MemoryHeight), ImageLockMode.ReadWrite, PixelFormat.Format32bppArgb));
             if(bmpToDraw != null)
                 bmpToDraw.Dispose();
             return true;
@@ -997,6 +1089,7 @@ namespace ZendeLor
             drawGraph.DrawImage(MyImage, 0, 0, MemoryWidth, MemoryHeight);
             if (drawGraph != null)
                 drawGraph.Dispose();
+            bmpToDraw.UnlockBits(bmpToDraw.LockBits(new Rectangle(0, 0, MemoryWidth, MemoryHeight), ImageLockMode.ReadWrite, PixelFormat.Format32bppArgb));
             if (bmpToDraw != null)
                 bmpToDraw.Dispose();
             return true;
@@ -1015,6 +1108,7 @@ namespace ZendeLor
             drawGraph.DrawImage(MyImage, DestRectF, SourceRectF, GraphicsUnit.Pixel);
             if (drawGraph != null)
                 drawGraph.Dispose();
+            bmpToDraw.UnlockBits(bmpToDraw.LockBits(new Rectangle(0, 0, MemoryWidth, MemoryHeight), ImageLockMode.ReadWrite, PixelFormat.Format32bppArgb));
             if (bmpToDraw != null)
                 bmpToDraw.Dispose();
             return true;
@@ -1033,6 +1127,7 @@ namespace ZendeLor
             drawGraph.DrawImage(MyImage, 0, 0, MemoryWidth, MemoryHeight);
             if (drawGraph != null)
                 drawGraph.Dispose();
+            bmpToDraw.UnlockBits(bmpToDraw.LockBits(new Rectangle(0, 0, MemoryWidth, MemoryHeight), ImageLockMode.ReadWrite, PixelFormat.Format32bppArgb));
             if (bmpToDraw != null)
                 bmpToDraw.Dispose();
             return true;

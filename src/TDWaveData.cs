@@ -263,62 +263,181 @@ namespace ZendeLor
 
         private void ConvertFrom1ByteTo1Byte(TDWaveData Data)
         {
+            this.ConvertSamples(Data);
         }
 
         private void ConvertFrom1ByteTo2Byte(TDWaveData Data)
         {
+            this.ConvertSamples(Data);
         }
 
         private void ConvertFrom1ByteTo3Byte(TDWaveData Data)
         {
+            this.ConvertSamples(Data);
         }
 
         private void ConvertFrom1ByteTo4Byte(TDWaveData Data)
         {
+            this.ConvertSamples(Data);
         }
 
         private void ConvertFrom2ByteTo1Byte(TDWaveData Data)
         {
+            this.ConvertSamples(Data);
         }
 
         private void ConvertFrom2ByteTo2Byte(TDWaveData Data)
         {
+            this.ConvertSamples(Data);
+        }
+
+        private void ConvertFrom2ByteTo3Byte(TDWaveData Data)
+        {
+            this.ConvertSamples(Data);
         }
 
         private void ConvertFrom2ByteTo4Byte(TDWaveData Data)
         {
+            this.ConvertSamples(Data);
         }
 
         private void ConvertFrom3ByteTo1Byte(TDWaveData Data)
         {
+            this.ConvertSamples(Data);
         }
 
         private void ConvertFrom3ByteTo2Byte(TDWaveData Data)
         {
+            this.ConvertSamples(Data);
         }
 
         private void ConvertFrom3ByteTo3Byte(TDWaveData Data)
         {
+            this.ConvertSamples(Data);
         }
 
         private void ConvertFrom3ByteTo4Byte(TDWaveData Data)
         {
+            this.ConvertSamples(Data);
         }
 
         private void ConvertFrom4ByteTo1Byte(TDWaveData Data)
         {
+            this.ConvertSamples(Data);
         }
 
         private void ConvertFrom4ByteTo2Byte(TDWaveData Data)
         {
+            this.ConvertSamples(Data);
         }
 
         private void ConvertFrom4ByteTo3Byte(TDWaveData Data)
         {
+            this.ConvertSamples(Data);
         }
 
         private void ConvertFrom4ByteTo4Byte(TDWaveData Data)
         {
+            this.ConvertSamples(Data);
+        }
+
+        /// <summary>
+        /// Converts this wave's samples into Data's format: sample width (8-bit unsigned, wider
+        /// signed), channel count (extra channels averaged, missing ones repeated) and sample rate
+        /// (nearest sample).
+        /// </summary>
+        private unsafe void ConvertSamples(TDWaveData Data)
+        {
+            int srcChannels = this.NumChannels, srcCount = this.SampleCount, srcRate = this.SampleRate;
+            int dstChannels = Data.NumChannels, dstCount = Data.SampleCount, dstRate = Data.SampleRate;
+            if (srcChannels == 0 || srcCount == 0) return;
+            for (int i = 0; i < dstCount; i++)
+            {
+                int sample = (int)Math.Min(((long)i * srcRate + dstRate / 2) / dstRate, srcCount - 1);
+                for (int channel = 0; channel < dstChannels; channel++)
+                {
+                    long sum = 0;
+                    int count = 0;
+                    for (int k = channel % srcChannels; k < srcChannels; k += dstChannels, count++)
+                    {
+                        sum += this.GetSample(k, sample);
+                    }
+                    Data.SetSample(channel, i, (int)(sum / count));
+                }
+            }
+        }
+
+        /// <summary>
+        /// A sample scaled to 32 bits.
+        /// </summary>
+        private unsafe int GetSample(int Channel, int Sample)
+        {
+            switch (this.BytePerSample)
+            {
+                case 1: return (this.GetDataByte(Channel, Sample) - 128) << 24;
+                case 2: return this.GetDataInt16(Channel, Sample) << 16;
+                case 3: return this.GetDataInt24(Channel, Sample) << 8;
+                default: return *(int*)(this.pData + this.BlockAlign * Sample + Channel * 4);
+            }
+        }
+
+        private unsafe void SetSample(int Channel, int Sample, int Value)
+        {
+            int bytes = this.BytePerSample;
+            byte* p = this.pData + this.BlockAlign * Sample + Channel * bytes;
+            if (bytes == 1)
+            {
+                *p = (byte)((Value >> 24) + 128);
+                return;
+            }
+            for (int b = 0; b < bytes; b++)
+            {
+                p[b] = (byte)(Value >> (32 - 8 * (bytes - b)));
+            }
+        }
+
+        /// <summary>
+        /// Reads a WAVE file into memory and installs it.
+        /// </summary>
+        [return: MarshalAs(UnmanagedType.U1)]
+        public unsafe bool OpenSource(string FilePath)
+        {
+            this.Release();
+            long byteSize = 0;
+            this.pMem = TDFileMemory.LoadFile(FilePath, ref byteSize);
+            this.MyByteSize = (int)byteSize;
+            return this.Install();
+        }
+
+        /// <summary>
+        /// Makes a new wave of DataSize bytes of silence in the given format: a 44-byte header
+        /// (RIFF, WAVE, fmt, data) and the data, then installs it.
+        /// </summary>
+        [return: MarshalAs(UnmanagedType.U1)]
+        public unsafe bool Install(TDSoundFormatTag FormatTag, int Channels, int SampleRate, int ByteRate, int BlockAlign, int BitsPerSample, int DataSize)
+        {
+            this.Release();
+            if (DataSize < 1) return false;
+            uint* words = (uint*)Module1.malloc((uint)DataSize + 44u);
+            if (words == null) return false;
+            words[0] = 1179011410u; // RIFF
+            words[1] = (uint)DataSize + 36u;
+            words[2] = 1163280727u; // WAVE
+            words[3] = 544501094u; // fmt
+            words[4] = 16u;
+            WAVEHEADER* header = (WAVEHEADER*)(words + 5);
+            header->wFormatTag = (ushort)FormatTag;
+            header->wChannels = (ushort)Channels;
+            header->dwSamplesPerSec = (uint)SampleRate;
+            header->dwAvgBytesPerSec = (uint)ByteRate;
+            header->wBlockAlign = (ushort)BlockAlign;
+            header->wBitsPerSample = (ushort)BitsPerSample;
+            words[9] = 1635017060u; // data
+            words[10] = (uint)DataSize;
+            this.pMem = (byte*)words;
+            this.MyByteSize = DataSize + 44;
+            for (int i = 44; i < this.MyByteSize; i++) this.pMem[i] = 0;
+            return this.Install();
         }
 
         public unsafe void Release()
@@ -419,7 +538,7 @@ namespace ZendeLor
             if (0 < count)
             {
                 short* write = target;
-                int sourceOffset = (int)((long)(source - write));
+                long sourceOffset = source - write;
                 int remaining = count;
                 do
                 {
