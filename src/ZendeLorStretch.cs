@@ -370,10 +370,20 @@ namespace ZendeLor
             int Height,
             ZendeLorImage Image,
             int ImageX,
-            int ImageY, int ImageWidth, int ImageHeight)
+            int ImageY, int ImageWidth, int ImageHeight) => DrawImageARGBArray(Clip, PosX, PosY, Width, Height, Image, ImageX, ImageY, ImageWidth, ImageHeight, 0);
+
+        static unsafe void DrawImageARGBArray(ZendeLorClip Clip,
+            int PosX,
+            int PosY,
+            int Width,
+            int Height,
+            ZendeLorImage Image,
+            int ImageX,
+            int ImageY, int ImageWidth, int ImageHeight, int Mode)
         {
             // This general ARGB scaler averages all four bytes over each block, or copies the
-            // nearest pixel when the block is empty or a single pixel.
+            // nearest pixel when the block is empty or a single pixel. Mode 0 writes that pixel;
+            // Mode 1 (Alpha) and 2 (AlphaBG) blend it over the destination (see Blend).
             int x; uint* pDst;
             int xCompress;
             long x1, x2, y, y1, y2;
@@ -431,7 +441,7 @@ namespace ZendeLor
                     // branch. Such pixels, and one-pixel blocks, copy the pixel at (x1, y1) whole.
                     // That gives nearest-pixel enlargement and keeps the averaging below from
                     // dividing by zero.
-                    if (yImg <= 1) { *pDst = *pSrc;
+                    if (yImg <= 1) { if (Mode == 0) *pDst = *pSrc; else Blend(pDst, *pSrc, Mode);
                     } else
                     {
                         ra = 0; rb = 0; ga = 0; ba = 0; pRow = pImageStart;
@@ -450,6 +460,7 @@ namespace ZendeLor
                             pSrc = (uint*)((long)pSrc + xCompress);
                             pSrcEnd = (uint*)((long)pSrcEnd + xCompress);
                         }
+                    if (Mode != 0) { Blend(pDst, (uint)(rb / (ulong)yImg) << 24 | (uint)(ra / (ulong)yImg) << 16 | (uint)(ga / (ulong)yImg) << 8 | (uint)(ba / (ulong)yImg), Mode); continue; }
                     ((sbyte*)pDst)[3] = (sbyte)(rb / (ulong)yImg);
                     ((sbyte*)pDst)[2] = (sbyte)(ra / (ulong)yImg);
                     ((sbyte*)pDst)[1] = (sbyte)(ga / (ulong)yImg);
