@@ -103,16 +103,15 @@ namespace ZendeLor
                 int yy = (Yb - PosY) * ScrHeight;
                 int DestWidthBytes = DestWidth * 4;
 
-                // Pointers are cast to int for byte arithmetic, so this code only works in a
-                // 32-bit process.
-                pDestAddress = (uint*)((Yb * DestWidth * 4) + (int)pDestMem);
+                // Pointers are cast to long for byte arithmetic.
+                pDestAddress = (uint*)((Yb * DestWidth * 4) + (long)pDestMem);
                 tx = Ye - Yb;
 
                 do
                 {
                     // The row stride is ScrWidth, so the source buffer must be tightly packed with
                     // no row padding.
-                    pScrLineMem = (uint*)((yy / Height * ScrWidth * 4) + (int)pScrMem);
+                    pScrLineMem = (uint*)((yy / Height * ScrWidth * 4) + (long)pScrMem);
 
                     x = Xb;
                     if (Xb < Xe)
@@ -123,14 +122,14 @@ namespace ZendeLor
                         xx = (Xb - PosX) * ScrWidth;
                         do
                         {
-                            *(int*)(x * 4 + (int)pDestAddress) = *(int*)(xx / Width * 4 + (int)pScrLineMem);
+                            *(int*)(x * 4 + (long)pDestAddress) = *(int*)(xx / Width * 4 + (long)pScrLineMem);
                             ++x;
                             xx += ScrWidth;
                         } while (x < Xe);
                     }
 
                     yy += ScrHeight;
-                    pDestAddress = (uint*)(DestWidthBytes + (int)pDestAddress);
+                    pDestAddress = (uint*)(DestWidthBytes + (long)pDestAddress);
                     --tx;
                 } while (tx > 0);
             }
@@ -162,7 +161,7 @@ namespace ZendeLor
                 {
                     // The source row is yy / DestHeight. Example: ScrHeight 3, DestHeight 6 gives
                     // rows 0, 0, 1, 1, 2, 2.
-                    pScrLineMem = (uint*)((yy / DestHeight * ScrWidth * 4) + (int)pScrMem);
+                    pScrLineMem = (uint*)((yy / DestHeight * ScrWidth * 4) + (long)pScrMem);
 
                     x = 0;
                     if (0 < DestWidth)
@@ -170,13 +169,13 @@ namespace ZendeLor
                         xx = 0;
                         do
                         {
-                            *(int*)(x * 4 + (int)pDestAddress) = *(int*)(xx / DestWidth * 4 + (int)pScrLineMem);
+                            *(int*)(x * 4 + (long)pDestAddress) = *(int*)(xx / DestWidth * 4 + (long)pScrLineMem);
                             ++x;
                             xx += ScrWidth;
                         } while (x < DestWidth);
                     }
 
-                    pDestAddress = (uint*)(DestWidthBytes + (int)pDestAddress);
+                    pDestAddress = (uint*)(DestWidthBytes + (long)pDestAddress);
                     yy += ScrHeight;
                     --tx;
                 } while (tx > 0);
@@ -338,10 +337,10 @@ namespace ZendeLor
             int* pUAddress;
             int* pVAddress;
             byte* pScrMemYY;
-            int DestAddressDinc;
+            long DestAddressDinc;
             int PY;
-            int yInc;
-            int xInc;
+            long yInc;
+            long xInc;
             byte* pScrMemYC;
             byte* pScrLineY;
             byte* pScrLineC;
@@ -375,7 +374,7 @@ namespace ZendeLor
             pScrMemYY = (byte*)(SrcMemory.ToPointer());
             // The chroma plane begins right after SrcSampleHeight rows of luma. It is indexed by
             // py / 2 because NV12 has one chroma row for every two luma rows.
-            pScrMemYC = (byte*)(SrcSampleMemWidth * SrcSampleHeight + (int)pScrMemYY);
+            pScrMemYC = (byte*)(SrcSampleMemWidth * SrcSampleHeight + (long)pScrMemYY);
 
             y = Yb;
             if (Yb < Ybe)
@@ -383,7 +382,7 @@ namespace ZendeLor
                 // Bias between the column-table address and the target pixel, so one pointer
                 // (pYUVAddress) walks both the table and the output row. It is advanced by one row
                 // width for each target row.
-                DestAddressDinc = (Yb * DestWidth * 4) - (int)pYAddress + (int)pDestAddress;
+                DestAddressDinc = (Yb * DestWidth * 4) - (long)pYAddress + (long)pDestAddress;
                 
 
                 do
@@ -397,8 +396,8 @@ namespace ZendeLor
 
                     py = (int)(SrcRect.Y + Value3);
 
-                    pScrLineY = (byte*)(py * SrcSampleMemWidth + (int)pScrMemYY);
-                    pScrLineC = (byte*)(py / 2 * SrcSampleMemWidth + (int)pScrMemYC);
+                    pScrLineY = (byte*)(py * SrcSampleMemWidth + (long)pScrMemYY);
+                    pScrLineC = (byte*)(py / 2 * SrcSampleMemWidth + (long)pScrMemYC);
 
                     // -1 never matches a real Y offset, so the first column of each row always
                     // does a table lookup.
@@ -406,11 +405,11 @@ namespace ZendeLor
 
                     if (Xb < Xbe)
                     {
-                        pYUVAddress = (int*)(Xb * 4 + (int)pYAddress);
+                        pYUVAddress = (int*)(Xb * 4 + (long)pYAddress);
                         // Distances from the Y table to the V and U tables, in bytes. The code
                         // assumes all three tables were allocated together by Position.
-                        xInc = (int)((int)pVAddress - (int)pYAddress);
-                        yInc = (int)((int)pUAddress - (int)pYAddress);
+                        xInc = (long)((long)pVAddress - (long)pYAddress);
+                        yInc = (long)((long)pUAddress - (long)pYAddress);
                         PY = Xbe - Xb;
                         do
                         {
@@ -420,24 +419,24 @@ namespace ZendeLor
                             // stretching.
                             if (Value4 == value3)
                             {
-                                *(int*)((int)DestAddressDinc + (int)pYUVAddress) = (int)UVPixel;
+                                *(int*)((long)DestAddressDinc + (long)pYUVAddress) = (int)UVPixel;
                             }
                             else
                             {
                                 value3 = Value4;
 
-                                pUUAddress = (byte*)(*(int*)((int)yInc + (int)pYUVAddress) + pScrLineC);
-                                pVVAddress = (byte*)(*(int*)((int)xInc + (int)pYUVAddress) + pScrLineC);
+                                pUUAddress = (byte*)(*(int*)((long)yInc + (long)pYUVAddress) + pScrLineC);
+                                pVVAddress = (byte*)(*(int*)((long)xInc + (long)pYUVAddress) + pScrLineC);
                                 pY = (byte*)(value3 + pScrLineY);
 
                                 // Forms the lookup index from V, U and Y bytes, (V * 256 + U) *
                                 // 256 + Y, and scales it by 4 for the 32-bit table entry.
-                                UUPixel = *(int*)(((*pVVAddress * 256 + *pUUAddress) * 256 + *pY) * 4 + (int)pYUVMemory);
+                                UUPixel = *(int*)(((*pVVAddress * 256 + *pUUAddress) * 256 + *pY) * 4 + (long)pYUVMemory);
 
                                 UVPixel = (uint)UUPixel;
-                                *(int*)((int)DestAddressDinc + (int)pYUVAddress) = (int)UVPixel;
+                                *(int*)((long)DestAddressDinc + (long)pYUVAddress) = (int)UVPixel;
                             }
-                            pYUVAddress = (int*)((int)pYUVAddress + 4);
+                            pYUVAddress = (int*)((long)pYUVAddress + 4);
                             --PY;
                         } while (PY > 0);
                     }
@@ -494,7 +493,7 @@ namespace ZendeLor
             int x;
             int xx;
             int y;
-            int xInc;
+            long xInc;
             int xxInc;
             int yHigh;
             double YSub;
@@ -503,7 +502,7 @@ namespace ZendeLor
             uint* pDestAddress;
             uint* pDestMemory = (uint*)(DestMemory.ToPointer());
             byte* pScrMemYY = (byte*)(SrcMemory.ToPointer());
-            byte* pScrMemYC = (byte*)(SrcSampleMemWidth * SrcSampleHeight + (int)pScrMemYY);
+            byte* pScrMemYC = (byte*)(SrcSampleMemWidth * SrcSampleHeight + (long)pScrMemYY);
             byte* pSrcYAddress;
             byte* pScrMemUU;
             byte* pScrMemVV;
@@ -529,11 +528,11 @@ namespace ZendeLor
             y = Yb;
             if (Yb < Ye)
             {
-                pSrcYAddress = (byte*)(Yb * SrcSampleMemWidth + (int)pScrMemYY);
+                pSrcYAddress = (byte*)(Yb * SrcSampleMemWidth + (long)pScrMemYY);
 
                 do
                 {
-                    pScrMemUU = (byte*)(y / 2 * SrcSampleMemWidth + (int)pScrMemYC);
+                    pScrMemUU = (byte*)(y / 2 * SrcSampleMemWidth + (long)pScrMemYC);
 
                     YSub = y - (double)SrcY;
                     // Target row span for source row y is [DestY + YSub * scale, DestY + (YSub +
@@ -549,10 +548,10 @@ namespace ZendeLor
                     {
                         pScrMemVV = (byte*)(pScrMemUU + 1);
 
-                        pEndXAddress = (int*)(Xb * 4 + (int)pEndX);
+                        pEndXAddress = (int*)(Xb * 4 + (long)pEndX);
                         // Offset from the EndX table to the BeginX table, so a single pointer
                         // reads both.
-                        xInc = (int)((int)pBeginX - (int)pEndX);
+                        xInc = (long)((long)pBeginX - (long)pEndX);
 
                         do
                         {
@@ -560,9 +559,9 @@ namespace ZendeLor
                             // serves two luma columns.
                             iSrcXbX = x / 2 * 2;
 
-                            iSrcValue = (uint)(*(int*)(((*(pScrMemVV + iSrcXbX) * 256 + *(pScrMemUU + iSrcXbX)) * 256 + *(pSrcYAddress + x)) * 4 + (int)pYUVMemory));
+                            iSrcValue = (uint)(*(int*)(((*(pScrMemVV + iSrcXbX) * 256 + *(pScrMemUU + iSrcXbX)) * 256 + *(pSrcYAddress + x)) * 4 + (long)pYUVMemory));
 
-                            iDestX = *(int*)(xInc + (int)pEndXAddress);
+                            iDestX = *(int*)(xInc + (long)pEndXAddress);
                             iDestXe = *pEndXAddress;
 
                             // An empty or inverted span after clipping paints nothing for this
@@ -570,7 +569,7 @@ namespace ZendeLor
                             if (iDestSrcYb < iDestSrcYe)
                             {
                                 xxInc = DestWidth * 4;
-                                pDestAddress = (uint*)(iDestSrcYb * DestWidth * 4 + (int)pDestMemory);
+                                pDestAddress = (uint*)(iDestSrcYb * DestWidth * 4 + (long)pDestMemory);
                                 yHigh = iDestSrcYe - iDestSrcYb;
                                 do
                                 {
@@ -579,24 +578,465 @@ namespace ZendeLor
                                     {
                                         do
                                         {
-                                            *(int*)(xx * 4 + (int)pDestAddress) = (int)iSrcValue;
+                                            *(int*)(xx * 4 + (long)pDestAddress) = (int)iSrcValue;
                                             ++xx;
                                         } while (xx < iDestXe);
                                     }
-                                    pDestAddress = (uint*)(xxInc + (int)pDestAddress);
+                                    pDestAddress = (uint*)(xxInc + (long)pDestAddress);
                                     --yHigh;
                                 } while (yHigh > 0);
                             }
                             ++x;
-                            pEndXAddress = (int*)((int)pEndXAddress + 4);
+                            pEndXAddress = (int*)((long)pEndXAddress + 4);
                         } while (x < Xe);
                     }
                     ++y;
-                    pSrcYAddress = (byte*)(SrcSampleMemWidth + (int)pSrcYAddress);
+                    pSrcYAddress = (byte*)(SrcSampleMemWidth + (long)pSrcYAddress);
                 } while (y < Ye);
             }
         }
 
+
+
+        /// <summary>
+        /// The source layouts the general quality routines read: 32-bit pixels (row stride in
+        /// bytes), packed YUY2, and NV12 (a Y plane followed by an interleaved UV plane).
+        /// </summary>
+        private enum SourceFormat { Bgra32, YUY2, NV12 }
+
+        /// <summary>
+        /// Builds the YUV lookup table behind pYUVMemory once: BT.601 limited range, entry
+        /// [(V * 256 + U) * 256 + Y] = 0xFF000000 | R &lt;&lt; 16 | G &lt;&lt; 8 | B. The table is filled
+        /// before it is published, so a reader never sees a half-built table.
+        /// </summary>
+        private static unsafe bool CreateYUVMemory()
+        {
+            if (pYUVMemory != null) return true;
+            uint* pTable = (uint*)Module1.malloc(256 * 256 * 256 * 4);
+            if (pTable == null) return false;
+            for (int v = 0; v < 256; v++)
+            {
+                for (int u = 0; u < 256; u++)
+                {
+                    uint* pEntry = pTable + (v * 256 + u) * 256;
+                    for (int y = 0; y < 256; y++)
+                    {
+                        int c = 298 * (y - 16) + 128;
+                        int r = (c + 409 * (v - 128)) >> 8;
+                        int g = (c - 100 * (u - 128) - 208 * (v - 128)) >> 8;
+                        int b = (c + 516 * (u - 128)) >> 8;
+                        r = r < 0 ? 0 : r > 255 ? 255 : r;
+                        g = g < 0 ? 0 : g > 255 ? 255 : g;
+                        b = b < 0 ? 0 : b > 255 ? 255 : b;
+                        pEntry[y] = 0xFF000000u | (uint)(r << 16 | g << 8 | b);
+                    }
+                }
+            }
+            pYUVMemory = pTable;
+            return true;
+        }
+
+        /// <summary>
+        /// Reads one source pixel as 32-bit ARGB. For Bgra32 Y is the pixel index in the row; for
+        /// YUY2 and NV12, Y, U and V are the byte offsets the Position tables hold, U and V taken
+        /// from the row itself (YUY2) or from chroma row Row / 2 of the plane at pChroma (NV12).
+        /// </summary>
+        private static unsafe uint GetSample(SourceFormat Format, byte* pSrc, int SrcMemWidth, byte* pChroma, int Row, int Y, int U, int V)
+        {
+            byte* pLine = pSrc + (long)Row * SrcMemWidth;
+            if (Format == SourceFormat.Bgra32) return ((uint*)pLine)[Y];
+            byte* pUV = Format == SourceFormat.NV12 ? pChroma + (long)(Row / 2) * SrcMemWidth : pLine;
+            return pYUVMemory[(pUV[V] * 256 + pUV[U]) * 256 + pLine[Y]];
+        }
+
+        /// <summary>
+        /// Writes a pixel, or with Alpha blends it source-over by its alpha, per byte dst = (src *
+        /// a + dst * (255 - a)) / 255, keeping the target's alpha.
+        /// </summary>
+        private static unsafe void PutPixel(uint* pDest, uint Src, bool Alpha)
+        {
+            if (!Alpha)
+            {
+                *pDest = Src;
+                return;
+            }
+            uint a = Src >> 24;
+            uint Dst = *pDest;
+            uint Result = Dst & 0xFF000000u;
+            for (int s = 0; s < 24; s += 8)
+            {
+                Result |= (((Src >> s) & 255) * a + ((Dst >> s) & 255) * (255 - a)) / 255 << s;
+            }
+            *pDest = Result;
+        }
+
+        /// <summary>
+        /// Per-channel rounded mean of four pixels.
+        /// </summary>
+        private static uint Average4(uint p1, uint p2, uint p3, uint p4)
+        {
+            uint Result = 0;
+            for (int s = 0; s < 32; s += 8)
+            {
+                Result |= (((p1 >> s) & 255) + ((p2 >> s) & 255) + ((p3 >> s) & 255) + ((p4 >> s) & 255) + 2) / 4 << s;
+            }
+            return Result;
+        }
+
+        /// <summary>
+        /// The general quality stretch for 32-bit and YUY2 sources, the same block filling as
+        /// DrawImageNV12Stretch5X: each source pixel in SrcRect is read once and fills the target
+        /// span its column table gives times the rows its scale gives. The spans of neighbouring
+        /// columns meet without overlap, so when shrinking each target pixel takes exactly one
+        /// source pixel (the spans of the others are empty). SrcMemWidth is the row stride in bytes.
+        /// </summary>
+        private static unsafe void DrawImageStretchQuality(TDVideoPosition Position, SourceFormat Format, bool Alpha, IntPtr SrcMemory, int SrcMemWidth,
+            int SrcWidth, int SrcHeight, RectangleF SrcRect, IntPtr DestMemory, int DestWidth, int DestHeight, RectangleF DestRect)
+        {
+            int Xb = Math.Max(0, (int)Math.Floor(SrcRect.X));
+            int Xe = Math.Min(SrcWidth, (int)Math.Ceiling(SrcRect.Right));
+            int Yb = Math.Max(0, (int)Math.Floor(SrcRect.Y));
+            int Ye = Math.Min(SrcHeight, (int)Math.Ceiling(SrcRect.Bottom));
+            int DestYb = Math.Max(0, (int)(double)DestRect.Y);
+            int DestYe = Math.Min(DestHeight, (int)Math.Ceiling(DestRect.Bottom));
+            if (Xb >= Xe || Yb >= Ye || DestYb >= DestYe) return;
+
+            if (Format == SourceFormat.YUY2)
+                Position.SetYUY2StretchQualityX2(Xb, Xe, SrcRect.X, SrcRect.Width, DestRect.X, DestRect.Width, DestWidth, SrcWidth);
+            else
+                Position.SetStretchQualityX2(Xb, Xe, SrcRect.X, SrcRect.Width, DestRect.X, DestRect.Width, DestWidth);
+            int* pBeginX = (int*)Position.MemoryBeginX.ToPointer();
+            int* pEndX = (int*)Position.MemoryEndX.ToPointer();
+            int* pYAddress = (int*)Position.MemoryY.ToPointer();
+            int* pUAddress = (int*)Position.MemoryU.ToPointer();
+            int* pVAddress = (int*)Position.MemoryV.ToPointer();
+            byte* pSrc = (byte*)SrcMemory.ToPointer();
+            uint* pDestMemory = (uint*)DestMemory.ToPointer();
+            // The same widened row scale as the column tables use.
+            float DestSrcHighScale = (float)((DestRect.Height + 0.5) / SrcRect.Height);
+
+            for (int y = Yb; y < Ye; y++)
+            {
+                double YSub = y - (double)SrcRect.Y;
+                int Top = Math.Max(DestYb, (int)(DestSrcHighScale * YSub + DestRect.Y));
+                int Bottom = Math.Min(DestYe, (int)((YSub + 1) * DestSrcHighScale + DestRect.Y));
+                for (int x = Xb; Top < Bottom && x < Xe; x++)
+                {
+                    if (pBeginX[x] >= pEndX[x]) continue;
+                    uint Pixel = Format == SourceFormat.YUY2
+                        ? GetSample(Format, pSrc, SrcMemWidth, null, y, pYAddress[x], pUAddress[x], pVAddress[x])
+                        : GetSample(Format, pSrc, SrcMemWidth, null, y, x, 0, 0);
+                    for (int yy = Top; yy < Bottom; yy++)
+                    {
+                        uint* pDestLine = pDestMemory + (long)yy * DestWidth;
+                        for (int xx = pBeginX[x]; xx < pEndX[x]; xx++) PutPixel(pDestLine + xx, Pixel, Alpha);
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// The general two-by-two compression for 32-bit, YUY2 and NV12 sources: each target pixel
+        /// averages the source pixels at one and two thirds of its source run on both axes, the
+        /// columns coming from the Position CompressX2 tables. SrcMemWidth is the row stride in
+        /// bytes; NV12's chroma plane starts SrcSampleHeight rows after the luma.
+        /// </summary>
+        private static unsafe void DrawImageCompressX2(TDVideoPosition Position, SourceFormat Format, bool Alpha, IntPtr SrcMemory, int SrcMemWidth, int SrcSampleHeight,
+            int SrcWidth, int SrcHeight, RectangleF SrcRect, IntPtr DestMemory, int DestWidth, int DestHeight, RectangleF DestRect)
+        {
+            int Xe = (int)(double)DestRect.X;
+            int Ye = (int)(double)DestRect.Y;
+            int WrideValue = (int)(double)DestRect.Width;
+            int HighValue = (int)(double)DestRect.Height;
+            int SrcXe = (int)(double)SrcRect.X;
+            int SrcYe = (int)(double)SrcRect.Y;
+            int SrcWideValue = (int)(double)SrcRect.Width;
+            int SrcHighValue = (int)(double)SrcRect.Height;
+
+            if (WrideValue < 1 || HighValue < 1 || SrcWideValue < 1 || SrcHighValue < 1 ||
+                SrcWidth < 1 || SrcHeight < 1 || DestWidth < 1 || DestHeight < 1) return;
+
+            int Xb = Math.Max(0, Xe);
+            int Xbe = Math.Min(DestWidth, Xe + WrideValue);
+            int Yb = Math.Max(0, Ye);
+            int Ybe = Math.Min(DestHeight, Ye + HighValue);
+            if (Xb >= Xbe || Yb >= Ybe) return;
+
+            if (Format == SourceFormat.YUY2) Position.SetYUY2CompressX2(Xb, Xbe, SrcXe, SrcWideValue, Xe, WrideValue);
+            else if (Format == SourceFormat.NV12) Position.SetNV12CompressX2(Xb, Xbe, SrcXe, SrcWideValue, Xe, WrideValue);
+            else Position.SetCompressX2(Xb, Xbe, SrcXe, SrcWideValue, Xe, WrideValue);
+            int* pY = (int*)Position.MemoryY.ToPointer();
+            int* pU = (int*)Position.MemoryU.ToPointer();
+            int* pV = (int*)Position.MemoryV.ToPointer();
+            int* pYB = (int*)Position.MemoryYB.ToPointer();
+            int* pUB = (int*)Position.MemoryUB.ToPointer();
+            int* pVB = (int*)Position.MemoryVB.ToPointer();
+            byte* pSrc = (byte*)SrcMemory.ToPointer();
+            byte* pChroma = pSrc + (long)SrcMemWidth * SrcSampleHeight;
+            uint* pDestMemory = (uint*)DestMemory.ToPointer();
+
+            for (int y = Yb; y < Ybe; y++)
+            {
+                // Rows the same way the tables pick columns: the run [Start, Start + Span) and
+                // samples at its thirds.
+                int Start = (y - Ye) * SrcHighValue / HighValue + SrcYe;
+                int Span = (y - Ye + 1) * SrcHighValue / HighValue + SrcYe - Start;
+                int Row1 = Span / 3 + Start;
+                int Row2 = (Span << 1) / 3 + Start;
+                uint* pDestLine = pDestMemory + (long)y * DestWidth;
+                for (int x = Xb; x < Xbe; x++)
+                {
+                    PutPixel(pDestLine + x, Average4(
+                        GetSample(Format, pSrc, SrcMemWidth, pChroma, Row1, pY[x], pU[x], pV[x]),
+                        GetSample(Format, pSrc, SrcMemWidth, pChroma, Row1, pYB[x], pUB[x], pVB[x]),
+                        GetSample(Format, pSrc, SrcMemWidth, pChroma, Row2, pY[x], pU[x], pV[x]),
+                        GetSample(Format, pSrc, SrcMemWidth, pChroma, Row2, pYB[x], pUB[x], pVB[x])), Alpha);
+                }
+            }
+        }
+
+        /// <summary>
+        /// The general full-buffer draw of a 24-bit or 32-bit source (PixelBytes 3 or 4, rows
+        /// ScrMemWidth bytes apart): each target pixel averages Factor x Factor source pixels spread
+        /// evenly over its source area, so Factor 1 is a nearest-pixel stretch. 24-bit pixels come
+        /// out opaque.
+        /// </summary>
+        private static unsafe void DrawImageBitsCompress(int Factor, byte* pScrMem, int ScrMemWidth, int PixelBytes, int ScrWidth, int ScrHeight,
+            uint* pDestMem, int DestWidth, int DestHeight)
+        {
+            if (Factor < 1 || ScrWidth < 1 || ScrHeight < 1) return;
+            int Count = Factor * Factor;
+            for (int y = 0; y < DestHeight; y++)
+            {
+                uint* pDestLine = pDestMem + (long)y * DestWidth;
+                for (int x = 0; x < DestWidth; x++)
+                {
+                    int b = 0, g = 0, r = 0, a = 0;
+                    for (int j = 0; j < Factor; j++)
+                    {
+                        byte* pLine = pScrMem + (long)((y * Factor + j) * (long)ScrHeight / ((long)DestHeight * Factor)) * ScrMemWidth;
+                        for (int i = 0; i < Factor; i++)
+                        {
+                            byte* p = pLine + (x * Factor + i) * (long)ScrWidth / ((long)DestWidth * Factor) * PixelBytes;
+                            b += p[0];
+                            g += p[1];
+                            r += p[2];
+                            a += PixelBytes == 4 ? p[3] : 255;
+                        }
+                    }
+                    pDestLine[x] = (uint)((a + Count / 2) / Count << 24 | (r + Count / 2) / Count << 16 |
+                        (g + Count / 2) / Count << 8 | (b + Count / 2) / Count);
+                }
+            }
+        }
+
+        private static unsafe void DrawImage24BitStretch1X(byte* pScrMem, int ScrMemWidth, int ScrWidth, int ScrHeight, uint* pDestMem, int DestWidth, int DestHeight)
+        {
+            DrawImageBitsCompress(1, pScrMem, ScrMemWidth, 3, ScrWidth, ScrHeight, pDestMem, DestWidth, DestHeight);
+        }
+
+        private static unsafe void DrawImage24BitCompress2X(byte* pScrMem, int ScrMemWidth, int ScrWidth, int ScrHeight, uint* pDestMem, int DestWidth, int DestHeight)
+        {
+            DrawImageBitsCompress(2, pScrMem, ScrMemWidth, 3, ScrWidth, ScrHeight, pDestMem, DestWidth, DestHeight);
+        }
+
+        private static unsafe void DrawImage24BitCompress3X(byte* pScrMem, int ScrMemWidth, int ScrWidth, int ScrHeight, uint* pDestMem, int DestWidth, int DestHeight)
+        {
+            DrawImageBitsCompress(3, pScrMem, ScrMemWidth, 3, ScrWidth, ScrHeight, pDestMem, DestWidth, DestHeight);
+        }
+
+        private static unsafe void DrawImage24BitCompress4X(byte* pScrMem, int ScrMemWidth, int ScrWidth, int ScrHeight, uint* pDestMem, int DestWidth, int DestHeight)
+        {
+            DrawImageBitsCompress(4, pScrMem, ScrMemWidth, 3, ScrWidth, ScrHeight, pDestMem, DestWidth, DestHeight);
+        }
+
+        private static unsafe void DrawImage32BitCompress2X(uint* pScrMem, int ScrWidth, int ScrHeight, uint* pDestMem, int DestWidth, int DestHeight)
+        {
+            DrawImageBitsCompress(2, (byte*)pScrMem, ScrWidth * 4, 4, ScrWidth, ScrHeight, pDestMem, DestWidth, DestHeight);
+        }
+
+        private static unsafe void DrawImage32BitCompress3X(uint* pScrMem, int ScrWidth, int ScrHeight, uint* pDestMem, int DestWidth, int DestHeight)
+        {
+            DrawImageBitsCompress(3, (byte*)pScrMem, ScrWidth * 4, 4, ScrWidth, ScrHeight, pDestMem, DestWidth, DestHeight);
+        }
+
+        private static unsafe void DrawImage32BitCompress4X(uint* pScrMem, int ScrWidth, int ScrHeight, uint* pDestMem, int DestWidth, int DestHeight)
+        {
+            DrawImageBitsCompress(4, (byte*)pScrMem, ScrWidth * 4, 4, ScrWidth, ScrHeight, pDestMem, DestWidth, DestHeight);
+        }
+
+        /// <summary>
+        /// Locks the bitmap's bits as 32-bit ARGB or 24-bit RGB, takes the step on each axis from
+        /// GetStretchQuality and draws over the whole target through the matching dispatcher; a
+        /// step the dispatcher refuses (above 4) averages that many pixels per axis directly.
+        /// </summary>
+        private static unsafe bool DrawImageQualityStretch(bool Is32Bit, double QualityFactor, int MaxFactor, Bitmap Image, uint* pDestMem, int DestWidth, int DestHeight)
+        {
+            if (Image == null || pDestMem == null || DestWidth < 1 || DestHeight < 1) return false;
+            int Width = Image.Width;
+            int Height = Image.Height;
+            int QualityX = GetStretchQuality(QualityFactor, MaxFactor, Width, DestWidth);
+            int QualityY = GetStretchQuality(QualityFactor, MaxFactor, Height, DestHeight);
+            System.Drawing.Imaging.BitmapData Data = Image.LockBits(new Rectangle(0, 0, Width, Height), System.Drawing.Imaging.ImageLockMode.ReadOnly,
+                Is32Bit ? System.Drawing.Imaging.PixelFormat.Format32bppArgb : System.Drawing.Imaging.PixelFormat.Format24bppRgb);
+            try
+            {
+                byte* pScrMem = (byte*)Data.Scan0.ToPointer();
+                bool Done = Is32Bit
+                    ? DrawImage32BitStretch1XCompress4X(QualityX, QualityY, (uint*)pScrMem, Width, Height, pDestMem, DestWidth, DestHeight)
+                    : DrawImage24BitStretch1XCompress4X(QualityX, QualityY, pScrMem, Data.Stride, Width, Height, pDestMem, DestWidth, DestHeight);
+                if (!Done)
+                {
+                    DrawImageBitsCompress(Math.Max(QualityX, QualityY), pScrMem, Data.Stride, Is32Bit ? 4 : 3, Width, Height, pDestMem, DestWidth, DestHeight);
+                }
+            }
+            finally
+            {
+                Image.UnlockBits(Data);
+            }
+            return true;
+        }
+
+        /// <summary>
+        /// Rectangle form: draws the bitmap with quality into a scratch buffer of Rect's size, then
+        /// places that 1:1 at Rect through the clipped DrawImage32BitStretch1X, so parts of Rect
+        /// outside the target are cut off.
+        /// </summary>
+        private static unsafe bool DrawImageQualityStretch(bool Is32Bit, double QualityFactor, int MaxFactor, Bitmap Image, IntPtr Memory, int MemoryWidth, int MemoryHeight, Rectangle Rect)
+        {
+            if (Rect.Width < 1 || Rect.Height < 1 || Memory == IntPtr.Zero) return false;
+            uint* pScratch = (uint*)Module1.malloc((uint)Rect.Width * (uint)Rect.Height * 4);
+            if (pScratch == null) return false;
+            bool Result = DrawImageQualityStretch(Is32Bit, QualityFactor, MaxFactor, Image, pScratch, Rect.Width, Rect.Height);
+            if (Result)
+            {
+                DrawImage32BitStretch1X(pScratch, Rect.Width, Rect.Height, (uint*)Memory.ToPointer(), MemoryWidth, MemoryHeight,
+                    Rect.X, Rect.Y, Rect.Width, Rect.Height, Math.Max(0, Rect.X), Math.Min(MemoryWidth, Rect.Right),
+                    Math.Max(0, Rect.Y), Math.Min(MemoryHeight, Rect.Bottom));
+            }
+            Module1.free(pScratch);
+            return Result;
+        }
+
+        private static void DrawImageYUY2StretchQuality2X(TDVideoPosition Position, IntPtr SrcMemory, int SrcMemWidth,
+            int SrcWidth, int SrcHeight, RectangleF SrcRect, IntPtr DestMemory, int DestWidth, int DestHeight, RectangleF DestRect)
+        {
+            DrawImageStretchQuality(Position, SourceFormat.YUY2, false, SrcMemory, SrcMemWidth, SrcWidth, SrcHeight, SrcRect, DestMemory, DestWidth, DestHeight, DestRect);
+        }
+
+        private static void DrawImageYUY2StretchQuality3X(TDVideoPosition Position, IntPtr SrcMemory, int SrcMemWidth,
+            int SrcWidth, int SrcHeight, RectangleF SrcRect, IntPtr DestMemory, int DestWidth, int DestHeight, RectangleF DestRect)
+        {
+            DrawImageStretchQuality(Position, SourceFormat.YUY2, false, SrcMemory, SrcMemWidth, SrcWidth, SrcHeight, SrcRect, DestMemory, DestWidth, DestHeight, DestRect);
+        }
+
+        private static void DrawImageYUY2StretchQuality4X(TDVideoPosition Position, IntPtr SrcMemory, int SrcMemWidth,
+            int SrcWidth, int SrcHeight, RectangleF SrcRect, IntPtr DestMemory, int DestWidth, int DestHeight, RectangleF DestRect)
+        {
+            DrawImageStretchQuality(Position, SourceFormat.YUY2, false, SrcMemory, SrcMemWidth, SrcWidth, SrcHeight, SrcRect, DestMemory, DestWidth, DestHeight, DestRect);
+        }
+
+        private static void DrawImageYUY2StretchQuality5X(TDVideoPosition Position, IntPtr SrcMemory, int SrcMemWidth,
+            int SrcWidth, int SrcHeight, RectangleF SrcRect, IntPtr DestMemory, int DestWidth, int DestHeight, RectangleF DestRect)
+        {
+            DrawImageStretchQuality(Position, SourceFormat.YUY2, false, SrcMemory, SrcMemWidth, SrcWidth, SrcHeight, SrcRect, DestMemory, DestWidth, DestHeight, DestRect);
+        }
+
+        private static void DrawImageYUY2CompressX2(TDVideoPosition Position, IntPtr SrcMemory, int SrcMemWidth,
+            int SrcWidth, int SrcHeight, RectangleF SrcRect, IntPtr DestMemory, int DestWidth, int DestHeight, RectangleF DestRect)
+        {
+            DrawImageCompressX2(Position, SourceFormat.YUY2, false, SrcMemory, SrcMemWidth, 0, SrcWidth, SrcHeight, SrcRect, DestMemory, DestWidth, DestHeight, DestRect);
+        }
+
+        private static void DrawImageNV12StretchQuality2X(TDVideoPosition Position, int SrcSampleMemWidth, int SrcSampleHeight, IntPtr SrcMemory,
+            int SrcWidth, int SrcHeight, RectangleF SrcRect, IntPtr DestMemory, int DestWidth, int DestHeight, RectangleF DestRect)
+        {
+            DrawImageNV12Stretch5X(Position, SrcSampleMemWidth, SrcSampleHeight, SrcMemory, SrcWidth, SrcHeight, SrcRect, DestMemory, DestWidth, DestHeight, DestRect);
+        }
+
+        private static void DrawImageNV12StretchQuality3X(TDVideoPosition Position, int SrcSampleMemWidth, int SrcSampleHeight, IntPtr SrcMemory,
+            int SrcWidth, int SrcHeight, RectangleF SrcRect, IntPtr DestMemory, int DestWidth, int DestHeight, RectangleF DestRect)
+        {
+            DrawImageNV12Stretch5X(Position, SrcSampleMemWidth, SrcSampleHeight, SrcMemory, SrcWidth, SrcHeight, SrcRect, DestMemory, DestWidth, DestHeight, DestRect);
+        }
+
+        private static void DrawImageNV12StretchQuality4X(TDVideoPosition Position, int SrcSampleMemWidth, int SrcSampleHeight, IntPtr SrcMemory,
+            int SrcWidth, int SrcHeight, RectangleF SrcRect, IntPtr DestMemory, int DestWidth, int DestHeight, RectangleF DestRect)
+        {
+            DrawImageNV12Stretch5X(Position, SrcSampleMemWidth, SrcSampleHeight, SrcMemory, SrcWidth, SrcHeight, SrcRect, DestMemory, DestWidth, DestHeight, DestRect);
+        }
+
+        private static void DrawImageNV12StretchQuality5X(TDVideoPosition Position, int SrcSampleMemWidth, int SrcSampleHeight, IntPtr SrcMemory,
+            int SrcWidth, int SrcHeight, RectangleF SrcRect, IntPtr DestMemory, int DestWidth, int DestHeight, RectangleF DestRect)
+        {
+            DrawImageNV12Stretch5X(Position, SrcSampleMemWidth, SrcSampleHeight, SrcMemory, SrcWidth, SrcHeight, SrcRect, DestMemory, DestWidth, DestHeight, DestRect);
+        }
+
+        private static void DrawImageNV12CompressX2(TDVideoPosition Position, int SrcSampleMemWidth, int SrcSampleHeight, IntPtr SrcMemory,
+            int SrcWidth, int SrcHeight, RectangleF SrcRect, IntPtr DestMemory, int DestWidth, int DestHeight, RectangleF DestRect)
+        {
+            DrawImageCompressX2(Position, SourceFormat.NV12, false, SrcMemory, SrcSampleMemWidth, SrcSampleHeight, SrcWidth, SrcHeight, SrcRect, DestMemory, DestWidth, DestHeight, DestRect);
+        }
+
+        private static void DrawImageStretchQuality2X(TDVideoPosition Position, IntPtr SrcMemory, int SrcMemWidth, int SrcWidth, int SrcHeight, RectangleF SrcRect,
+            IntPtr DestMemory, int DestWidth, int DestHeight, RectangleF DestRect)
+        {
+            DrawImageStretchQuality(Position, SourceFormat.Bgra32, false, SrcMemory, SrcMemWidth * 4, SrcWidth, SrcHeight, SrcRect, DestMemory, DestWidth, DestHeight, DestRect);
+        }
+
+        private static void DrawImageStretchQuality3X(TDVideoPosition Position, IntPtr SrcMemory, int SrcMemWidth, int SrcWidth, int SrcHeight, RectangleF SrcRect,
+            IntPtr DestMemory, int DestWidth, int DestHeight, RectangleF DestRect)
+        {
+            DrawImageStretchQuality(Position, SourceFormat.Bgra32, false, SrcMemory, SrcMemWidth * 4, SrcWidth, SrcHeight, SrcRect, DestMemory, DestWidth, DestHeight, DestRect);
+        }
+
+        private static void DrawImageStretchQuality4X(TDVideoPosition Position, IntPtr SrcMemory, int SrcMemWidth, int SrcWidth, int SrcHeight, RectangleF SrcRect,
+            IntPtr DestMemory, int DestWidth, int DestHeight, RectangleF DestRect)
+        {
+            DrawImageStretchQuality(Position, SourceFormat.Bgra32, false, SrcMemory, SrcMemWidth * 4, SrcWidth, SrcHeight, SrcRect, DestMemory, DestWidth, DestHeight, DestRect);
+        }
+
+        private static void DrawImageStretchQuality5X(TDVideoPosition Position, IntPtr SrcMemory, int SrcMemWidth, int SrcWidth, int SrcHeight, RectangleF SrcRect,
+            IntPtr DestMemory, int DestWidth, int DestHeight, RectangleF DestRect)
+        {
+            DrawImageStretchQuality(Position, SourceFormat.Bgra32, false, SrcMemory, SrcMemWidth * 4, SrcWidth, SrcHeight, SrcRect, DestMemory, DestWidth, DestHeight, DestRect);
+        }
+
+        private static void DrawImageStretchQuality2XAlpha(TDVideoPosition Position, IntPtr SrcMemory, int SrcMemWidth, int SrcWidth, int SrcHeight, RectangleF SrcRect,
+            IntPtr DestMemory, int DestWidth, int DestHeight, RectangleF DestRect)
+        {
+            DrawImageStretchQuality(Position, SourceFormat.Bgra32, true, SrcMemory, SrcMemWidth * 4, SrcWidth, SrcHeight, SrcRect, DestMemory, DestWidth, DestHeight, DestRect);
+        }
+
+        private static void DrawImageStretchQuality3XAlpha(TDVideoPosition Position, IntPtr SrcMemory, int SrcMemWidth, int SrcWidth, int SrcHeight, RectangleF SrcRect,
+            IntPtr DestMemory, int DestWidth, int DestHeight, RectangleF DestRect)
+        {
+            DrawImageStretchQuality(Position, SourceFormat.Bgra32, true, SrcMemory, SrcMemWidth * 4, SrcWidth, SrcHeight, SrcRect, DestMemory, DestWidth, DestHeight, DestRect);
+        }
+
+        private static void DrawImageStretchQuality4XAlpha(TDVideoPosition Position, IntPtr SrcMemory, int SrcMemWidth, int SrcWidth, int SrcHeight, RectangleF SrcRect,
+            IntPtr DestMemory, int DestWidth, int DestHeight, RectangleF DestRect)
+        {
+            DrawImageStretchQuality(Position, SourceFormat.Bgra32, true, SrcMemory, SrcMemWidth * 4, SrcWidth, SrcHeight, SrcRect, DestMemory, DestWidth, DestHeight, DestRect);
+        }
+
+        private static void DrawImageStretchQuality5XAlpha(TDVideoPosition Position, IntPtr SrcMemory, int SrcMemWidth, int SrcWidth, int SrcHeight, RectangleF SrcRect,
+            IntPtr DestMemory, int DestWidth, int DestHeight, RectangleF DestRect)
+        {
+            DrawImageStretchQuality(Position, SourceFormat.Bgra32, true, SrcMemory, SrcMemWidth * 4, SrcWidth, SrcHeight, SrcRect, DestMemory, DestWidth, DestHeight, DestRect);
+        }
+
+        private static void DrawImageCompressX2(TDVideoPosition Position, IntPtr SrcMemory, int SrcMemWidth, int SrcWidth, int SrcHeight, RectangleF SrcRect,
+            IntPtr DestMemory, int DestWidth, int DestHeight, RectangleF DestRect)
+        {
+            DrawImageCompressX2(Position, SourceFormat.Bgra32, false, SrcMemory, SrcMemWidth * 4, 0, SrcWidth, SrcHeight, SrcRect, DestMemory, DestWidth, DestHeight, DestRect);
+        }
+
+        private static void DrawImageCompressX2Alpha(TDVideoPosition Position, IntPtr SrcMemory, int SrcMemWidth, int SrcWidth, int SrcHeight, RectangleF SrcRect,
+            IntPtr DestMemory, int DestWidth, int DestHeight, RectangleF DestRect)
+        {
+            DrawImageCompressX2(Position, SourceFormat.Bgra32, true, SrcMemory, SrcMemWidth * 4, 0, SrcWidth, SrcHeight, SrcRect, DestMemory, DestWidth, DestHeight, DestRect);
+        }
 
         #endregion
 
@@ -684,11 +1124,11 @@ namespace ZendeLor
             int* pVAddress;
             uint* pDestAddress;
             byte* pScrMemY;
-            int DestAddressDinc;
+            long DestAddressDinc;
             int PY;
             int Xs;
-            int yInc;
-            int xInc;
+            long yInc;
+            long xInc;
             int Interx;
             byte* pSrcAddress;
 
@@ -710,26 +1150,26 @@ namespace ZendeLor
                 PY = (Yb - Ye) * SrcHighValue;
                 // Target and U table addresses are biased so one pointer walks both, in the same
                 // way as the NV12 routine.
-                DestAddressDinc = (int)(Yb * DestWidth * 4 + (int)pDestAddress) - (int)pUAddress;
+                DestAddressDinc = (long)(Yb * DestWidth * 4 + (long)pDestAddress) - (long)pUAddress;
                 Interx = Ybe - Yb;
                 do
                 {
-                    pScrMemY = (byte*)((PY / HighValue + SrcYe) * SrcMemWidth + (int)pSrcAddress);
+                    pScrMemY = (byte*)((PY / HighValue + SrcYe) * SrcMemWidth + (long)pSrcAddress);
 
                     if (Xb < Xbe)
                     {
-                        pYUVAddress = (int*)(Xb * 4 + (int)pUAddress);
-                        xInc = (int)((int)pVAddress - (int)pUAddress);
-                        yInc = (int)((int)pYAddress - (int)pUAddress);
+                        pYUVAddress = (int*)(Xb * 4 + (long)pUAddress);
+                        xInc = (long)((long)pVAddress - (long)pUAddress);
+                        yInc = (long)((long)pYAddress - (long)pUAddress);
                         Xs = Xbe - Xb;
                         do
                         {
-                            *(int*)(DestAddressDinc + (int)pYUVAddress) =
-                                *(int*)(((*(byte*)(*(int*)(xInc + (int)pYUVAddress) + (int)pScrMemY) * 256 +
+                            *(int*)(DestAddressDinc + (long)pYUVAddress) =
+                                *(int*)(((*(byte*)(*(int*)(xInc + (long)pYUVAddress) + (long)pScrMemY) * 256 +
                                           *(byte*)(pScrMemY + *pYUVAddress)) * 256 +
-                                         *(byte*)(*(int*)(yInc + (int)pYUVAddress) + (int)pScrMemY)) * 4 +
-                                (int)pYUVMemory);
-                            pYUVAddress = (int*)((int)pYUVAddress + 4);
+                                         *(byte*)(*(int*)(yInc + (long)pYUVAddress) + (long)pScrMemY)) * 4 +
+                                (long)pYUVMemory);
+                            pYUVAddress = (int*)((long)pYUVAddress + 4);
                             --Xs;
                         } while (Xs > 0);
                     }
@@ -888,10 +1328,10 @@ namespace ZendeLor
                     byte* pScrMemY;
                     byte* pScrMemYC;
                     byte* pScrMemYCLine;
-                    int DestAddressDinc;
+                    long DestAddressDinc;
                     int PY;
-                    int yInc;
-                    int yInc2;
+                    long yInc;
+                    long yInc2;
                     uint* pYUVMemory;
 
                     byte* pSrcAddress;
@@ -906,7 +1346,7 @@ namespace ZendeLor
                     pUAddress = (int*)(Position.MemoryU.ToPointer());
                     pVAddress = (int*)(Position.MemoryV.ToPointer());
 
-                    pScrMemYC = (byte*)(SrcSampleMemWidth * SrcSampleHeight + (int)pSrcAddress);
+                    pScrMemYC = (byte*)(SrcSampleMemWidth * SrcSampleHeight + (long)pSrcAddress);
 
                     // Chroma row base is half the source top row, because there is one chroma row
                     // for every two luma rows.
@@ -918,30 +1358,30 @@ namespace ZendeLor
 
                     if ((Yb < Ybe))
                     {
-                        DestAddressDinc = (int)(Yb * DestWidth * 4 + (int)pDestAddress) - (int)pUAddress;
+                        DestAddressDinc = (long)(Yb * DestWidth * 4 + (long)pDestAddress) - (long)pUAddress;
                         tx = Ybe - Yb;
                         do
                         {
-                            pScrMemY = (byte*)((Stretch / HighValue + SrcYe) * SrcSampleMemWidth + (int)pSrcAddress);
+                            pScrMemY = (byte*)((Stretch / HighValue + SrcYe) * SrcSampleMemWidth + (long)pSrcAddress);
                             // Chroma row = (Fypot / 2) * SrcHigh / High + SrcYe / 2. This halves
                             // the target offset before scaling instead of halving the luma row, so
                             // it follows the luma row only roughly.
-                            pScrMemYCLine = (byte*)((Fypot / 2 * SrcHighValue / HighValue + True) * SrcSampleMemWidth + (int)pScrMemYC);
+                            pScrMemYCLine = (byte*)((Fypot / 2 * SrcHighValue / HighValue + True) * SrcSampleMemWidth + (long)pScrMemYC);
 
                             if (Xb < Xbe)
                             {
-                                pYUVAddress = (int*)(Xb * 4 + (int)pUAddress);
-                                yInc = (int)((int)pVAddress - (int)pUAddress);
-                                yInc2 = (int)((int)pYAddress - (int)pUAddress);
+                                pYUVAddress = (int*)(Xb * 4 + (long)pUAddress);
+                                yInc = (long)((long)pVAddress - (long)pUAddress);
+                                yInc2 = (long)((long)pYAddress - (long)pUAddress);
                                 PY = Xbe - Xb;
                                 do
                                 {
-                                    *(int*)(DestAddressDinc + (int)pYUVAddress) =
-                                        *(int*)(((*(byte*)(*(int*)(yInc + (int)pYUVAddress) + (int)pScrMemYCLine) * 256 +
-                                                  *(byte*)(*pYUVAddress + (int)pScrMemYCLine)) * 256 +
-                                                 *(byte*)(*(int*)(yInc2 + (int)pYUVAddress) + (int)pScrMemY)) * 4 +
-                                        (int)pYUVMemory);
-                                    pYUVAddress = (int*)((int)pYUVAddress + 4);
+                                    *(int*)(DestAddressDinc + (long)pYUVAddress) =
+                                        *(int*)(((*(byte*)(*(int*)(yInc + (long)pYUVAddress) + (long)pScrMemYCLine) * 256 +
+                                                  *(byte*)(*pYUVAddress + (long)pScrMemYCLine)) * 256 +
+                                                 *(byte*)(*(int*)(yInc2 + (long)pYUVAddress) + (long)pScrMemY)) * 4 +
+                                        (long)pYUVMemory);
+                                    pYUVAddress = (int*)((long)pYUVAddress + 4);
                                     --PY;
                                 } while (PY > 0);
                             }
@@ -992,8 +1432,8 @@ namespace ZendeLor
             int* pUAddress;
             int* pVAddress;
             uint* pDestAddress;
-            int yInc;
-            int xInc;
+            long yInc;
+            long xInc;
             uint* pYUVMemory;
 
             pDestAddress = (uint*)(DestMemory.ToPointer());
@@ -1004,7 +1444,7 @@ namespace ZendeLor
             pUAddress = (int*)(Position.MemoryU.ToPointer());
             pVAddress = (int*)(Position.MemoryV.ToPointer());
 
-            pScrMemYC = (byte*)(SrcSampleMemWidth * SrcSampleHeight + (int)pScrMemYY);
+            pScrMemYC = (byte*)(SrcSampleMemWidth * SrcSampleHeight + (long)pScrMemYY);
             px_chuqo = 0;
 
             if (px_chuqo < DestHeight)
@@ -1014,31 +1454,31 @@ namespace ZendeLor
 
                 // Bias from the U table to the current target row, so pYAddress addresses the
                 // output. It is advanced by one row per iteration.
-                xInc = (int)((int)pDestAddress - (int)pUAddress);
+                xInc = (long)((long)pDestAddress - (long)pUAddress);
 
                 do
                 {
-                    pScrMemydd = (byte*)((px_chuqo >> 1) * SrcSampleMemWidth + (int)pScrMemYC);
+                    pScrMemydd = (byte*)((px_chuqo >> 1) * SrcSampleMemWidth + (long)pScrMemYC);
 
                     ty = 0;
                     if (0 < DestWidth)
                     {
-                        pYAddress = (int*)((int)pUAddress);
-                        yInc = (int)((int)pVAddress - (int)pUAddress);
+                        pYAddress = (int*)((long)pUAddress);
+                        yInc = (long)((long)pVAddress - (long)pUAddress);
                         do
                         {
-                            *(int*)(xInc + (int)pYAddress) =
-                                *(int*)(((*(byte*)(*(int*)(yInc + (int)pYAddress) + (int)pScrMemydd) * 256 +
-                                         *(byte*)(*pYAddress + (int)pScrMemydd)) * 256 + *(byte*)(pScrMemYY + ty)) * 4 +
-                                (int)pYUVMemory);
+                            *(int*)(xInc + (long)pYAddress) =
+                                *(int*)(((*(byte*)(*(int*)(yInc + (long)pYAddress) + (long)pScrMemydd) * 256 +
+                                         *(byte*)(*pYAddress + (long)pScrMemydd)) * 256 + *(byte*)(pScrMemYY + ty)) * 4 +
+                                (long)pYUVMemory);
                             ++ty;
-                            pYAddress = (int*)((int)pYAddress + 4);
+                            pYAddress = (int*)((long)pYAddress + 4);
                         } while (ty < DestWidth);
                     }
 
                     ++px_chuqo;
                     xInc = DestTaRowWidth + xInc;
-                    pScrMemYY = (byte*)(SrcSampleMemWidth + (int)pScrMemYY);
+                    pScrMemYY = (byte*)(SrcSampleMemWidth + (long)pScrMemYY);
                 } while (px_chuqo < DestHeight);
             }
         }
@@ -1191,31 +1631,31 @@ namespace ZendeLor
                     int PYI = (Yb - Ye) * SrcHighValue;
                     int DestWidthBytes = DestWidth * 4;
                     int DestAddressDinc = Yb * DestWidth * 4;
-                    uint* puDestLineAddress = (uint*)(DestAddressDinc + (int)pDestAddress);
+                    uint* puDestLineAddress = (uint*)(DestAddressDinc + (long)pDestAddress);
                     // Negative row stride, because InterGlvw must stay pointing at the same table
                     // entry while the target pointer moves down one row.
                     int xInc = DestWidth * -4;
                     // Bias from the target pixel address to its column-table entry, which holds
                     // the source column index.
-                    int InterGlvw = (int)((int)pYAddress - DestAddressDinc - (int)pDestAddress);
+                    long InterGlvw = (long)((long)pYAddress - DestAddressDinc - (long)pDestAddress);
                     int Interx = Ybe - Yb;
                     do
                     {
-                        puScrMemLine = (uint*)(((int)PYI / HighValue + SrcYe) * SrcMemWidth * 4 + (int)pScrMem);
+                        puScrMemLine = (uint*)(((int)PYI / HighValue + SrcYe) * SrcMemWidth * 4 + (long)pScrMem);
                         if (Xb < Xbe)
                         {
-                            pByAddress = (uint*)(Xb * 4 + (int)puDestLineAddress);
+                            pByAddress = (uint*)(Xb * 4 + (long)puDestLineAddress);
                             Xs = Xbe - Xb;
                             do
                             {
-                                *(int*)pByAddress = *(int*)(*(int*)(InterGlvw + (int)pByAddress) * 4 + (int)puScrMemLine);
+                                *(int*)pByAddress = *(int*)(*(int*)(InterGlvw + (long)pByAddress) * 4 + (long)puScrMemLine);
 
-                                pByAddress = (uint*)((int)pByAddress + 4);
+                                pByAddress = (uint*)((long)pByAddress + 4);
                                 --Xs;
                             } while (Xs > 0);
                         }
                         PYI += SrcHighValue;
-                        puDestLineAddress = (uint*)(DestWidthBytes + (int)puDestLineAddress);
+                        puDestLineAddress = (uint*)(DestWidthBytes + (long)puDestLineAddress);
                         InterGlvw = xInc + InterGlvw;
                         --Interx;
                     } while (Interx > 0);
@@ -1314,27 +1754,27 @@ namespace ZendeLor
                     int PYI = (Yb - Ye) * SrcHighValue;
                     int DestWidthBytes = DestWidth * 4;
                     int DestAddressDinc = Yb * DestWidth * 4;
-                    uint* puDestLineAddress = (uint*)(DestAddressDinc + (int)pDestAddress);
+                    uint* puDestLineAddress = (uint*)(DestAddressDinc + (long)pDestAddress);
                     int xInc = DestWidth * -4;
-                    int InterGlvw = (int)((int)pYAddress - DestAddressDinc - (int)pDestAddress);
+                    long InterGlvw = (long)((long)pYAddress - DestAddressDinc - (long)pDestAddress);
                     int Interx = Ybe - Yb;
                     do
                     {
-                        puScrMemLine = (uint*)(((int)PYI / HighValue + SrcYe) * SrcMemWidth * 4 + (int)pScrMem);
+                        puScrMemLine = (uint*)(((int)PYI / HighValue + SrcYe) * SrcMemWidth * 4 + (long)pScrMem);
                         if (Xb < Xbe)
                         {
-                            pByAddress = (uint*)(Xb * 4 + (int)puDestLineAddress);
+                            pByAddress = (uint*)(Xb * 4 + (long)puDestLineAddress);
                             Xs = Xbe - Xb;
                             do
                             {
-                                *(int*)pByAddress = *(int*)(*(int*)(InterGlvw + (int)pByAddress) * 4 + (int)puScrMemLine);
+                                *(int*)pByAddress = *(int*)(*(int*)(InterGlvw + (long)pByAddress) * 4 + (long)puScrMemLine);
 
-                                pByAddress = (uint*)((int)pByAddress + 4);
+                                pByAddress = (uint*)((long)pByAddress + 4);
                                 --Xs;
                             } while (Xs > 0);
                         }
                         PYI += SrcHighValue;
-                        puDestLineAddress = (uint*)(DestWidthBytes + (int)puDestLineAddress);
+                        puDestLineAddress = (uint*)(DestWidthBytes + (long)puDestLineAddress);
                         InterGlvw = xInc + InterGlvw;
                         --Interx;
                     } while (Interx > 0);
@@ -1478,6 +1918,39 @@ namespace ZendeLor
                 DrawImageCompressX2Alpha(Position, SrcMemory, SrcMemWidth, SrcWidth, SrcHeight, SrcRect,
                      DestMemory, DestWidth, DestHeight, DestRect);
             }
+        }
+
+
+        /// <summary>
+        /// Draws a bitmap as 24-bit RGB with quality over the whole of a 32-bit buffer.
+        /// </summary>
+        public static unsafe bool DrawImageQualityStretch24Bit(double QualityFactor, int MaxFactor, Bitmap Image, IntPtr Memory, int MemoryWidth, int MemoryHeight)
+        {
+            return DrawImageQualityStretch(false, QualityFactor, MaxFactor, Image, (uint*)Memory.ToPointer(), MemoryWidth, MemoryHeight);
+        }
+
+        /// <summary>
+        /// Draws a bitmap as 24-bit RGB with quality into Rect of a 32-bit buffer, clipped.
+        /// </summary>
+        public static bool DrawImageQualityStretch24Bit(double QualityFactor, int MaxFactor, Bitmap Image, IntPtr Memory, int MemoryWidth, int MemoryHeight, Rectangle Rect)
+        {
+            return DrawImageQualityStretch(false, QualityFactor, MaxFactor, Image, Memory, MemoryWidth, MemoryHeight, Rect);
+        }
+
+        /// <summary>
+        /// Draws a bitmap as 32-bit ARGB, alpha included, with quality over the whole of a buffer.
+        /// </summary>
+        public static unsafe bool DrawImageQualityStretch32Bit(double QualityFactor, int MaxFactor, Bitmap Image, IntPtr Memory, int MemoryWidth, int MemoryHeight)
+        {
+            return DrawImageQualityStretch(true, QualityFactor, MaxFactor, Image, (uint*)Memory.ToPointer(), MemoryWidth, MemoryHeight);
+        }
+
+        /// <summary>
+        /// Draws a bitmap as 32-bit ARGB with quality into Rect of a buffer, clipped.
+        /// </summary>
+        public static bool DrawImageQualityStretch32Bit(double QualityFactor, int MaxFactor, Bitmap Image, IntPtr Memory, int MemoryWidth, int MemoryHeight, Rectangle Rect)
+        {
+            return DrawImageQualityStretch(true, QualityFactor, MaxFactor, Image, Memory, MemoryWidth, MemoryHeight, Rect);
         }
 
         #endregion
