@@ -132,6 +132,11 @@ namespace ZendeLor
             this.Resize(Size);
         }
 
+        ~TDVideoPosition()
+        {
+            this.Dispose(false);
+        }
+
         private void OnDispose()
         {
             this.Release();

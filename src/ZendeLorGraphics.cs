@@ -1348,13 +1348,9 @@ namespace ZendeLor
 
                     pScrMemYC = (byte*)(SrcSampleMemWidth * SrcSampleHeight + (long)pSrcAddress);
 
-                    // Chroma row base is half the source top row, because there is one chroma row
-                    // for every two luma rows.
-                    int True = (int)SrcYe / 2;
                     int tt = Yb - Ye;
 
                     int Stretch = tt *SrcHighValue;
-                    int Fypot = tt;
 
                     if ((Yb < Ybe))
                     {
@@ -1363,10 +1359,9 @@ namespace ZendeLor
                         do
                         {
                             pScrMemY = (byte*)((Stretch / HighValue + SrcYe) * SrcSampleMemWidth + (long)pSrcAddress);
-                            // Chroma row = (Fypot / 2) * SrcHigh / High + SrcYe / 2. This halves
-                            // the target offset before scaling instead of halving the luma row, so
-                            // it follows the luma row only roughly.
-                            pScrMemYCLine = (byte*)((Fypot / 2 * SrcHighValue / HighValue + True) * SrcSampleMemWidth + (long)pScrMemYC);
+                            // Chroma row is half the luma row, because there is one chroma row for
+                            // every two luma rows.
+                            pScrMemYCLine = (byte*)((Stretch / HighValue + SrcYe) / 2 * SrcSampleMemWidth + (long)pScrMemYC);
 
                             if (Xb < Xbe)
                             {
@@ -1386,7 +1381,6 @@ namespace ZendeLor
                                 } while (PY > 0);
                             }
 
-                            ++Fypot;
                             Stretch += SrcHighValue;
                             DestAddressDinc = DestWidthBytes + DestAddressDinc;
                             --tx;
