@@ -660,14 +660,7 @@ namespace ZendeLor
                 *pDest = Src;
                 return;
             }
-            uint a = Src >> 24;
-            uint Dst = *pDest;
-            uint Result = Dst & 0xFF000000u;
-            for (int s = 0; s < 24; s += 8)
-            {
-                Result |= (((Src >> s) & 255) * a + ((Dst >> s) & 255) * (255 - a)) / 255 << s;
-            }
-            *pDest = Result;
+            ZendeLorStretch.Blend(pDest, Src, 1);
         }
 
         /// <summary>

@@ -7,7 +7,7 @@ namespace ZendeLor
         /// (Src × a + Dst × (255 − a)) / 255. Mode 1 (Alpha) keeps the destination alpha; Mode 2
         /// (AlphaBG, over the background) sets it to a + DstA × (255 − a) / 255.
         /// </summary>
-        static unsafe void Blend(uint* pDst, uint Src, int Mode)
+        internal static unsafe void Blend(uint* pDst, uint Src, int Mode)
         {
             uint a = Src >> 24, d = *pDst, r = 0;
             for (int s = 0; s < 24; s += 8)
