@@ -10,8 +10,8 @@ namespace ZendeLor
     {
 
         /// <summary>
-        /// Layout used throughout: byte 0 cancel flag, bytes 2-5 data pointer, bytes 6-13 position,
-        /// bytes 14-21 size.
+        /// Layout used throughout: byte 0 cancel flag, bytes 2-9 data pointer, bytes 10-17 position,
+        /// bytes 18-25 size.
         /// </summary>
         internal unsafe DOWNLOADMEMORY* pDownload;
 
@@ -69,10 +69,10 @@ namespace ZendeLor
                 }
                 else
                 {
-                    // The block is complete when the Int64 at offset 6 (bytes received) equals the
-                    // Int64 at offset 14 (total size); a block of size 0 with nothing received
+                    // The block is complete when the Int64 at offset 10 (bytes received) equals the
+                    // Int64 at offset 18 (total size); a block of size 0 with nothing received
                     // also counts as complete.
-                    if (*((Int64*)(((Byte*)pDownload) + 6)) == *((Int64*)(((Byte*)pDownload) + 14)))
+                    if (*((Int64*)(((Byte*)pDownload) + 10)) == *((Int64*)(((Byte*)pDownload) + 18)))
                     {
                         return true;
 
@@ -97,10 +97,9 @@ namespace ZendeLor
         {
             get
             {
-                // Bytes 2 to 5 of the block hold the data pointer as a 32-bit value, so this only
-                // works in a 32-bit process; unlike the other properties it dereferences the block
-                // without first checking it for null.
-                return new IntPtr(*((Int32*)(((Byte*)pDownload) + 2)));
+                // Bytes 2 to 9 of the block hold the data pointer; unlike the other properties it
+                // dereferences the block without first checking it for null.
+                return new IntPtr(*((Byte**)(((Byte*)pDownload) + 2)));
             }
         }
 
@@ -114,7 +113,7 @@ namespace ZendeLor
                 }
                 else
                 {
-                    return *((Int64*)(((Byte*)pDownload) + 6));
+                    return *((Int64*)(((Byte*)pDownload) + 10));
                 }
             }
         }
@@ -129,7 +128,7 @@ namespace ZendeLor
                 }
                 else
                 {
-                    return *((Int64*)(((Byte*)pDownload) + 14));
+                    return *((Int64*)(((Byte*)pDownload) + 18));
                 }
             }
         }
@@ -138,14 +137,14 @@ namespace ZendeLor
 
         private unsafe void ReleaseOnDispose()
         {
-            UInt32 buffer;
+            Byte* buffer;
             DOWNLOADMEMORY* download = pDownload;
             if (null != download)
             {
                 // The data buffer is freed before the block, because its pointer lives inside the
                 // block and cannot be read once the block is gone.
-                buffer = (UInt32)(*((Int32*)(((Byte*)download) + 2)));
-                if (0 != buffer)
+                buffer = *((Byte**)(((Byte*)download) + 2));
+                if (null != buffer)
                 {
                     Module1.free(buffer);
 
@@ -159,12 +158,12 @@ namespace ZendeLor
         }
         private unsafe void ReleaseOnFinalize()
         {
-            UInt32 buffer;
+            Byte* buffer;
             DOWNLOADMEMORY* download = pDownload;
             if (null != download)
             {
-                buffer = (UInt32)(*((Int32*)(((Byte*)download) + 2)));
-                if (0 != buffer)
+                buffer = *((Byte**)(((Byte*)download) + 2));
+                if (null != buffer)
                 {
                     Module1.free(buffer);
 
@@ -177,12 +176,12 @@ namespace ZendeLor
 
         public unsafe void Release()
         {
-            UInt32 buffer;
+            Byte* buffer;
             DOWNLOADMEMORY* download = pDownload;
             if (null != download)
             {
-                buffer = (UInt32)(*((Int32*)(((Byte*)download) + 2)));
-                if (0 != buffer)
+                buffer = *((Byte**)(((Byte*)download) + 2));
+                if (null != buffer)
                 {
                     Module1.free(buffer);
 
@@ -201,20 +200,20 @@ namespace ZendeLor
             DOWNLOADMEMORY* download = pDownload;
             if (null != download)
             {
-                if (*((Int32*)(((Byte*)download) + 2)) != 0)
+                if (*((Byte**)(((Byte*)download) + 2)) != null)
                 {
-                    size = *((Int64*)(((Byte*)download) + 14));
+                    size = *((Int64*)(((Byte*)download) + 18));
                     if (0 != size)
                     {
                         // Data is returned only after the whole block has arrived, so a partial
                         // download yields null rather than a short array.
-                        if (*((Int64*)(((Byte*)download) + 6)) == size)
+                        if (*((Int64*)(((Byte*)download) + 10)) == size)
                         {
                             // The size is cast to int, so the copy holds at most Int32.MaxValue
                             // bytes.
                             result = new Byte[(int)size];
-                            source = new IntPtr(*((Int32*)(((Byte*)download) + 2)));
-                            Marshal.Copy(source, result, 0, (Int32)(*((Int64*)(((Byte*)pDownload) + 14))));
+                            source = new IntPtr(*((Byte**)(((Byte*)download) + 2)));
+                            Marshal.Copy(source, result, 0, (Int32)(*((Int64*)(((Byte*)pDownload) + 18))));
                             return result;
 
                         }
@@ -273,7 +272,7 @@ namespace ZendeLor
                         chunk = 10000;
                         offset = 0;
                         buffer = new Byte[10000];
-                        byte* target = (byte*)(*((Int32*)(((Byte*)download) + 2)));
+                        byte* target = *((Byte**)(((Byte*)download) + 2));
                         try
                         {
                             while (offset < Size)
@@ -308,7 +307,7 @@ namespace ZendeLor
                         // Position is set equal to Size even after a short read, so Complete and
                         // ToArray treat the buffer as fully filled.
                         download = memory.pDownload;
-                        *((Int64*)(((Byte*)download) + 6)) = *((Int64*)(((Byte*)download) + 14));
+                        *((Int64*)(((Byte*)download) + 10)) = *((Int64*)(((Byte*)download) + 18));
                         return memory;
                     }
                 }
@@ -347,7 +346,7 @@ namespace ZendeLor
                         chunk = 10000;
                         offset = 0;
                         buffer = new Byte[10000];
-                        byte* target = (byte*)(*((Int32*)(((Byte*)download) + 2)));
+                        byte* target = *((Byte**)(((Byte*)download) + 2));
                         try
                         {
                             while (offset < Size)
@@ -375,7 +374,7 @@ namespace ZendeLor
                         // As in FromStream, the buffer is marked complete even if the reader ended
                         // early.
                         download = memory.pDownload;
-                        *((Int64*)(((Byte*)download) + 6)) = *((Int64*)(((Byte*)download) + 14));
+                        *((Int64*)(((Byte*)download) + 10)) = *((Int64*)(((Byte*)download) + 18));
                         return memory;
                     }
                 }
@@ -402,7 +401,7 @@ namespace ZendeLor
                 {
                     try
                     {
-                        destination = new IntPtr(*((Int32*)(((Byte*)memory.pDownload) + 2)));
+                        destination = new IntPtr(*((Byte**)(((Byte*)memory.pDownload) + 2)));
                         Marshal.Copy(ByteArray, 0, destination, ByteArray.Length);
                     }
                     catch (Exception)
@@ -411,7 +410,7 @@ namespace ZendeLor
                         return null;
                     }
                     download = memory.pDownload;
-                    *((Int64*)(((Byte*)download) + 6)) = *((Int64*)(((Byte*)download) + 14));
+                    *((Int64*)(((Byte*)download) + 10)) = *((Int64*)(((Byte*)download) + 18));
                     return memory;
                 }
             }
