@@ -35,6 +35,10 @@ public partial class TDAnimatePlayer : IDisposable
     private TDPlayerState MyState;
     private RectangleF MyFrameRect;
     private uint MyBackColor;
+    /// <summary>
+    /// Handed to every DrawImageQuality call, as in TDGifPlayer.
+    /// </summary>
+    private TDVideoPosition MyVideoPosition = new TDVideoPosition(2560);
 
     public bool Repeat
     {
@@ -440,6 +444,123 @@ public partial class TDAnimatePlayer : IDisposable
         MyFrameTime = MyFrameDelay + MyFrameTime;
         MyFrameIndex = current + 1;
         return TDFrameState.Video;
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    unsafe private bool OpenDecoderFromStream(TDMemoryPointer Memory)
+    {
+        pDecoder = TDAnimateDecoder.Open(Memory);
+        return pDecoder != null;
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    unsafe private bool OpenDecoderFromFilename(char* Path)
+    {
+        pDecoder = TDAnimateDecoder.Open(Path);
+        return pDecoder != null;
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    unsafe private bool GetFrameCount()
+    {
+        return TDAnimateDecoder.GetFrameCount(pDecoder, out MyFrameCount);
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    unsafe private bool GetFrameSize()
+    {
+        return TDAnimateDecoder.GetFrameSize(pDecoder, out MyWidth, out MyHeight);
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    unsafe private bool GetFrameInfo()
+    {
+        int aspect;
+        bool result = TDAnimateDecoder.GetFrameInfo(pDecoder, out MyWidth, out MyHeight, out MyLoopCount, out aspect);
+        SetPixelAspectRatio(aspect);
+        return result;
+    }
+
+    /// <summary>
+    /// Composes frame Index into the render target: frame 0 onto the back color, a later one
+    /// after the last frame's disposal. Restoring to previous builds the canvas again from frame
+    /// 0, leaving out the frames that restore to previous.
+    /// </summary>
+    [return: MarshalAs(UnmanagedType.U1)]
+    unsafe private bool GetCurrectFrame(int Index)
+    {
+        Rectangle rect;
+        TDAnimateDisposal disposal;
+        long delay;
+        ID2D1RenderTarget* pTarget = MyRenderTarget.pRenderTarget;
+        if (pTarget == null)
+        {
+            return false;
+        }
+        int i = Index > 0 && MyDisposal == TDAnimateDisposal.Previous ? 0 : Index;
+        for (; i <= Index; i++)
+        {
+            IWICBitmapFrameDecode* pFrame = TDAnimateDecoder.GetFrame(pDecoder, i, out rect, out disposal, out delay);
+            if (pFrame == null)
+            {
+                return false;
+            }
+            if (i == 0)
+            {
+                MyRenderTarget.Clear(MyBackColor);
+            }
+            else if (MyDisposal == TDAnimateDisposal.Background)
+            {
+                pTarget->PushAxisAlignedClip(MyFrameRect);
+                pTarget->Clear(MyBackColor);
+                pTarget->PopAxisAlignedClip();
+            }
+            bool result = (i < Index && disposal == TDAnimateDisposal.Previous) || MyRenderTarget.DrawFrame(pFrame, rect);
+            pFrame->Release();
+            if (!result)
+            {
+                return false;
+            }
+            MyFrameRect = rect;
+            MyDisposal = disposal;
+            MyFrameDelay = delay;
+        }
+        return true;
+    }
+
+    /// <summary>
+    /// Draws SourceRectF of the composed frame into DestRectF of a 32-bit buffer; false when no
+    /// animation is open.
+    /// </summary>
+    [return: MarshalAs(UnmanagedType.U1)]
+    public bool MakeFrameImage(IntPtr Memory, int MemoryWidth, int MemoryHeight, RectangleF DestRectF, RectangleF SourceRectF)
+    {
+        return MyRenderTarget.MakeFrameImage(MyVideoPosition, Memory, MemoryWidth, MemoryHeight, DestRectF, SourceRectF);
+    }
+
+    /// <summary>
+    /// Frees the decoder and the canvas and forgets what an open set.
+    /// </summary>
+    unsafe public void Release()
+    {
+        if (pDecoder != null)
+        {
+            pDecoder->Release();
+            pDecoder = null;
+        }
+        MyRenderTarget.Release();
+        MyFrameIndex = 0;
+        MyFrameCount = 0;
+        MyFramePosition = 0;
+        MyFrameDelay = 0;
+        MyLoopCount = 0;
+        MyWidth = 0;
+        MyHeight = 0;
+        MyPixelAspectRatio = 0;
+        MyFileType = TDFileType.Unknown;
+        MyDisposal = TDAnimateDisposal.None;
+        MyState = TDPlayerState.Stop;
+        MyFrameRect = RectangleF.Empty;
     }
 
     [HandleProcessCorruptedStateExceptions]

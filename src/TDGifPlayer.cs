@@ -251,12 +251,12 @@ public partial class TDGifPlayer : IDisposable
     {
         if (pImage != null)
         { // destroy old
-            ZendeLorGraphics.free(pImage);
+            Module1.free(pImage);
         }
         // Four bytes per pixel; a 100 x 50 image needs 20000 bytes.
         int size = MyHeight * MyWidth * 4;
         MyImageSize = size;
-        void* pMemory = ZendeLorGraphics.malloc((uint)size);
+        void* pMemory = Module1.malloc((uint)size);
         pImage = (uint*)pMemory;
         // On failure pImage is null, so MakeFrameImage then returns false.
         if (pMemory == null)
@@ -280,9 +280,9 @@ public partial class TDGifPlayer : IDisposable
         MyFrameSize = size;
         if (pFrame != null)
         { // destroy old
-            ZendeLorGraphics.free(pFrame);
+            Module1.free(pFrame);
         }
-        pMemory = ZendeLorGraphics.malloc((uint)size); // create new
+        pMemory = Module1.malloc((uint)size); // create new
         pFrame = (uint*)pMemory;
         if (pMemory == null)
         {
@@ -602,6 +602,196 @@ public partial class TDGifPlayer : IDisposable
         // Source stride is passed as the width, matching the tightly packed 4-byte canvas.
         ZendeLorGraphics.DrawImageQuality(MyVideoPosition, source, width, width, MyHeight, SourceRectF, Memory, MemoryWidth, MemoryHeight, DestRectF);
         return true;
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    unsafe private bool OpenDecoderFromStream(TDMemoryPointer Memory)
+    {
+        pDecoder = TDAnimateDecoder.Open(Memory);
+        return pDecoder != null;
+    }
+
+    /// <summary>
+    /// Opens the bytes received so far.
+    /// </summary>
+    [return: MarshalAs(UnmanagedType.U1)]
+    unsafe private bool OpenDecoderFromStream(TDDownloadMemory Memory)
+    {
+        return OpenDecoderFromStream(new TDMemoryPointer(Memory.InternalMemory, Memory.Position));
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    unsafe private bool OpenDecoderFromFilename(char* Path)
+    {
+        pDecoder = TDAnimateDecoder.Open(Path);
+        return pDecoder != null;
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    unsafe private bool GetFrameCount()
+    {
+        return TDAnimateDecoder.GetFrameCount(pDecoder, out MyFrameCount);
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    unsafe private bool GetFrameSize()
+    {
+        return TDAnimateDecoder.GetFrameSize(pDecoder, out MyWidth, out MyHeight);
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    unsafe private bool GetFrameInfo()
+    {
+        int aspect;
+        bool result = TDAnimateDecoder.GetFrameInfo(pDecoder, out MyWidth, out MyHeight, out MyLoopCount, out aspect);
+        SetPixelAspectRatio(aspect);
+        return result;
+    }
+
+    /// <summary>
+    /// Fills pPosition with each frame's end time in ticks, and MyDuration with the last.
+    /// </summary>
+    [return: MarshalAs(UnmanagedType.U1)]
+    unsafe private bool MakeDuration()
+    {
+        Rectangle rect;
+        TDAnimateDisposal disposal;
+        long delay;
+        pPosition = (long*)Module1.malloc((uint)MyFrameCount * 8);
+        if (pPosition == null)
+        {
+            return false;
+        }
+        long end = 0;
+        for (int i = 0; i < MyFrameCount; i++)
+        {
+            IWICBitmapFrameDecode* pFrameDecode = TDAnimateDecoder.GetFrame(pDecoder, i, out rect, out disposal, out delay);
+            if (pFrameDecode == null)
+            {
+                return false;
+            }
+            pFrameDecode->Release();
+            end = end + delay;
+            pPosition[i] = end;
+        }
+        MyDuration = end;
+        return true;
+    }
+
+    unsafe private void FillImage(uint Color)
+    {
+        if (pImage == null)
+        {
+            return;
+        }
+        int count = MyWidth * MyHeight;
+        for (int i = 0; i < count; i++)
+        {
+            pImage[i] = Color;
+        }
+    }
+
+    /// <summary>
+    /// Decodes frame Index, applies the last frame's disposal to the canvas (frame 0 starts on a
+    /// canvas filled with the back color), then copies the frame through pFrame onto the canvas
+    /// at its rectangle.
+    /// </summary>
+    [return: MarshalAs(UnmanagedType.U1)]
+    unsafe private bool GetCurrectFrame(int Index)
+    {
+        Rectangle rect;
+        TDAnimateDisposal disposal;
+        long delay;
+        IWICBitmapFrameDecode* pFrameDecode = TDAnimateDecoder.GetFrame(pDecoder, Index, out rect, out disposal, out delay);
+        if (pFrameDecode == null)
+        {
+            return false;
+        }
+        if (Index == 0)
+        {
+            FillImage(MyBackColor);
+        }
+        else if (MyDisposal == TDAnimateDisposal.Background || MyDisposal == TDAnimateDisposal.Previous)
+        {
+            ComposeImage(false);
+        }
+        MyFrameRect = rect;
+        bool result = CreateFrameImage() && pFrameDecode->CopyPixels((uint)rect.Width * 4, (uint)MyFrameSize, (byte*)pFrame) >= 0;
+        pFrameDecode->Release();
+        if (!result)
+        {
+            return false;
+        }
+        MyDisposal = disposal;
+        MyFrameDelay = delay;
+        ComposeImage(true);
+        return true;
+    }
+
+    /// <summary>
+    /// Within MyFrameRect, clipped to the canvas: with Draw, copies the frame's opaque pixels from
+    /// pFrame, and for a frame that restores to previous swaps in what the canvas showed, so
+    /// pFrame keeps it; without, applies the frame's disposal (back color, or pFrame's pixels).
+    /// </summary>
+    unsafe private void ComposeImage(bool Draw)
+    {
+        Rectangle clip = Rectangle.Intersect(MyFrameRect, new Rectangle(0, 0, MyWidth, MyHeight));
+        for (int y = clip.Top; y < clip.Bottom; y++)
+        {
+            uint* pCanvas = pImage + y * MyWidth;
+            uint* pPixel = pFrame + (y - MyFrameRect.Y) * MyFrameRect.Width - MyFrameRect.X;
+            for (int x = clip.Left; x < clip.Right; x++)
+            {
+                uint pixel = pPixel[x];
+                if (!Draw)
+                {
+                    pCanvas[x] = MyDisposal == TDAnimateDisposal.Previous ? pixel : MyBackColor;
+                    continue;
+                }
+                if (MyDisposal == TDAnimateDisposal.Previous)
+                {
+                    pPixel[x] = pCanvas[x];
+                }
+                if ((pixel >> 24) != 0)
+                {
+                    pCanvas[x] = pixel;
+                }
+            }
+        }
+    }
+
+    /// <summary>
+    /// Frees the decoder and the buffers and forgets what an open set.
+    /// </summary>
+    unsafe public void Release()
+    {
+        if (pDecoder != null)
+        {
+            pDecoder->Release();
+            pDecoder = null;
+        }
+        Module1.free(pImage);
+        pImage = null;
+        MyImageSize = 0;
+        Module1.free(pFrame);
+        pFrame = null;
+        MyFrameSize = 0;
+        Module1.free(pPosition);
+        pPosition = null;
+        MyFrameIndex = 0;
+        MyFrameCount = 0;
+        MyFrameDelay = 0;
+        MyPosition = 0;
+        MyDuration = 0;
+        MyLoopCount = 0;
+        MyWidth = 0;
+        MyHeight = 0;
+        MyPixelAspectRatio = 0;
+        MyUpdateImage = false;
+        MyDisposal = TDAnimateDisposal.None;
+        MyState = TDPlayerState.Stop;
+        MyFrameRect = Rectangle.Empty;
+        MyDownloadMemory = null;
     }
 
     [HandleProcessCorruptedStateExceptions]

@@ -1,4 +1,5 @@
 using System;
+using System.Drawing;
 
 namespace ZendeLor
 {
@@ -46,6 +47,40 @@ namespace ZendeLor
         public void Remove()
         {
             Clear(0);
+        }
+
+        /// <summary>
+        /// Draws a decoded frame over the canvas at Rect (source-over); false without a canvas.
+        /// </summary>
+        internal unsafe bool DrawFrame(IWICBitmapFrameDecode* pFrame, RectangleF Rect)
+        {
+            ID2D1Bitmap* bitmap;
+            if (pRenderTarget == null || pRenderTarget->CreateBitmapFromWicBitmap(pFrame, &bitmap) < 0)
+            {
+                return false;
+            }
+            pRenderTarget->DrawBitmap(bitmap, Rect);
+            bitmap->Release();
+            return true;
+        }
+
+        /// <summary>
+        /// Draws SourceRectF of the canvas into DestRectF of a caller's 32-bit buffer through
+        /// ZendeLorGraphics.DrawImageQuality; false without a canvas.
+        /// </summary>
+        internal unsafe bool MakeFrameImage(TDVideoPosition Position, IntPtr Memory, int MemoryWidth, int MemoryHeight, RectangleF DestRectF, RectangleF SourceRectF)
+        {
+            IWICBitmapLock* pLock;
+            uint size;
+            byte* pData;
+            if (pBitmap == null || pBitmap->Lock(&pLock) < 0)
+            {
+                return false;
+            }
+            pLock->GetDataPointer(&size, &pData);
+            ZendeLorGraphics.DrawImageQuality(Position, new IntPtr(pData), MyWidth, MyWidth, MyHeight, SourceRectF, Memory, MemoryWidth, MemoryHeight, DestRectF);
+            pLock->Release();
+            return true;
         }
 
         public unsafe void Release()
