@@ -38,7 +38,7 @@ public class GifPlayerTests
             Assert.False(q.Pause());
             Assert.Equal(TDFrameState.Nothing, q.MakeFrame());
             Assert.True(q.Play());
-            q.Position = 9900000;
+            q.Position = 9500000;
             Assert.Equal(TDFrameState.Update, q.MakeFrame());
             Assert.Equal(3, q.FrameIndex);
             Thread.Sleep(150);
