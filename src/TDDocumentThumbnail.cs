@@ -1,6 +1,7 @@
 using System;
 using System.Drawing;
 using System.Drawing.Drawing2D;
+using System.Drawing.Imaging;
 using System.Text;
 
 namespace ZendeLor
@@ -357,6 +358,9 @@ namespace ZendeLor
             Canvas.DrawImage(SourceBitmap, DestRectF, SourceRectF, GraphicsUnit.Pixel);
             // The Graphics is disposed before the Bitmap it draws on.
             Canvas.Dispose(); Canvas = null;
+            // libgdiplus draws into a copy of caller memory behind a 32-bit ARGB bitmap; locking the
+            // bits writes the drawing back into that memory.
+            MemoryBitmap.UnlockBits(MemoryBitmap.LockBits(new Rectangle(0, 0, MemoryWidth, MemoryHeight), ImageLockMode.ReadWrite, PixelFormat.Format32bppArgb));
             MemoryBitmap.Dispose();
             MemoryBitmap = null;
 
@@ -381,6 +385,7 @@ namespace ZendeLor
             Canvas.PixelOffsetMode = PixelOffsetMode.HighQuality;
             Canvas.DrawImage(SourceBitmap, Rect);
             Canvas.Dispose(); Canvas = null;
+            MemoryBitmap.UnlockBits(MemoryBitmap.LockBits(new Rectangle(0, 0, MemoryWidth, MemoryHeight), ImageLockMode.ReadWrite, PixelFormat.Format32bppArgb));
             MemoryBitmap.Dispose();
             MemoryBitmap = null;
 
@@ -402,6 +407,7 @@ namespace ZendeLor
             Canvas.PixelOffsetMode = PixelOffsetMode.HighQuality;
             Canvas.DrawImage(SourceBitmap, DestRectF, SourceRectF, GraphicsUnit.Pixel);
             Canvas.Dispose(); Canvas = null;
+            MemoryBitmap.UnlockBits(MemoryBitmap.LockBits(new Rectangle(0, 0, MemoryWidth, MemoryHeight), ImageLockMode.ReadWrite, PixelFormat.Format32bppArgb));
             MemoryBitmap.Dispose();
             MemoryBitmap = null;
 
@@ -423,6 +429,7 @@ namespace ZendeLor
             Canvas.PixelOffsetMode = PixelOffsetMode.HighQuality;
             Canvas.DrawImage(SourceBitmap, Rect);
             Canvas.Dispose(); Canvas = null;
+            MemoryBitmap.UnlockBits(MemoryBitmap.LockBits(new Rectangle(0, 0, MemoryWidth, MemoryHeight), ImageLockMode.ReadWrite, PixelFormat.Format32bppArgb));
             MemoryBitmap.Dispose();
             MemoryBitmap = null;
 

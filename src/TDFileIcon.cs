@@ -1246,6 +1246,9 @@ namespace ZendeLor
                         graphics.InterpolationMode = InterpolationMode.HighQualityBicubic;
                         graphics.DrawImage(MyBitmap, image);
                     }
+                    // libgdiplus draws into a copy of caller memory behind a 32-bit ARGB
+                    // bitmap; locking the bits writes the drawing back into that memory.
+                    bitmap.UnlockBits(bitmap.LockBits(new Rectangle(0, 0, MemoryWidth, MemoryHeight), ImageLockMode.ReadWrite, PixelFormat.Format32bppArgb));
                     if (bitmap != null)
                     {
                         bitmap.Dispose();

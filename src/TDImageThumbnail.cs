@@ -68,15 +68,17 @@ namespace ZendeLor
             {
                 try
                 {
-                    // Any decode failure lands here. MyBitmap stays null because the assignment
-                    // never completed, so every MakeImage method then returns false.
+                    // Any decode failure lands here. Release leaves MyBitmap null, so every
+                    // MakeImage method then returns false.
                     MyBitmap = new Bitmap(new TDFileMemoryStream((IntPtr)Memory, MemorySize));
+                    // libgdiplus reports a stream it can't decode only when the bitmap is first used.
+                    MyWidth = MyBitmap.Width;
                 }
                 catch (Exception)
                 {
+                    Release();
                     return false;
                 }
-                MyWidth = MyBitmap.Width;
                 int tempVar = MyBitmap.Height;
                 MyHeight = tempVar;
                 // A decoded image with a zero dimension counts as unusable and is released.
@@ -125,12 +127,14 @@ namespace ZendeLor
             try
             {
                 MyBitmap = new Bitmap(new TDFileMemoryStream(Memory));
+                // libgdiplus reports a stream it can't decode only when the bitmap is first used.
+                MyWidth = MyBitmap.Width;
             }
             catch (Exception)
             {
+                Release();
                 return false;
             }
-            MyWidth = MyBitmap.Width;
             int tempVar = MyBitmap.Height;
             MyHeight = tempVar;
             if (MyWidth != 0 && tempVar != 0)
@@ -236,6 +240,9 @@ namespace ZendeLor
             // The Graphics is released before the bitmap it draws on.
             if ((_Graphics != null))
                 _Graphics.Dispose();
+            // libgdiplus draws into a copy of caller memory behind a 32-bit ARGB bitmap; locking the
+            // bits writes the drawing back into that memory.
+            _Bitmap.UnlockBits(_Bitmap.LockBits(new Rectangle(0, 0, MemoryWidth, MemoryHeight), ImageLockMode.ReadWrite, PixelFormat.Format32bppArgb));
             if ((_Bitmap != null))
                 _Bitmap.Dispose();
             return true;
@@ -268,6 +275,7 @@ namespace ZendeLor
             }
             if ((_Graphics != null))
                 _Graphics.Dispose();
+            _Bitmap.UnlockBits(_Bitmap.LockBits(new Rectangle(0, 0, MemoryWidth, MemoryHeight), ImageLockMode.ReadWrite, PixelFormat.Format32bppArgb));
             if ((_Bitmap != null))
                 _Bitmap.Dispose();
             return true;
@@ -297,6 +305,7 @@ namespace ZendeLor
                 _Image.Dispose();
             if ((_Graphics != null))
                 _Graphics.Dispose();
+            _Bitmap.UnlockBits(_Bitmap.LockBits(new Rectangle(0, 0, MemoryWidth, MemoryHeight), ImageLockMode.ReadWrite, PixelFormat.Format32bppArgb));
             if ((_Bitmap != null))
                 _Bitmap.Dispose();
             return true;
@@ -323,6 +332,7 @@ namespace ZendeLor
                 _Image.Dispose();
             if ((_Graphics != null))
                 _Graphics.Dispose();
+            _Bitmap.UnlockBits(_Bitmap.LockBits(new Rectangle(0, 0, MemoryWidth, MemoryHeight), ImageLockMode.ReadWrite, PixelFormat.Format32bppArgb));
             if ((_Bitmap != null))
                 _Bitmap.Dispose();
             return true;
@@ -355,6 +365,7 @@ namespace ZendeLor
             }
             if ((_Graphics != null))
                 _Graphics.Dispose();
+            _Bitmap.UnlockBits(_Bitmap.LockBits(new Rectangle(0, 0, MemoryWidth, MemoryHeight), ImageLockMode.ReadWrite, PixelFormat.Format32bppArgb));
             if ((_Bitmap != null))
                 _Bitmap.Dispose();
             return true;
@@ -418,6 +429,7 @@ namespace ZendeLor
             _Graphics.DrawImage(_SourceBitmap, 0, 0, DestWidth, DestHeight);
             if ((_Graphics != null))
                 _Graphics.Dispose();
+            _DestBitmap.UnlockBits(_DestBitmap.LockBits(new Rectangle(0, 0, DestWidth, DestHeight), ImageLockMode.ReadWrite, PixelFormat.Format32bppArgb));
             if ((_DestBitmap != null))
                 _DestBitmap.Dispose();
             if ((_SourceBitmap != null))
