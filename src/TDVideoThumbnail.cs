@@ -2,6 +2,7 @@ using System;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.Runtime.InteropServices;
+using static ZendeLor.ZendeLorMediaFoundation;
 
 namespace ZendeLor
 {
@@ -44,7 +45,7 @@ namespace ZendeLor
             // Each instance starts Media Foundation and shuts it down once, in Dispose or in the
             // finalizer. Media Foundation expects one MFShutdown per MFStartup, so instances do
             // not stop each other.
-            hr = ThumbnailModule.MFStartup(0x20070, 0);
+            hr = Player.MFStartup(0x20070, 0);
             // This default applies before any open, and callers can change it through
             // MaxSampleCount.
             MyMaxCount = 65536;
@@ -57,7 +58,7 @@ namespace ZendeLor
         ~TDVideoThumbnail()
         {
             Release();
-            ThumbnailModule.MFShutdown();
+            Player.MFShutdown();
         }
 
         //=============================================================================
@@ -362,6 +363,9 @@ namespace ZendeLor
             _Graphics.DrawImage(_Bitmap2, DestRectF, SourceRectF, GraphicsUnit.Pixel);
 
             if ((_Graphics != null)) _Graphics.Dispose();
+            // libgdiplus draws into a copy of caller memory behind a 32-bit ARGB bitmap; locking the
+            // bits writes the drawing back into that memory.
+            _Bitmap1.UnlockBits(_Bitmap1.LockBits(new Rectangle(0, 0, MemoryWidth, MemoryHeight), ImageLockMode.ReadWrite, PixelFormat.Format32bppArgb));
             if ((_Bitmap1 != null)) _Bitmap1.Dispose();
             if ((_Bitmap2 != null)) _Bitmap2.Dispose();
             return true;
@@ -375,12 +379,12 @@ namespace ZendeLor
             if (disposing)
             {
                 Release();
-                ThumbnailModule.MFShutdown();
+                Player.MFShutdown();
             }
             else
             {
                 Release();
-                ThumbnailModule.MFShutdown();
+                Player.MFShutdown();
             }
         }
 
