@@ -34,8 +34,6 @@ namespace ZendeLor
             PROPVARIANT Value;
             TDAudioFormatType Format = TDAudioFormatType.None;
             Release();
-            if (Memory.pMem == null)
-                return false;
             if (Player.CreateMediaSourceFromMemory(Memory.pMem, Memory.MyByteSize, &Source) < 0)
                 return false;
             pSource = Source;

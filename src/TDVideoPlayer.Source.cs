@@ -24,8 +24,6 @@ namespace ZendeLor
             Player.IMFMediaSource* Source;
             IMFSourceReader* Reader;
             Release();
-            if (Memory.pMem == null)
-                return false;
             if (Player.CreateMediaSourceFromMemory(Memory.pMem, Memory.MyByteSize, &Source) < 0)
                 return false;
             pSource = Source;
@@ -106,16 +104,7 @@ namespace ZendeLor
 
         public unsafe void Release()
         {
-            if (pSample != null)
-            {
-                pSample->Release();
-                pSample = null;
-            }
-            if (pReader != null)
-            {
-                pReader->Release();
-                pReader = null;
-            }
+            TDVideoThumbnail.ReleaseReader(ref pReader, ref pSample);
             TDSoundPlayer.ReleasePlayer(ref pPlayer, ref pItem, ref pSource);
             if (pCallback != null)
             {

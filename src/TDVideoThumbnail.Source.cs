@@ -124,16 +124,7 @@ namespace ZendeLor
 
         unsafe public void Release()
         {
-            if (pSample != null)
-            {
-                pSample->Release();
-                pSample = null;
-            }
-            if (pReader != null)
-            {
-                pReader->Release();
-                pReader = null;
-            }
+            ReleaseReader(ref pReader, ref pSample);
             MyHasAudio = false;
             MyHasVideo = false;
             MyDuration = 0;
@@ -147,6 +138,20 @@ namespace ZendeLor
 
         //=============================================================================
         // The reader steps TDVideoThumbnail and TDVideoPlayer share.
+
+        internal static unsafe void ReleaseReader(ref IMFSourceReader* pReader, ref IMFSample* pSample)
+        {
+            if (pSample != null)
+            {
+                pSample->Release();
+                pSample = null;
+            }
+            if (pReader != null)
+            {
+                pReader->Release();
+                pReader = null;
+            }
+        }
 
         internal static unsafe bool HasStream(IMFSourceReader* Reader, uint Stream)
         {
