@@ -784,7 +784,7 @@ namespace ZendeLor
 
         private unsafe uint GetTextSize(byte* pMem, byte Encode, uint Size)
         {
-            if (Encode == 0)
+            if ((Encode == 0) || (Encode == 3))
             {
 	            for (uint i = 0; i < Size; i++)
 	            {
@@ -811,11 +811,11 @@ namespace ZendeLor
                 Size = 0;
                 return string.Empty;
             }
-            if (Encode == 0)
+            if ((Encode == 0) || (Encode == 3))
             {
-                result = new string((sbyte*)pSource);
-                Offset = Offset + (ulong)(result.Length + 1);
-                Size = Size + (uint)(-1 - result.Length);
+                result = new string((sbyte*)pSource, 0, (int)size, (Encode == 3) ? Encoding.UTF8 : null);
+                Offset = Offset + (ulong)(size + 1);
+                Size = Size - size - 1;
                 if ((result.Length > 0) && (result[0] == 0)) return string.Empty;
                 MyHasInfoText = true;
                 return result;
@@ -862,11 +862,11 @@ namespace ZendeLor
         private unsafe string GetID3Text(byte* pMem, ulong Offset, uint Size)
         {
             byte* pSource = pMem + Offset; string result; 
-            if (*(byte*)pSource == 0)
+            if ((*(byte*)pSource == 0) || (*(byte*)pSource == 3))
             {
 	            if (Size <= 1) return string.Empty; 
-	            else result = new string((sbyte*)(pSource + 1), 0, (int)Size - 1);
-	            if ((result.Length > 0) && (result[0] == 0)) return string.Empty;
+	            else result = new string((sbyte*)(pSource + 1), 0, (int)Size - 1, (*(byte*)pSource == 3) ? Encoding.UTF8 : null);
+	            if ((result.Length > 0) && ((result = result.Split('\0')[0]).Length == 0)) return string.Empty;
 	            MyHasInfoText = true;
 	            return result;
             }
@@ -882,7 +882,7 @@ namespace ZendeLor
                         Marshal.Copy(pSource2, bytes, 0, (int)Size - 3);
                         result = Encoding.Unicode.GetString(bytes);
                     }
-                    if ((result.Length > 0) && (result[0] == 0)) return string.Empty;
+                    if ((result.Length > 0) && ((result = result.Split('\0')[0]).Length == 0)) return string.Empty;
                     MyHasInfoText = true;
                     return result;
                 }
@@ -897,7 +897,7 @@ namespace ZendeLor
                         result = Encoding.BigEndianUnicode.GetString(bytes);
                     }
                     
-                    if ((result.Length > 0) && (result[0] == 0)) return string.Empty;
+                    if ((result.Length > 0) && ((result = result.Split('\0')[0]).Length == 0)) return string.Empty;
                     MyHasInfoText = true;
                     return result;
                 }
@@ -905,7 +905,7 @@ namespace ZendeLor
                 {
                     if (Size <= 2) return string.Empty;
                     else result = new string((char*)(pSource + 1), 0, ((int)Size - 1) >> 1);
-                    if ((result.Length > 0) && (result[0] == 0)) return string.Empty;
+                    if ((result.Length > 0) && ((result = result.Split('\0')[0]).Length == 0)) return string.Empty;
                     MyHasInfoText = true;
                     return result;
                 }
@@ -923,7 +923,7 @@ namespace ZendeLor
 		        Offset = Offset + 1;
 		        Size = Size - 1; if (Size == 0) { return null; }
 		        /* MimeType */
-		        string sMime = GetID3Text(pMem, encode, ref Offset, ref Size);
+		        string sMime = GetID3Text(pMem, 0, ref Offset, ref Size);
 		        MyImageMIME = sMime;
 		        if (Size == 0) return null;
 		        /* ImageType */
@@ -940,6 +940,8 @@ namespace ZendeLor
 		        Marshal.Copy(pSourceX, bytes, 0, (int)Size);
 		        MemoryStream memStream = new MemoryStream(bytes, 0, (int)Size);
 		        bmpOut = new Bitmap(memStream);
+		        // libgdiplus reports a stream it can't decode only when the bitmap is first used.
+		        _ = bmpOut.Width;
 	        }
 	        catch (Exception e)
 	        {
@@ -960,9 +962,11 @@ namespace ZendeLor
                 {
                     /* Read Fields and convert to tagsize */
                     uint* ids = (uint*)(workOffset + pMem);
-                    uint tagSize = (uint)(((((((*(byte*)(pMem + (ulong)(workOffset + 4))) * 256) 
-                        + *(byte*)(pMem + (ulong)(workOffset + 5))) * 256) 
-                        + *(byte*)(pMem + (ulong)(workOffset +6))) * 256) + *(byte*)(pMem + (ulong)(workOffset +7)));
+                    /* From version 4 on frame sizes are syncsafe, 7 bits a byte */
+                    uint scale = (*(byte*)(pMem + 3) >= 4) ? 128u : 256u;
+                    uint tagSize = (uint)(((((((*(byte*)(pMem + (ulong)(workOffset + 4))) * scale) 
+                        + *(byte*)(pMem + (ulong)(workOffset + 5))) * scale) 
+                        + *(byte*)(pMem + (ulong)(workOffset +6))) * scale) + *(byte*)(pMem + (ulong)(workOffset +7)));
                     byte flags1 = *(byte*)(pMem + (ulong)(workOffset +8));
                     byte flags2 = *(byte*)(pMem + (ulong)(workOffset +9));
                     workOffset = workOffset + 10;

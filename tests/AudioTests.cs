@@ -15,7 +15,13 @@ public class AudioTests
     static byte[] I(int v) { return BitConverter.GetBytes(v); }
     static byte[] S(int v) { return BitConverter.GetBytes((short)v); }
     static byte[] Chunk(string id, byte[] d) { return Cat(A(id), I(d.Length), d, new byte[d.Length & 1]); }
-    static byte[] Id3Frame(string id, byte[] d) { return Cat(A(id), I(d.Length).Reverse().ToArray(), new byte[2], d); }
+    static byte[] Id3Frame(string id, byte[] d, int bits = 8) { return Cat(A(id), new[] { 3, 2, 1, 0 }.Select(k => (byte)((d.Length >> (k * bits)) & ((1 << bits) - 1))).ToArray(), new byte[2], d); }
+    static byte[] Id3(byte version, byte[] frames)
+    {
+        int n = frames.Length;
+        return Cat(A("ID3"), new byte[] { version, 0, 0, (byte)(n >> 21), (byte)((n >> 14) & 127), (byte)((n >> 7) & 127), (byte)(n & 127) },
+            frames, new byte[] { 0xFF, 0xFB, 0x90, 0x64 }, new byte[64]);
+    }
 
     static string Temp(byte[] data)
     {
@@ -33,22 +39,24 @@ public class AudioTests
 
     static byte[] Stereo16(params int[] lr) { return lr.SelectMany(v => S(v)).ToArray(); }
 
-    static byte[] Mp3()
+    static byte[] Png()
     {
         var cover = new Bitmap(8, 8);
         using (var g = Graphics.FromImage(cover)) { g.Clear(Color.Red); g.FillRectangle(Brushes.Blue, 0, 0, 4, 8); }
         var png = new MemoryStream();
         cover.Save(png, ImageFormat.Png);
-        byte[] frames = Cat(
+        return png.ToArray();
+    }
+
+    static byte[] Mp3()
+    {
+        return Id3(3, Cat(
             Id3Frame("TIT2", Cat(new byte[] { 0 }, A("Song"))),
             Id3Frame("TPE1", Cat(new byte[] { 1, 0xFF, 0xFE }, W("Ann"))),
             Id3Frame("TALB", Cat(new byte[] { 1 }, W("Album"))), // UTF-16 without a byte-order mark
             Id3Frame("TYER", Cat(new byte[] { 0 }, A("2021"))),
-            Id3Frame("APIC", Cat(new byte[] { 0 }, A("image/png\0"), new byte[] { 3 }, A("Front\0"), png.ToArray())),
-            Id3Frame("TXXX", A("\0x\0y")), new byte[8]);
-        int n = frames.Length;
-        return Cat(A("ID3"), new byte[] { 3, 0, 0, (byte)(n >> 21), (byte)((n >> 14) & 127), (byte)((n >> 7) & 127), (byte)(n & 127) },
-            frames, new byte[] { 0xFF, 0xFB, 0x90, 0x64 }, new byte[64]);
+            Id3Frame("APIC", Cat(new byte[] { 0 }, A("image/png\0"), new byte[] { 3 }, A("Front\0"), Png())),
+            Id3Frame("TXXX", A("\0x\0y")), new byte[8]));
     }
 
     static byte[] Asf()
@@ -94,6 +102,33 @@ public class AudioTests
             }
         }
         File.Delete(path);
+    }
+
+    [Fact]
+    public void Id3TerminatorsEncodingsAndVersion4()
+    {
+        byte[] v3 = Id3(3, Cat(Id3Frame("TIT2", Cat(new byte[] { 0 }, A("T1\0"))), Id3Frame("TPE1", Cat(new byte[] { 1, 0xFF, 0xFE }, W("Ann\0"))),
+            Id3Frame("APIC", Cat(new byte[] { 1 }, A("image/png\0"), new byte[] { 3, 0xFF, 0xFE }, W("Façade\0"), Png()))));
+        byte[] v4 = Id3(4, Cat(Id3Frame("TIT2", Cat(new byte[] { 3 }, Encoding.UTF8.GetBytes("T2é\0")), 7),
+            Id3Frame("APIC", Cat(new byte[] { 3 }, A("image/png\0"), new byte[] { 3 }, Encoding.UTF8.GetBytes("é\0"), Png()), 7)));
+        byte[] bad = Id3(3, Id3Frame("APIC", Cat(new byte[] { 0 }, A("image/png\0"), new byte[] { 3, 0 }, A("not a picture"))));
+        using (var t = new TDAudioThumbnail())
+        {
+            foreach (var file in new[] { Tuple.Create(v3, "T1", "Ann", "Façade"), Tuple.Create(v4, "T2é", (string)null, "é") })
+            {
+                string path = Temp(file.Item1);
+                Assert.True(t.OpenSource(path));
+                Assert.Equal(new[] { file.Item2, file.Item3, "image/png", file.Item4 }, new[] { t.Title, t.Artist, t.ImageMIME, t.ImageDescription });
+                Assert.False(t.HasError);
+                Assert.Equal(8, t.Image.Width);
+                File.Delete(path);
+            }
+            string badPath = Temp(bad);
+            t.OpenSource(badPath);
+            Assert.True(t.HasError);
+            Assert.Null(t.Image);
+            File.Delete(badPath);
+        }
     }
 
     [Fact]
