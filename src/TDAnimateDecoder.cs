@@ -77,6 +77,29 @@ namespace ZendeLor
         }
 
         /// <summary>
+        /// Rect moved from the logical screen onto a Width x Height canvas, which the pixel aspect
+        /// may have stretched; a picture without a logical screen keeps its rectangle.
+        /// </summary>
+        internal static RectangleF ToCanvas(IWICBitmapDecoder* pDecoder, Rectangle Rect, int Width, int Height)
+        {
+            int width, height, loop, aspect;
+            if (!GetFrameInfo(pDecoder, out width, out height, out loop, out aspect))
+            {
+                return Rect;
+            }
+            return Scale(Rect, new SizeF(width, height), new SizeF(Width, Height));
+        }
+
+        /// <summary>
+        /// Rect on a From-sized area moved onto a To-sized one.
+        /// </summary>
+        internal static RectangleF Scale(RectangleF Rect, SizeF From, SizeF To)
+        {
+            float x = To.Width / From.Width, y = To.Height / From.Height;
+            return new RectangleF(Rect.X * x, Rect.Y * y, Rect.Width * x, Rect.Height * y);
+        }
+
+        /// <summary>
         /// Frame Index, with its rectangle on the logical screen, its disposal and its delay in
         /// ticks (1/100 s in the file); null when it can't be had. The caller releases it.
         /// </summary>

@@ -505,6 +505,7 @@ public partial class TDAnimatePlayer : IDisposable
             {
                 return false;
             }
+            RectangleF canvasRect = TDAnimateDecoder.ToCanvas(pDecoder, rect, MyWidth, MyHeight);
             if (i == 0)
             {
                 MyRenderTarget.Clear(MyBackColor);
@@ -515,13 +516,13 @@ public partial class TDAnimatePlayer : IDisposable
                 pTarget->Clear(MyBackColor);
                 pTarget->PopAxisAlignedClip();
             }
-            bool result = (i < Index && disposal == TDAnimateDisposal.Previous) || MyRenderTarget.DrawFrame(pFrame, rect);
+            bool result = (i < Index && disposal == TDAnimateDisposal.Previous) || MyRenderTarget.DrawFrame(pFrame, canvasRect);
             pFrame->Release();
             if (!result)
             {
                 return false;
             }
-            MyFrameRect = rect;
+            MyFrameRect = canvasRect;
             MyDisposal = disposal;
             MyFrameDelay = delay;
         }

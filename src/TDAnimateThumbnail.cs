@@ -118,7 +118,7 @@ namespace ZendeLor
                 return false;
             }
             MyRenderTarget.Clear(MyBackColor);
-            bool result = MyRenderTarget.DrawFrame(pFrame, rect);
+            bool result = MyRenderTarget.DrawFrame(pFrame, TDAnimateDecoder.ToCanvas(pDecoder, rect, MyWidth, MyHeight));
             pFrame->Release();
             using (TDVideoPosition position = new TDVideoPosition(2560))
             {

@@ -10,7 +10,8 @@ public partial class TDGifPlayer : IDisposable
 {
     private unsafe IWICBitmapDecoder* pDecoder;
     /// <summary>
-    /// Full composed canvas, MyWidth * MyHeight 32-bit pixels, that MakeFrameImage copies from.
+    /// Full composed canvas, the logical screen's MyScreenSize in 32-bit pixels, that
+    /// MakeFrameImage scales to MyWidth * MyHeight.
     /// </summary>
     private unsafe uint* pImage;
     private int MyImageSize;
@@ -37,6 +38,7 @@ public partial class TDGifPlayer : IDisposable
     private int MyLoopCount;
     private int MyWidth;
     private int MyHeight;
+    private Size MyScreenSize;
     private float MyPixelAspectRatio;
     /// <summary>
     /// Set when the canvas changed outside normal playback so MakeFrame reports Update once.
@@ -112,6 +114,11 @@ public partial class TDGifPlayer : IDisposable
         }
         set
         {
+            // A still picture has no frame table to seek in.
+            if (pPosition == null)
+            {
+                return;
+            }
             // Clamped into 0..Duration before the frame search.
             if (value < 0)
             {
@@ -254,7 +261,7 @@ public partial class TDGifPlayer : IDisposable
             Module1.free(pImage);
         }
         // Four bytes per pixel; a 100 x 50 image needs 20000 bytes.
-        int size = MyHeight * MyWidth * 4;
+        int size = MyScreenSize.Height * MyScreenSize.Width * 4;
         MyImageSize = size;
         void* pMemory = Module1.malloc((uint)size);
         pImage = (uint*)pMemory;
@@ -478,7 +485,7 @@ public partial class TDGifPlayer : IDisposable
     [return: MarshalAs(UnmanagedType.U1)]
     unsafe public bool Play()
     {
-        if ( pDecoder == null )
+        if ( pDecoder == null || pPosition == null )
             return false;
         DateTime startTime;
         DateTime resumeTime;
@@ -598,9 +605,9 @@ public partial class TDGifPlayer : IDisposable
             return false;
         }
         IntPtr source = new IntPtr(pSource);
-        int width = this.MyWidth;
+        int width = MyScreenSize.Width;
         // Source stride is passed as the width, matching the tightly packed 4-byte canvas.
-        ZendeLorGraphics.DrawImageQuality(MyVideoPosition, source, width, width, MyHeight, SourceRectF, Memory, MemoryWidth, MemoryHeight, DestRectF);
+        ZendeLorGraphics.DrawImageQuality(MyVideoPosition, source, width, width, MyScreenSize.Height, TDAnimateDecoder.Scale(SourceRectF, Size, MyScreenSize), Memory, MemoryWidth, MemoryHeight, DestRectF);
         return true;
     }
 
@@ -644,6 +651,7 @@ public partial class TDGifPlayer : IDisposable
     {
         int aspect;
         bool result = TDAnimateDecoder.GetFrameInfo(pDecoder, out MyWidth, out MyHeight, out MyLoopCount, out aspect);
+        MyScreenSize = Size;
         SetPixelAspectRatio(aspect);
         return result;
     }
@@ -684,7 +692,7 @@ public partial class TDGifPlayer : IDisposable
         {
             return;
         }
-        int count = MyWidth * MyHeight;
+        int count = MyScreenSize.Width * MyScreenSize.Height;
         for (int i = 0; i < count; i++)
         {
             pImage[i] = Color;
@@ -735,10 +743,10 @@ public partial class TDGifPlayer : IDisposable
     /// </summary>
     unsafe private void ComposeImage(bool Draw)
     {
-        Rectangle clip = Rectangle.Intersect(MyFrameRect, new Rectangle(0, 0, MyWidth, MyHeight));
+        Rectangle clip = Rectangle.Intersect(MyFrameRect, new Rectangle(Point.Empty, MyScreenSize));
         for (int y = clip.Top; y < clip.Bottom; y++)
         {
-            uint* pCanvas = pImage + y * MyWidth;
+            uint* pCanvas = pImage + y * MyScreenSize.Width;
             uint* pPixel = pFrame + (y - MyFrameRect.Y) * MyFrameRect.Width - MyFrameRect.X;
             for (int x = clip.Left; x < clip.Right; x++)
             {
@@ -786,6 +794,7 @@ public partial class TDGifPlayer : IDisposable
         MyLoopCount = 0;
         MyWidth = 0;
         MyHeight = 0;
+        MyScreenSize = Size.Empty;
         MyPixelAspectRatio = 0;
         MyUpdateImage = false;
         MyDisposal = TDAnimateDisposal.None;

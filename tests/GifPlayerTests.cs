@@ -80,4 +80,44 @@ public class GifPlayerTests
         p.Position = 3000000;
         Assert.Equal(GifFile.Shown[2], GifFile.Draw(p.MakeFrameImage));
     }
+
+    [Fact]
+    public void StillGifDoesNotPlayOrSeek()
+    {
+        var p = new TDGifPlayer();
+        Assert.True(p.OpenSource(TDFileMemory.FromByteArray(GifFile.Make(1, 1, 0, new[] { 0, 0, 1, 1, 0, 0, -1, 1 })).Memory));
+        Assert.Equal(1, p.FrameCount);
+        Assert.False(p.Play());
+        p.Position = 100;
+        Assert.Equal(0L, p.Position);
+        Assert.Equal(TDFrameState.Nothing, p.MakeFrame());
+    }
+
+    [Fact]
+    public void PixelAspectScalesTheWholeScreenInEveryPlayer()
+    {
+        // 2 x 4 with pixel aspect byte 113 (2.0), so 2 x 2: frame 0 is two rows R over two rows B,
+        // frame 1 two rows G at the bottom.
+        byte[] gif = GifFile.Make(2, 4, 0, new[] { 0, 0, 2, 4, 10, 0, -1, 1, 1, 1, 1, 3, 3, 3, 3 }, new[] { 0, 2, 2, 2, 10, 0, -1, 2, 2, 2, 2 });
+        gif[12] = 113;
+        uint R = GifFile.R, G = GifFile.G, B = GifFile.B;
+        var shown = new[] { new[] { R, R, B, B }, new[] { R, R, G, G } };
+        var rect = new RectangleF(0, 0, 2, 2);
+        var g = new TDGifPlayer();
+        var a = new TDAnimatePlayer();
+        var t = new TDAnimateThumbnail();
+        TDFileMemory file = TDFileMemory.FromByteArray(gif);
+        Assert.True(g.OpenSource(file.Memory) && a.OpenSource(file.Memory) && t.OpenSource(file.Memory));
+        Assert.Equal(new Size(2, 2), g.Size);
+        Assert.Equal(shown[0], GifFile.Draw(2, 2, m => t.MakeFrameImage(m, 2, 2, rect)));
+        for (int i = 0; i < 2; i++)
+        {
+            g.Position = i * 1000000;
+            a.FramePosition = i;
+            Assert.Equal(TDFrameState.Video, a.MakeFrame());
+            Assert.Equal(shown[i], GifFile.Draw(2, 2, m => g.MakeFrameImage(m, 2, 2, rect, rect)));
+            Assert.Equal(shown[i], GifFile.Draw(2, 2, m => a.MakeFrameImage(m, 2, 2, rect, rect)));
+        }
+        file.Dispose();
+    }
 }
