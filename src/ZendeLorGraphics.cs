@@ -469,14 +469,14 @@ namespace ZendeLor
                 SrcX >= SrcWidth || (double)SrcX + SrcWide <= 0 || SrcY >= SrcHeight || (double)SrcY + SrcHigh <= 0)
                 return;
 
-            // This loop runs over source pixels, not target pixels. The +2 overscan covers target
-            // edges that truncation would otherwise leave unpainted, and the clamp to
-            // SrcWidth/SrcHeight keeps the reads inside the frame.
+            // This loop runs over source pixels, not target pixels. The end edges are rounded up so
+            // a partly covered pixel is painted, and the clamp to SrcWidth/SrcHeight keeps the
+            // reads inside the frame.
             int Xb = (int)(double)SrcX;
-            int Xe = (int)((double)SrcX + SrcWide) + 2;
+            int Xe = (int)Math.Ceiling((double)SrcX + SrcWide);
 
             int Yb = (int)(double)SrcY;
-            int Ye = (int)((double)SrcY + SrcHigh) + 2;
+            int Ye = (int)Math.Ceiling((double)SrcY + SrcHigh);
 
             if (Xb < 0) Xb = 0;
             if (Xe > SrcWidth) Xe = SrcWidth;
@@ -509,8 +509,8 @@ namespace ZendeLor
             uint* pYUVMemory = ZendeLorGraphics.pYUVMemory;
 
             int DestYb = (int)(double)DestRect.Top;
-            // Target row limit has the same +2 overscan, clamped to the buffer.
-            int DestYe = (int)(double)DestRect.Bottom + 2;
+            // Target row limit is rounded up the same way, clamped to the buffer.
+            int DestYe = (int)Math.Ceiling(DestRect.Bottom);
 
             if (DestYb < 0) DestYb = 0;
             if (DestYe > DestHeight) DestYe = DestHeight;
@@ -1664,8 +1664,8 @@ namespace ZendeLor
 
 
         /// <summary>
-        /// Same flow as DrawImage, but it falls back to the Alpha stretch routines. The inline copy
-        /// itself writes the source pixel, alpha included, with no blending.
+        /// Same flow as DrawImage, but it falls back to the Alpha stretch routines, and the inline
+        /// copy blends each source pixel over the target by its alpha as they do.
         /// </summary>
         public static unsafe void DrawImageAlpha(TDVideoPosition Position, IntPtr SrcMemory, int SrcMemWidth, int SrcWidth, int SrcHeight, RectangleF SrcRect,
             IntPtr DestMemory, int DestWidth, int DestHeight, RectangleF DestRect)
@@ -1754,7 +1754,7 @@ namespace ZendeLor
                             Xs = Xbe - Xb;
                             do
                             {
-                                *(int*)pByAddress = *(int*)(*(int*)(InterGlvw + (long)pByAddress) * 4 + (long)puScrMemLine);
+                                ZendeLorStretch.Blend(pByAddress, *(uint*)(*(int*)(InterGlvw + (long)pByAddress) * 4 + (long)puScrMemLine), 1);
 
                                 pByAddress = (uint*)((long)pByAddress + 4);
                                 --Xs;

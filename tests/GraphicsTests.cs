@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Drawing;
 using System.Drawing.Imaging;
 using Xunit;
@@ -73,6 +74,25 @@ public unsafe class GraphicsTests
         AssertQuadrants(Rgb, d, 160, new Rectangle(105, 0, 48, 24));
         AssertQuadrants(Rgb, d, 160, new Rectangle(155, 0, 4, 2));
         AssertQuadrants(Rgb, Whole, 16, new Rectangle(0, 0, 16, 8));
+    }
+
+    [Fact]
+    public void Nv12EnlargedPartStaysInsideDestRectAndAlphaBlendsAtOneAndFiveTimes()
+    {
+        ZendeLorGraphics.StartUp();
+        var s = new byte[16 * 8 * 3 / 2];
+        var Green = new uint[] { 0x8000FF00 };
+        var d = Buffer(40 * 20);
+        var Dest = new Rectangle(10, 5, 12, 6);
+        fixed (byte* ps = s) fixed (uint* pg = Green) fixed (uint* pd = d)
+        {
+            ZendeLorGraphics.DrawImageNV12(new TDVideoPosition(0), 16, 8, (IntPtr)ps, 16, 8, new RectangleF(4, 2, 4, 2), (IntPtr)pd, 40, 20, Dest);
+            ZendeLorGraphics.DrawImageAlpha(new TDVideoPosition(0), (IntPtr)pg, 1, 1, 1, new RectangleF(0, 0, 1, 1), (IntPtr)pd, 40, 20, new RectangleF(0, 0, 1, 1));
+            ZendeLorGraphics.DrawImageAlpha(new TDVideoPosition(0), (IntPtr)pg, 1, 1, 1, new RectangleF(0, 0, 1, 1), (IntPtr)pd, 40, 20, new RectangleF(30, 10, 5, 5));
+        }
+        for (int y = 0; y < 20; y++) for (int x = 0; x < 40; x++)
+            Assert.Equal(Dest.Contains(x, y), d[y * 40 + x] != 0xFF404040 && d[y * 40 + x] != 0xFF1F9F1F);
+        Assert.Equal(26, d.Count(c => c == 0xFF1F9F1F));
     }
 
     [Fact]
