@@ -268,8 +268,8 @@ namespace ZendeLor
                 int* writeStart = first + Index;
                 if (*writeStart != -1)
                 {
-                    *writeStart = -2;
                     int lastFrame = MyFrameCount - 1;
+                    if (*writeStart == lastFrame) *writeStart = -2;
                     while (writeStart >= first)
                     {
                         int value = *writeStart;
@@ -279,6 +279,8 @@ namespace ZendeLor
                         }
                         *writeStart = -1;
                         writeStart--;
+                        // The walk ends with the stopped sound's start.
+                        if (value == 0) break;
                     }
                     Index++;
                     if (Index < myFrames)

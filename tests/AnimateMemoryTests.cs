@@ -57,4 +57,19 @@ public class AnimateMemoryTests
             Assert.Equal(new[] { 1, 4 }, copy.GetPositionArray());
         }
     }
+
+    [Fact]
+    public void StopKeepsTheSoundThatALaterTriggerCutShort()
+    {
+        using (var sound = new TDAnimateSoundMemory(8, 4))
+        {
+            sound.SetPositionArray(new[] { 1, 3 });
+            Assert.Equal(new[] { -1, 0, 1, 0, 1, 2, 3, -1 }, Table(sound));
+            sound.SetStop(4);
+            Assert.Equal(new[] { -1, 0, 1, -1, -1, -1, -1, -1 }, Table(sound));
+            sound.SetPositionArray(new[] { 1, 3 });
+            sound.SetStop(3);
+            Assert.Equal(new[] { -1, 0, 1, -1, -1, -1, -1, -1 }, Table(sound));
+        }
+    }
 }
