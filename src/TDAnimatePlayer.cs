@@ -29,6 +29,11 @@ public partial class TDAnimatePlayer : IDisposable
     private int MyLoopCount;
     private int MyWidth;
     private int MyHeight;
+    /// <summary>
+    /// The logical screen, which the frames' rectangles are on before they are scaled to
+    /// MyWidth x MyHeight.
+    /// </summary>
+    private Size MyScreenSize;
     private float MyPixelAspectRatio;
     private TDFileType MyFileType;
     private TDAnimateDisposal MyDisposal;
@@ -477,6 +482,7 @@ public partial class TDAnimatePlayer : IDisposable
     {
         int aspect;
         bool result = TDAnimateDecoder.GetFrameInfo(pDecoder, out MyWidth, out MyHeight, out MyLoopCount, out aspect);
+        MyScreenSize = Size;
         SetPixelAspectRatio(aspect);
         return result;
     }
@@ -505,7 +511,7 @@ public partial class TDAnimatePlayer : IDisposable
             {
                 return false;
             }
-            RectangleF canvasRect = TDAnimateDecoder.ToCanvas(pDecoder, rect, MyWidth, MyHeight);
+            RectangleF canvasRect = TDAnimateDecoder.Scale(rect, MyScreenSize, Size);
             if (i == 0)
             {
                 MyRenderTarget.Clear(MyBackColor);
@@ -557,6 +563,7 @@ public partial class TDAnimatePlayer : IDisposable
         MyLoopCount = 0;
         MyWidth = 0;
         MyHeight = 0;
+        MyScreenSize = Size.Empty;
         MyPixelAspectRatio = 0;
         MyFileType = TDFileType.Unknown;
         MyDisposal = TDAnimateDisposal.None;
