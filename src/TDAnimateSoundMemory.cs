@@ -187,6 +187,8 @@ namespace ZendeLor
                             bits = (byte)(bits << 1);
                         }
                         bitsLeft--;
+                        // A frame outside every run is idle, whatever it held before.
+                        *write = -1;
                         if ((bits & 128) == 128)
                         {
                             *write = 0;
@@ -380,6 +382,8 @@ namespace ZendeLor
                             bits = (byte)(bits << 1);
                         }
                         bitsLeft--;
+                        // A frame outside every run is idle, whatever it held before.
+                        *write = -1;
                         if ((bits & 128) == 128)
                         {
                             *write = 0;

@@ -535,6 +535,8 @@ namespace ZendeLor
             ulong ContentSize = (ulong)pContent->DataSize + Offset;
             if (ContentSize > HeaderSize) { MyHasError = true; return false; }
             Offset = Offset + 34;
+            if (((ulong)pContent->Title1Size + (ulong)pContent->Artist1Size + (ulong)pContent->Title2Size + (ulong)pContent->Artist2Size + (ulong)pContent->Description1Size + Offset) > ContentSize) 
+            { MyHasError = true; return false; }
             if (pContent->Title1Size <= 2) MyTitle = string.Empty;
             else
             {
@@ -555,8 +557,6 @@ namespace ZendeLor
                 MyHasInfoText = true;
                 MyCopyright = new string((char*)(Offset + pMem), 0, (pContent->Title2Size >> 1) - 1);
             }
-            if (((ulong)pContent->Artist2Size + (ulong)pContent->Description1Size + (ulong)pContent->Title2Size + Offset) > ContentSize) 
-            { MyHasError = true; return false; }
             MyHasAsfContent = true;
             return true;
         }
@@ -602,33 +602,33 @@ namespace ZendeLor
                         case 'A':
                             if (name == "WM/AlbumTitle")
                             {
-                                if (MyUseInfoText) MyAlbum = new string((char*)(Offset + pMem), 0, (dataSize >> 1) - 1);
+                                if (MyUseInfoText) MyAlbum = GetAsfText(pMem, Offset, dataSize);
                                 handled = true;
                             }
                             else if (name == "WM/AlbumArtist")
                             {
-                                if (MyUseInfoText) MyBand = new string((char*)(Offset + pMem), 0, (dataSize >> 1) - 1);
+                                if (MyUseInfoText) MyBand = GetAsfText(pMem, Offset, dataSize);
                                 handled = true;
                             }
                             break;
                         case 'G':
                             if (name == "WM/Genre")
                             {
-                                if (MyUseInfoText) MyGenre = new string((char*)(Offset + pMem), 0, (dataSize >> 1) - 1);
+                                if (MyUseInfoText) MyGenre = GetAsfText(pMem, Offset, dataSize);
                                 handled = true;
                             }
                             break;
                         case 'T':
                             if (name == "WM/TrackNumber")
                             {
-                                if (MyUseInfoText) MyNumber = new string((char*)(Offset + pMem), 0, (dataSize >> 1) - 1);
+                                if (MyUseInfoText) MyNumber = GetAsfText(pMem, Offset, dataSize);
                                 handled = true;
                             }
                             break;
                         case 'Y':
                             if (name == "WM/Year")
                             {
-                                if (MyUseInfoText) MyYear = new string((char*)(Offset + pMem), 0, (dataSize >> 1) - 1);
+                                if (MyUseInfoText) MyYear = GetAsfText(pMem, Offset, dataSize);
                                 handled = true;
                             }
                             break;
@@ -849,7 +849,8 @@ namespace ZendeLor
                 }
                 else
                 {
-                    result = new string((char*)pSource);
+                    // Encoding 2 is UTF-16 big-endian without a byte order mark.
+                    result = new string((sbyte*)pSource, 0, (int)size, (Encode == 2) ? Encoding.BigEndianUnicode : Encoding.Unicode);
                     Offset = Offset + (ulong)(result.Length * 2 + 2);
                     Size = Size + (uint)(-2 - (result.Length << 1));
                     if ((result.Length > 0) && (result[0] == 0)) return string.Empty;
@@ -904,7 +905,7 @@ namespace ZendeLor
                 else
                 {
                     if (Size <= 2) return string.Empty;
-                    else result = new string((char*)(pSource + 1), 0, ((int)Size - 1) >> 1);
+                    else result = new string((sbyte*)(pSource + 1), 0, ((int)Size - 1) & ~1, (*pSource == 2) ? Encoding.BigEndianUnicode : Encoding.Unicode);
                     if ((result.Length > 0) && ((result = result.Split('\0')[0]).Length == 0)) return string.Empty;
                     MyHasInfoText = true;
                     return result;

@@ -202,7 +202,8 @@ namespace ZendeLor
                 do
                 {
                     pHeader = (tagBITMAPINFOHEADER*)(IconOffsets[i] + pMem);
-                    HeaderWidth = pHeader->biWidth;
+                    // A PNG image (0x89 "PNG") has no BITMAPINFOHEADER: width -1 passes it over.
+                    HeaderWidth = pHeader->biSize == 0x474E5089 ? -1 : pHeader->biWidth;
                     HeaderHeight = pHeader->biHeight / 2;
                     if (HeaderWidth == Width && HeaderHeight == MyHeight)
                     {
@@ -627,7 +628,8 @@ namespace ZendeLor
                             if (IsInRange((UInt64)pEnt[Index].dwImageOffset + FileOffset, (UInt64)sizeof(tagBITMAPINFOHEADER), ByteSize))
                             {
                                 pHeader = (tagBITMAPINFOHEADER*)((Int32)pEnt[Index].dwImageOffset + offset64 + pMem);
-                                HeaderWidth = pHeader->biWidth;
+                                // A PNG image (0x89 "PNG") has no BITMAPINFOHEADER: width -1 passes it over.
+                                HeaderWidth = pHeader->biSize == 0x474E5089 ? -1 : pHeader->biWidth;
                                 HeaderHeight = pHeader->biHeight / 2;
                                 if (HeaderWidth == width && HeaderHeight == MyHeight)
                                 {
@@ -731,7 +733,8 @@ namespace ZendeLor
                             if (IsInRange((UInt64)pEnt[Index].dwImageOffset + FileOffset, (UInt64)sizeof(tagBITMAPINFOHEADER), ByteSize))
                             {
                                 pHeader = (tagBITMAPINFOHEADER*)((Int32)pEnt[Index].dwImageOffset + offset64 + pMem);
-                                HeaderWidth = pHeader->biWidth;
+                                // A PNG image (0x89 "PNG") has no BITMAPINFOHEADER: width -1 passes it over.
+                                HeaderWidth = pHeader->biSize == 0x474E5089 ? -1 : pHeader->biWidth;
                                 HeaderHeight = pHeader->biHeight / 2;
                                 if (HeaderWidth == width && HeaderHeight == MyHeight)
                                 {
@@ -1045,12 +1048,14 @@ namespace ZendeLor
 
         public void Release()
         {
+            if (MyBitmap != null) MyBitmap.Dispose();
             MyBitmap = null;
             MyIconCount = 0;
         }
 
         public unsafe Boolean OpenAniSource(TDMemoryPointer Memory)
         {
+            if (MyBitmap != null) MyBitmap.Dispose();
             MyBitmap = null;
             MyIconCount = 0;
             if (Memory.pMem == null)
@@ -1117,6 +1122,7 @@ namespace ZendeLor
 
         public unsafe Boolean OpenIconSource(TDMemoryPointer Memory)
         {
+            if (MyBitmap != null) MyBitmap.Dispose();
             MyBitmap = null;
             MyIconCount = 0;
             if (Memory.pMem == null)
@@ -1183,6 +1189,7 @@ namespace ZendeLor
 
         public unsafe Boolean OpenExeSource(TDMemoryPointer Memory)
         {
+            if (MyBitmap != null) MyBitmap.Dispose();
             MyBitmap = null;
             MyIconCount = 0;
             if (Memory.pMem == null)
@@ -1263,6 +1270,7 @@ namespace ZendeLor
         {
             if (disposing)
             {
+                if (MyBitmap != null) MyBitmap.Dispose();
                 MyBitmap = null;
                 MyIconCount = 0;
             }

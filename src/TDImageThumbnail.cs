@@ -300,7 +300,9 @@ namespace ZendeLor
             // The thumbnail size is the source rectangle's size truncated to whole pixels; for
             // example, 99.7 becomes 99.
             var _Image = MyBitmap.GetThumbnailImage((int)SourceRectF.Width, (int)SourceRectF.Height, null, CallBackPtr);
-            _Graphics.DrawImage(_Image, DestRectF, SourceRectF, GraphicsUnit.Pixel);
+            // The thumbnail holds the whole image, so the source rectangle is scaled onto it.
+            float ScaleX = (float)_Image.Width / MyBitmap.Width, ScaleY = (float)_Image.Height / MyBitmap.Height;
+            _Graphics.DrawImage(_Image, DestRectF, new RectangleF(SourceRectF.X * ScaleX, SourceRectF.Y * ScaleY, SourceRectF.Width * ScaleX, SourceRectF.Height * ScaleY), GraphicsUnit.Pixel);
             if ((_Image != null))
                 _Image.Dispose();
             if ((_Graphics != null))

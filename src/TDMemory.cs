@@ -812,16 +812,17 @@ namespace ZendeLor
                     {
                         System.Int32 i32Avalible = Size - i32Offset;
                         // Only the last chunk is shortened. Once reduced, i32AllocateSize stays at
-                        // that value, and the loop then ends.
+                        // that value.
                         if (i32AllocateSize > i32Avalible)
                         {
                             i32AllocateSize = i32Avalible;
                         }
-                        // The offset advances by the requested count, not by the value Read
-                        // returns.
-                        Stream.Read(Buffer, 0, i32AllocateSize);
-                        Marshal.Copy(Buffer, 0, new System.IntPtr(p + i32Offset), i32AllocateSize);
-                        i32Offset = i32AllocateSize + i32Offset;
+                        // The offset advances by the count Read returns; a stream that ends
+                        // before Size bytes fails the load.
+                        System.Int32 i32Read = Stream.Read(Buffer, 0, i32AllocateSize);
+                        if (i32Read <= 0) throw new System.IO.EndOfStreamException();
+                        Marshal.Copy(Buffer, 0, new System.IntPtr(p + i32Offset), i32Read);
+                        i32Offset = i32Read + i32Offset;
                     }
                 }
                 catch (Exception)
@@ -868,9 +869,10 @@ namespace ZendeLor
                         {
                             i32AllocateSize = i32Avalible;
                         }
-                        Reader.Read(Buffer, 0, i32AllocateSize);
-                        Marshal.Copy(Buffer, 0, new System.IntPtr(p + i32Offset), i32AllocateSize);
-                        i32Offset = i32AllocateSize + i32Offset;
+                        System.Int32 i32Read = Reader.Read(Buffer, 0, i32AllocateSize);
+                        if (i32Read <= 0) throw new System.IO.EndOfStreamException();
+                        Marshal.Copy(Buffer, 0, new System.IntPtr(p + i32Offset), i32Read);
+                        i32Offset = i32Read + i32Offset;
                     }
                 }
                 catch (Exception)
@@ -1175,9 +1177,9 @@ namespace ZendeLor
                 }
                 case System.IO.SeekOrigin.End:
                 {
-                    // With End, the offset is subtracted from the length. For example, an offset
-                    // of 10 on 100 bytes gives 90.
-                    MyPosition = MyLength - offset;
+                    // With End, the offset is added to the length. For example, an offset of -10
+                    // on 100 bytes gives 90.
+                    MyPosition = MyLength + offset;
                     break;
                 }
             }

@@ -10,6 +10,7 @@ namespace ZendeLor
         private unsafe Player.IMFMediaSource* pSource;
         private unsafe TDSoundCallback* pCallback;
         private bool MyRepeat;
+        private bool MyDisposed;
         private long MyDuration;
         private string MyFilePath;
         private TDMemoryPointer MyMemory;
@@ -87,6 +88,9 @@ namespace ZendeLor
 
         protected virtual void Dispose(bool Disposing)
         {
+            // Media Foundation is shut down once, however often Dispose runs.
+            if (MyDisposed) return;
+            MyDisposed = true;
             if (Disposing)
             {
                 Release();

@@ -20,6 +20,7 @@ namespace ZendeLor
         private bool MyHasVideo;
         private bool MyHasError;
         private bool MyRepeat;
+        private bool MyDisposed;
         private long MyDuration;
         private long MyPosition;
         private long MySamplePosition;
@@ -123,6 +124,9 @@ namespace ZendeLor
 
         protected virtual void Dispose(bool Disposing)
         {
+            // Media Foundation is shut down once, however often Dispose runs.
+            if (MyDisposed) return;
+            MyDisposed = true;
             if (Disposing)
             {
                 Release();

@@ -659,8 +659,9 @@ namespace ZendeLor
         /// </summary>
         public unsafe void SetNV12(int BeginX, int EndX)
         {
-            // Only the range is compared, because this mapping does not depend on geometry.
-            if (this.MyBeginX != BeginX || this.MyEndX != EndX)
+            // The range is compared, because this mapping does not depend on geometry; a scaled
+            // mapping before it (a destination width kept) is rebuilt too.
+            if (this.MyBeginX != BeginX || this.MyEndX != EndX || this.MyDestWidth != 0 || this.MyDestWidthF != 0)
             {
                 this.MyDestPosXF = 0;
                 this.MyDestWidthF = 0;

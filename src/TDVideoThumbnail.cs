@@ -22,6 +22,7 @@ namespace ZendeLor
         private TDFileType MyFileType;
         private TDVideoFormatType MyVideoFormatType;
         private TDVideoPosition MyVideoPosition;
+        private bool MyDisposed;
 
         public bool HasVideo { get { return MyHasVideo; } }
         public bool HasAudio { get { return MyHasAudio; } }
@@ -376,6 +377,9 @@ namespace ZendeLor
         [System.Runtime.ExceptionServices.HandleProcessCorruptedStateExceptionsAttribute]
         protected virtual void Dispose(bool disposing)
         {
+            // Media Foundation is shut down once, however often Dispose runs.
+            if (MyDisposed) return;
+            MyDisposed = true;
             if (disposing)
             {
                 Release();

@@ -177,7 +177,7 @@ namespace ZendeLor
             get
             {
                 WAVEHEADER* header = this.pHeader;
-                if (header == null)
+                if (header == null || header->dwAvgBytesPerSec == 0)
                 {
                     return 0L;
                 }
@@ -190,7 +190,7 @@ namespace ZendeLor
             get
             {
                 WAVEHEADER* header = this.pHeader;
-                if (header == null)
+                if (header == null || header->dwAvgBytesPerSec == 0)
                 {
                     return default(TimeSpan);
                 }
@@ -644,7 +644,7 @@ namespace ZendeLor
             {
                 return null;
             }
-            if (this.pHeader == null)
+            if (this.pHeader == null || this.SampleRate == 0)
             {
                 return null;
             }

@@ -31,6 +31,7 @@ namespace ZendeLor
             Points    = new PointF[1];
             Points[0] = new PointF(PosX, PosY);
             myMatrix.TransformPoints(Points);
+            myMatrix.Dispose();
 
             return Points[0];
         }
@@ -62,6 +63,7 @@ namespace ZendeLor
             Points[2] = new PointF(0, ImageHeight);
             Points[3] = new PointF(ImageWidth, ImageHeight);
             myMatrix.TransformPoints(Points);
+            myMatrix.Dispose();
 
             for(i = 0; i < 4; i++)
             {
@@ -126,6 +128,7 @@ namespace ZendeLor
             Points[2] = new PointF(0, ImageHeight);
             Points[3] = new PointF(ImageWidth, ImageHeight);
             myMatrix.TransformPoints(Points);
+            myMatrix.Dispose();
 
             for(i = 0; i < 4; i++)
             {
@@ -247,6 +250,7 @@ namespace ZendeLor
             myMatrix.Translate(ImageRotX, ImageRotY, System.Drawing.Drawing2D.MatrixOrder.Append);
             myMatrix.Rotate(Angle);
             Multi = myMatrix.Elements;
+            myMatrix.Dispose();
 
             // The draw position is kept in fixed point with 255 steps per pixel; the sampling loop
             // works in the same units, so PosX, PosY and the rotation centre become 255ths of a
@@ -365,6 +369,7 @@ namespace ZendeLor
             myMatrix.Translate(ImageRotX, ImageRotY, System.Drawing.Drawing2D.MatrixOrder.Append);
             myMatrix.Rotate(Angle);
             Multi = myMatrix.Elements;
+            myMatrix.Dispose();
 
             PosY1 = (long) (((double) PosY + RotY) * 255);
             PosX1 = (long) (((double) PosX + RotX) * 255);

@@ -286,8 +286,8 @@ namespace ZendeLor
 
                                 }
                                 read = Stream.Read(buffer, 0, chunk);
-                                // A stream that ends early stops the loop, but the tail of the
-                                // buffer is left unfilled.
+                                // A stream that ends early stops the loop; the block stays
+                                // incomplete.
                                 if (read <= 0)
                                 {
                                     break;
@@ -304,10 +304,10 @@ namespace ZendeLor
                             memory.Release();
                             return null;
                         }
-                        // Position is set equal to Size even after a short read, so Complete and
-                        // ToArray treat the buffer as fully filled.
+                        // Position is the count of bytes read, so after a short read Complete is
+                        // false and ToArray returns null.
                         download = memory.pDownload;
-                        *((Int64*)(((Byte*)download) + 10)) = *((Int64*)(((Byte*)download) + 18));
+                        *((Int64*)(((Byte*)download) + 10)) = offset;
                         return memory;
                     }
                 }
@@ -371,10 +371,9 @@ namespace ZendeLor
                             memory.Release();
                             return null;
                         }
-                        // As in FromStream, the buffer is marked complete even if the reader ended
-                        // early.
+                        // As in FromStream, the position is the count of bytes read.
                         download = memory.pDownload;
-                        *((Int64*)(((Byte*)download) + 10)) = *((Int64*)(((Byte*)download) + 18));
+                        *((Int64*)(((Byte*)download) + 10)) = offset;
                         return memory;
                     }
                 }

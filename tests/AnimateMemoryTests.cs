@@ -51,6 +51,7 @@ public class AnimateMemoryTests
             sound.SetFrameCount(2);
             Assert.Equal(new[] { -1, 0, 1, -1, 0, 1, -1, -1 }, Table(sound));
             Assert.Equal(new[] { 1, 4 }, sound.GetPositionArray());
+            copy.SetPlay(7); // cleared by the bit memory
             Assert.True(copy.SetBitMemory(sound.GetBitMemory()));
             Assert.Equal(new[] { 1, 4 }, copy.GetPositionArray());
             Assert.True(copy.SetPositionMemory(sound.GetPositionMemory(), 2));

@@ -110,11 +110,12 @@ public class AudioTests
         byte[] v3 = Id3(3, Cat(Id3Frame("TIT2", Cat(new byte[] { 0 }, A("T1\0"))), Id3Frame("TPE1", Cat(new byte[] { 1, 0xFF, 0xFE }, W("Ann\0"))),
             Id3Frame("APIC", Cat(new byte[] { 1 }, A("image/png\0"), new byte[] { 3, 0xFF, 0xFE }, W("Façade\0"), Png()))));
         byte[] v4 = Id3(4, Cat(Id3Frame("TIT2", Cat(new byte[] { 3 }, Encoding.UTF8.GetBytes("T2é\0")), 7),
+            Id3Frame("TPE1", Cat(new byte[] { 2 }, Encoding.BigEndianUnicode.GetBytes("Bé")), 7),
             Id3Frame("APIC", Cat(new byte[] { 3 }, A("image/png\0"), new byte[] { 3 }, Encoding.UTF8.GetBytes("é\0"), Png()), 7)));
         byte[] bad = Id3(3, Id3Frame("APIC", Cat(new byte[] { 0 }, A("image/png\0"), new byte[] { 3, 0 }, A("not a picture"))));
         using (var t = new TDAudioThumbnail())
         {
-            foreach (var file in new[] { Tuple.Create(v3, "T1", "Ann", "Façade"), Tuple.Create(v4, "T2é", (string)null, "é") })
+            foreach (var file in new[] { Tuple.Create(v3, "T1", "Ann", "Façade"), Tuple.Create(v4, "T2é", "Bé", "é") })
             {
                 string path = Temp(file.Item1);
                 Assert.True(t.OpenSource(path));
@@ -155,6 +156,12 @@ public class AudioTests
             Assert.True(t.HasAsfHeader && t.HasAsfContent && t.HasAsfExtendedContent);
             Assert.False(t.HasError);
             Assert.Equal(new[] { "Asf", "Carl", "(c)", "Disc" }, new[] { t.Title, t.Artist, t.Copyright, t.Album });
+            byte[] bad = Asf();
+            bad[54] = 100; // the title's declared size runs past its object
+            File.WriteAllBytes(path, bad);
+            t.OpenSource(path);
+            Assert.True(t.HasError);
+            Assert.Null(t.Title);
         }
         File.Delete(path);
     }

@@ -26,8 +26,14 @@ public class DownloadMemoryTests
             Assert.False(m.HasMemory);
             Assert.Null(m.ToArray());
         }
-        // A stream shorter than the size asked for still counts as complete.
-        Assert.True(TDDownloadMemory.FromStream(new MemoryStream(data, 0, 10), 20).Complete);
+        // A stream shorter than the size asked for leaves the block incomplete, with no array.
+        foreach (TDDownloadMemory m in new[] { TDDownloadMemory.FromStream(new MemoryStream(data, 0, 10), 20),
+            TDDownloadMemory.FromBinaryReader(new BinaryReader(new MemoryStream(data, 0, 10)), 20) })
+        {
+            Assert.False(m.Complete);
+            Assert.Equal(10, m.Position);
+            Assert.Null(m.ToArray());
+        }
         Assert.Null(TDDownloadMemory.FromStream(null, 10));
         Assert.Null(TDDownloadMemory.FromByteArray(new byte[0]));
     }

@@ -174,6 +174,10 @@ public unsafe class GraphicsTests
             p.SetYUY2(0, 600, 0, 600, 0, 600);
             int* py = (int*)p.MemoryY, pu = (int*)p.MemoryU, pv = (int*)p.MemoryV;
             Assert.Equal(new[] { 1198, 1197, 1199 }, new[] { py[599], pu[599], pv[599] });
+            // Unscaled NV12 after a scaled NV12 mapping of the same range: column 3 takes pair 2.
+            p.SetNV12Stretch(0, 4, 0, 8, 0, 4);
+            p.SetNV12(0, 4);
+            Assert.Equal(new[] { 2, 3 }, new[] { pu[3], pv[3] });
         }
     }
 }

@@ -6,6 +6,13 @@ using ZendeLor;
 
 public class MemoryTests
 {
+    // A stream that hands out at most two bytes a read, as a network stream may.
+    class Trickle : MemoryStream
+    {
+        public Trickle(byte[] data) : base(data) { }
+        public override int Read(byte[] buffer, int offset, int count) { return base.Read(buffer, offset, Math.Min(count, 2)); }
+    }
+
     static string TempFile(byte[] data)
     {
         string path = Path.GetTempFileName();
@@ -28,6 +35,13 @@ public class MemoryTests
             Assert.False(file.IsEquals(other));
             Assert.Equal(data, file.ToByteArray());
         }
+        // A stream that returns a few bytes a read still loads whole; one that ends early fails.
+        using (var trickle = TDFileMemory.FromStream(new Trickle(data), 5))
+            Assert.Equal(data, trickle.ToByteArray());
+        using (var trickle = TDFileMemory.FromBinaryReader(new BinaryReader(new Trickle(data)), 5))
+            Assert.Equal(data, trickle.ToByteArray());
+        Assert.Null(TDFileMemory.FromStream(new MemoryStream(data), 6));
+        Assert.Null(TDFileMemory.FromBinaryReader(new BinaryReader(new MemoryStream(data)), 6));
         using (var missing = new TDFileMemory(path + ".none"))
             Assert.False(missing.HasMemory);
         using (var sound = new TDSoundMemory(path))
@@ -55,6 +69,8 @@ public class MemoryTests
             Assert.Equal((int)'5', stream.ReadByte());
             Assert.Equal(1, stream.Read(buffer, 0, 8));
             Assert.Equal(-1, stream.ReadByte());
+            Assert.Equal(3, stream.Seek(-2, SeekOrigin.End));
+            Assert.Equal((int)'5', stream.ReadByte());
         }
     }
 

@@ -131,6 +131,17 @@ public class PictureTests
                 Marshal.FreeHGlobal(s); Marshal.FreeHGlobal(d);
                 File.Delete(Path);
             }
+        // MakeImageFast draws the part of the picture that the source rectangle names.
+        var Quarter = new Bitmap(20, 10);
+        using (var g = Graphics.FromImage(Quarter)) { g.Clear(Color.Blue); g.FillRectangle(Brushes.Red, 10, 5, 10, 5); }
+        using (var t = new TDImageThumbnail())
+        using (var m = Memory(Encode(Quarter, ImageFormat.Png)))
+        {
+            IntPtr p = Buffer(0);
+            Assert.True(t.OpenSource(m.Memory) && t.MakeImageFast(p, W, H, new RectangleF(0, 0, W, H), new RectangleF(10, 5, 10, 5)));
+            Near(0xFFFF0000, p, 20, 15);
+            Marshal.FreeHGlobal(p);
+        }
         using (var t = new TDImageThumbnail())
         using (var m = Memory(Encoding.ASCII.GetBytes("just some text, no picture")))
         {
@@ -214,7 +225,8 @@ public class PictureTests
     public void FileIconPicksAnImageFromIconCursorAnimationAndExecutable()
     {
         const uint Red = 0xFFFF0000, Green = 0xFF00FF00, Blue = 0xFF0000FF, Gray = 0xFF808080;
-        byte[][] Images = { Dib(16, Red), Dib(32, Green), Dib(24, Blue) };
+        // The PNG image has no BITMAPINFOHEADER and is passed over.
+        byte[][] Images = { Dib(16, Red), Dib(32, Green), Dib(24, Blue), Png(Color.Gray, false) };
         byte[] Ico = IconFile(1, Images), Ani;
         {
             var m = new MemoryStream(); var b = new BinaryWriter(m);
