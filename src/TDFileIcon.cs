@@ -363,7 +363,8 @@ namespace ZendeLor
                             do
                             {
                                 pCur = pEnt + CurIndex;
-                                if ((pCur->Name & 0x80000000U) == 0U)
+                                // Icons have numbers; an icon group may have a name ("MAINICON").
+                                if ((pCur->Name & 0x80000000U) == 0U || Type == 14U)
                                 {
                                     if (Type == 3U)
                                     {
@@ -450,10 +451,7 @@ namespace ZendeLor
                                                 {
                                                     this.HasSubDirectory(pMem, Identy, Offset, OffsetVir, ((UInt64)(Data & 0x7FFFFFFF)) + Offset, ByteSize);
                                                 }
-                                                if (MyIconCount == 20)
-                                                {
-                                                    return true;
-                                                }
+                                                // A full icon table still goes on to the icon group.
                                                 break;
                                             }
                                         case 14:

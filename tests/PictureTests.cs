@@ -60,8 +60,9 @@ public class PictureTests
         return m.ToArray();
     }
 
-    // A PE file whose .rsrc section holds the images as RT_ICON and one RT_GROUP_ICON.
-    static byte[] Exe(params byte[][] Icons)
+    // A PE file whose .rsrc section holds the images as RT_ICON and one RT_GROUP_ICON, named or
+    // numbered.
+    static byte[] Exe(bool Named, params byte[][] Icons)
     {
         int n = Icons.Length, Group = 48 + 8 * n, Lang = Group + 24, Data = Lang + 24 * (n + 1), At = Data + 16 * (n + 1);
         const int Sub = unchecked((int)0x80000000);
@@ -69,7 +70,7 @@ public class PictureTests
         void Dir(params int[] e) { b.Write(new byte[12]); b.Write((short)0); b.Write((short)(e.Length / 2)); foreach (int v in e) b.Write(v); }
         Dir(3, Sub | 32, 14, Sub | Group);
         Dir(Enumerable.Range(0, n).SelectMany(i => new[] { i + 1, Sub | (Lang + 24 * i) }).ToArray());
-        Dir(1, Sub | (Lang + 24 * n));
+        Dir(Named ? Sub : 1, Sub | (Lang + 24 * n));
         for (int i = 0; i <= n; i++) Dir(0x409, Data + 16 * i);
         var Parts = Icons.Append(new byte[] { 0, 0, 1, 0, (byte)n, 0 }.Concat(new byte[14 * n]).ToArray()).ToArray();
         foreach (var p in Parts) { b.Write(0x1000 + At); b.Write(p.Length); b.Write(0L); At += p.Length; }
@@ -237,7 +238,7 @@ public class PictureTests
         }
         // Exact size, else the next larger, else the largest.
         var Cases = new (int Size, uint Colour)[] { (16, Red), (20, Blue), (30, Green), (64, Green) };
-        foreach (var (Kind, Data) in new[] { ("ico", Ico), ("cur", IconFile(2, Images)), ("ani", Ani), ("exe", Exe(Images)) })
+        foreach (var (Kind, Data) in new[] { ("ico", Ico), ("cur", IconFile(2, Images)), ("ani", Ani), ("exe", Exe(false, Images)) })
             foreach (var c in Cases)
                 using (var Icon = new TDFileIcon())
                 using (var m = Memory(Data))
@@ -251,5 +252,10 @@ public class PictureTests
                     Near(c.Colour, p, W / 2, H / 2); Near(Gray, p, 2, H / 2);
                     Marshal.FreeHGlobal(p);
                 }
+        // Twenty icons fill the icon table, and a group may have a name: both still give an icon.
+        foreach (var Data in new[] { Exe(false, Enumerable.Repeat(Dib(16, Red), 20).ToArray()), Exe(true, Images) })
+            using (var Icon = new TDFileIcon())
+            using (var m = Memory(Data))
+                Assert.True(Icon.OpenExeSource(m.Memory) && Icon.HasImage);
     }
 }
