@@ -655,7 +655,7 @@ namespace ZendeLor
         private unsafe bool IsRiffHeader(byte* pMem, ulong Offset, ulong ByteSize)
         {
             uint* sizes = (uint*)(Offset + pMem);
-            if (((*sizes) + 8) < ByteSize) return false;
+            if (((ulong)(*sizes) + 8) < ByteSize) return false;
             if (sizes[1] != 1163280727) return false;
             MyHasRiffHeader = true;
             return true;
@@ -813,7 +813,7 @@ namespace ZendeLor
             }
             if ((Encode == 0) || (Encode == 3))
             {
-                result = new string((sbyte*)pSource, 0, (int)size, (Encode == 3) ? Encoding.UTF8 : null);
+                result = new string((sbyte*)pSource, 0, (int)size, (Encode == 3) ? Encoding.UTF8 : Encoding.GetEncoding(28591));
                 Offset = Offset + (ulong)(size + 1);
                 Size = Size - size - 1;
                 if ((result.Length > 0) && (result[0] == 0)) return string.Empty;
@@ -866,7 +866,7 @@ namespace ZendeLor
             if ((*(byte*)pSource == 0) || (*(byte*)pSource == 3))
             {
 	            if (Size <= 1) return string.Empty; 
-	            else result = new string((sbyte*)(pSource + 1), 0, (int)Size - 1, (*(byte*)pSource == 3) ? Encoding.UTF8 : null);
+	            else result = new string((sbyte*)(pSource + 1), 0, (int)Size - 1, (*(byte*)pSource == 3) ? Encoding.UTF8 : Encoding.GetEncoding(28591));
 	            if ((result.Length > 0) && ((result = result.Split('\0')[0]).Length == 0)) return string.Empty;
 	            MyHasInfoText = true;
 	            return result;

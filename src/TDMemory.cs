@@ -1382,7 +1382,7 @@ namespace ZendeLor
             UInt32* pWord = (System.UInt32*)(Offset + pMem);
             // The first word is a declared length. Adding 8 covers the two leading words
             // themselves, and a declared size that cannot cover the data is rejected.
-            if (*pWord + 8 < ByteSize)
+            if ((System.UInt64)(*pWord) + 8 < ByteSize)
             {
                 return false;
             }

@@ -107,7 +107,7 @@ public class AudioTests
     [Fact]
     public void Id3TerminatorsEncodingsAndVersion4()
     {
-        byte[] v3 = Id3(3, Cat(Id3Frame("TIT2", Cat(new byte[] { 0 }, A("T1\0"))), Id3Frame("TPE1", Cat(new byte[] { 1, 0xFF, 0xFE }, W("Ann\0"))),
+        byte[] v3 = Id3(3, Cat(Id3Frame("TIT2", Cat(new byte[] { 0 }, Encoding.GetEncoding(28591).GetBytes("Tö\0"))), Id3Frame("TPE1", Cat(new byte[] { 1, 0xFF, 0xFE }, W("Ann\0"))),
             Id3Frame("APIC", Cat(new byte[] { 1 }, A("image/png\0"), new byte[] { 3, 0xFF, 0xFE }, W("Façade\0"), Png()))));
         byte[] v4 = Id3(4, Cat(Id3Frame("TIT2", Cat(new byte[] { 3 }, Encoding.UTF8.GetBytes("T2é\0")), 7),
             Id3Frame("TPE1", Cat(new byte[] { 2 }, Encoding.BigEndianUnicode.GetBytes("Bé")), 7),
@@ -115,7 +115,7 @@ public class AudioTests
         byte[] bad = Id3(3, Id3Frame("APIC", Cat(new byte[] { 0 }, A("image/png\0"), new byte[] { 3, 0 }, A("not a picture"))));
         using (var t = new TDAudioThumbnail())
         {
-            foreach (var file in new[] { Tuple.Create(v3, "T1", "Ann", "Façade"), Tuple.Create(v4, "T2é", "Bé", "é") })
+            foreach (var file in new[] { Tuple.Create(v3, "Tö", "Ann", "Façade"), Tuple.Create(v4, "T2é", "Bé", "é") })
             {
                 string path = Temp(file.Item1);
                 Assert.True(t.OpenSource(path));
@@ -142,6 +142,12 @@ public class AudioTests
             Assert.True(t.HasRiffInfoText);
             Assert.Equal(new[] { "Wave", "Bob" }, new[] { t.Title, t.Artist });
             Assert.Equal(new long[] { 1, 2, 44100, 176400, 4, 16 }, new long[] { t.AudioFormat, t.NumChannels, t.SampleRate, t.ByteRate, t.BlockAlign, t.BitsPerSample });
+            // A streamed WAV leaves the RIFF size at 0xFFFFFFFF.
+            byte[] streamed = WavWithInfo();
+            BitConverter.GetBytes(-1).CopyTo(streamed, 4);
+            File.WriteAllBytes(path, streamed);
+            Assert.True(t.OpenSource(path));
+            Assert.Equal(44100, (long)t.SampleRate);
         }
         File.Delete(path);
     }

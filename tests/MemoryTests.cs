@@ -97,16 +97,19 @@ public class MemoryTests
         byte[] id3 = new byte[64];
         Encoding.ASCII.GetBytes("ID3").CopyTo(id3, 0);
         id3[3] = 3; id3[9] = 20;
-        string wavePath = TempFile(wave.ToArray()), id3Path = TempFile(id3), textPath = TempFile(Encoding.ASCII.GetBytes("just text"));
+        byte[] streamed = wave.ToArray();
+        BitConverter.GetBytes(-1).CopyTo(streamed, 4); // a streamed WAV's RIFF size
+        string streamedPath = TempFile(streamed), wavePath = TempFile(wave.ToArray()), id3Path = TempFile(id3), textPath = TempFile(Encoding.ASCII.GetBytes("just text"));
         using (var reader = new TDFileReader())
         {
             Assert.True(reader.OpenSource(wavePath));
             Assert.Equal(TDHeaderType.RiffWave, reader.HeaderType);
+            Assert.True(reader.OpenSource(streamedPath));
             Assert.True(reader.OpenSource(id3Path));
             Assert.Equal(TDHeaderType.ID3, reader.HeaderType);
             Assert.False(reader.OpenSource(textPath));
             Assert.False(reader.HasHeader);
         }
-        File.Delete(wavePath); File.Delete(id3Path); File.Delete(textPath);
+        File.Delete(streamedPath); File.Delete(wavePath); File.Delete(id3Path); File.Delete(textPath);
     }
 }
