@@ -1030,11 +1030,11 @@ namespace ZendeLor
             }
             set
             {
-                // The position is clamped to the range 0 to Length-1. For example, setting 500 on
-                // a 100-byte stream gives 99, and a zero-length stream gets -1.
+                // The position is clamped to the range 0 to Length. For example, setting 500 on
+                // a 100-byte stream gives 100, the end, where nothing is left to read.
                 if (value < 0) value = 0;
                 System.Int64 Size = MyLength;
-                if (value >= Size) value = Size - 1;
+                if (value > Size) value = Size;
                 MyPosition = value;
             }
         }

@@ -37,6 +37,10 @@ namespace ZendeLor
         private float MySrcWidthF;
         private float MyDestPosXF;
         private float MyDestWidthF;
+        /// <summary>
+        /// The right clamp of the span tables; another destination width rebuilds them.
+        /// </summary>
+        private int MyDestMaxWidth;
         private int MySize;
 
         public unsafe IntPtr MemoryY
@@ -283,7 +287,7 @@ namespace ZendeLor
         /// </summary>
         public unsafe void SetYUY2StretchQualityX2(int BeginX, int EndX, float SrcPosX, float SrcWidth, float DestPosX, float DestWidth, int DestMaxWidth, int SrcMaxWidth)
         {
-            if (this.MyBeginX != BeginX || this.MyEndX != EndX || this.MySrcPosXF != SrcPosX || this.MySrcWidthF != SrcWidth || this.MyDestPosXF != DestPosX || this.MyDestWidthF != DestWidth)
+            if (this.MyBeginX != BeginX || this.MyEndX != EndX || this.MySrcPosXF != SrcPosX || this.MySrcWidthF != SrcWidth || this.MyDestPosXF != DestPosX || this.MyDestWidthF != DestWidth || this.MyDestMaxWidth != DestMaxWidth)
             {
                 this.MyDestPosX = 0;
                 this.MyDestWidth = 0;
@@ -293,6 +297,7 @@ namespace ZendeLor
                 this.MySrcWidthF = SrcWidth;
                 this.MyDestPosXF = DestPosX;
                 this.MyDestWidthF = DestWidth;
+                this.MyDestMaxWidth = DestMaxWidth;
                 // One entry more than EndX is reserved because the range below may be widened to
                 // include index EndX.
                 if (EndX + 1 > this.MySize)
@@ -373,7 +378,7 @@ namespace ZendeLor
         /// </summary>
         public unsafe void SetYUY2StretchQualityX3(int BeginX, int EndX, float SrcPosX, float SrcWidth, float DestPosX, float DestWidth, int DestMaxWidth, int SrcMaxWidth)
         {
-            if (this.MyBeginX != BeginX || this.MyEndX != EndX || this.MySrcPosXF != SrcPosX || this.MySrcWidthF != SrcWidth || this.MyDestPosXF != DestPosX || this.MyDestWidthF != DestWidth)
+            if (this.MyBeginX != BeginX || this.MyEndX != EndX || this.MySrcPosXF != SrcPosX || this.MySrcWidthF != SrcWidth || this.MyDestPosXF != DestPosX || this.MyDestWidthF != DestWidth || this.MyDestMaxWidth != DestMaxWidth)
             {
                 this.MyDestPosX = 0;
                 this.MyDestWidth = 0;
@@ -383,6 +388,7 @@ namespace ZendeLor
                 this.MySrcWidthF = SrcWidth;
                 this.MyDestPosXF = DestPosX;
                 this.MyDestWidthF = DestWidth;
+                this.MyDestMaxWidth = DestMaxWidth;
                 if (EndX + 1 > this.MySize)
                 {
                     this.Release();
@@ -446,7 +452,7 @@ namespace ZendeLor
         /// </summary>
         public unsafe void SetYUY2StretchQualityX4(int BeginX, int EndX, float SrcPosX, float SrcWidth, float DestPosX, float DestWidth, int DestMaxWidth, int SrcMaxWidth)
         {
-            if (this.MyBeginX != BeginX || this.MyEndX != EndX || this.MySrcPosXF != SrcPosX || this.MySrcWidthF != SrcWidth || this.MyDestPosXF != DestPosX || this.MyDestWidthF != DestWidth)
+            if (this.MyBeginX != BeginX || this.MyEndX != EndX || this.MySrcPosXF != SrcPosX || this.MySrcWidthF != SrcWidth || this.MyDestPosXF != DestPosX || this.MyDestWidthF != DestWidth || this.MyDestMaxWidth != DestMaxWidth)
             {
                 this.MyDestPosX = 0;
                 this.MyDestWidth = 0;
@@ -456,6 +462,7 @@ namespace ZendeLor
                 this.MySrcWidthF = SrcWidth;
                 this.MyDestPosXF = DestPosX;
                 this.MyDestWidthF = DestWidth;
+                this.MyDestMaxWidth = DestMaxWidth;
                 if (EndX + 1 > this.MySize)
                 {
                     this.Release();
@@ -519,7 +526,7 @@ namespace ZendeLor
         /// </summary>
         public unsafe void SetYUY2StretchQualityX5(int BeginX, int EndX, float SrcPosX, float SrcWidth, float DestPosX, float DestWidth, int DestMaxWidth, int SrcMaxWidth)
         {
-            if (this.MyBeginX != BeginX || this.MyEndX != EndX || this.MySrcPosXF != SrcPosX || this.MySrcWidthF != SrcWidth || this.MyDestPosXF != DestPosX || this.MyDestWidthF != DestWidth)
+            if (this.MyBeginX != BeginX || this.MyEndX != EndX || this.MySrcPosXF != SrcPosX || this.MySrcWidthF != SrcWidth || this.MyDestPosXF != DestPosX || this.MyDestWidthF != DestWidth || this.MyDestMaxWidth != DestMaxWidth)
             {
                 this.MyDestPosX = 0;
                 this.MyDestWidth = 0;
@@ -529,6 +536,7 @@ namespace ZendeLor
                 this.MySrcWidthF = SrcWidth;
                 this.MyDestPosXF = DestPosX;
                 this.MyDestWidthF = DestWidth;
+                this.MyDestMaxWidth = DestMaxWidth;
                 if (EndX + 1 > this.MySize)
                 {
                     this.Release();
@@ -787,7 +795,7 @@ namespace ZendeLor
         /// </summary>
         public unsafe void SetNV12StretchX2(int BeginX, int EndX, float SrcPosX, float SrcWidth, float DestPosX, float DestWidth, int DestMaxWidth)
         {
-            if (this.MyBeginX != BeginX || this.MyEndX != EndX || this.MySrcPosXF != SrcPosX || this.MySrcWidthF != SrcWidth || this.MyDestPosXF != DestPosX || this.MyDestWidthF != DestWidth)
+            if (this.MyBeginX != BeginX || this.MyEndX != EndX || this.MySrcPosXF != SrcPosX || this.MySrcWidthF != SrcWidth || this.MyDestPosXF != DestPosX || this.MyDestWidthF != DestWidth || this.MyDestMaxWidth != DestMaxWidth)
             {
                 this.MyDestPosX = 0;
                 this.MyDestWidth = 0;
@@ -797,6 +805,7 @@ namespace ZendeLor
                 this.MySrcWidthF = SrcWidth;
                 this.MyDestPosXF = DestPosX;
                 this.MyDestWidthF = DestWidth;
+                this.MyDestMaxWidth = DestMaxWidth;
                 if (EndX > this.MySize)
                 {
                     this.Release();
@@ -845,7 +854,7 @@ namespace ZendeLor
         /// </summary>
         public unsafe void SetNV12StretchQualityX2(int BeginX, int EndX, float SrcPosX, float SrcWidth, float DestPosX, float DestWidth, int DestMaxWidth)
         {
-            if (this.MyBeginX != BeginX || this.MyEndX != EndX || this.MySrcPosXF != SrcPosX || this.MySrcWidthF != SrcWidth || this.MyDestPosXF != DestPosX || this.MyDestWidthF != DestWidth)
+            if (this.MyBeginX != BeginX || this.MyEndX != EndX || this.MySrcPosXF != SrcPosX || this.MySrcWidthF != SrcWidth || this.MyDestPosXF != DestPosX || this.MyDestWidthF != DestWidth || this.MyDestMaxWidth != DestMaxWidth)
             {
                 this.MyDestPosX = 0;
                 this.MyDestWidth = 0;
@@ -855,6 +864,7 @@ namespace ZendeLor
                 this.MySrcWidthF = SrcWidth;
                 this.MyDestPosXF = DestPosX;
                 this.MyDestWidthF = DestWidth;
+                this.MyDestMaxWidth = DestMaxWidth;
                 if (EndX > this.MySize)
                 {
                     this.Release();
@@ -902,7 +912,7 @@ namespace ZendeLor
         /// </summary>
         public unsafe void SetNV12StretchQualityX3(int BeginX, int EndX, float SrcPosX, float SrcWidth, float DestPosX, float DestWidth, int DestMaxWidth)
         {
-            if (this.MyBeginX != BeginX || this.MyEndX != EndX || this.MySrcPosXF != SrcPosX || this.MySrcWidthF != SrcWidth || this.MyDestPosXF != DestPosX || this.MyDestWidthF != DestWidth)
+            if (this.MyBeginX != BeginX || this.MyEndX != EndX || this.MySrcPosXF != SrcPosX || this.MySrcWidthF != SrcWidth || this.MyDestPosXF != DestPosX || this.MyDestWidthF != DestWidth || this.MyDestMaxWidth != DestMaxWidth)
             {
                 this.MyDestPosX = 0;
                 this.MyDestWidth = 0;
@@ -912,6 +922,7 @@ namespace ZendeLor
                 this.MySrcWidthF = SrcWidth;
                 this.MyDestPosXF = DestPosX;
                 this.MyDestWidthF = DestWidth;
+                this.MyDestMaxWidth = DestMaxWidth;
                 if (EndX > this.MySize)
                 {
                     this.Release();
@@ -959,7 +970,7 @@ namespace ZendeLor
         /// </summary>
         public unsafe void SetNV12StretchQualityX4(int BeginX, int EndX, float SrcPosX, float SrcWidth, float DestPosX, float DestWidth, int DestMaxWidth)
         {
-            if (this.MyBeginX != BeginX || this.MyEndX != EndX || this.MySrcPosXF != SrcPosX || this.MySrcWidthF != SrcWidth || this.MyDestPosXF != DestPosX || this.MyDestWidthF != DestWidth)
+            if (this.MyBeginX != BeginX || this.MyEndX != EndX || this.MySrcPosXF != SrcPosX || this.MySrcWidthF != SrcWidth || this.MyDestPosXF != DestPosX || this.MyDestWidthF != DestWidth || this.MyDestMaxWidth != DestMaxWidth)
             {
                 this.MyDestPosX = 0;
                 this.MyDestWidth = 0;
@@ -969,6 +980,7 @@ namespace ZendeLor
                 this.MySrcWidthF = SrcWidth;
                 this.MyDestPosXF = DestPosX;
                 this.MyDestWidthF = DestWidth;
+                this.MyDestMaxWidth = DestMaxWidth;
                 if (EndX > this.MySize)
                 {
                     this.Release();
@@ -1016,7 +1028,7 @@ namespace ZendeLor
         /// </summary>
         public unsafe void SetNV12StretchQualityX5(int BeginX, int EndX, float SrcPosX, float SrcWidth, float DestPosX, float DestWidth, int DestMaxWidth)
         {
-            if (this.MyBeginX != BeginX || this.MyEndX != EndX || this.MySrcPosXF != SrcPosX || this.MySrcWidthF != SrcWidth || this.MyDestPosXF != DestPosX || this.MyDestWidthF != DestWidth)
+            if (this.MyBeginX != BeginX || this.MyEndX != EndX || this.MySrcPosXF != SrcPosX || this.MySrcWidthF != SrcWidth || this.MyDestPosXF != DestPosX || this.MyDestWidthF != DestWidth || this.MyDestMaxWidth != DestMaxWidth)
             {
                 this.MyDestPosX = 0;
                 this.MyDestWidth = 0;
@@ -1026,6 +1038,7 @@ namespace ZendeLor
                 this.MySrcWidthF = SrcWidth;
                 this.MyDestPosXF = DestPosX;
                 this.MyDestWidthF = DestWidth;
+                this.MyDestMaxWidth = DestMaxWidth;
                 if (EndX > this.MySize)
                 {
                     this.Release();
@@ -1204,7 +1217,7 @@ namespace ZendeLor
         /// </summary>
         public unsafe void SetStretchQualityX2(int BeginX, int EndX, float SrcPosX, float SrcWidth, float DestPosX, float DestWidth, int DestMaxWidth)
         {
-            if (this.MyBeginX != BeginX || this.MyEndX != EndX || this.MySrcPosXF != SrcPosX || this.MySrcWidthF != SrcWidth || this.MyDestPosXF != DestPosX || this.MyDestWidthF != DestWidth)
+            if (this.MyBeginX != BeginX || this.MyEndX != EndX || this.MySrcPosXF != SrcPosX || this.MySrcWidthF != SrcWidth || this.MyDestPosXF != DestPosX || this.MyDestWidthF != DestWidth || this.MyDestMaxWidth != DestMaxWidth)
             {
                 this.MyDestPosX = 0;
                 this.MyDestWidth = 0;
@@ -1214,6 +1227,7 @@ namespace ZendeLor
                 this.MySrcWidthF = SrcWidth;
                 this.MyDestPosXF = DestPosX;
                 this.MyDestWidthF = DestWidth;
+                this.MyDestMaxWidth = DestMaxWidth;
                 if (EndX > this.MySize)
                 {
                     this.Release();
@@ -1261,7 +1275,7 @@ namespace ZendeLor
         /// </summary>
         public unsafe void SetStretchQualityX3(int BeginX, int EndX, float SrcPosX, float SrcWidth, float DestPosX, float DestWidth, int DestMaxWidth)
         {
-            if (this.MyBeginX != BeginX || this.MyEndX != EndX || this.MySrcPosXF != SrcPosX || this.MySrcWidthF != SrcWidth || this.MyDestPosXF != DestPosX || this.MyDestWidthF != DestWidth)
+            if (this.MyBeginX != BeginX || this.MyEndX != EndX || this.MySrcPosXF != SrcPosX || this.MySrcWidthF != SrcWidth || this.MyDestPosXF != DestPosX || this.MyDestWidthF != DestWidth || this.MyDestMaxWidth != DestMaxWidth)
             {
                 this.MyDestPosX = 0;
                 this.MyDestWidth = 0;
@@ -1271,6 +1285,7 @@ namespace ZendeLor
                 this.MySrcWidthF = SrcWidth;
                 this.MyDestPosXF = DestPosX;
                 this.MyDestWidthF = DestWidth;
+                this.MyDestMaxWidth = DestMaxWidth;
                 if (EndX > this.MySize)
                 {
                     this.Release();
@@ -1318,7 +1333,7 @@ namespace ZendeLor
         /// </summary>
         public unsafe void SetStretchQualityX4(int BeginX, int EndX, float SrcPosX, float SrcWidth, float DestPosX, float DestWidth, int DestMaxWidth)
         {
-            if (this.MyBeginX != BeginX || this.MyEndX != EndX || this.MySrcPosXF != SrcPosX || this.MySrcWidthF != SrcWidth || this.MyDestPosXF != DestPosX || this.MyDestWidthF != DestWidth)
+            if (this.MyBeginX != BeginX || this.MyEndX != EndX || this.MySrcPosXF != SrcPosX || this.MySrcWidthF != SrcWidth || this.MyDestPosXF != DestPosX || this.MyDestWidthF != DestWidth || this.MyDestMaxWidth != DestMaxWidth)
             {
                 this.MyDestPosX = 0;
                 this.MyDestWidth = 0;
@@ -1328,6 +1343,7 @@ namespace ZendeLor
                 this.MySrcWidthF = SrcWidth;
                 this.MyDestPosXF = DestPosX;
                 this.MyDestWidthF = DestWidth;
+                this.MyDestMaxWidth = DestMaxWidth;
                 if (EndX > this.MySize)
                 {
                     this.Release();
@@ -1375,7 +1391,7 @@ namespace ZendeLor
         /// </summary>
         public unsafe void SetStretchQualityX5(int BeginX, int EndX, float SrcPosX, float SrcWidth, float DestPosX, float DestWidth, int DestMaxWidth)
         {
-            if (this.MyBeginX != BeginX || this.MyEndX != EndX || this.MySrcPosXF != SrcPosX || this.MySrcWidthF != SrcWidth || this.MyDestPosXF != DestPosX || this.MyDestWidthF != DestWidth)
+            if (this.MyBeginX != BeginX || this.MyEndX != EndX || this.MySrcPosXF != SrcPosX || this.MySrcWidthF != SrcWidth || this.MyDestPosXF != DestPosX || this.MyDestWidthF != DestWidth || this.MyDestMaxWidth != DestMaxWidth)
             {
                 this.MyDestPosX = 0;
                 this.MyDestWidth = 0;
@@ -1385,6 +1401,7 @@ namespace ZendeLor
                 this.MySrcWidthF = SrcWidth;
                 this.MyDestPosXF = DestPosX;
                 this.MyDestWidthF = DestWidth;
+                this.MyDestMaxWidth = DestMaxWidth;
                 if (EndX > this.MySize)
                 {
                     this.Release();

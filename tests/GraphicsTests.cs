@@ -178,6 +178,10 @@ public unsafe class GraphicsTests
             p.SetNV12Stretch(0, 4, 0, 8, 0, 4);
             p.SetNV12(0, 4);
             Assert.Equal(new[] { 2, 3 }, new[] { pu[3], pv[3] });
+            // A narrower destination clamps the span ends again.
+            p.SetStretchQualityX2(0, 10, 0f, 10f, 0f, 20f, 20);
+            p.SetStretchQualityX2(0, 10, 0f, 10f, 0f, 20f, 15);
+            Assert.Equal(15, ((int*)p.MemoryEndX)[9]);
         }
     }
 }

@@ -71,6 +71,8 @@ public class MemoryTests
             Assert.Equal(-1, stream.ReadByte());
             Assert.Equal(3, stream.Seek(-2, SeekOrigin.End));
             Assert.Equal((int)'5', stream.ReadByte());
+            stream.Position = stream.Length;
+            Assert.Equal(-1, stream.ReadByte());
         }
     }
 
