@@ -1053,9 +1053,7 @@ namespace ZendeLor
 
         public unsafe Boolean OpenAniSource(TDMemoryPointer Memory)
         {
-            if (MyBitmap != null) MyBitmap.Dispose();
-            MyBitmap = null;
-            MyIconCount = 0;
+            Release();
             if (Memory.pMem == null)
             {
                 return false;
@@ -1120,9 +1118,7 @@ namespace ZendeLor
 
         public unsafe Boolean OpenIconSource(TDMemoryPointer Memory)
         {
-            if (MyBitmap != null) MyBitmap.Dispose();
-            MyBitmap = null;
-            MyIconCount = 0;
+            Release();
             if (Memory.pMem == null)
             {
                 return false;
@@ -1187,9 +1183,7 @@ namespace ZendeLor
 
         public unsafe Boolean OpenExeSource(TDMemoryPointer Memory)
         {
-            if (MyBitmap != null) MyBitmap.Dispose();
-            MyBitmap = null;
-            MyIconCount = 0;
+            Release();
             if (Memory.pMem == null)
             {
                 return false;
@@ -1268,9 +1262,7 @@ namespace ZendeLor
         {
             if (disposing)
             {
-                if (MyBitmap != null) MyBitmap.Dispose();
-                MyBitmap = null;
-                MyIconCount = 0;
+                Release();
             }
             else
             {
