@@ -1,10 +1,76 @@
 using System;
 using System.Drawing;
+using System.Runtime.ExceptionServices;
+using System.Runtime.InteropServices;
 
 namespace ZendeLor
 {
-    public partial class TDRenderTarget
+    public class TDRenderTarget : IDisposable
     {
+        internal unsafe ID2D1RenderTarget* pRenderTarget;
+        internal unsafe IWICBitmap* pBitmap;
+        internal Int32 MyWidth;
+        internal Int32 MyHeight;
+
+        public Int32 Width
+        {
+            get
+            {
+                return MyWidth;
+            }
+        }
+        public Int32 Height
+        {
+            get
+            {
+                return MyHeight;
+            }
+        }
+
+        /// <summary>
+        /// Width and height are set only through Resize; the parameterless constructor leaves both
+        /// pointers unset and both sizes at 0.
+        /// </summary>
+        public TDRenderTarget(Int32 Width, Int32 Height)
+        {
+            Resize(Width, Height);
+        }
+        public TDRenderTarget()
+        {
+        }
+        private void ReleaseOnDispose()
+        {
+            Release();
+        }
+        private void ReleaseOnFinalize()
+        {
+            Release();
+        }
+
+        /// <summary>
+        /// Both branches call Release, so disposal and finalization behave the same way.
+        /// </summary>
+        [HandleProcessCorruptedStateExceptions]
+        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
+        {
+            if (disposing)
+            {
+                Release();
+
+            }
+            else
+            {
+                Release();
+            }
+        }
+
+        public void Dispose()
+        {
+            Dispose(true);
+            GC.SuppressFinalize(this);
+        }
+
+
         /// <summary>
         /// Makes a new Width x Height canvas, a WIC bitmap with a Direct2D render target over it,
         /// in place of the old one; false (and no canvas) when either can't be had.
