@@ -66,7 +66,7 @@ public unsafe class TDAnimateMemory: IDisposable
 	{
 		if (Frames >= 1)
 		{
-			byte* p = (byte*)Module1.malloc((uint)(Frames * sizeof(ANIMATEMEMORY)));
+			byte* p = (byte*)CRuntime.malloc((uint)(Frames * sizeof(ANIMATEMEMORY)));
 			if (p != null)
 			{
 				for (Int32 i = 0; i < Frames * sizeof(ANIMATEMEMORY); i++)
@@ -84,7 +84,7 @@ public unsafe class TDAnimateMemory: IDisposable
 	{
 		if (this.pMem != null)
 		{
-			Module1.free(this.pMem);
+			CRuntime.free(this.pMem);
 			this.pMem = null;
 			this.MyFrames = 0;
 		}
@@ -93,7 +93,7 @@ public unsafe class TDAnimateMemory: IDisposable
 	{
 		if (this.pMem != null)
 		{
-			Module1.free(this.pMem);
+			CRuntime.free(this.pMem);
 			this.pMem = null;
 			this.MyFrames = 0;
 		}
@@ -104,7 +104,7 @@ public unsafe class TDAnimateMemory: IDisposable
 	{
 		if (this.pMem != null)
 		{
-			Module1.free(this.pMem);
+			CRuntime.free(this.pMem);
 			this.pMem = null;
 			this.MyFrames = 0;
 		}
@@ -745,7 +745,7 @@ public unsafe class TDAnimateMemory: IDisposable
 		{
 			if (this.pMem != null)
 			{
-				Module1.free(this.pMem);
+				CRuntime.free(this.pMem);
 				this.pMem = null;
 				this.MyFrames = 0;
 			}

@@ -16,7 +16,7 @@ namespace ZendeLor
                     int* position = pPosition;
                     if (position != null)
                     {
-                        Module1.free(position);
+                        CRuntime.free(position);
                         pPosition = null;
                         this.MyFrames = 0;
                         this.MyFrameCount = 0;
@@ -94,7 +94,7 @@ namespace ZendeLor
         {
             if (Frames >= 1 && FrameCount >= 1)
             {
-                int* p = (int*)Module1.malloc((uint)(Frames << 2));
+                int* p = (int*)CRuntime.malloc((uint)(Frames << 2));
                 if (p != null)
                 {
                     for (int i = 0; i < Frames; i++)
@@ -220,7 +220,7 @@ namespace ZendeLor
             int* position = pPosition;
             if (position != null)
             {
-                Module1.free(position);
+                CRuntime.free(position);
                 pPosition = null;
                 this.MyFrames = 0;
                 this.MyFrameCount = 0;

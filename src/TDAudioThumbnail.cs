@@ -411,7 +411,7 @@ namespace ZendeLor
             byte* p = TDFileMemory.LoadFile(FilePath, ref ByteSize);
             if (p == null) return false;
             bool b = OpenSource(new TDMemoryPointer(p, ByteSize));
-            Module1.free(p);
+            CRuntime.free(p);
             return b;
         }
 

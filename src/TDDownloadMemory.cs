@@ -34,12 +34,12 @@ namespace ZendeLor
         /// </summary>
         internal unsafe TDDownloadMemory(Int32 Size)
         {
-            DOWNLOADMEMORY* download = (DOWNLOADMEMORY*)Module1.malloc((uint)sizeof(DOWNLOADMEMORY));
-            Byte* data = (Byte*)Module1.malloc((uint)Size);
+            DOWNLOADMEMORY* download = (DOWNLOADMEMORY*)CRuntime.malloc((uint)sizeof(DOWNLOADMEMORY));
+            Byte* data = (Byte*)CRuntime.malloc((uint)Size);
             if (download == null || data == null)
             {
-                Module1.free(download);
-                Module1.free(data);
+                CRuntime.free(download);
+                CRuntime.free(data);
                 return;
             }
             download->Cancel = false;
@@ -180,10 +180,10 @@ namespace ZendeLor
                 buffer = *((Byte**)(((Byte*)download) + 2));
                 if (null != buffer)
                 {
-                    Module1.free(buffer);
+                    CRuntime.free(buffer);
 
                 }
-                Module1.free(pDownload);
+                CRuntime.free(pDownload);
                 // Clearing the field makes a second release a no-op, so Release, Dispose and the
                 // finalizer may all run without freeing twice.
                 pDownload = null;
@@ -199,10 +199,10 @@ namespace ZendeLor
                 buffer = *((Byte**)(((Byte*)download) + 2));
                 if (null != buffer)
                 {
-                    Module1.free(buffer);
+                    CRuntime.free(buffer);
 
                 }
-                Module1.free(pDownload);
+                CRuntime.free(pDownload);
                 pDownload = null;
             }
             return;
@@ -217,10 +217,10 @@ namespace ZendeLor
                 buffer = *((Byte**)(((Byte*)download) + 2));
                 if (null != buffer)
                 {
-                    Module1.free(buffer);
+                    CRuntime.free(buffer);
 
                 }
-                Module1.free(pDownload);
+                CRuntime.free(pDownload);
                 pDownload = null;
             }
             return;

@@ -25,7 +25,7 @@ namespace ZendeLor
         }
 
         /// <summary>
-        /// Reads a whole file into a block from Module1.malloc, which the caller frees. Returns
+        /// Reads a whole file into a block from CRuntime.malloc, which the caller frees. Returns
         /// null when the file can't be read or is empty.
         /// </summary>
         internal static unsafe System.Byte* LoadFile(System.String FilePath, ref System.Int64 ByteSize)
@@ -39,7 +39,7 @@ namespace ZendeLor
             {
                 return null;
             }
-            System.Byte* p = Data.Length == 0 ? null : (System.Byte*)Module1.malloc((System.UInt32)Data.Length);
+            System.Byte* p = Data.Length == 0 ? null : (System.Byte*)CRuntime.malloc((System.UInt32)Data.Length);
             if (p != null)
             {
                 Marshal.Copy(Data, 0, new System.IntPtr(p), Data.Length);

@@ -258,12 +258,12 @@ public partial class TDGifPlayer : IDisposable
     {
         if (pImage != null)
         { // destroy old
-            Module1.free(pImage);
+            CRuntime.free(pImage);
         }
         // Four bytes per pixel; a 100 x 50 image needs 20000 bytes.
         int size = MyScreenSize.Height * MyScreenSize.Width * 4;
         MyImageSize = size;
-        void* pMemory = Module1.malloc((uint)size);
+        void* pMemory = CRuntime.malloc((uint)size);
         pImage = (uint*)pMemory;
         // On failure pImage is null, so MakeFrameImage then returns false.
         if (pMemory == null)
@@ -287,9 +287,9 @@ public partial class TDGifPlayer : IDisposable
         MyFrameSize = size;
         if (pFrame != null)
         { // destroy old
-            Module1.free(pFrame);
+            CRuntime.free(pFrame);
         }
-        pMemory = Module1.malloc((uint)size); // create new
+        pMemory = CRuntime.malloc((uint)size); // create new
         pFrame = (uint*)pMemory;
         if (pMemory == null)
         {
@@ -665,7 +665,7 @@ public partial class TDGifPlayer : IDisposable
         Rectangle rect;
         TDAnimateDisposal disposal;
         long delay;
-        pPosition = (long*)Module1.malloc((uint)MyFrameCount * 8);
+        pPosition = (long*)CRuntime.malloc((uint)MyFrameCount * 8);
         if (pPosition == null)
         {
             return false;
@@ -778,13 +778,13 @@ public partial class TDGifPlayer : IDisposable
             pDecoder->Release();
             pDecoder = null;
         }
-        Module1.free(pImage);
+        CRuntime.free(pImage);
         pImage = null;
         MyImageSize = 0;
-        Module1.free(pFrame);
+        CRuntime.free(pFrame);
         pFrame = null;
         MyFrameSize = 0;
-        Module1.free(pPosition);
+        CRuntime.free(pPosition);
         pPosition = null;
         MyFrameIndex = 0;
         MyFrameCount = 0;

@@ -255,7 +255,7 @@ namespace ZendeLor
     public class ZendeLorMemory : System.IDisposable
     {
         /// <summary>
-        /// This instance owns pMem and frees it with Module1.free. It is created only internally,
+        /// This instance owns pMem and frees it with CRuntime.free. It is created only internally,
         /// through the internal constructor.
         /// </summary>
         internal unsafe System.Byte* pMem;
@@ -324,7 +324,7 @@ namespace ZendeLor
         /// </summary>
         internal unsafe ZendeLorMemory(System.Int64 ByteSize, System.Boolean ZeroMemory)
         {
-            System.Byte* p = (System.Byte*)Module1.malloc((System.UInt32)ByteSize);
+            System.Byte* p = (System.Byte*)CRuntime.malloc((System.UInt32)ByteSize);
             if (p != null)
             {
                 if (ZeroMemory)
@@ -346,7 +346,7 @@ namespace ZendeLor
             System.Byte* p = pMem;
             if (p != null)
             {
-                Module1.free(p);
+                CRuntime.free(p);
                 pMem = (System.Byte*)System.IntPtr.Zero.ToPointer();
                 MyByteSize = 0;
             }
@@ -362,7 +362,7 @@ namespace ZendeLor
             System.Byte* p = pMem;
             if (p != null)
             {
-                Module1.free(p);
+                CRuntime.free(p);
                 pMem = (System.Byte*)System.IntPtr.Zero.ToPointer();
                 MyByteSize = 0;
             }
@@ -373,7 +373,7 @@ namespace ZendeLor
             System.Byte* p = pMem;
             if (p != null)
             {
-                Module1.free(p);
+                CRuntime.free(p);
                 pMem = (System.Byte*)System.IntPtr.Zero.ToPointer();
                 MyByteSize = 0;
             }
@@ -384,7 +384,7 @@ namespace ZendeLor
             System.Byte* p = pMem;
             if (p != null)
             {
-                Module1.free(p);
+                CRuntime.free(p);
                 pMem = (System.Byte*)System.IntPtr.Zero.ToPointer();
                 MyByteSize = 0;
             }
@@ -400,7 +400,7 @@ namespace ZendeLor
                 System.Byte* p = pMem;
                 if (p != null)
                 {
-                    Module1.free(p);
+                    CRuntime.free(p);
                     pMem = (System.Byte*)System.IntPtr.Zero.ToPointer();
                     MyByteSize = 0;
                 }
@@ -501,9 +501,9 @@ namespace ZendeLor
         {
             get
             {
-                // The value is a millisecond count from Module1.GetTickCount64, cast to Int64. It
+                // The value is a millisecond count from CRuntime.GetTickCount64, cast to Int64. It
                 // only measures elapsed time and has no calendar meaning.
-                return (System.Int64)Module1.GetTickCount64();
+                return (System.Int64)CRuntime.GetTickCount64();
             }
         }
 
@@ -626,7 +626,7 @@ namespace ZendeLor
             if (ByteSize >= 1)
             {
                 MyMemory = new TDMemoryPointer
-                    ((System.Byte*)Module1.malloc((System.UInt32)ByteSize), ByteSize);
+                    ((System.Byte*)CRuntime.malloc((System.UInt32)ByteSize), ByteSize);
             }
         }
 
@@ -677,7 +677,7 @@ namespace ZendeLor
             // instance reads as fully empty.
             if (MyMemory.pMem != null)
             {
-                Module1.free(MyMemory.pMem);
+                CRuntime.free(MyMemory.pMem);
                 MyMemory.pMem = (System.Byte*)System.IntPtr.Zero.ToPointer();
                 MyMemory.MyByteSize = 0;
                 MyMemory.MyOffset = 0;
@@ -796,7 +796,7 @@ namespace ZendeLor
             // A null stream or a Size below 1 returns null before any allocation is made.
             if (Stream != null && Size >= 1)
             {
-                System.Byte* p = (System.Byte*)Module1.malloc((System.UInt32)Size);
+                System.Byte* p = (System.Byte*)CRuntime.malloc((System.UInt32)Size);
                 if (p == null)
                 {
                     return null;
@@ -829,7 +829,7 @@ namespace ZendeLor
                 {
                     // On any exception the native block is freed here, because no owner exists yet
                     // to release it.
-                    Module1.free(p);
+                    CRuntime.free(p);
                     return null;
                 }
                 TDFileMemory Memory = new TDFileMemory();
@@ -852,7 +852,7 @@ namespace ZendeLor
             {
                 // This follows the same pattern as FromStream: allocate the full Size, copy in
                 // 10000-byte chunks, and free the block if any exception occurs.
-                System.Byte* p = (System.Byte*)Module1.malloc((System.UInt32)Size);
+                System.Byte* p = (System.Byte*)CRuntime.malloc((System.UInt32)Size);
                 if (p == null)
                 {
                     return null;
@@ -877,7 +877,7 @@ namespace ZendeLor
                 }
                 catch (Exception)
                 {
-                    Module1.free(p);
+                    CRuntime.free(p);
                     return null;
                 }
                 TDFileMemory Memory = new TDFileMemory();
@@ -903,7 +903,7 @@ namespace ZendeLor
                 if (ByteSize >= 1)
                 {
                     System.Byte* p = (System.Byte*)
-                        Module1.malloc((System.UInt32)ByteArray.Length);
+                        CRuntime.malloc((System.UInt32)ByteArray.Length);
                     if (p == null)
                     {
                         return null;
@@ -916,7 +916,7 @@ namespace ZendeLor
                     {
                         // The block is freed on failure so a partly copied buffer is never handed
                         // out.
-                        Module1.free(p);
+                        CRuntime.free(p);
                         return null;
                     }
                     TDFileMemory Memory = new TDFileMemory();
@@ -1269,7 +1269,7 @@ namespace ZendeLor
         {
            // A fixed 2000000-byte header buffer is allocated once per reader. Release keeps it, so
            // the reader can be reused after Release.
-           pHeader = (System.Byte*)Module1.malloc(2000000);
+           pHeader = (System.Byte*)CRuntime.malloc(2000000);
         }
 
         /// <summary>
@@ -1283,7 +1283,7 @@ namespace ZendeLor
             System.Byte* p = pHeader;
             if (p != null)
             {
-                Module1.free(p);
+                CRuntime.free(p);
                 pHeader = (System.Byte*)System.IntPtr.Zero.ToPointer();
             }
         }
@@ -1294,7 +1294,7 @@ namespace ZendeLor
             System.Byte* p = pHeader;
             if (p != null)
             {
-                Module1.free(p);
+                CRuntime.free(p);
                 pHeader = (System.Byte*)System.IntPtr.Zero.ToPointer();
             }
         }
@@ -1305,7 +1305,7 @@ namespace ZendeLor
             System.Byte* p = pHeader;
             if (p != null)
             {
-                Module1.free(p);
+                CRuntime.free(p);
                 pHeader = (System.Byte*)System.IntPtr.Zero.ToPointer();
             }
         }
@@ -1324,7 +1324,7 @@ namespace ZendeLor
                 return false;
             }
             FileStream Stream = new FileStream(FilePath, FileMode.Open, FileAccess.Read, FileShare.Read);
-            hFile = Module1.CreateHandle(Stream);
+            hFile = CRuntime.CreateHandle(Stream);
             MyByteSize = Stream.Length;
             System.Byte[] Buffer = new System.Byte[Math.Min(MyByteSize, 2000000)];
             System.Int32 Read = 0, n;
@@ -1609,14 +1609,14 @@ namespace ZendeLor
             if (_hFile != null)
             {
                 // 先將檔案關閉掉
-                Module1.CloseHandle(_hFile);
+                CRuntime.CloseHandle(_hFile);
                 hFile = (void*)System.IntPtr.Zero.ToPointer();
             }
             byte* p = pNewMem;
             if (p != null)
             {
                 // 再從記憶體中移除掉
-                Module1.free(p);
+                CRuntime.free(p);
                 pNewMem = (System.Byte*)System.IntPtr.Zero.ToPointer();
             }
             // The header type is reset so HasHeader reads false after Release.
@@ -1642,7 +1642,7 @@ namespace ZendeLor
                 System.Byte* p = pHeader;
                 if (p != null)
                 {
-                    Module1.free(p);
+                    CRuntime.free(p);
                     pHeader = (System.Byte*)System.IntPtr.Zero.ToPointer();
                 }
             }
@@ -1748,7 +1748,7 @@ namespace ZendeLor
                 {
                     // A failed malloc leaves pMem null and MyByteSize 0, so the instance reads as
                     // empty instead of throwing.
-                    System.Byte* p = (System.Byte*)Module1.malloc((System.UInt32)ByteSize);
+                    System.Byte* p = (System.Byte*)CRuntime.malloc((System.UInt32)ByteSize);
                     pMem = p;
                     if (p != null)
                     {
@@ -1768,7 +1768,7 @@ namespace ZendeLor
             if (ByteSize >= 1)
             {
                 // The buffer is not zeroed here. Its content is whatever malloc returned.
-                System.Byte* p = (System.Byte*)Module1.malloc((System.UInt32)ByteSize);
+                System.Byte* p = (System.Byte*)CRuntime.malloc((System.UInt32)ByteSize);
                 pMem = p;
                 if (p != null)
                 {
@@ -1787,7 +1787,7 @@ namespace ZendeLor
             byte* p = pMem;
             if (p != null)
             {
-                Module1.free(p);
+                CRuntime.free(p);
                 pMem = (System.Byte*)System.IntPtr.Zero.ToPointer();
                 MyByteSize = 0;
             }
@@ -1798,7 +1798,7 @@ namespace ZendeLor
             byte* p = pMem;
             if (p != null)
             {
-                Module1.free(p);
+                CRuntime.free(p);
                 pMem = (System.Byte*)System.IntPtr.Zero.ToPointer();
                 MyByteSize = 0;
             }
@@ -1809,7 +1809,7 @@ namespace ZendeLor
             byte* p = pMem;
             if (p != null)
             {
-                Module1.free(p);
+                CRuntime.free(p);
                 pMem = (System.Byte*)System.IntPtr.Zero.ToPointer();
                 MyByteSize = 0;
             }
@@ -1823,7 +1823,7 @@ namespace ZendeLor
             byte* p = pMem;
             if (p != null)
             {
-                Module1.free(p);
+                CRuntime.free(p);
                 pMem = (System.Byte*)System.IntPtr.Zero.ToPointer();
                 MyByteSize = 0;
             }
@@ -1921,7 +1921,7 @@ namespace ZendeLor
                 byte * p = pMem;
                 if (p != null)
                 {
-                    Module1.free(p);
+                    CRuntime.free(p);
                     pMem = (System.Byte*)System.IntPtr.Zero.ToPointer();
                     MyByteSize = 0;
                 }

@@ -35,7 +35,7 @@ namespace ZendeLor
 					// pMem is set to null after free, so a second Release skips the free.
 					if (zendeLorImage.pMem != null)
 					{
-						Module1.free(zendeLorImage.pMem);
+						CRuntime.free(zendeLorImage.pMem);
 						zendeLorImage.pMem = null;
 					}
 				}

@@ -33,7 +33,7 @@ namespace ZendeLor
 					// MyFrames is reset with the buffer so no frame count outlives its memory.
 					if (tDAnimateMemory.pMem != null)
 					{
-						Module1.free(tDAnimateMemory.pMem);
+						CRuntime.free(tDAnimateMemory.pMem);
 						tDAnimateMemory.pMem = null;
 						tDAnimateMemory.MyFrames = 0;
 					}

@@ -34,7 +34,7 @@ namespace ZendeLor
 					// the buffer twice.
 					if (tDSoundMemory.pMem != null)
 					{
-						Module1.free(tDSoundMemory.pMem);
+						CRuntime.free(tDSoundMemory.pMem);
 						tDSoundMemory.pMem = null;
 						tDSoundMemory.MyByteSize = 0;
 					}

@@ -42,7 +42,7 @@ namespace ZendeLor
 					// buffer leaves them as they were.
 					if (tDAnimateSoundMemory.pPosition != null)
 					{
-						Module1.free(tDAnimateSoundMemory.pPosition);
+						CRuntime.free(tDAnimateSoundMemory.pPosition);
 						tDAnimateSoundMemory.pPosition = null;
 						tDAnimateSoundMemory.MyFrames = 0;
 						tDAnimateSoundMemory.MyFrameCount = 0;

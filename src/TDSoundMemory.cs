@@ -21,7 +21,7 @@ namespace ZendeLor
             }
             if (ByteSize > System.Int32.MaxValue)
             {
-                Module1.free(p);
+                CRuntime.free(p);
                 return false;
             }
             pMem = p;

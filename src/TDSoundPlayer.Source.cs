@@ -37,7 +37,7 @@ namespace ZendeLor
             if (Player.CreateMediaSourceFromMemory(Memory.pMem, Memory.MyByteSize, &Source) < 0)
                 return false;
             pSource = Source;
-            pCallback = (TDSoundCallback*)Module1.malloc((uint)sizeof(TDSoundCallback));
+            pCallback = (TDSoundCallback*)CRuntime.malloc((uint)sizeof(TDSoundCallback));
             if (pCallback != null)
                 *pCallback = new TDSoundCallback { Repeat = MyRepeat };
             if (pCallback == null || !CreatePlayer(pSource, pCallback, ref pPlayer, ref pItem) || !GetAudioFormat(ref Format) ||
@@ -89,7 +89,7 @@ namespace ZendeLor
             ReleasePlayer(ref pPlayer, ref pItem, ref pSource);
             if (pCallback != null)
             {
-                Module1.free(pCallback);
+                CRuntime.free(pCallback);
                 pCallback = null;
             }
             MyDuration = 0;

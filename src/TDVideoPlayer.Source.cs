@@ -61,7 +61,7 @@ namespace ZendeLor
             }
             if (MyHasAudio)
             {
-                pCallback = (TDPlayerCallback*)Module1.malloc((uint)sizeof(TDPlayerCallback));
+                pCallback = (TDPlayerCallback*)CRuntime.malloc((uint)sizeof(TDPlayerCallback));
                 if (pCallback != null)
                     *pCallback = new TDPlayerCallback { Repeat = MyRepeat };
                 if (pCallback == null || !TDSoundPlayer.CreatePlayer(pSource, pCallback, ref pPlayer, ref pItem))
@@ -108,7 +108,7 @@ namespace ZendeLor
             TDSoundPlayer.ReleasePlayer(ref pPlayer, ref pItem, ref pSource);
             if (pCallback != null)
             {
-                Module1.free(pCallback);
+                CRuntime.free(pCallback);
                 pCallback = null;
             }
             MyHasAudio = false;

@@ -160,32 +160,32 @@ namespace ZendeLor
             int* memory = this.pPosY;
             if (memory != null)
             {
-                Module1.free((void*)memory);
+                CRuntime.free((void*)memory);
             }
             memory = this.pPosU;
             if (memory != null)
             {
-                Module1.free((void*)memory);
+                CRuntime.free((void*)memory);
             }
             memory = this.pPosV;
             if (memory != null)
             {
-                Module1.free((void*)memory);
+                CRuntime.free((void*)memory);
             }
             memory = this.pPosYB;
             if (memory != null)
             {
-                Module1.free((void*)memory);
+                CRuntime.free((void*)memory);
             }
             memory = this.pPosUB;
             if (memory != null)
             {
-                Module1.free((void*)memory);
+                CRuntime.free((void*)memory);
             }
             memory = this.pPosVB;
             if (memory != null)
             {
-                Module1.free((void*)memory);
+                CRuntime.free((void*)memory);
             }
             this.pPosY = null;
             this.pPosU = null;
@@ -203,12 +203,12 @@ namespace ZendeLor
         private unsafe void Resize(int Size)
         {
             uint size = (uint)Size * 4U;
-            this.pPosY = (int*)Module1.malloc(size);
-            this.pPosU = (int*)Module1.malloc(size);
-            this.pPosV = (int*)Module1.malloc(size);
-            this.pPosYB = (int*)Module1.malloc(size);
-            this.pPosUB = (int*)Module1.malloc(size);
-            this.pPosVB = (int*)Module1.malloc(size);
+            this.pPosY = (int*)CRuntime.malloc(size);
+            this.pPosU = (int*)CRuntime.malloc(size);
+            this.pPosV = (int*)CRuntime.malloc(size);
+            this.pPosYB = (int*)CRuntime.malloc(size);
+            this.pPosUB = (int*)CRuntime.malloc(size);
+            this.pPosVB = (int*)CRuntime.malloc(size);
             this.MySize = Size;
         }
 

@@ -418,7 +418,7 @@ namespace ZendeLor
         {
             this.Release();
             if (DataSize < 1) return false;
-            uint* words = (uint*)Module1.malloc((uint)DataSize + 44u);
+            uint* words = (uint*)CRuntime.malloc((uint)DataSize + 44u);
             if (words == null) return false;
             words[0] = 1179011410u; // RIFF
             words[1] = (uint)DataSize + 36u;
@@ -445,7 +445,7 @@ namespace ZendeLor
             byte* memory = this.pMem;
             if (memory != null)
             {
-                Module1.free(memory);
+                CRuntime.free(memory);
                 this.pMem = null;
             }
             this.pHeader = null;

@@ -612,7 +612,7 @@ namespace ZendeLor
         private static unsafe bool CreateYUVMemory()
         {
             if (pYUVMemory != null) return true;
-            uint* pTable = (uint*)Module1.malloc(256 * 256 * 256 * 4);
+            uint* pTable = (uint*)CRuntime.malloc(256 * 256 * 256 * 4);
             if (pTable == null) return false;
             for (int v = 0; v < 256; v++)
             {
@@ -898,7 +898,7 @@ namespace ZendeLor
         private static unsafe bool DrawImageQualityStretch(bool Is32Bit, double QualityFactor, int MaxFactor, Bitmap Image, IntPtr Memory, int MemoryWidth, int MemoryHeight, Rectangle Rect)
         {
             if (Rect.Width < 1 || Rect.Height < 1 || Memory == IntPtr.Zero) return false;
-            uint* pScratch = (uint*)Module1.malloc((uint)Rect.Width * (uint)Rect.Height * 4);
+            uint* pScratch = (uint*)CRuntime.malloc((uint)Rect.Width * (uint)Rect.Height * 4);
             if (pScratch == null) return false;
             bool Result = DrawImageQualityStretch(Is32Bit, QualityFactor, MaxFactor, Image, pScratch, Rect.Width, Rect.Height);
             if (Result)
@@ -907,7 +907,7 @@ namespace ZendeLor
                     Rect.X, Rect.Y, Rect.Width, Rect.Height, Math.Max(0, Rect.X), Math.Min(MemoryWidth, Rect.Right),
                     Math.Max(0, Rect.Y), Math.Min(MemoryHeight, Rect.Bottom));
             }
-            Module1.free(pScratch);
+            CRuntime.free(pScratch);
             return Result;
         }
 

@@ -74,7 +74,7 @@ namespace ZendeLor
 			// Four bytes per pixel. A 100x50 image needs 20000 bytes. The product is computed in
 			// int, so very large sizes overflow before the cast.
 			uint size = (uint)(Width * Height * 4);
-			void* m = Module1.malloc(size);
+			void* m = CRuntime.malloc(size);
 			// If the allocation fails, every field keeps its default and HasMemory reports false.
 			if (m != null)
 			{
@@ -100,7 +100,7 @@ namespace ZendeLor
 			uint* ptr = this.pMem;
 			if (ptr != null)
 			{
-				Module1.free(ptr);
+				CRuntime.free(ptr);
 				this.pMem = (uint*)0;
 			}
 		}

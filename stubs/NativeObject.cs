@@ -13,7 +13,7 @@ namespace ZendeLor
         /// </summary>
         internal static T* Create<T>(object Target) where T : unmanaged
         {
-            IntPtr* p = (IntPtr*)Module1.malloc((uint)IntPtr.Size);
+            IntPtr* p = (IntPtr*)CRuntime.malloc((uint)IntPtr.Size);
             *p = GCHandle.ToIntPtr(GCHandle.Alloc(Target));
             return (T*)p;
         }
@@ -35,7 +35,7 @@ namespace ZendeLor
             GCHandle Handle = GCHandle.FromIntPtr(*(IntPtr*)Pointer);
             (Handle.Target as IDisposable)?.Dispose();
             Handle.Free();
-            Module1.free(Pointer);
+            CRuntime.free(Pointer);
             return 0;
         }
     }

@@ -7,7 +7,7 @@ namespace ZendeLor
     /// <summary>
     /// The C runtime's and Win32's module functions that the library calls, handed on to .NET.
     /// </summary>
-    internal static unsafe class Module1
+    internal static unsafe class CRuntime
     {
         /// <summary>
         /// Allocates Size bytes of native memory; returns null when the memory can't be had.
