@@ -13,7 +13,7 @@ namespace ZendeLor
             ZendeLorImage Image, int ImageX, int ImageY, int ImageWidth, int ImageHeight)
         {
             int x; uint* pDst;
-            int xCompress;
+            int StrideSrc;
             long x1, x2, y, y1, y2;
             uint* pImageStart;
             uint* pImageEnd;
@@ -24,7 +24,7 @@ namespace ZendeLor
             int Xb = Clip.MyXb; int Xe = Clip.MyXe;
             long[] xs;
             long[] xe;
-            long yImg;
+            long PixelCount;
             uint* pSrcImage;
             uint* pDstImage;
             long px, py, gx, gy;
@@ -79,14 +79,14 @@ namespace ZendeLor
                     pDst = (uint*)((long)pDstMemZero + (x * 4));
                     x1 = xs[x];
                     x2 = xe[x];
-                    // yImg is the number of source pixels in the block and the divisor of every
+                    // PixelCount is the number of source pixels in the block and the divisor of every
                     // average. Reached from DrawImageARGB, both ratios are 4 or more, and each
                     // span is at least the truncated ratio wide, so every span is at least 4
-                    // columns by 4 rows and yImg is at least 16. A caller must keep spans
-                    // non-empty here, since dividing by a yImg of 0 throws. xCompress is the
+                    // columns by 4 rows and PixelCount is at least 16. A caller must keep spans
+                    // non-empty here, since dividing by a PixelCount of 0 throws. StrideSrc is the
                     // source row stride in bytes narrowed to int, so MyMemWidth × 4 must fit in an
                     // int.
-                    yImg = (x2 - x1) * (y2 - y1); xCompress = (int)(WidthSrc * 4);
+                    PixelCount = (x2 - x1) * (y2 - y1); StrideSrc = (int)(WidthSrc * 4);
                     pRow = pImageStart;
                     // These are byte offsets of the span ends inside row y1, and pSrcEnd is
                     // exclusive.
@@ -95,7 +95,7 @@ namespace ZendeLor
                     // Each sum covers one byte index of the 32-bit pixel, 0 through 3, with byte 3
                     // the alpha byte of the ARGB layout. ulong adds at most 255 per pixel, so it
                     // cannot fill up for any real block. After the rows, each sum is divided by
-                    // yImg with truncation: 10, 11, 11, 11 gives 43 / 4 = 10. The quotient never
+                    // PixelCount with truncation: 10, 11, 11, 11 gives 43 / 4 = 10. The quotient never
                     // exceeds 255, so the sbyte cast in the default unchecked context stores the
                     // same bit pattern as the byte value.
                     ra = 0; ga = 0; ba = 0; na = 0;
@@ -144,14 +144,14 @@ namespace ZendeLor
                         }
                         // All three pointers step by one source row in bytes, so the next pass
                         // reads the same column span one row down.
-                        pRow = (uint*)((long)pRow + xCompress);
-                        pSrc = (uint*)((long)pSrc + xCompress);
-                        pSrcEnd = (uint*)((long)pSrcEnd + xCompress);
+                        pRow = (uint*)((long)pRow + StrideSrc);
+                        pSrc = (uint*)((long)pSrc + StrideSrc);
+                        pSrcEnd = (uint*)((long)pSrcEnd + StrideSrc);
                     }
-                    ((sbyte*)pDst)[3] = (sbyte)(na / (ulong)yImg);
-                    ((sbyte*)pDst)[2] = (sbyte)(ra / (ulong)yImg);
-                    ((sbyte*)pDst)[1] = (sbyte)(ga / (ulong)yImg);
-                    ((sbyte*)pDst)[0] = (sbyte)(ba / (ulong)yImg);
+                    ((sbyte*)pDst)[3] = (sbyte)(na / (ulong)PixelCount);
+                    ((sbyte*)pDst)[2] = (sbyte)(ra / (ulong)PixelCount);
+                    ((sbyte*)pDst)[1] = (sbyte)(ga / (ulong)PixelCount);
+                    ((sbyte*)pDst)[0] = (sbyte)(ba / (ulong)PixelCount);
                 }
             }
         }
@@ -164,7 +164,7 @@ namespace ZendeLor
             ZendeLorImage Image, int ImageX, int ImageY, int ImageWidth, int ImageHeight)
         {
             int x; uint* pDst;
-            int xCompress;
+            int StrideSrc;
             long x1, x2, y, y1, y2;
             uint* pImageStart;
             uint* pImageEnd;
@@ -173,7 +173,7 @@ namespace ZendeLor
             int Xb = Clip.MyXb; int Xe = Clip.MyXe;
             long[] xs;
             long[] xe;
-            long yImg;
+            long PixelCount;
             uint* pSrcImage;
             uint* pDstImage;
             long px, py, gx, gy;
@@ -209,9 +209,9 @@ namespace ZendeLor
                     pDst = (uint*)((long)pDstMemZero + (x * 4));
                     x1 = xs[x];
                     x2 = xe[x];
-                    // The same yImg bound holds as in the ARGB version: from DrawImageRGB both
-                    // ratios are 4 or more, so yImg is at least 16.
-                    yImg = (x2 - x1) * (y2 - y1); xCompress = (int)(WidthSrc * 4);
+                    // The same PixelCount bound holds as in the ARGB version: from DrawImageRGB both
+                    // ratios are 4 or more, so PixelCount is at least 16.
+                    PixelCount = (x2 - x1) * (y2 - y1); StrideSrc = (int)(WidthSrc * 4);
                     pRow = pImageStart;
                     pSrcEnd = (uint*)((long)pImageStart + (x2 * 4));
                     pSrc = (uint*)((long)pImageStart + (x1 * 4));
@@ -252,14 +252,14 @@ namespace ZendeLor
                             ba += ((byte*)pSrcSub)[0];
                             pSrcSub++;
                         }
-                        pRow = (uint*)((long)pRow + xCompress);
-                        pSrc = (uint*)((long)pSrc + xCompress);
-                        pSrcEnd = (uint*)((long)pSrcEnd + xCompress);
+                        pRow = (uint*)((long)pRow + StrideSrc);
+                        pSrc = (uint*)((long)pSrc + StrideSrc);
+                        pSrcEnd = (uint*)((long)pSrcEnd + StrideSrc);
                     }
                     ((byte*)pDst)[3] = 255;
-                    ((sbyte*)pDst)[2] = (sbyte)(ra / (ulong)yImg);
-                    ((sbyte*)pDst)[1] = (sbyte)(ga / (ulong)yImg);
-                    ((sbyte*)pDst)[0] = (sbyte)(ba / (ulong)yImg);
+                    ((sbyte*)pDst)[2] = (sbyte)(ra / (ulong)PixelCount);
+                    ((sbyte*)pDst)[1] = (sbyte)(ga / (ulong)PixelCount);
+                    ((sbyte*)pDst)[0] = (sbyte)(ba / (ulong)PixelCount);
                 }
             }
         }
@@ -284,7 +284,7 @@ namespace ZendeLor
             // enlargement. It uses the same span mapping as
             // CompressWidth4XToxXHeight4XToxXARGBArray, but with no lower bound on span size.
             int x; uint* pDst;
-            int xCompress;
+            int StrideSrc;
             long x1, x2, y, y1, y2;
             uint* pImageStart;
             uint* pImageEnd;
@@ -293,7 +293,7 @@ namespace ZendeLor
             int Xb = Clip.MyXb; int Xe = Clip.MyXe;
             long[] xs;
             long[] xe;
-            long yImg;
+            long PixelCount;
             uint* pSrcImage;
             uint* pDstImage;
             long px, py, gx, gy;
@@ -329,15 +329,15 @@ namespace ZendeLor
                     pDst = (uint*)((long)pDstMemZero + (x * 4));
                     x1 = xs[x];
                     x2 = xe[x];
-                    // yImg can be 0 here when either span is empty, so the branch below is what
+                    // PixelCount can be 0 here when either span is empty, so the branch below is what
                     // keeps the division valid.
-                    yImg = (x2 - x1) * (y2 - y1); xCompress = (int)(WidthSrc * 4);
+                    PixelCount = (x2 - x1) * (y2 - y1); StrideSrc = (int)(WidthSrc * 4);
                     pSrcEnd = (uint*)((long)pImageStart + (x2 * 4));
                     pSrc = (uint*)((long)pImageStart + (x1 * 4));
                     // Same rule as DrawImageARGBArray: empty or one-pixel blocks copy the pixel at
                     // (x1, y1) whole, all four bytes. The averaging branch writes only bytes 0 to
                     // 2, so there byte 3 of the destination keeps whatever it held.
-                    if (yImg <= 1) { *pDst = *pSrc; } else { ra = 0; ga = 0; ba = 0; pRow = pImageStart;
+                    if (PixelCount <= 1) { *pDst = *pSrc; } else { ra = 0; ga = 0; ba = 0; pRow = pImageStart;
                     while ((ulong)pRow < (ulong)pImageEnd)
                     {
                         pSrcSub = pSrc;
@@ -348,13 +348,13 @@ namespace ZendeLor
                             ba += ((byte*)pSrcSub)[0];
                             pSrcSub++;
                         }
-                        pRow = (uint*)((long)pRow + xCompress);
-                        pSrc = (uint*)((long)pSrc + xCompress);
-                        pSrcEnd = (uint*)((long)pSrcEnd + xCompress);
+                        pRow = (uint*)((long)pRow + StrideSrc);
+                        pSrc = (uint*)((long)pSrc + StrideSrc);
+                        pSrcEnd = (uint*)((long)pSrcEnd + StrideSrc);
                     }
-                    ((sbyte*)pDst)[2] = (sbyte)(ra / (ulong)yImg);
-                    ((sbyte*)pDst)[1] = (sbyte)(ga / (ulong)yImg);
-                    ((sbyte*)pDst)[0] = (sbyte)(ba / (ulong)yImg);
+                    ((sbyte*)pDst)[2] = (sbyte)(ra / (ulong)PixelCount);
+                    ((sbyte*)pDst)[1] = (sbyte)(ga / (ulong)PixelCount);
+                    ((sbyte*)pDst)[0] = (sbyte)(ba / (ulong)PixelCount);
                     }
                 }
             }
@@ -385,16 +385,16 @@ namespace ZendeLor
             // nearest pixel when the block is empty or a single pixel. Mode 0 writes that pixel;
             // Mode 1 (Alpha) and 2 (AlphaBG) blend it over the destination (see Blend).
             int x; uint* pDst;
-            int xCompress;
+            int StrideSrc;
             long x1, x2, y, y1, y2;
             uint* pImageStart;
             uint* pImageEnd;
-            ulong ra, rb, ga, ba;
+            ulong ra, na, ga, ba;
             uint* pSrc; uint* pSrcSub; uint* pSrcEnd; uint* pRow;
             int Xb = Clip.MyXb; int Xe = Clip.MyXe;
             long[] xs;
             long[] xe;
-            long yImg;
+            long PixelCount;
             uint* pSrcImage;
             uint* pDstImage;
             long px, py, gx, gy;
@@ -431,40 +431,40 @@ namespace ZendeLor
                     x1 = xs[x];
                     x2 = xe[x];
                     // Unlike the compress routines, this one accepts any ratio, including 0, so
-                    // yImg may be 0 or 1 and is tested before any division.
-                    yImg = (x2 - x1) * (y2 - y1); xCompress = (int)(WidthSrc * 4);
+                    // PixelCount may be 0 or 1 and is tested before any division.
+                    PixelCount = (x2 - x1) * (y2 - y1); StrideSrc = (int)(WidthSrc * 4);
                     pSrcEnd = (uint*)((long)pImageStart + (x2 * 4));
                     pSrc = (uint*)((long)pImageStart + (x1 * 4));
-                    // yImg is 0 whenever a span is empty, which happens when the destination is
+                    // PixelCount is 0 whenever a span is empty, which happens when the destination is
                     // wider or taller than the source region. With ImageWidth 2 and Width 4 the
                     // column spans are [0,0), [0,1), [1,1), [1,2), so columns 0 and 2 take this
                     // branch. Such pixels, and one-pixel blocks, copy the pixel at (x1, y1) whole.
                     // That gives nearest-pixel enlargement and keeps the averaging below from
                     // dividing by zero.
-                    if (yImg <= 1) { if (Mode == 0) *pDst = *pSrc; else Blend(pDst, *pSrc, Mode);
+                    if (PixelCount <= 1) { if (Mode == 0) *pDst = *pSrc; else Blend(pDst, *pSrc, Mode);
                     } else
                     {
-                        ra = 0; rb = 0; ga = 0; ba = 0; pRow = pImageStart;
+                        ra = 0; na = 0; ga = 0; ba = 0; pRow = pImageStart;
                         while ((ulong)pRow < (ulong)pImageEnd)
                         {
                             pSrcSub = pSrc;
                             while ((ulong)pSrcSub < (ulong)pSrcEnd)
                             {
-                                rb += ((byte*)pSrcSub)[3];
+                                na += ((byte*)pSrcSub)[3];
                                 ra += ((byte*)pSrcSub)[2];
                                 ga += ((byte*)pSrcSub)[1];
                                 ba += ((byte*)pSrcSub)[0];
                                 pSrcSub++;
                             }
-                            pRow = (uint*)((long)pRow + xCompress);
-                            pSrc = (uint*)((long)pSrc + xCompress);
-                            pSrcEnd = (uint*)((long)pSrcEnd + xCompress);
+                            pRow = (uint*)((long)pRow + StrideSrc);
+                            pSrc = (uint*)((long)pSrc + StrideSrc);
+                            pSrcEnd = (uint*)((long)pSrcEnd + StrideSrc);
                         }
-                    if (Mode != 0) { Blend(pDst, (uint)(rb / (ulong)yImg) << 24 | (uint)(ra / (ulong)yImg) << 16 | (uint)(ga / (ulong)yImg) << 8 | (uint)(ba / (ulong)yImg), Mode); continue; }
-                    ((sbyte*)pDst)[3] = (sbyte)(rb / (ulong)yImg);
-                    ((sbyte*)pDst)[2] = (sbyte)(ra / (ulong)yImg);
-                    ((sbyte*)pDst)[1] = (sbyte)(ga / (ulong)yImg);
-                    ((sbyte*)pDst)[0] = (sbyte)(ba / (ulong)yImg);
+                    if (Mode != 0) { Blend(pDst, (uint)(na / (ulong)PixelCount) << 24 | (uint)(ra / (ulong)PixelCount) << 16 | (uint)(ga / (ulong)PixelCount) << 8 | (uint)(ba / (ulong)PixelCount), Mode); continue; }
+                    ((sbyte*)pDst)[3] = (sbyte)(na / (ulong)PixelCount);
+                    ((sbyte*)pDst)[2] = (sbyte)(ra / (ulong)PixelCount);
+                    ((sbyte*)pDst)[1] = (sbyte)(ga / (ulong)PixelCount);
+                    ((sbyte*)pDst)[0] = (sbyte)(ba / (ulong)PixelCount);
                     }
                 }
             }
@@ -484,16 +484,16 @@ namespace ZendeLor
             // This general scaler works with a key colour. Pixels equal to Color are left out of
             // every average and are never written themselves.
             int x; uint* pDst;
-            int xCompress;
+            int StrideSrc;
             long x1, x2, y, y1, y2;
             uint* pImageStart;
             uint* pImageEnd;
-            ulong ra, ga, ba,na; uint Color0;
+            ulong ra, ga, ba,na; uint SrcPixel;
             uint* pSrc; uint* pSrcSub; uint* pSrcEnd; uint* pRow;
             int Xb = Clip.MyXb; int Xe = Clip.MyXe;
             long[] xs;
             long[] xe;
-            long yImg;
+            long PixelCount;
             uint* pSrcImage;
             uint* pDstImage;
             long px, py, gx, gy;
@@ -528,17 +528,17 @@ namespace ZendeLor
                     pDst = (uint*)((long)pDstMemZero + (x * 4));
                     x1 = xs[x];
                     x2 = xe[x];
-                    // yImg starts as the block area, and the averaging branch below replaces it
+                    // PixelCount starts as the block area, and the averaging branch below replaces it
                     // with a count.
-                    yImg = (x2 - x1) * (y2 - y1); xCompress = (int)(WidthSrc * 4);
+                    PixelCount = (x2 - x1) * (y2 - y1); StrideSrc = (int)(WidthSrc * 4);
                     pSrcEnd = (uint*)((long)pImageStart + (x2 * 4));
                     pSrc = (uint*)((long)pImageStart + (x1 * 4));
                     // A one-pixel block, or an empty span when enlarging, takes the pixel at (x1,
                     // y1) as it is. It is written only when it differs from Color; otherwise the
                     // destination keeps its value.
-                    if (yImg <= 1) { Color0 = *pSrc; if (Color0 != Color) { *pDst = Color0; } }
-                    else { ra = 0; ga = 0; ba = 0;na = 0; yImg = 0; pRow = pImageStart;
-                            // yImg was reset to 0 just before this loop and is rebuilt below as
+                    if (PixelCount <= 1) { SrcPixel = *pSrc; if (SrcPixel != Color) { *pDst = SrcPixel; } }
+                    else { ra = 0; ga = 0; ba = 0;na = 0; PixelCount = 0; pRow = pImageStart;
+                            // PixelCount was reset to 0 just before this loop and is rebuilt below as
                             // the count of non-key pixels. Key pixels add nothing to the sums or
                             // to the divisor, so a 2×2 block holding one key pixel is averaged
                             // over 3 pixels, not 4.
@@ -556,23 +556,23 @@ namespace ZendeLor
                                     ra += ((byte*)pSrcSub)[2];
                                     ga += ((byte*)pSrcSub)[1];
                                     ba += ((byte*)pSrcSub)[0];
-                                        yImg++;
+                                        PixelCount++;
                                 }
                                 pSrcSub++;
                             }
-                            pRow = (uint*)((long)pRow + xCompress);
-                            pSrc = (uint*)((long)pSrc + xCompress);
-                            pSrcEnd = (uint*)((long)pSrcEnd + xCompress);
+                            pRow = (uint*)((long)pRow + StrideSrc);
+                            pSrc = (uint*)((long)pSrc + StrideSrc);
+                            pSrcEnd = (uint*)((long)pSrcEnd + StrideSrc);
                         }
-                    // yImg now counts only pixels that differ from Color. If the whole block is
+                    // PixelCount now counts only pixels that differ from Color. If the whole block is
                     // key-coloured it stays 0, the destination pixel keeps its old value, and this
                     // test keeps the division from using a zero divisor.
-                    if (yImg > 0)
+                    if (PixelCount > 0)
                     {
-                            ((sbyte*)pDst)[3] = (sbyte)(na / (ulong)yImg);
-                            ((sbyte*)pDst)[2] = (sbyte)(ra / (ulong)yImg);
-                            ((sbyte*)pDst)[1] = (sbyte)(ga / (ulong)yImg);
-                            ((sbyte*)pDst)[0] = (sbyte)(ba / (ulong)yImg);
+                            ((sbyte*)pDst)[3] = (sbyte)(na / (ulong)PixelCount);
+                            ((sbyte*)pDst)[2] = (sbyte)(ra / (ulong)PixelCount);
+                            ((sbyte*)pDst)[1] = (sbyte)(ga / (ulong)PixelCount);
+                            ((sbyte*)pDst)[0] = (sbyte)(ba / (ulong)PixelCount);
                         }}
                 }
             }
@@ -1260,10 +1260,10 @@ namespace ZendeLor
             // PosY - Y).
             int x, y;
             uint* pDImage;
-            uint Color0;
+            uint SrcPixel;
             uint* pSImage, pSImageZero, pDImageZero;
             long WidthSrc, WidthDst;
-            long yRV;
+            long yShift;
             int Xb = Clip.MyXb, Xe = Clip.MyXe,Yb=Clip.MyYb,Ye=Clip.MyYe;
             pDImageZero = Clip.pMem;
             WidthDst = Clip.MyMemWidth;
@@ -1272,21 +1272,21 @@ namespace ZendeLor
             // column 3.
             pSImageZero = (uint*)(Image.pMem) + (PosX - X);
             WidthSrc = Image.MyMemWidth;
-            // yRV is the row shift from destination to source. With Y 20 and PosY 0, destination
+            // yShift is the row shift from destination to source. With Y 20 and PosY 0, destination
             // row 20 reads source row 0.
-            yRV = PosY - Y;
+            yShift = PosY - Y;
             for (y = Yb; y < Ye; y++)
             {
                 pDImage = (uint*)((ulong)pDImageZero + ((ulong)((ulong)y * (ulong)WidthDst)*4));
-                // The ulong products wrap around, so when y + yRV is negative the address still
+                // The ulong products wrap around, so when y + yShift is negative the address still
                 // equals what signed arithmetic gives, in an unchecked context.
-                pSImage = (uint*)((ulong)pSImageZero + ((ulong)((ulong)(y+yRV) * (ulong)WidthSrc) * 4));
+                pSImage = (uint*)((ulong)pSImageZero + ((ulong)((ulong)(y+yShift) * (ulong)WidthSrc) * 4));
                 for (x = Xb; x < Xe; x++)
                 {
-                    Color0 = pSImage[x];
+                    SrcPixel = pSImage[x];
                     // A source pixel equal to Color in all 32 bits leaves the destination pixel
                     // unchanged; any other value overwrites it, byte 3 included.
-                    if (Color0 != Color) { pDImage[x] = Color0; }
+                    if (SrcPixel != Color) { pDImage[x] = SrcPixel; }
                 }
             }
         }
