@@ -1270,17 +1270,17 @@ namespace ZendeLor
             // This is uint* arithmetic, so PosX - X is added in pixels, not bytes. The row offsets
             // below are added in bytes. With X 10 and PosX 3, destination column 10 reads source
             // column 3.
-            pSImageZero = (uint*)(Image.pMem) + (PosX - X);
+            pSImageZero = Image.pMem + (PosX - X);
             WidthSrc = Image.MyMemWidth;
             // yShift is the row shift from destination to source. With Y 20 and PosY 0, destination
             // row 20 reads source row 0.
             yShift = PosY - Y;
             for (y = Yb; y < Ye; y++)
             {
-                pDImage = (uint*)((ulong)pDImageZero + ((ulong)((ulong)y * (ulong)WidthDst)*4));
+                pDImage = (uint*)((ulong)pDImageZero + (((ulong)y * (ulong)WidthDst)*4));
                 // The ulong products wrap around, so when y + yShift is negative the address still
                 // equals what signed arithmetic gives, in an unchecked context.
-                pSImage = (uint*)((ulong)pSImageZero + ((ulong)((ulong)(y+yShift) * (ulong)WidthSrc) * 4));
+                pSImage = (uint*)((ulong)pSImageZero + (((ulong)(y+yShift) * (ulong)WidthSrc) * 4));
                 for (x = Xb; x < Xe; x++)
                 {
                     SrcPixel = pSImage[x];
