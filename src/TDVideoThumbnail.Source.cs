@@ -90,7 +90,7 @@ namespace ZendeLor
             return true;
         }
 
-        unsafe private IMFSample* GetCurrectSample()
+        unsafe private IMFSample* GetCurrentSample()
         {
             return ReadSampleAt(pReader, MyPosition, MyMaxCount, null);
         }

@@ -132,10 +132,10 @@ namespace ZendeLor
             if (MemorySize <= 0)
                 return false;
 
-            if ((IntPtr)Memory == IntPtr.Zero)
+            if (Memory == IntPtr.Zero)
                 return false;
 
-            var Stream = new TDMemoryPointer((IntPtr)Memory, MemorySize);
+            var Stream = new TDMemoryPointer(Memory, MemorySize);
             if (!OpenSourceReaderFromStream(Stream))
                 return false;
 
@@ -297,7 +297,7 @@ namespace ZendeLor
         {
             if (!SetPosition(Position))
                 return false;
-            var _Sample = GetCurrectSample();
+            var _Sample = GetCurrentSample();
             pSample = _Sample;
             if ((IntPtr)_Sample != IntPtr.Zero)
                 return true;
@@ -311,24 +311,24 @@ namespace ZendeLor
         /// </summary>
         unsafe public bool MakeFrameImageError(IntPtr ErrorMemory, int ErrorWidth, int ErrorHeight, IntPtr Memory, int MemoryWidth, int MemoryHeight, RectangleF DestRectF)
         {
-            if ((IntPtr)Memory == IntPtr.Zero)
+            if (Memory == IntPtr.Zero)
                 return false;
 
-            if ((IntPtr)ErrorMemory == IntPtr.Zero)
+            if (ErrorMemory == IntPtr.Zero)
                 return false;
 
             Graphics _Graphics;
-            Bitmap _Bitmap2, _Bitmap1;
+            Bitmap _ErrorBitmap, _MemoryBitmap;
             var SourceRectF = new RectangleF(0, 0, ErrorWidth, ErrorHeight);
 
             // Keeps the centre half on each axis; for example, a 200 x 100 rectangle at 0,0
             // becomes 100 x 50 at 50,25.
-            float IncrementX = DestRectF.Height * 0.25f;
-            DestRectF.Y += IncrementX;
+            float IncrementY = DestRectF.Height * 0.25f;
+            DestRectF.Y += IncrementY;
             DestRectF.Height *= 0.5f;
 
-            float IncrementY = DestRectF.Width * 0.25f;
-            DestRectF.X += IncrementY;
+            float IncrementX = DestRectF.Width * 0.25f;
+            DestRectF.X += IncrementX;
             DestRectF.Width *= 0.5f;
 
 
@@ -340,8 +340,7 @@ namespace ZendeLor
             {
                 float Offset = DestRectF.Width * 0.5f;
                 DestRectF.X += Offset;
-                float rectX = DestRectF.X;
-                DestRectF.X = rectX - (SourceRectF.Width * 0.5f);
+                DestRectF.X = DestRectF.X - (SourceRectF.Width * 0.5f);
                 DestRectF.Width = SourceRectF.Width;
             }
 
@@ -349,26 +348,25 @@ namespace ZendeLor
             {
                 float Offset = DestRectF.Height * 0.5f;
                 DestRectF.Y += Offset;
-                float rectY = DestRectF.Y;
-                DestRectF.Y = rectY - (SourceRectF.Height * 0.5f);
+                DestRectF.Y = DestRectF.Y - (SourceRectF.Height * 0.5f);
                 DestRectF.Height = SourceRectF.Height;
             }
 
             // Both buffers are 32-bit ARGB with stride width * 4.
-            _Bitmap2 = new Bitmap(ErrorWidth, ErrorHeight, ErrorWidth << 2, PixelFormat.Format32bppArgb, (IntPtr)ErrorMemory);
-            _Bitmap1 = new Bitmap(MemoryWidth, MemoryHeight, MemoryWidth << 2, PixelFormat.Format32bppArgb, (IntPtr)Memory);
+            _ErrorBitmap = new Bitmap(ErrorWidth, ErrorHeight, ErrorWidth << 2, PixelFormat.Format32bppArgb, ErrorMemory);
+            _MemoryBitmap = new Bitmap(MemoryWidth, MemoryHeight, MemoryWidth << 2, PixelFormat.Format32bppArgb, Memory);
 
-            _Graphics = Graphics.FromImage(_Bitmap1);
+            _Graphics = Graphics.FromImage(_MemoryBitmap);
             _Graphics.InterpolationMode = System.Drawing.Drawing2D.InterpolationMode.HighQualityBilinear;
             _Graphics.PixelOffsetMode = System.Drawing.Drawing2D.PixelOffsetMode.HighQuality;
-            _Graphics.DrawImage(_Bitmap2, DestRectF, SourceRectF, GraphicsUnit.Pixel);
+            _Graphics.DrawImage(_ErrorBitmap, DestRectF, SourceRectF, GraphicsUnit.Pixel);
 
             if ((_Graphics != null)) _Graphics.Dispose();
             // libgdiplus draws into a copy of caller memory behind a 32-bit ARGB bitmap; locking the
             // bits writes the drawing back into that memory.
-            _Bitmap1.UnlockBits(_Bitmap1.LockBits(new Rectangle(0, 0, MemoryWidth, MemoryHeight), ImageLockMode.ReadWrite, PixelFormat.Format32bppArgb));
-            if ((_Bitmap1 != null)) _Bitmap1.Dispose();
-            if ((_Bitmap2 != null)) _Bitmap2.Dispose();
+            _MemoryBitmap.UnlockBits(_MemoryBitmap.LockBits(new Rectangle(0, 0, MemoryWidth, MemoryHeight), ImageLockMode.ReadWrite, PixelFormat.Format32bppArgb));
+            if ((_MemoryBitmap != null)) _MemoryBitmap.Dispose();
+            if ((_ErrorBitmap != null)) _ErrorBitmap.Dispose();
             return true;
         }
 
