@@ -74,9 +74,8 @@ namespace ZendeLor
                 if (MemorySize <= 0) return false;
             }
 
-            TDMemoryPointer Copy = new TDMemoryPointer(Memory, MemorySize);
-            bool a = OpenSource(Copy);
-            return a;
+            TDMemoryPointer Pointer = new TDMemoryPointer(Memory, MemorySize);
+            return OpenSource(Pointer);
         } // OpenSource
 
         public TDAudioFormatType GetAudioFormatType()

@@ -53,7 +53,7 @@ namespace ZendeLor
 
         public int Width { get { return MyWidth; } }
         public int Height { get { return MyHeight; } }
-        public Size Size { get { Size a = new Size(MyWidth, MyHeight); return a; } }
+        public Size Size { get { return new Size(MyWidth, MyHeight); } }
         public int Stride { get { return MyStride; } }
         public int Numerator { get { return MyNumerator; } }
         public int Denominator { get { return MyDenominator; } }
@@ -74,7 +74,7 @@ namespace ZendeLor
         /// Stored scaled by 10000. For example, setting 250 stores 2,500,000 and reading gives 250
         /// again.
         /// </summary>
-        public int AudioDelay { get { return (int)(MyAudioDelay / (long)10000); } set { MyAudioDelay = value; MyAudioDelay = MyAudioDelay * (long)10000; } }
+        public int AudioDelay { get { return (int)(MyAudioDelay / 10000); } set { MyAudioDelay = value; MyAudioDelay = MyAudioDelay * 10000; } }
         public TDVideoFormatType FormatType { get { return MyVideoFormatType; } }
         public TDFileType FileType { get { return MyFileType; } }
         public TDPlayerState State { get { return MyState; } }
@@ -117,9 +117,8 @@ namespace ZendeLor
                 if (MemorySize <= 0) return false;
             }
 
-            TDMemoryPointer Copy = new TDMemoryPointer(Memory, MemorySize);
-            bool a = OpenSource(Copy);
-            return a;
+            TDMemoryPointer Pointer = new TDMemoryPointer(Memory, MemorySize);
+            return OpenSource(Pointer);
         } // OpenSource
 
         protected virtual void Dispose(bool Disposing)
