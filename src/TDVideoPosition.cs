@@ -47,8 +47,7 @@ namespace ZendeLor
         {
             get
             {
-                IntPtr result = new IntPtr((void*)this.pPosY);
-                return result;
+                return new IntPtr((void*)this.pPosY);
             }
         }
 
@@ -56,8 +55,7 @@ namespace ZendeLor
         {
             get
             {
-                IntPtr result = new IntPtr((void*)this.pPosU);
-                return result;
+                return new IntPtr((void*)this.pPosU);
             }
         }
 
@@ -65,8 +63,7 @@ namespace ZendeLor
         {
             get
             {
-                IntPtr result = new IntPtr((void*)this.pPosV);
-                return result;
+                return new IntPtr((void*)this.pPosV);
             }
         }
 
@@ -74,8 +71,7 @@ namespace ZendeLor
         {
             get
             {
-                IntPtr result = new IntPtr((void*)this.pPosYB);
-                return result;
+                return new IntPtr((void*)this.pPosYB);
             }
         }
 
@@ -83,8 +79,7 @@ namespace ZendeLor
         {
             get
             {
-                IntPtr result = new IntPtr((void*)this.pPosUB);
-                return result;
+                return new IntPtr((void*)this.pPosUB);
             }
         }
 
@@ -92,8 +87,7 @@ namespace ZendeLor
         {
             get
             {
-                IntPtr result = new IntPtr((void*)this.pPosVB);
-                return result;
+                return new IntPtr((void*)this.pPosVB);
             }
         }
 
@@ -105,8 +99,7 @@ namespace ZendeLor
         {
             get
             {
-                IntPtr result = new IntPtr((void*)this.pPosYB);
-                return result;
+                return new IntPtr((void*)this.pPosYB);
             }
         }
 
@@ -118,8 +111,7 @@ namespace ZendeLor
         {
             get
             {
-                IntPtr result = new IntPtr((void*)this.pPosUB);
-                return result;
+                return new IntPtr((void*)this.pPosUB);
             }
         }
 
