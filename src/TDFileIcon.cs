@@ -27,8 +27,7 @@ namespace ZendeLor
         {
             get
             {
-                System.Drawing.Size size = new System.Drawing.Size(this.MyWidth, this.MyHeight);
-                return size;
+                return new System.Drawing.Size(this.MyWidth, this.MyHeight);
             }
             set
             {
@@ -308,12 +307,12 @@ namespace ZendeLor
                                         case 3:
                                             {
                                                 pData = (_IMAGE_RESOURCE_DATA_ENTRY*)(OffsetDir + vir + pMem);
-                                                return this.SetIconResourceOffset(pMem, (UInt32)pData->Size, (UInt32)pData->OffsetToData - OffsetVir + OffsetDir, ByteSize);
+                                                return this.SetIconResourceOffset(pMem, pData->Size, pData->OffsetToData - OffsetVir + OffsetDir, ByteSize);
                                             }
                                         case 14:
                                             {
                                                 pData = (_IMAGE_RESOURCE_DATA_ENTRY*)(OffsetDir + vir + pMem);
-                                                return this.HasResourceIconGroup(pMem, (UInt32)pData->OffsetToData - OffsetVir + OffsetDir, ByteSize);
+                                                return this.HasResourceIconGroup(pMem, pData->OffsetToData - OffsetVir + OffsetDir, ByteSize);
                                             }
                                     }
                                     result = true;
@@ -331,9 +330,9 @@ namespace ZendeLor
             _IMAGE_RESOURCE_DIRECTORY* pDir;
             _IMAGE_RESOURCE_DIRECTORY_ENTRY* pEnt;
             _IMAGE_RESOURCE_DIRECTORY_ENTRY* pCur;
-            UInt32 Identy;
+            UInt32 Data;
             UInt32 CurIndex;
-            UInt32 Entity;
+            UInt32 EntryCount;
             Boolean result;
 
             if (ByteSize <= Offset + 16UL)
@@ -343,14 +342,14 @@ namespace ZendeLor
             else
             {
                 pDir = (_IMAGE_RESOURCE_DIRECTORY*)(Offset + pMem);
-                Entity = (UInt32)pDir->NumberOfIdEntries + (UInt32)pDir->NumberOfNamedEntries;
-                if (Entity == 0U)
+                EntryCount = (UInt32)pDir->NumberOfIdEntries + (UInt32)pDir->NumberOfNamedEntries;
+                if (EntryCount == 0U)
                 {
                     result = true;
                 }
                 else
                 {
-                    if (ByteSize <= ((UInt64)Entity << 3) + Offset + 16UL)
+                    if (ByteSize <= ((UInt64)EntryCount << 3) + Offset + 16UL)
                     {
                         result = false;
                     }
@@ -358,7 +357,7 @@ namespace ZendeLor
                     {
                         pEnt = (_IMAGE_RESOURCE_DIRECTORY_ENTRY*)(((byte*)pDir) + 16);
                         CurIndex = 0U;
-                        if (0U < Entity)
+                        if (0U < EntryCount)
                         {
                             do
                             {
@@ -368,10 +367,10 @@ namespace ZendeLor
                                 {
                                     if (Type == 3U)
                                     {
-                                        Identy = pCur->OffsetToData;
-                                        if ((Identy & 0x80000000U) != 0U)
+                                        Data = pCur->OffsetToData;
+                                        if ((Data & 0x80000000U) != 0U)
                                         {
-                                            this.HasResourceDirectory(pMem, 3U, OffsetDir, OffsetVir, ((UInt64)(Identy & 0x7FFFFFFF)) + OffsetDir, ByteSize);
+                                            this.HasResourceDirectory(pMem, 3U, OffsetDir, OffsetVir, ((UInt64)(Data & 0x7FFFFFFF)) + OffsetDir, ByteSize);
                                         }
                                         if (MyIconCount == 20)
                                         {
@@ -391,7 +390,7 @@ namespace ZendeLor
                                 }
                                 ++CurIndex;
                             }
-                            while (CurIndex < Entity);
+                            while (CurIndex < EntryCount);
                             return true;
                         }
                         result = true;
@@ -405,8 +404,8 @@ namespace ZendeLor
         {
             _IMAGE_RESOURCE_DIRECTORY* pDir;
             _IMAGE_RESOURCE_DIRECTORY_ENTRY* pEnt;
-            UInt32 Entity;
-            UInt32 Identy;
+            UInt32 EntryCount;
+            UInt32 TypeId;
             UInt32 Data;
             UInt32 CurIndex;
             _IMAGE_RESOURCE_DIRECTORY_ENTRY* pCur;
@@ -419,14 +418,14 @@ namespace ZendeLor
             else
             {
                 pDir = (_IMAGE_RESOURCE_DIRECTORY*)(Offset + pMem);
-                Entity = (UInt32)pDir->NumberOfIdEntries + (UInt32)pDir->NumberOfNamedEntries;
-                if (Entity == 0U)
+                EntryCount = (UInt32)pDir->NumberOfIdEntries + (UInt32)pDir->NumberOfNamedEntries;
+                if (EntryCount == 0U)
                 {
                     result = true;
                 }
                 else
                 {
-                    if (ByteSize <= ((UInt64)Entity << 3) + Offset + 16UL)
+                    if (ByteSize <= ((UInt64)EntryCount << 3) + Offset + 16UL)
                     {
                         result = false;
                     }
@@ -434,22 +433,22 @@ namespace ZendeLor
                     {
                         pEnt = (_IMAGE_RESOURCE_DIRECTORY_ENTRY*)(((byte*)pDir) + 16);
                         CurIndex = 0U;
-                        if (0U < Entity)
+                        if (0U < EntryCount)
                         {
                             do
                             {
                                 pCur = pEnt + CurIndex;
-                                Identy = pCur->Name;
-                                if ((Identy & 0x80000000U) == 0U)
+                                TypeId = pCur->Name;
+                                if ((TypeId & 0x80000000U) == 0U)
                                 {
-                                    switch (Identy)
+                                    switch (TypeId)
                                     {
                                         case 3:
                                             {
                                                 Data = pCur->OffsetToData;
                                                 if ((Data & 0x80000000U) != 0U)
                                                 {
-                                                    this.HasSubDirectory(pMem, Identy, Offset, OffsetVir, ((UInt64)(Data & 0x7FFFFFFF)) + Offset, ByteSize);
+                                                    this.HasSubDirectory(pMem, TypeId, Offset, OffsetVir, ((UInt64)(Data & 0x7FFFFFFF)) + Offset, ByteSize);
                                                 }
                                                 // A full icon table still goes on to the icon group.
                                                 break;
@@ -458,7 +457,7 @@ namespace ZendeLor
                                             {
                                                 if ((pCur->OffsetToData & 0x80000000U) != 0U)
                                                 {
-                                                    return this.HasSubDirectory(pMem, Identy, Offset, OffsetVir, ((UInt64)(pCur->OffsetToData & 0x7FFFFFFF)) + Offset, ByteSize);
+                                                    return this.HasSubDirectory(pMem, TypeId, Offset, OffsetVir, ((UInt64)(pCur->OffsetToData & 0x7FFFFFFF)) + Offset, ByteSize);
                                                 }
                                                 break;
                                             }
@@ -466,7 +465,7 @@ namespace ZendeLor
                                 }
                                 ++CurIndex;
                             }
-                            while (CurIndex < Entity);
+                            while (CurIndex < EntryCount);
                             return true;
                         }
                         result = true;
@@ -495,7 +494,7 @@ namespace ZendeLor
                     while (*(Int64*)(pHeader + i) != 427121930798L)
                     {
                         ++i;
-                        if ((UInt16)i >= Count)
+                        if (i >= Count)
                         {
                             return true;
                         }
@@ -514,7 +513,7 @@ namespace ZendeLor
         private unsafe Boolean HasImageHeader(byte* pMem, UInt64 Offset, UInt64 ByteSize)
         {
             _IMAGE_NT_HEADERS* pHeader;
-            UInt16 OptionalHeader;
+            UInt16 Magic;
             Boolean result;
 
             if (Offset >= ByteSize || ByteSize - Offset <= 264UL)
@@ -531,13 +530,13 @@ namespace ZendeLor
                 else
                 {
                     Offset = Offset + (UInt64)(pHeader->FileHeader.SizeOfOptionalHeader + 24);
-                    OptionalHeader = pHeader->OptionalHeader.Magic;
-                    if (OptionalHeader == 267)
+                    Magic = pHeader->OptionalHeader.Magic;
+                    if (Magic == 267)
                     {
                         Boolean Use64Bit = false;
                         return this.HasSectionHeader(Use64Bit, pHeader->FileHeader.NumberOfSections, pMem, Offset, ByteSize);
                     }
-                    if (OptionalHeader == 523)
+                    if (Magic == 523)
                     {
                         Boolean Use64Bit = true;
                         return this.HasSectionHeader(Use64Bit, pHeader->FileHeader.NumberOfSections, pMem, Offset, ByteSize);
@@ -590,7 +589,7 @@ namespace ZendeLor
             int HeaderWidth;
             int HeaderHeight;
             UInt16 Index;
-            Int32 offset64;
+            Int32 FileOffset32;
             int width;
 
             if (ByteSize <= (UInt32)(Count * 16) + Offset)
@@ -619,13 +618,13 @@ namespace ZendeLor
                     Index = 0;
                     if (0U < Count)
                     {
-                        offset64 = (Int32)FileOffset;
+                        FileOffset32 = (Int32)FileOffset;
                         width = MyWidth;
                         do
                         {
                             if (IsInRange((UInt64)pEnt[Index].dwImageOffset + FileOffset, (UInt64)sizeof(tagBITMAPINFOHEADER), ByteSize))
                             {
-                                pHeader = (tagBITMAPINFOHEADER*)((Int32)pEnt[Index].dwImageOffset + offset64 + pMem);
+                                pHeader = (tagBITMAPINFOHEADER*)((Int32)pEnt[Index].dwImageOffset + FileOffset32 + pMem);
                                 // A PNG image (0x89 "PNG") has no BITMAPINFOHEADER: width -1 passes it over.
                                 HeaderWidth = pHeader->biSize == 0x474E5089 ? -1 : pHeader->biWidth;
                                 HeaderHeight = pHeader->biHeight / 2;
@@ -695,7 +694,7 @@ namespace ZendeLor
             int HeaderWidth;
             int HeaderHeight;
             UInt16 Index;
-            Int32 offset64;
+            Int32 FileOffset32;
             int width;
 
             if (ByteSize <= (UInt32)(Count * 16) + Offset)
@@ -724,13 +723,13 @@ namespace ZendeLor
                     Index = 0;
                     if (0U < Count)
                     {
-                        offset64 = (Int32)FileOffset;
+                        FileOffset32 = (Int32)FileOffset;
                         width = MyWidth;
                         do
                         {
                             if (IsInRange((UInt64)pEnt[Index].dwImageOffset + FileOffset, (UInt64)sizeof(tagBITMAPINFOHEADER), ByteSize))
                             {
-                                pHeader = (tagBITMAPINFOHEADER*)((Int32)pEnt[Index].dwImageOffset + offset64 + pMem);
+                                pHeader = (tagBITMAPINFOHEADER*)((Int32)pEnt[Index].dwImageOffset + FileOffset32 + pMem);
                                 // A PNG image (0x89 "PNG") has no BITMAPINFOHEADER: width -1 passes it over.
                                 HeaderWidth = pHeader->biSize == 0x474E5089 ? -1 : pHeader->biWidth;
                                 HeaderHeight = pHeader->biHeight / 2;
@@ -848,7 +847,7 @@ namespace ZendeLor
 
         private unsafe void HasRiffHeader(byte* pMem, UInt64 ByteSize)
         {
-            Boolean Type;
+            Boolean IsList;
             UInt64 Offset;
 
             Offset = 12UL;
@@ -861,7 +860,7 @@ namespace ZendeLor
                         break;
                     }
                     uint* dw = (uint*)(Offset + pMem);
-                    if ((Type = (*dw == 1414744396)) == true)
+                    if ((IsList = (*dw == 1414744396)) == true)
                     {
                         Offset = Offset + 8UL;
                         if (IsInRange(Offset, 8UL, ByteSize) && *(int*)(Offset + pMem) == 1835102822)
@@ -874,7 +873,7 @@ namespace ZendeLor
                         }
                         Offset = (UInt64)((byte*)dw - pMem);
                     }
-                    UInt64 Next = unchecked((UInt64)(((UInt32)(*(Int32*)(dw + 1) + 8) + Offset + 1UL) >> 1 << 1));
+                    UInt64 Next = unchecked(((UInt32)(*(Int32*)(dw + 1) + 8) + Offset + 1UL) >> 1 << 1);
                     if (Next <= Offset)
                     {
                         break;
@@ -918,16 +917,14 @@ namespace ZendeLor
                         }
                         else
                         {
-                            Boolean exc;
                             if (*(UInt32*)(Offset0 + pMem) == 0x00004550U)
                             {
-                                exc = true;
+                                result = true;
                             }
                             else
                             {
-                                exc = false;
+                                result = false;
                             }
-                            result = exc;
                         }
                     }
                 }
@@ -958,16 +955,14 @@ namespace ZendeLor
                     }
                     else
                     {
-                        Boolean exc;
                         if (*(UInt32*)(pMem + 8) == 1313817409U)
                         {
-                            exc = true;
+                            result = true;
                         }
                         else
                         {
-                            exc = false;
+                            result = false;
                         }
-                        result = exc;
                     }
                 }
             }
@@ -1010,37 +1005,31 @@ namespace ZendeLor
 
         private Rectangle GetImageRect(int Width, int Height, int NewWidth, int NewHeight)
         {
-            long NewWidth0;
-            long NewHeight0;
-            long NewWidth1;
-            long NewWidth2;
-            long NewHeight1;
-            long NewHeight2;
+            long ScaledWidth;
+            long ScaledHeight;
+            long FallbackWidth;
             Rectangle rect;
 
             if (Width < Height)
             {
-                NewWidth0 = (long)Width * (long)NewHeight / Height;
-                if (NewWidth0 == 0L) NewWidth0 = 1L;
-                NewWidth1 = NewWidth;
-                if (NewWidth0 <= NewWidth1)
+                ScaledWidth = (long)Width * (long)NewHeight / Height;
+                if (ScaledWidth == 0L) ScaledWidth = 1L;
+                if (ScaledWidth <= NewWidth)
                 {
-                    rect = new Rectangle((int)(NewWidth1 - NewWidth0) / 2, 0, (int)NewWidth0, NewHeight);
+                    rect = new Rectangle((int)(NewWidth - ScaledWidth) / 2, 0, (int)ScaledWidth, NewHeight);
                     return rect;
                 }
             }
-            NewWidth2 = NewWidth;
-            NewHeight0 = ((long)Height) * NewWidth2 / Width;
-            if (NewHeight0 == 0L) NewHeight0 = 1L;
-            NewHeight1 = NewHeight;
-            if (NewHeight0 <= NewHeight1)
+            ScaledHeight = ((long)Height) * NewWidth / Width;
+            if (ScaledHeight == 0L) ScaledHeight = 1L;
+            if (ScaledHeight <= NewHeight)
             {
-                rect = new Rectangle(0, (int)(NewHeight1 - NewHeight0) / 2, NewWidth, (int)NewHeight0);
+                rect = new Rectangle(0, (int)(NewHeight - ScaledHeight) / 2, NewWidth, (int)ScaledHeight);
                 return rect;
             }
-            NewHeight2 = NewHeight1 * Width / Height;
-            if (NewHeight2 == 0L) NewHeight2 = 1L;
-            rect = new Rectangle((int)(NewWidth2 - NewHeight2) / 2, 0, (int)NewHeight2, NewHeight);
+            FallbackWidth = (long)NewHeight * Width / Height;
+            if (FallbackWidth == 0L) FallbackWidth = 1L;
+            rect = new Rectangle((int)(NewWidth - FallbackWidth) / 2, 0, (int)FallbackWidth, NewHeight);
             return rect;
         }
 
@@ -1096,17 +1085,17 @@ namespace ZendeLor
                                     else
                                     {
                                         this.HasRiffHeader(Memory.pMem, ByteSize);
-                                        Boolean exc;
+                                        Boolean result;
 
                                         if (MyBitmap != null)
                                         {
-                                            exc = true;
+                                            result = true;
                                         }
                                         else
                                         {
-                                            exc = false;
+                                            result = false;
                                         }
-                                        return exc;
+                                        return result;
                                     }
                                 }
                             }
@@ -1134,26 +1123,26 @@ namespace ZendeLor
                 {
                     unsafe
                     {
-                        ICONDIR* dw = (ICONDIR*)Memory.pMem;
+                        ICONDIR* pHeader = (ICONDIR*)Memory.pMem;
                         if (ByteSize <= 22UL)
                         {
                             return false;
                         }
                         else
                         {
-                            if (dw->idReserved != 0)
+                            if (pHeader->idReserved != 0)
                             {
                                 return false;
                             }
                             else
                             {
-                                if (dw->idCount == 0)
+                                if (pHeader->idCount == 0)
                                 {
                                     return false;
                                 }
                                 else
                                 {
-                                    UInt16 wType = dw->idType;
+                                    UInt16 wType = pHeader->idType;
                                     if (wType == 0 || wType > 2)
                                     {
                                         return false;
@@ -1161,17 +1150,17 @@ namespace ZendeLor
                                     else
                                     {
                                         this.HasIconCursorHeader(Memory.pMem, 0UL, ByteSize);
-                                        Boolean exc;
+                                        Boolean result;
 
                                         if (MyBitmap != null)
                                         {
-                                            exc = true;
+                                            result = true;
                                         }
                                         else
                                         {
-                                            exc = false;
+                                            result = false;
                                         }
-                                        return exc;
+                                        return result;
                                     }
                                 }
                             }
@@ -1200,17 +1189,17 @@ namespace ZendeLor
                     if (IsExecute(Memory.pMem, ByteSize) == true)
                     {
                         this.HasDosHeader(Memory.pMem, ByteSize);
-                        Boolean exc;
+                        Boolean result;
 
                         if (MyBitmap != null)
                         {
-                            exc = true;
+                            result = true;
                         }
                         else
                         {
-                            exc = false;
+                            result = false;
                         }
-                        return exc;
+                        return result;
                     }
                     else
                     {
