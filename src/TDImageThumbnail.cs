@@ -44,10 +44,9 @@ namespace ZendeLor
         {
             // Resets every property, so after Release, Width and Height read 0 and all flags read
             // false.
-            var _with1 = MyBitmap;
-            if (_with1 != null)
+            if (MyBitmap != null)
             {
-                _with1.Dispose();
+                MyBitmap.Dispose();
                 MyBitmap = null;
             }
 
@@ -64,13 +63,13 @@ namespace ZendeLor
             // Clears first so that no early return below can leave an image from a previous open.
             Release();
             // A zero pointer, or a size of 0 or less, fails without touching the memory.
-            if ((IntPtr)Memory != IntPtr.Zero && MemorySize > 0)
+            if (Memory != IntPtr.Zero && MemorySize > 0)
             {
                 try
                 {
                     // Any decode failure lands here. Release leaves MyBitmap null, so every
                     // MakeImage method then returns false.
-                    MyBitmap = new Bitmap(new TDFileMemoryStream((IntPtr)Memory, MemorySize));
+                    MyBitmap = new Bitmap(new TDFileMemoryStream(Memory, MemorySize));
                     // libgdiplus reports a stream it can't decode only when the bitmap is first used.
                     MyWidth = MyBitmap.Width;
                 }
@@ -79,10 +78,9 @@ namespace ZendeLor
                     Release();
                     return false;
                 }
-                int tempVar = MyBitmap.Height;
-                MyHeight = tempVar;
+                MyHeight = MyBitmap.Height;
                 // A decoded image with a zero dimension counts as unusable and is released.
-                if (MyWidth != 0 && tempVar != 0)
+                if (MyWidth != 0 && MyHeight != 0)
                 {
                     // Picture is the default, and GIF or icon formats override it. Every GIF
                     // counts as Animate, even one with a single frame.
@@ -135,9 +133,8 @@ namespace ZendeLor
                 Release();
                 return false;
             }
-            int tempVar = MyBitmap.Height;
-            MyHeight = tempVar;
-            if (MyWidth != 0 && tempVar != 0)
+            MyHeight = MyBitmap.Height;
+            if (MyWidth != 0 && MyHeight != 0)
             {
                 MyFileType = TDFileType.Picture;
                 if (MyBitmap.RawFormat.Equals(ImageFormat.Gif))
@@ -177,9 +174,8 @@ namespace ZendeLor
                 return false;
             }
             MyWidth = MyBitmap.Width;
-            int tempVar = MyBitmap.Height;
-            MyHeight = tempVar;
-            if (MyWidth != 0 && tempVar != 0)
+            MyHeight = MyBitmap.Height;
+            if (MyWidth != 0 && MyHeight != 0)
             {
                 MyFileType = TDFileType.Picture;
                 if (MyBitmap.RawFormat.Equals(ImageFormat.Gif))
@@ -211,7 +207,7 @@ namespace ZendeLor
             // Draws SourceRectF of the image into DestRectF of the caller's buffer with bicubic
             // filtering. Returns false without drawing when the buffer pointer is zero or no image
             // is open.
-            if ((IntPtr)Memory == IntPtr.Zero)
+            if (Memory == IntPtr.Zero)
                 return false;
 
             if (MyBitmap == null)
@@ -221,7 +217,7 @@ namespace ZendeLor
             // into it. The buffer must hold at least MemoryWidth * MemoryHeight * 4 bytes; for
             // example, 160 x 120 needs 76,800. Existing pixels are not cleared, so the image is
             // composited over them.
-            var _Bitmap = new Bitmap(MemoryWidth, MemoryHeight, MemoryWidth << 2, PixelFormat.Format32bppArgb, (IntPtr)Memory);
+            var _Bitmap = new Bitmap(MemoryWidth, MemoryHeight, MemoryWidth << 2, PixelFormat.Format32bppArgb, Memory);
             var _Graphics = Graphics.FromImage(_Bitmap);
             _Graphics.InterpolationMode = System.Drawing.Drawing2D.InterpolationMode.Bicubic;
             _Graphics.PixelOffsetMode = System.Drawing.Drawing2D.PixelOffsetMode.HighQuality;
@@ -251,13 +247,13 @@ namespace ZendeLor
         unsafe public bool MakeImage(IntPtr Memory, int MemoryWidth, int MemoryHeight, Rectangle Rect)
         {
             // Works like the RectangleF overload but stretches the whole image into Rect.
-            if ((IntPtr)Memory == IntPtr.Zero)
+            if (Memory == IntPtr.Zero)
                 return false;
 
             if (MyBitmap == null)
                 return false;
 
-            var _Bitmap = new Bitmap(MemoryWidth, MemoryHeight, MemoryWidth << 2, PixelFormat.Format32bppArgb, (IntPtr)Memory);
+            var _Bitmap = new Bitmap(MemoryWidth, MemoryHeight, MemoryWidth << 2, PixelFormat.Format32bppArgb, Memory);
             var _Graphics = Graphics.FromImage(_Bitmap);
             _Graphics.InterpolationMode = System.Drawing.Drawing2D.InterpolationMode.Bicubic;
             _Graphics.PixelOffsetMode = System.Drawing.Drawing2D.PixelOffsetMode.HighQuality;
@@ -285,13 +281,13 @@ namespace ZendeLor
         {
             // Scales with GetThumbnailImage, which returns a thumbnail embedded in the file when
             // one exists and otherwise scales the full image. Icons take no separate path here.
-            if ((IntPtr)Memory == IntPtr.Zero)
+            if (Memory == IntPtr.Zero)
                 return false;
 
             if (MyBitmap == null)
                 return false;
 
-            var _Bitmap = new Bitmap(MemoryWidth, MemoryHeight, MemoryWidth << 2, PixelFormat.Format32bppArgb, (IntPtr)Memory);
+            var _Bitmap = new Bitmap(MemoryWidth, MemoryHeight, MemoryWidth << 2, PixelFormat.Format32bppArgb, Memory);
             var _Graphics = Graphics.FromImage(_Bitmap);
             _Graphics.InterpolationMode = System.Drawing.Drawing2D.InterpolationMode.HighQualityBilinear;
             _Graphics.PixelOffsetMode = System.Drawing.Drawing2D.PixelOffsetMode.HighQuality;
@@ -315,13 +311,13 @@ namespace ZendeLor
         //===============================================================================
         unsafe public bool MakeImageFast(IntPtr Memory, int MemoryWidth, int MemoryHeight, Rectangle Rect)
         {
-            if ((IntPtr)Memory == IntPtr.Zero)
+            if (Memory == IntPtr.Zero)
                 return false;
 
             if (MyBitmap == null)
                 return false;
             
-            var _Bitmap = new Bitmap(MemoryWidth, MemoryHeight, MemoryWidth << 2, PixelFormat.Format32bppArgb, (IntPtr)Memory);
+            var _Bitmap = new Bitmap(MemoryWidth, MemoryHeight, MemoryWidth << 2, PixelFormat.Format32bppArgb, Memory);
             var _Graphics = Graphics.FromImage(_Bitmap);
             // Uses bicubic filtering, unlike the HighQualityBilinear of the RectangleF overload.
             _Graphics.InterpolationMode = System.Drawing.Drawing2D.InterpolationMode.Bicubic;
@@ -343,13 +339,13 @@ namespace ZendeLor
         unsafe public bool MakeImageQuality(IntPtr Memory, int MemoryWidth, int MemoryHeight, RectangleF DestRectF, RectangleF SourceRectF)
         {
             // Works like MakeImage with RectangleF but uses HighQualityBilinear filtering.
-            if ((IntPtr)Memory == IntPtr.Zero)
+            if (Memory == IntPtr.Zero)
                 return false;
 
             if (MyBitmap == null)
                 return false;
 
-            var _Bitmap = new Bitmap(MemoryWidth, MemoryHeight, MemoryWidth << 2, PixelFormat.Format32bppArgb, (IntPtr)Memory);
+            var _Bitmap = new Bitmap(MemoryWidth, MemoryHeight, MemoryWidth << 2, PixelFormat.Format32bppArgb, Memory);
             var _Graphics = Graphics.FromImage(_Bitmap);
             _Graphics.InterpolationMode = System.Drawing.Drawing2D.InterpolationMode.HighQualityBilinear;
             _Graphics.PixelOffsetMode = System.Drawing.Drawing2D.PixelOffsetMode.HighQuality;
@@ -375,7 +371,7 @@ namespace ZendeLor
         //===============================================================================
         unsafe public bool MakeImageQuality(double QualityFactor, int MaxFactor, IntPtr Memory, int MemoryWidth, int MemoryHeight, Rectangle Rect)
         {
-            if ((IntPtr)Memory == IntPtr.Zero)
+            if (Memory == IntPtr.Zero)
                 return false;
 
             var _Bitmap = MyBitmap;
@@ -386,18 +382,18 @@ namespace ZendeLor
             // QualityFactor and MaxFactor pass through unchanged.
             if (MyHasAlpha)
             {
-                ZendeLorGraphics.DrawImageQualityStretch32Bit(QualityFactor, MaxFactor, _Bitmap, (IntPtr)Memory, System.Convert.ToInt32(MemoryWidth), System.Convert.ToInt32(MemoryHeight), Rect);
+                ZendeLorGraphics.DrawImageQualityStretch32Bit(QualityFactor, MaxFactor, _Bitmap, Memory, MemoryWidth, MemoryHeight, Rect);
             }
             else
             {
-                ZendeLorGraphics.DrawImageQualityStretch24Bit(QualityFactor, MaxFactor, _Bitmap, (IntPtr)Memory, System.Convert.ToInt32(MemoryWidth), System.Convert.ToInt32(MemoryHeight), Rect);
+                ZendeLorGraphics.DrawImageQualityStretch24Bit(QualityFactor, MaxFactor, _Bitmap, Memory, MemoryWidth, MemoryHeight, Rect);
             }
             return true;
         }
         //===============================================================================
         unsafe public bool MakeImageQuality(double QualityFactor, int MaxFactor, IntPtr Memory, int MemoryWidth, int MemoryHeight)
         {
-            if ((IntPtr)Memory == IntPtr.Zero)
+            if (Memory == IntPtr.Zero)
                 return false;
 
             var _Bitmap = MyBitmap;
@@ -406,11 +402,11 @@ namespace ZendeLor
 
             if (MyHasAlpha)
             {
-                ZendeLorGraphics.DrawImageQualityStretch32Bit(QualityFactor, MaxFactor, _Bitmap, (IntPtr)Memory, System.Convert.ToInt32(MemoryWidth), System.Convert.ToInt32(MemoryHeight));
+                ZendeLorGraphics.DrawImageQualityStretch32Bit(QualityFactor, MaxFactor, _Bitmap, Memory, MemoryWidth, MemoryHeight);
             }
             else
             {
-                ZendeLorGraphics.DrawImageQualityStretch24Bit(QualityFactor, MaxFactor, _Bitmap, (IntPtr)Memory, System.Convert.ToInt32(MemoryWidth), System.Convert.ToInt32(MemoryHeight));
+                ZendeLorGraphics.DrawImageQualityStretch24Bit(QualityFactor, MaxFactor, _Bitmap, Memory, MemoryWidth, MemoryHeight);
             }
             return true;
         }
@@ -419,14 +415,14 @@ namespace ZendeLor
         {
             // Stretches one caller 32-bit ARGB buffer over the whole of another, both with stride
             // width * 4. Needs no open image and uses default Graphics filtering.
-            if ((IntPtr)DestMemory == IntPtr.Zero)
+            if (DestMemory == IntPtr.Zero)
                 return false;
 
-            if ((IntPtr)SourceMemory == IntPtr.Zero)
+            if (SourceMemory == IntPtr.Zero)
                 return false;
 
-            var _DestBitmap = new Bitmap(DestWidth, DestHeight, DestWidth << 2, PixelFormat.Format32bppArgb, (IntPtr)DestMemory);
-            var _SourceBitmap = new Bitmap(SourceWidth, SourceHeight, SourceWidth << 2, PixelFormat.Format32bppArgb, (IntPtr)SourceMemory);
+            var _DestBitmap = new Bitmap(DestWidth, DestHeight, DestWidth << 2, PixelFormat.Format32bppArgb, DestMemory);
+            var _SourceBitmap = new Bitmap(SourceWidth, SourceHeight, SourceWidth << 2, PixelFormat.Format32bppArgb, SourceMemory);
             var _Graphics = Graphics.FromImage(_DestBitmap);
             _Graphics.DrawImage(_SourceBitmap, 0, 0, DestWidth, DestHeight);
             if ((_Graphics != null))
