@@ -28,11 +28,11 @@ namespace ZendeLor
         /// False after an open that succeeded but found no preview (flag clear, size zero or no
         /// decodable picture), so check this, not the OpenSource result, before drawing.
         /// </summary>
-        public bool HasImage { get { bool a = (MyBitmap != null); return a; } }
+        public bool HasImage { get { return (MyBitmap != null); } }
 
         public int Width { get { return MyWidth; } }
         public int Height { get { return MyHeight; } }
-        public Size Size { get { Size a = new Size(MyWidth, MyHeight); return a; } }
+        public Size Size { get { return new Size(MyWidth, MyHeight); } }
         public TDFileType FileType { get { return MyFileType; } }
 
         public TDDocumentThumbnail()
@@ -69,7 +69,7 @@ namespace ZendeLor
             int Flags = MyReader.GetUInt16();
             // Bit value 1 set means a preview follows. Without it the file still counts as opened,
             // just without an image.
-            if ((Flags & ((int)1)) == 0) { if (!MyReader.MyError) return true; else return false; }
+            if ((Flags & 1) == 0) { if (!MyReader.MyError) return true; else return false; }
             bool Alpha = (MyReader.GetUInt8() != 0);
             MyReader.GetInt32();
             MyReader.GetInt32();
@@ -106,7 +106,7 @@ namespace ZendeLor
             if (MyReader.MySize != StoredSize && MyReader.MySize != StoredSizeAlt) return false;
             MyReader.GetUInt8();
             int Flags = MyReader.GetUInt16();
-            if ((Flags & ((int)1)) == 0) { if (!MyReader.MyError) return true; else return false; }
+            if ((Flags & 1) == 0) { if (!MyReader.MyError) return true; else return false; }
             bool Alpha = (MyReader.GetUInt8() != 0);
             MyReader.GetInt32();
             MyReader.GetInt32();
@@ -131,7 +131,7 @@ namespace ZendeLor
             // byte.
             if (Version > 3) return false;
             int Flags = MyReader.GetUInt8();
-            if ((Flags & ((int)8)) == 0) { if (!MyReader.MyError) return true; else return false; }
+            if ((Flags & 8) == 0) { if (!MyReader.MyError) return true; else return false; }
             int PreviewSize = MyReader.GetInt32();
             if (PreviewSize <= 0) { if (!MyReader.MyError) return true; else return false; }
             if (PreviewSize >= 100 && PreviewSize <= 100000000) { }
@@ -182,15 +182,14 @@ namespace ZendeLor
             Bitmap Preview;
 
             long StoredSize = MyReader.GetInt64();
-            ZendeLorReader Reader = MyReader;
-            if (Reader.MySize != StoredSize) return false;
-            byte PreviewKind = Reader.GetUInt8();
+            if (MyReader.MySize != StoredSize) return false;
+            byte PreviewKind = MyReader.GetUInt8();
             if (PreviewKind != 1) return false;
             int Count = MyReader.GetInt32();
             if (Count < 0) return false;
             if (Count == 0) return true;
             byte EntryKind = MyReader.GetUInt8();
-            if (EntryKind != ((byte)0)) return true;
+            if (EntryKind != 0) return true;
             // Skips the first entry's metadata (two strings, a byte, two 32-bit values and a
             // 64-bit value) to reach its preview size.
             MyReader.GetString();
@@ -200,14 +199,13 @@ namespace ZendeLor
             MyReader.GetInt32();
             MyReader.GetInt64();
             int PreviewSize = MyReader.GetInt32();
-            Reader = MyReader;
             // Read errors are checked here, before the size tests, so the following non-positive
             // size can return true directly.
-            if (Reader.MyError) return false;
+            if (MyReader.MyError) return false;
             if (PreviewSize <= 0) return true;
             if (PreviewSize >= 100 && PreviewSize <= 100000000) { }
             else return false;
-            Preview = Reader.GetBitmap(PreviewSize);
+            Preview = MyReader.GetBitmap(PreviewSize);
             MyBitmap = Preview;
             if (Preview == null) { if (!MyReader.MyError) return true; else return false; }
             MyHasAlpha = true;
@@ -222,11 +220,9 @@ namespace ZendeLor
         /// </summary>
         public void Release()
         {
-            Bitmap OldBitmap = MyBitmap;
-            if (OldBitmap != null)
+            if (MyBitmap != null)
             {
-                OldBitmap.Dispose();
-                OldBitmap = null;
+                MyBitmap.Dispose();
                 MyBitmap = null;
             }
 
@@ -242,9 +238,7 @@ namespace ZendeLor
         /// </summary>
         public bool OpenSource(IntPtr Memory, long MemorySize)
         {
-            TDMemoryPointer Copy = new TDMemoryPointer(Memory, MemorySize);
-            bool a = OpenSource(Copy);
-            return a;
+            return OpenSource(new TDMemoryPointer(Memory, MemorySize));
         } // OpenSource
 
         /// <summary>
