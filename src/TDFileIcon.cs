@@ -283,8 +283,8 @@ namespace ZendeLor
                     else
                     {
                         pEnt = (_IMAGE_RESOURCE_DIRECTORY_ENTRY*)(((byte*)pDir) + 16);
-                        UInt32 vir = pEnt->OffsetToData;
-                        if ((vir & 0x80000000U) != 0U)
+                        UInt32 Data = pEnt->OffsetToData;
+                        if ((Data & 0x80000000U) != 0U)
                         {
                             result = false;
                         }
@@ -296,7 +296,7 @@ namespace ZendeLor
                             }
                             else
                             {
-                                if (ByteSize <= vir + OffsetDir + 16UL)
+                                if (ByteSize <= Data + OffsetDir + 16UL)
                                 {
                                     result = false;
                                 }
@@ -306,12 +306,12 @@ namespace ZendeLor
                                     {
                                         case 3:
                                             {
-                                                pData = (_IMAGE_RESOURCE_DATA_ENTRY*)(OffsetDir + vir + pMem);
+                                                pData = (_IMAGE_RESOURCE_DATA_ENTRY*)(OffsetDir + Data + pMem);
                                                 return this.SetIconResourceOffset(pMem, pData->Size, pData->OffsetToData - OffsetVir + OffsetDir, ByteSize);
                                             }
                                         case 14:
                                             {
-                                                pData = (_IMAGE_RESOURCE_DATA_ENTRY*)(OffsetDir + vir + pMem);
+                                                pData = (_IMAGE_RESOURCE_DATA_ENTRY*)(OffsetDir + Data + pMem);
                                                 return this.HasResourceIconGroup(pMem, pData->OffsetToData - OffsetVir + OffsetDir, ByteSize);
                                             }
                                     }
