@@ -227,7 +227,7 @@ namespace ZendeLor
             }
 
             long      i, j;
-            long      ClipXb, ClipXe, ClipYe, ClipMemWidth, tmp5, tmp6;
+            long      ClipXb, ClipXe, ClipYe, ClipMemWidth, sx2, sy2;
             long      ImageMemWidth;
             uint      Pixel;
             uint*     ClipGraph;
@@ -239,7 +239,7 @@ namespace ZendeLor
             long      PosX1, PosY1;
             long      x1, y1;
             long      sx, sy, sx1, sy1;
-            long      tmpX1, tmpY1;
+            long      OffsetX, OffsetY;
 
             System.Drawing.Drawing2D.Matrix myMatrix;
 
@@ -260,12 +260,12 @@ namespace ZendeLor
 
             sx1 = (long) (Multi[0] * 255.0);
             sy1 = (long) (Multi[1] * 255.0);
-            tmp5 = (long) (Multi[2] * 255.0);
-            tmp6 = (long) (Multi[3] * 255.0);
+            sx2 = (long) (Multi[2] * 255.0);
+            sy2 = (long) (Multi[3] * 255.0);
             // Adds 128 (about half of 255) so the later integer division by 255 rounds to the
             // nearest image pixel. Writing it as 128 minus the negated offset gives the same value
             // as 128 plus the matrix translation.
-            tmpX1 = 128 - (long) (Multi[4] * -255.0);
+            OffsetX = 128 - (long) (Multi[4] * -255.0);
             ClipXb = Clip.MyXb;
             ClipXe = Clip.MyXe;
             ClipYe = Clip.MyYe;
@@ -275,7 +275,7 @@ namespace ZendeLor
             ImageGraph = Image.pMem;
             ImageWidth1 = Image.MyWidth * 255L;
             ImageHeight1 = Image.MyHeight * 255L;
-            tmpY1 = 128 - (long) (Multi[5] * -255.0);
+            OffsetY = 128 - (long) (Multi[5] * -255.0);
 
             ClipWidth = Width;
             ClipHeight = Height;
@@ -300,11 +300,11 @@ namespace ZendeLor
                     // already scaled by 255, so the product is scaled by 255 squared, and the next
                     // step divides one 255 back out.
                     sx = x1 * sx1 + y1 * sy1;
-                    sy = x1 * tmp5 + y1 * tmp6;
+                    sy = x1 * sx2 + y1 * sy2;
 
                     // 图片采样计算
-                    sx = sx / 255 + tmpX1;
-                    sy = sy / 255 + tmpY1;
+                    sx = sx / 255 + OffsetX;
+                    sy = sy / 255 + OffsetY;
 
                     // Points that fall outside the image are skipped, which leaves the destination
                     // pixel unchanged. Because of this, the clip area can be larger than the
@@ -348,7 +348,7 @@ namespace ZendeLor
             }
 
             long      i, j;
-            long      ClipXb, ClipXe, ClipYe, ClipMemWidth, tmp5, tmp6;
+            long      ClipXb, ClipXe, ClipYe, ClipMemWidth, sx2, sy2;
             long      ImageMemWidth;
             uint      Pixel;
             uint*     ClipGraph;
@@ -360,7 +360,7 @@ namespace ZendeLor
             long      PosX1, PosY1;
             long      x1, y1;
             long      sx, sy, sx1, sy1;
-            long      tmpX1, tmpY1;
+            long      OffsetX, OffsetY;
 
             System.Drawing.Drawing2D.Matrix myMatrix;
 
@@ -376,9 +376,9 @@ namespace ZendeLor
 
             sx1 = (long) (Multi[0] * 255.0);
             sy1 = (long) (Multi[1] * 255.0);
-            tmp5 = (long) (Multi[2] * 255.0);
-            tmp6 = (long) (Multi[3] * 255.0);
-            tmpX1 = 128 - (long) (Multi[4] * -255.0);
+            sx2 = (long) (Multi[2] * 255.0);
+            sy2 = (long) (Multi[3] * 255.0);
+            OffsetX = 128 - (long) (Multi[4] * -255.0);
             ClipXb = Clip.MyXb;
             ClipXe = Clip.MyXe;
             ClipYe = Clip.MyYe;
@@ -388,7 +388,7 @@ namespace ZendeLor
             ImageGraph = Image.pMem;
             ImageWidth1 = Image.MyWidth * 255L;
             ImageHeight1 = Image.MyHeight * 255L;
-            tmpY1 = 128 - (long) (Multi[5] * -255.0);
+            OffsetY = 128 - (long) (Multi[5] * -255.0);
 
             ClipWidth = Width;
             ClipHeight = Height;
@@ -404,11 +404,11 @@ namespace ZendeLor
                 {
                     x1 = (i * 255 - PosX1) * ImageWidth / ClipWidth;
                     sx = x1 * sx1 + y1 * sy1;
-                    sy = x1 * tmp5 + y1 * tmp6;
+                    sy = x1 * sx2 + y1 * sy2;
 
                     // 图片采样计算
-                    sx = sx / 255 + tmpX1;
-                    sy = sy / 255 + tmpY1;
+                    sx = sx / 255 + OffsetX;
+                    sy = sy / 255 + OffsetY;
 
                     if(sx < 0 || sy < 0)
                     {
