@@ -344,19 +344,19 @@ namespace ZendeLor
             byte* pScrMemYC;
             byte* pScrLineY;
             byte* pScrLineC;
-            int value3;
+            int LastYOffset;
             int y;
             double Value1;
             double Value2;
             double Value3;
-            int Value4;
+            int YOffset;
             int UUPixel;
             byte* pUUAddress;
             byte* pVVAddress;
             byte* pY;
             uint* pDestAddress;
             // Cache of the last converted pixel. It starts as opaque black but is always written
-            // before it is used, because value3 starts at -1.
+            // before it is used, because LastYOffset starts at -1.
             uint UVPixel = 0xff000000;
             uint* pYUVMemory = ZendeLorGraphics.pYUVMemory;
             int DestWidthBytes = DestWidth * 4;
@@ -401,7 +401,7 @@ namespace ZendeLor
 
                     // -1 never matches a real Y offset, so the first column of each row always
                     // does a table lookup.
-                    value3 = -1;
+                    LastYOffset = -1;
 
                     if (Xb < Xbe)
                     {
@@ -413,21 +413,21 @@ namespace ZendeLor
                         PY = Xbe - Xb;
                         do
                         {
-                            Value4 = *pYUVAddress;
+                            YOffset = *pYUVAddress;
                             // When the column maps to the same source Y offset as the previous
                             // one, the cached pixel is reused. This skips the lookup while
                             // stretching.
-                            if (Value4 == value3)
+                            if (YOffset == LastYOffset)
                             {
                                 *(int*)((long)DestAddressDinc + (long)pYUVAddress) = (int)UVPixel;
                             }
                             else
                             {
-                                value3 = Value4;
+                                LastYOffset = YOffset;
 
                                 pUUAddress = (byte*)(*(int*)((long)yInc + (long)pYUVAddress) + pScrLineC);
                                 pVVAddress = (byte*)(*(int*)((long)xInc + (long)pYUVAddress) + pScrLineC);
-                                pY = (byte*)(value3 + pScrLineY);
+                                pY = (byte*)(LastYOffset + pScrLineY);
 
                                 // Forms the lookup index from V, U and Y bytes, (V * 256 + U) *
                                 // 256 + Y, and scales it by 4 for the 32-bit table entry.
@@ -1122,7 +1122,7 @@ namespace ZendeLor
             int Xs;
             long yInc;
             long xInc;
-            int Interx;
+            int RowCount;
             byte* pSrcAddress;
 
             uint* pYUVMemory = ZendeLorGraphics.pYUVMemory;
@@ -1144,7 +1144,7 @@ namespace ZendeLor
                 // Target and U table addresses are biased so one pointer walks both, in the same
                 // way as the NV12 routine.
                 DestAddressDinc = (long)(Yb * DestWidth * 4 + (long)pDestAddress) - (long)pUAddress;
-                Interx = Ybe - Yb;
+                RowCount = Ybe - Yb;
                 do
                 {
                     pScrMemY = (byte*)((PY / HighValue + SrcYe) * SrcMemWidth + (long)pSrcAddress);
@@ -1169,8 +1169,8 @@ namespace ZendeLor
 
                     PY += SrcHighValue;
                     DestAddressDinc = DestWidthBytes + DestAddressDinc;
-                    --Interx;
-                } while (Interx > 0);
+                    --RowCount;
+                } while (RowCount > 0);
             }
         }
 
@@ -1409,12 +1409,12 @@ namespace ZendeLor
             if (SrcWidth < 1 || SrcHeight < 1 || DestWidth < 1 || DestHeight < 1)
                 return;
 
-            int px_chuqo;
+            int y;
             int ty;
             byte* pScrMemYY;
             byte* pScrMemYC;
-            int DestTaRowWidth;
-            byte* pScrMemydd;
+            int DestWidthBytes;
+            byte* pScrMemYCLine;
             int* pYAddress;
             int* pUAddress;
             int* pVAddress;
@@ -1432,12 +1432,12 @@ namespace ZendeLor
             pVAddress = (int*)(Position.MemoryV.ToPointer());
 
             pScrMemYC = (byte*)(SrcSampleMemWidth * SrcSampleHeight + (long)pScrMemYY);
-            px_chuqo = 0;
+            y = 0;
 
-            if (px_chuqo < DestHeight)
+            if (y < DestHeight)
             {
                 pScrMemYY = (byte*)(SrcMemory.ToPointer());
-                DestTaRowWidth = DestWidth * 4;
+                DestWidthBytes = DestWidth * 4;
 
                 // Bias from the U table to the current target row, so pYAddress addresses the
                 // output. It is advanced by one row per iteration.
@@ -1445,7 +1445,7 @@ namespace ZendeLor
 
                 do
                 {
-                    pScrMemydd = (byte*)((px_chuqo >> 1) * SrcSampleMemWidth + (long)pScrMemYC);
+                    pScrMemYCLine = (byte*)((y >> 1) * SrcSampleMemWidth + (long)pScrMemYC);
 
                     ty = 0;
                     if (0 < DestWidth)
@@ -1455,18 +1455,18 @@ namespace ZendeLor
                         do
                         {
                             *(int*)(xInc + (long)pYAddress) =
-                                *(int*)(((*(byte*)(*(int*)(yInc + (long)pYAddress) + (long)pScrMemydd) * 256 +
-                                         *(byte*)(*pYAddress + (long)pScrMemydd)) * 256 + *(byte*)(pScrMemYY + ty)) * 4 +
+                                *(int*)(((*(byte*)(*(int*)(yInc + (long)pYAddress) + (long)pScrMemYCLine) * 256 +
+                                         *(byte*)(*pYAddress + (long)pScrMemYCLine)) * 256 + *(byte*)(pScrMemYY + ty)) * 4 +
                                 (long)pYUVMemory);
                             ++ty;
                             pYAddress = (int*)((long)pYAddress + 4);
                         } while (ty < DestWidth);
                     }
 
-                    ++px_chuqo;
-                    xInc = DestTaRowWidth + xInc;
+                    ++y;
+                    xInc = DestWidthBytes + xInc;
                     pScrMemYY = (byte*)(SrcSampleMemWidth + (long)pScrMemYY);
-                } while (px_chuqo < DestHeight);
+                } while (y < DestHeight);
             }
         }
 
@@ -1615,37 +1615,37 @@ namespace ZendeLor
                     uint* puScrMemLine;
                     uint* pByAddress;
                     int Xs;
-                    int PYI = (Yb - Ye) * SrcHighValue;
+                    int yy = (Yb - Ye) * SrcHighValue;
                     int DestWidthBytes = DestWidth * 4;
                     int DestAddressDinc = Yb * DestWidth * 4;
                     uint* puDestLineAddress = (uint*)(DestAddressDinc + (long)pDestAddress);
-                    // Negative row stride, because InterGlvw must stay pointing at the same table
+                    // Negative row stride, because TableBias must stay pointing at the same table
                     // entry while the target pointer moves down one row.
                     int xInc = DestWidth * -4;
                     // Bias from the target pixel address to its column-table entry, which holds
                     // the source column index.
-                    long InterGlvw = (long)((long)pYAddress - DestAddressDinc - (long)pDestAddress);
-                    int Interx = Ybe - Yb;
+                    long TableBias = (long)((long)pYAddress - DestAddressDinc - (long)pDestAddress);
+                    int RowCount = Ybe - Yb;
                     do
                     {
-                        puScrMemLine = (uint*)(((int)PYI / HighValue + SrcYe) * SrcMemWidth * 4 + (long)pScrMem);
+                        puScrMemLine = (uint*)((yy / HighValue + SrcYe) * SrcMemWidth * 4 + (long)pScrMem);
                         if (Xb < Xbe)
                         {
                             pByAddress = (uint*)(Xb * 4 + (long)puDestLineAddress);
                             Xs = Xbe - Xb;
                             do
                             {
-                                *(int*)pByAddress = *(int*)(*(int*)(InterGlvw + (long)pByAddress) * 4 + (long)puScrMemLine);
+                                *(int*)pByAddress = *(int*)(*(int*)(TableBias + (long)pByAddress) * 4 + (long)puScrMemLine);
 
                                 pByAddress = (uint*)((long)pByAddress + 4);
                                 --Xs;
                             } while (Xs > 0);
                         }
-                        PYI += SrcHighValue;
+                        yy += SrcHighValue;
                         puDestLineAddress = (uint*)(DestWidthBytes + (long)puDestLineAddress);
-                        InterGlvw = xInc + InterGlvw;
-                        --Interx;
-                    } while (Interx > 0);
+                        TableBias = xInc + TableBias;
+                        --RowCount;
+                    } while (RowCount > 0);
                 }
             }
             else if (SrcWideValue << 1 > WrideValue || SrcHighValue << 1 > HighValue)
@@ -1738,33 +1738,33 @@ namespace ZendeLor
                     uint* puScrMemLine;
                     uint* pByAddress;
                     int Xs;
-                    int PYI = (Yb - Ye) * SrcHighValue;
+                    int yy = (Yb - Ye) * SrcHighValue;
                     int DestWidthBytes = DestWidth * 4;
                     int DestAddressDinc = Yb * DestWidth * 4;
                     uint* puDestLineAddress = (uint*)(DestAddressDinc + (long)pDestAddress);
                     int xInc = DestWidth * -4;
-                    long InterGlvw = (long)((long)pYAddress - DestAddressDinc - (long)pDestAddress);
-                    int Interx = Ybe - Yb;
+                    long TableBias = (long)((long)pYAddress - DestAddressDinc - (long)pDestAddress);
+                    int RowCount = Ybe - Yb;
                     do
                     {
-                        puScrMemLine = (uint*)(((int)PYI / HighValue + SrcYe) * SrcMemWidth * 4 + (long)pScrMem);
+                        puScrMemLine = (uint*)((yy / HighValue + SrcYe) * SrcMemWidth * 4 + (long)pScrMem);
                         if (Xb < Xbe)
                         {
                             pByAddress = (uint*)(Xb * 4 + (long)puDestLineAddress);
                             Xs = Xbe - Xb;
                             do
                             {
-                                ZendeLorStretch.Blend(pByAddress, *(uint*)(*(int*)(InterGlvw + (long)pByAddress) * 4 + (long)puScrMemLine), 1);
+                                ZendeLorStretch.Blend(pByAddress, *(uint*)(*(int*)(TableBias + (long)pByAddress) * 4 + (long)puScrMemLine), 1);
 
                                 pByAddress = (uint*)((long)pByAddress + 4);
                                 --Xs;
                             } while (Xs > 0);
                         }
-                        PYI += SrcHighValue;
+                        yy += SrcHighValue;
                         puDestLineAddress = (uint*)(DestWidthBytes + (long)puDestLineAddress);
-                        InterGlvw = xInc + InterGlvw;
-                        --Interx;
-                    } while (Interx > 0);
+                        TableBias = xInc + TableBias;
+                        --RowCount;
+                    } while (RowCount > 0);
                 }
             }
             else
