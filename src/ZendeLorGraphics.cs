@@ -35,7 +35,7 @@ namespace ZendeLor
         /// Turns a source-to-target size ratio into a whole scaling step, clamped to [1,
         /// MaxFactor]. QualityFactor is first clamped to [1, 100] and MaxFactor to [1, 200].
         /// </summary>
-        private static int GetStretchQuality(double QualityFactor, int MaxFactor, int ScrValue, int DestValue)
+        private static int GetStretchQuality(double QualityFactor, int MaxFactor, int SrcValue, int DestValue)
         {
             if (QualityFactor < 1)
             {
@@ -62,9 +62,9 @@ namespace ZendeLor
             // gives ceil((300 + 300) / 400) = ceil(1.5) = 2. A zero DestValue divides by zero in
             // double and makes Convert.ToInt32 throw on infinity or NaN.
             ReturnValue = Convert.ToInt32(Math.Ceiling((
-                (QualityFactor - 1.0) * DoubleDestValue + ScrValue) / (DoubleDestValue * QualityFactor)));
+                (QualityFactor - 1.0) * DoubleDestValue + SrcValue) / (DoubleDestValue * QualityFactor)));
 
-            // Guards against a zero or negative result when ScrValue is small or negative.
+            // Guards against a zero or negative result when SrcValue is small or negative.
             if (ReturnValue < 1)
             {
                 ReturnValue = 1;
@@ -85,7 +85,7 @@ namespace ZendeLor
         /// Xb..Xe. The placed image starts at (PosX, PosY) and is Width by Height. Source
         /// coordinates come from integer ratios, so no floating point is used per pixel.
         /// </summary>
-        private static unsafe void DrawImage32BitStretch1X(uint* pScrMem, int ScrWidth, int ScrHeight,
+        private static unsafe void DrawImage32BitStretch1X(uint* pSrcMem, int SrcWidth, int SrcHeight,
             uint* pDestMem, int DestWidth, int DestHeight, int PosX, int PosY, int Width, int Height, int Xb, int Xe, int Yb, int Ye)
         {
             // The row loop is do/while and would run once even with an empty range, so this test
@@ -96,11 +96,11 @@ namespace ZendeLor
                 int tx;
                 int xx;
                 uint* pDestAddress;
-                uint* pScrLineMem;
+                uint* pSrcLineMem;
                 // Fixed-point row accumulator: the source row is yy / Height, and yy grows by
-                // ScrHeight per target row. Example: ScrHeight 100, Height 200 maps target rows 0,
+                // SrcHeight per target row. Example: SrcHeight 100, Height 200 maps target rows 0,
                 // 1, 2, 3 to source rows 0, 0, 1, 1.
-                int yy = (Yb - PosY) * ScrHeight;
+                int yy = (Yb - PosY) * SrcHeight;
                 int DestWidthBytes = DestWidth * 4;
 
                 // Pointers are cast to long for byte arithmetic.
@@ -109,9 +109,9 @@ namespace ZendeLor
 
                 do
                 {
-                    // The row stride is ScrWidth, so the source buffer must be tightly packed with
+                    // The row stride is SrcWidth, so the source buffer must be tightly packed with
                     // no row padding.
-                    pScrLineMem = (uint*)((yy / Height * ScrWidth * 4) + (long)pScrMem);
+                    pSrcLineMem = (uint*)((yy / Height * SrcWidth * 4) + (long)pSrcMem);
 
                     x = Xb;
                     if (Xb < Xe)
@@ -119,16 +119,16 @@ namespace ZendeLor
                         // Same accumulator on the horizontal axis: the source column is xx /
                         // Width. Starting from Xb - PosX keeps clipped-off columns from shifting
                         // the image.
-                        xx = (Xb - PosX) * ScrWidth;
+                        xx = (Xb - PosX) * SrcWidth;
                         do
                         {
-                            *(int*)(x * 4 + (long)pDestAddress) = *(int*)(xx / Width * 4 + (long)pScrLineMem);
+                            *(int*)(x * 4 + (long)pDestAddress) = *(int*)(xx / Width * 4 + (long)pSrcLineMem);
                             ++x;
-                            xx += ScrWidth;
+                            xx += SrcWidth;
                         } while (x < Xe);
                     }
 
-                    yy += ScrHeight;
+                    yy += SrcHeight;
                     pDestAddress = (uint*)(DestWidthBytes + (long)pDestAddress);
                     --tx;
                 } while (tx > 0);
@@ -139,7 +139,7 @@ namespace ZendeLor
         /// Full-buffer form of the nearest-pixel copy: the whole source is stretched over the whole
         /// target with no offset or clipping.
         /// </summary>
-        private static unsafe void DrawImage32BitStretch1X(uint* pScrMem, int ScrWidth, int ScrHeight,
+        private static unsafe void DrawImage32BitStretch1X(uint* pSrcMem, int SrcWidth, int SrcHeight,
             uint* pDestMem, int DestWidth, int DestHeight)
         {
             // DestHeight also serves as the divisor below, so zero or a negative value must never
@@ -150,7 +150,7 @@ namespace ZendeLor
                 int tx;
                 int xx;
                 uint* pDestAddress;
-                uint* pScrLineMem;
+                uint* pSrcLineMem;
                 int yy = 0;
                 int DestWidthBytes = DestWidth * 4;
 
@@ -159,9 +159,9 @@ namespace ZendeLor
 
                 do
                 {
-                    // The source row is yy / DestHeight. Example: ScrHeight 3, DestHeight 6 gives
+                    // The source row is yy / DestHeight. Example: SrcHeight 3, DestHeight 6 gives
                     // rows 0, 0, 1, 1, 2, 2.
-                    pScrLineMem = (uint*)((yy / DestHeight * ScrWidth * 4) + (long)pScrMem);
+                    pSrcLineMem = (uint*)((yy / DestHeight * SrcWidth * 4) + (long)pSrcMem);
 
                     x = 0;
                     if (0 < DestWidth)
@@ -169,14 +169,14 @@ namespace ZendeLor
                         xx = 0;
                         do
                         {
-                            *(int*)(x * 4 + (long)pDestAddress) = *(int*)(xx / DestWidth * 4 + (long)pScrLineMem);
+                            *(int*)(x * 4 + (long)pDestAddress) = *(int*)(xx / DestWidth * 4 + (long)pSrcLineMem);
                             ++x;
-                            xx += ScrWidth;
+                            xx += SrcWidth;
                         } while (x < DestWidth);
                     }
 
                     pDestAddress = (uint*)(DestWidthBytes + (long)pDestAddress);
-                    yy += ScrHeight;
+                    yy += SrcHeight;
                     --tx;
                 } while (tx > 0);
             }
@@ -193,7 +193,7 @@ namespace ZendeLor
         /// one-byte bool for native callers.
         /// </summary>
         [return: MarshalAs(UnmanagedType.U1)]
-        private static unsafe bool DrawImage24BitStretch1XCompress4X(int QualityX, int QualityY, byte* pScrMem, int ScrMemWidth, int ScrWidth, int ScrHeight,
+        private static unsafe bool DrawImage24BitStretch1XCompress4X(int QualityX, int QualityY, byte* pSrcMem, int SrcMemWidth, int SrcWidth, int SrcHeight,
             uint* pDestMem, int DestWidth, int DestHeight)
         {
             if (QualityX > 4 || QualityY > 4)
@@ -207,19 +207,19 @@ namespace ZendeLor
             {
                 // A step of 1 on both axes means no shrinking, so a plain nearest-pixel stretch is
                 // enough.
-                DrawImage24BitStretch1X(pScrMem, ScrMemWidth, ScrWidth, ScrHeight, pDestMem, DestWidth, DestHeight);
+                DrawImage24BitStretch1X(pSrcMem, SrcMemWidth, SrcWidth, SrcHeight, pDestMem, DestWidth, DestHeight);
             }
             else if (QualityX < 3 && QualityY < 3)
             {
-                DrawImage24BitCompress2X(pScrMem, ScrMemWidth, ScrWidth, ScrHeight, pDestMem, DestWidth, DestHeight);
+                DrawImage24BitCompress2X(pSrcMem, SrcMemWidth, SrcWidth, SrcHeight, pDestMem, DestWidth, DestHeight);
             }
             else if (QualityX < 4 && QualityY < 4)
             {
-                DrawImage24BitCompress3X(pScrMem, ScrMemWidth, ScrWidth, ScrHeight, pDestMem, DestWidth, DestHeight);
+                DrawImage24BitCompress3X(pSrcMem, SrcMemWidth, SrcWidth, SrcHeight, pDestMem, DestWidth, DestHeight);
             }
             else
             {
-                DrawImage24BitCompress4X(pScrMem, ScrMemWidth, ScrWidth, ScrHeight, pDestMem, DestWidth, DestHeight);
+                DrawImage24BitCompress4X(pSrcMem, SrcMemWidth, SrcWidth, SrcHeight, pDestMem, DestWidth, DestHeight);
             }
 
             return true;
@@ -227,11 +227,11 @@ namespace ZendeLor
 
         /// <summary>
         /// This is the 32-bit counterpart of the 24-bit dispatcher, with the same thresholds and
-        /// the same false return for steps above 4. There is no ScrMemWidth here, so the source
+        /// the same false return for steps above 4. There is no SrcMemWidth here, so the source
         /// rows must be tightly packed.
         /// </summary>
         [return: MarshalAs(UnmanagedType.U1)]
-        private static unsafe bool DrawImage32BitStretch1XCompress4X(int QualityX, int QualityY, uint* pScrMem, int ScrWidth, int ScrHeight,
+        private static unsafe bool DrawImage32BitStretch1XCompress4X(int QualityX, int QualityY, uint* pSrcMem, int SrcWidth, int SrcHeight,
             uint* pDestMem, int DestWidth, int DestHeight)
         {
             if (QualityX > 4 || QualityY > 4)
@@ -241,19 +241,19 @@ namespace ZendeLor
 
             if (QualityX < 2 && QualityY < 2)
             {
-                DrawImage32BitStretch1X(pScrMem, ScrWidth, ScrHeight, pDestMem, DestWidth, DestHeight);
+                DrawImage32BitStretch1X(pSrcMem, SrcWidth, SrcHeight, pDestMem, DestWidth, DestHeight);
             }
             else if (QualityX < 3 && QualityY < 3)
             {
-                DrawImage32BitCompress2X(pScrMem, ScrWidth, ScrHeight, pDestMem, DestWidth, DestHeight);
+                DrawImage32BitCompress2X(pSrcMem, SrcWidth, SrcHeight, pDestMem, DestWidth, DestHeight);
             }
             else if (QualityX < 4 && QualityY < 4)
             {
-                DrawImage32BitCompress3X(pScrMem, ScrWidth, ScrHeight, pDestMem, DestWidth, DestHeight);
+                DrawImage32BitCompress3X(pSrcMem, SrcWidth, SrcHeight, pDestMem, DestWidth, DestHeight);
             }
             else
             {
-                DrawImage32BitCompress4X(pScrMem, ScrWidth, ScrHeight, pDestMem, DestWidth, DestHeight);
+                DrawImage32BitCompress4X(pSrcMem, SrcWidth, SrcHeight, pDestMem, DestWidth, DestHeight);
             }
 
             return true;
@@ -336,14 +336,14 @@ namespace ZendeLor
             int* pYAddress;
             int* pUAddress;
             int* pVAddress;
-            byte* pScrMemYY;
+            byte* pSrcMemYY;
             long DestAddressDinc;
             int PY;
             long yInc;
             long xInc;
-            byte* pScrMemYC;
-            byte* pScrLineY;
-            byte* pScrLineC;
+            byte* pSrcMemYC;
+            byte* pSrcLineY;
+            byte* pSrcLineC;
             int LastYOffset;
             int y;
             double Value1;
@@ -371,10 +371,10 @@ namespace ZendeLor
             pVAddress = (int*)(Position.MemoryV.ToPointer());
 
             pDestAddress = (uint*)(DestMemory.ToPointer());
-            pScrMemYY = (byte*)(SrcMemory.ToPointer());
+            pSrcMemYY = (byte*)(SrcMemory.ToPointer());
             // The chroma plane begins right after SrcSampleHeight rows of luma. It is indexed by
             // py / 2 because NV12 has one chroma row for every two luma rows.
-            pScrMemYC = (byte*)(SrcSampleMemWidth * SrcSampleHeight + (long)pScrMemYY);
+            pSrcMemYC = (byte*)(SrcSampleMemWidth * SrcSampleHeight + (long)pSrcMemYY);
 
             y = Yb;
             if (Yb < Ybe)
@@ -396,8 +396,8 @@ namespace ZendeLor
 
                     py = (int)(SrcRect.Y + Value3);
 
-                    pScrLineY = (byte*)(py * SrcSampleMemWidth + (long)pScrMemYY);
-                    pScrLineC = (byte*)(py / 2 * SrcSampleMemWidth + (long)pScrMemYC);
+                    pSrcLineY = (byte*)(py * SrcSampleMemWidth + (long)pSrcMemYY);
+                    pSrcLineC = (byte*)(py / 2 * SrcSampleMemWidth + (long)pSrcMemYC);
 
                     // -1 never matches a real Y offset, so the first column of each row always
                     // does a table lookup.
@@ -425,9 +425,9 @@ namespace ZendeLor
                             {
                                 LastYOffset = YOffset;
 
-                                pUUAddress = (byte*)(*(int*)((long)yInc + (long)pYUVAddress) + pScrLineC);
-                                pVVAddress = (byte*)(*(int*)((long)xInc + (long)pYUVAddress) + pScrLineC);
-                                pY = (byte*)(LastYOffset + pScrLineY);
+                                pUUAddress = (byte*)(*(int*)((long)yInc + (long)pYUVAddress) + pSrcLineC);
+                                pVVAddress = (byte*)(*(int*)((long)xInc + (long)pYUVAddress) + pSrcLineC);
+                                pY = (byte*)(LastYOffset + pSrcLineY);
 
                                 // Forms the lookup index from V, U and Y bytes, (V * 256 + U) *
                                 // 256 + Y, and scales it by 4 for the 32-bit table entry.
@@ -501,11 +501,11 @@ namespace ZendeLor
             int iDestSrcYe;
             uint* pDestAddress;
             uint* pDestMemory = (uint*)(DestMemory.ToPointer());
-            byte* pScrMemYY = (byte*)(SrcMemory.ToPointer());
-            byte* pScrMemYC = (byte*)(SrcSampleMemWidth * SrcSampleHeight + (long)pScrMemYY);
+            byte* pSrcMemYY = (byte*)(SrcMemory.ToPointer());
+            byte* pSrcMemYC = (byte*)(SrcSampleMemWidth * SrcSampleHeight + (long)pSrcMemYY);
             byte* pSrcYAddress;
-            byte* pScrMemUU;
-            byte* pScrMemVV;
+            byte* pSrcMemUU;
+            byte* pSrcMemVV;
             uint* pYUVMemory = ZendeLorGraphics.pYUVMemory;
 
             int DestYb = (int)(double)DestRect.Top;
@@ -528,11 +528,11 @@ namespace ZendeLor
             y = Yb;
             if (Yb < Ye)
             {
-                pSrcYAddress = (byte*)(Yb * SrcSampleMemWidth + (long)pScrMemYY);
+                pSrcYAddress = (byte*)(Yb * SrcSampleMemWidth + (long)pSrcMemYY);
 
                 do
                 {
-                    pScrMemUU = (byte*)(y / 2 * SrcSampleMemWidth + (long)pScrMemYC);
+                    pSrcMemUU = (byte*)(y / 2 * SrcSampleMemWidth + (long)pSrcMemYC);
 
                     YSub = y - (double)SrcY;
                     // Target row span for source row y is [DestY + YSub * scale, DestY + (YSub +
@@ -546,7 +546,7 @@ namespace ZendeLor
                     x = Xb;
                     if (Xb < Xe)
                     {
-                        pScrMemVV = (byte*)(pScrMemUU + 1);
+                        pSrcMemVV = (byte*)(pSrcMemUU + 1);
 
                         pEndXAddress = (int*)(Xb * 4 + (long)pEndX);
                         // Offset from the EndX table to the BeginX table, so a single pointer
@@ -559,7 +559,7 @@ namespace ZendeLor
                             // serves two luma columns.
                             iSrcXbX = x / 2 * 2;
 
-                            iSrcValue = (uint)(*(int*)(((*(pScrMemVV + iSrcXbX) * 256 + *(pScrMemUU + iSrcXbX)) * 256 + *(pSrcYAddress + x)) * 4 + (long)pYUVMemory));
+                            iSrcValue = (uint)(*(int*)(((*(pSrcMemVV + iSrcXbX) * 256 + *(pSrcMemUU + iSrcXbX)) * 256 + *(pSrcYAddress + x)) * 4 + (long)pYUVMemory));
 
                             iDestX = *(int*)(xInc + (long)pEndXAddress);
                             iDestXe = *pEndXAddress;
@@ -790,14 +790,14 @@ namespace ZendeLor
 
         /// <summary>
         /// The general full-buffer draw of a 24-bit or 32-bit source (PixelBytes 3 or 4, rows
-        /// ScrMemWidth bytes apart): each target pixel averages Factor x Factor source pixels spread
+        /// SrcMemWidth bytes apart): each target pixel averages Factor x Factor source pixels spread
         /// evenly over its source area, so Factor 1 is a nearest-pixel stretch. 24-bit pixels come
         /// out opaque.
         /// </summary>
-        private static unsafe void DrawImageBitsCompress(int Factor, byte* pScrMem, int ScrMemWidth, int PixelBytes, int ScrWidth, int ScrHeight,
+        private static unsafe void DrawImageBitsCompress(int Factor, byte* pSrcMem, int SrcMemWidth, int PixelBytes, int SrcWidth, int SrcHeight,
             uint* pDestMem, int DestWidth, int DestHeight)
         {
-            if (Factor < 1 || ScrWidth < 1 || ScrHeight < 1) return;
+            if (Factor < 1 || SrcWidth < 1 || SrcHeight < 1) return;
             int Count = Factor * Factor;
             for (int y = 0; y < DestHeight; y++)
             {
@@ -807,10 +807,10 @@ namespace ZendeLor
                     int b = 0, g = 0, r = 0, a = 0;
                     for (int j = 0; j < Factor; j++)
                     {
-                        byte* pLine = pScrMem + (long)((y * Factor + j) * (long)ScrHeight / ((long)DestHeight * Factor)) * ScrMemWidth;
+                        byte* pLine = pSrcMem + (long)((y * Factor + j) * (long)SrcHeight / ((long)DestHeight * Factor)) * SrcMemWidth;
                         for (int i = 0; i < Factor; i++)
                         {
-                            byte* p = pLine + (x * Factor + i) * (long)ScrWidth / ((long)DestWidth * Factor) * PixelBytes;
+                            byte* p = pLine + (x * Factor + i) * (long)SrcWidth / ((long)DestWidth * Factor) * PixelBytes;
                             b += p[0];
                             g += p[1];
                             r += p[2];
@@ -823,39 +823,39 @@ namespace ZendeLor
             }
         }
 
-        private static unsafe void DrawImage24BitStretch1X(byte* pScrMem, int ScrMemWidth, int ScrWidth, int ScrHeight, uint* pDestMem, int DestWidth, int DestHeight)
+        private static unsafe void DrawImage24BitStretch1X(byte* pSrcMem, int SrcMemWidth, int SrcWidth, int SrcHeight, uint* pDestMem, int DestWidth, int DestHeight)
         {
-            DrawImageBitsCompress(1, pScrMem, ScrMemWidth, 3, ScrWidth, ScrHeight, pDestMem, DestWidth, DestHeight);
+            DrawImageBitsCompress(1, pSrcMem, SrcMemWidth, 3, SrcWidth, SrcHeight, pDestMem, DestWidth, DestHeight);
         }
 
-        private static unsafe void DrawImage24BitCompress2X(byte* pScrMem, int ScrMemWidth, int ScrWidth, int ScrHeight, uint* pDestMem, int DestWidth, int DestHeight)
+        private static unsafe void DrawImage24BitCompress2X(byte* pSrcMem, int SrcMemWidth, int SrcWidth, int SrcHeight, uint* pDestMem, int DestWidth, int DestHeight)
         {
-            DrawImageBitsCompress(2, pScrMem, ScrMemWidth, 3, ScrWidth, ScrHeight, pDestMem, DestWidth, DestHeight);
+            DrawImageBitsCompress(2, pSrcMem, SrcMemWidth, 3, SrcWidth, SrcHeight, pDestMem, DestWidth, DestHeight);
         }
 
-        private static unsafe void DrawImage24BitCompress3X(byte* pScrMem, int ScrMemWidth, int ScrWidth, int ScrHeight, uint* pDestMem, int DestWidth, int DestHeight)
+        private static unsafe void DrawImage24BitCompress3X(byte* pSrcMem, int SrcMemWidth, int SrcWidth, int SrcHeight, uint* pDestMem, int DestWidth, int DestHeight)
         {
-            DrawImageBitsCompress(3, pScrMem, ScrMemWidth, 3, ScrWidth, ScrHeight, pDestMem, DestWidth, DestHeight);
+            DrawImageBitsCompress(3, pSrcMem, SrcMemWidth, 3, SrcWidth, SrcHeight, pDestMem, DestWidth, DestHeight);
         }
 
-        private static unsafe void DrawImage24BitCompress4X(byte* pScrMem, int ScrMemWidth, int ScrWidth, int ScrHeight, uint* pDestMem, int DestWidth, int DestHeight)
+        private static unsafe void DrawImage24BitCompress4X(byte* pSrcMem, int SrcMemWidth, int SrcWidth, int SrcHeight, uint* pDestMem, int DestWidth, int DestHeight)
         {
-            DrawImageBitsCompress(4, pScrMem, ScrMemWidth, 3, ScrWidth, ScrHeight, pDestMem, DestWidth, DestHeight);
+            DrawImageBitsCompress(4, pSrcMem, SrcMemWidth, 3, SrcWidth, SrcHeight, pDestMem, DestWidth, DestHeight);
         }
 
-        private static unsafe void DrawImage32BitCompress2X(uint* pScrMem, int ScrWidth, int ScrHeight, uint* pDestMem, int DestWidth, int DestHeight)
+        private static unsafe void DrawImage32BitCompress2X(uint* pSrcMem, int SrcWidth, int SrcHeight, uint* pDestMem, int DestWidth, int DestHeight)
         {
-            DrawImageBitsCompress(2, (byte*)pScrMem, ScrWidth * 4, 4, ScrWidth, ScrHeight, pDestMem, DestWidth, DestHeight);
+            DrawImageBitsCompress(2, (byte*)pSrcMem, SrcWidth * 4, 4, SrcWidth, SrcHeight, pDestMem, DestWidth, DestHeight);
         }
 
-        private static unsafe void DrawImage32BitCompress3X(uint* pScrMem, int ScrWidth, int ScrHeight, uint* pDestMem, int DestWidth, int DestHeight)
+        private static unsafe void DrawImage32BitCompress3X(uint* pSrcMem, int SrcWidth, int SrcHeight, uint* pDestMem, int DestWidth, int DestHeight)
         {
-            DrawImageBitsCompress(3, (byte*)pScrMem, ScrWidth * 4, 4, ScrWidth, ScrHeight, pDestMem, DestWidth, DestHeight);
+            DrawImageBitsCompress(3, (byte*)pSrcMem, SrcWidth * 4, 4, SrcWidth, SrcHeight, pDestMem, DestWidth, DestHeight);
         }
 
-        private static unsafe void DrawImage32BitCompress4X(uint* pScrMem, int ScrWidth, int ScrHeight, uint* pDestMem, int DestWidth, int DestHeight)
+        private static unsafe void DrawImage32BitCompress4X(uint* pSrcMem, int SrcWidth, int SrcHeight, uint* pDestMem, int DestWidth, int DestHeight)
         {
-            DrawImageBitsCompress(4, (byte*)pScrMem, ScrWidth * 4, 4, ScrWidth, ScrHeight, pDestMem, DestWidth, DestHeight);
+            DrawImageBitsCompress(4, (byte*)pSrcMem, SrcWidth * 4, 4, SrcWidth, SrcHeight, pDestMem, DestWidth, DestHeight);
         }
 
         /// <summary>
@@ -874,13 +874,13 @@ namespace ZendeLor
                 Is32Bit ? System.Drawing.Imaging.PixelFormat.Format32bppArgb : System.Drawing.Imaging.PixelFormat.Format24bppRgb);
             try
             {
-                byte* pScrMem = (byte*)Data.Scan0.ToPointer();
+                byte* pSrcMem = (byte*)Data.Scan0.ToPointer();
                 bool Done = Is32Bit
-                    ? DrawImage32BitStretch1XCompress4X(QualityX, QualityY, (uint*)pScrMem, Width, Height, pDestMem, DestWidth, DestHeight)
-                    : DrawImage24BitStretch1XCompress4X(QualityX, QualityY, pScrMem, Data.Stride, Width, Height, pDestMem, DestWidth, DestHeight);
+                    ? DrawImage32BitStretch1XCompress4X(QualityX, QualityY, (uint*)pSrcMem, Width, Height, pDestMem, DestWidth, DestHeight)
+                    : DrawImage24BitStretch1XCompress4X(QualityX, QualityY, pSrcMem, Data.Stride, Width, Height, pDestMem, DestWidth, DestHeight);
                 if (!Done)
                 {
-                    DrawImageBitsCompress(Math.Max(QualityX, QualityY), pScrMem, Data.Stride, Is32Bit ? 4 : 3, Width, Height, pDestMem, DestWidth, DestHeight);
+                    DrawImageBitsCompress(Math.Max(QualityX, QualityY), pSrcMem, Data.Stride, Is32Bit ? 4 : 3, Width, Height, pDestMem, DestWidth, DestHeight);
                 }
             }
             finally
@@ -1116,7 +1116,7 @@ namespace ZendeLor
             int* pUAddress;
             int* pVAddress;
             uint* pDestAddress;
-            byte* pScrMemY;
+            byte* pSrcMemY;
             long DestAddressDinc;
             int PY;
             int Xs;
@@ -1147,7 +1147,7 @@ namespace ZendeLor
                 RowCount = Ybe - Yb;
                 do
                 {
-                    pScrMemY = (byte*)((PY / HighValue + SrcYe) * SrcMemWidth + (long)pSrcAddress);
+                    pSrcMemY = (byte*)((PY / HighValue + SrcYe) * SrcMemWidth + (long)pSrcAddress);
 
                     if (Xb < Xbe)
                     {
@@ -1158,9 +1158,9 @@ namespace ZendeLor
                         do
                         {
                             *(int*)(DestAddressDinc + (long)pYUVAddress) =
-                                *(int*)(((*(byte*)(*(int*)(xInc + (long)pYUVAddress) + (long)pScrMemY) * 256 +
-                                          *(byte*)(pScrMemY + *pYUVAddress)) * 256 +
-                                         *(byte*)(*(int*)(yInc + (long)pYUVAddress) + (long)pScrMemY)) * 4 +
+                                *(int*)(((*(byte*)(*(int*)(xInc + (long)pYUVAddress) + (long)pSrcMemY) * 256 +
+                                          *(byte*)(pSrcMemY + *pYUVAddress)) * 256 +
+                                         *(byte*)(*(int*)(yInc + (long)pYUVAddress) + (long)pSrcMemY)) * 4 +
                                 (long)pYUVMemory);
                             pYUVAddress = (int*)((long)pYUVAddress + 4);
                             --Xs;
@@ -1318,9 +1318,9 @@ namespace ZendeLor
                     int* pUAddress;
                     int* pVAddress;
                     uint* pDestAddress;
-                    byte* pScrMemY;
-                    byte* pScrMemYC;
-                    byte* pScrMemYCLine;
+                    byte* pSrcMemY;
+                    byte* pSrcMemYC;
+                    byte* pSrcMemYCLine;
                     long DestAddressDinc;
                     int PY;
                     long yInc;
@@ -1339,7 +1339,7 @@ namespace ZendeLor
                     pUAddress = (int*)(Position.MemoryU.ToPointer());
                     pVAddress = (int*)(Position.MemoryV.ToPointer());
 
-                    pScrMemYC = (byte*)(SrcSampleMemWidth * SrcSampleHeight + (long)pSrcAddress);
+                    pSrcMemYC = (byte*)(SrcSampleMemWidth * SrcSampleHeight + (long)pSrcAddress);
 
                     int tt = Yb - Ye;
 
@@ -1351,10 +1351,10 @@ namespace ZendeLor
                         tx = Ybe - Yb;
                         do
                         {
-                            pScrMemY = (byte*)((Stretch / HighValue + SrcYe) * SrcSampleMemWidth + (long)pSrcAddress);
+                            pSrcMemY = (byte*)((Stretch / HighValue + SrcYe) * SrcSampleMemWidth + (long)pSrcAddress);
                             // Chroma row is half the luma row, because there is one chroma row for
                             // every two luma rows.
-                            pScrMemYCLine = (byte*)((Stretch / HighValue + SrcYe) / 2 * SrcSampleMemWidth + (long)pScrMemYC);
+                            pSrcMemYCLine = (byte*)((Stretch / HighValue + SrcYe) / 2 * SrcSampleMemWidth + (long)pSrcMemYC);
 
                             if (Xb < Xbe)
                             {
@@ -1365,9 +1365,9 @@ namespace ZendeLor
                                 do
                                 {
                                     *(int*)(DestAddressDinc + (long)pYUVAddress) =
-                                        *(int*)(((*(byte*)(*(int*)(yInc + (long)pYUVAddress) + (long)pScrMemYCLine) * 256 +
-                                                  *(byte*)(*pYUVAddress + (long)pScrMemYCLine)) * 256 +
-                                                 *(byte*)(*(int*)(yInc2 + (long)pYUVAddress) + (long)pScrMemY)) * 4 +
+                                        *(int*)(((*(byte*)(*(int*)(yInc + (long)pYUVAddress) + (long)pSrcMemYCLine) * 256 +
+                                                  *(byte*)(*pYUVAddress + (long)pSrcMemYCLine)) * 256 +
+                                                 *(byte*)(*(int*)(yInc2 + (long)pYUVAddress) + (long)pSrcMemY)) * 4 +
                                         (long)pYUVMemory);
                                     pYUVAddress = (int*)((long)pYUVAddress + 4);
                                     --PY;
@@ -1411,10 +1411,10 @@ namespace ZendeLor
 
             int y;
             int ty;
-            byte* pScrMemYY;
-            byte* pScrMemYC;
+            byte* pSrcMemYY;
+            byte* pSrcMemYC;
             int DestWidthBytes;
-            byte* pScrMemYCLine;
+            byte* pSrcMemYCLine;
             int* pYAddress;
             int* pUAddress;
             int* pVAddress;
@@ -1424,19 +1424,19 @@ namespace ZendeLor
             uint* pYUVMemory;
 
             pDestAddress = (uint*)(DestMemory.ToPointer());
-            pScrMemYY = (byte*)(SrcMemory.ToPointer());
+            pSrcMemYY = (byte*)(SrcMemory.ToPointer());
             pYUVMemory = ZendeLorGraphics.pYUVMemory;
             // Builds the U and V byte offsets for columns 0..DestWidth.
             Position.SetNV12(0, DestWidth);
             pUAddress = (int*)(Position.MemoryU.ToPointer());
             pVAddress = (int*)(Position.MemoryV.ToPointer());
 
-            pScrMemYC = (byte*)(SrcSampleMemWidth * SrcSampleHeight + (long)pScrMemYY);
+            pSrcMemYC = (byte*)(SrcSampleMemWidth * SrcSampleHeight + (long)pSrcMemYY);
             y = 0;
 
             if (y < DestHeight)
             {
-                pScrMemYY = (byte*)(SrcMemory.ToPointer());
+                pSrcMemYY = (byte*)(SrcMemory.ToPointer());
                 DestWidthBytes = DestWidth * 4;
 
                 // Bias from the U table to the current target row, so pYAddress addresses the
@@ -1445,7 +1445,7 @@ namespace ZendeLor
 
                 do
                 {
-                    pScrMemYCLine = (byte*)((y >> 1) * SrcSampleMemWidth + (long)pScrMemYC);
+                    pSrcMemYCLine = (byte*)((y >> 1) * SrcSampleMemWidth + (long)pSrcMemYC);
 
                     ty = 0;
                     if (0 < DestWidth)
@@ -1455,8 +1455,8 @@ namespace ZendeLor
                         do
                         {
                             *(int*)(xInc + (long)pYAddress) =
-                                *(int*)(((*(byte*)(*(int*)(yInc + (long)pYAddress) + (long)pScrMemYCLine) * 256 +
-                                         *(byte*)(*pYAddress + (long)pScrMemYCLine)) * 256 + *(byte*)(pScrMemYY + ty)) * 4 +
+                                *(int*)(((*(byte*)(*(int*)(yInc + (long)pYAddress) + (long)pSrcMemYCLine) * 256 +
+                                         *(byte*)(*pYAddress + (long)pSrcMemYCLine)) * 256 + *(byte*)(pSrcMemYY + ty)) * 4 +
                                 (long)pYUVMemory);
                             ++ty;
                             pYAddress = (int*)((long)pYAddress + 4);
@@ -1465,7 +1465,7 @@ namespace ZendeLor
 
                     ++y;
                     xInc = DestWidthBytes + xInc;
-                    pScrMemYY = (byte*)(SrcSampleMemWidth + (long)pScrMemYY);
+                    pSrcMemYY = (byte*)(SrcSampleMemWidth + (long)pSrcMemYY);
                 } while (y < DestHeight);
             }
         }
@@ -1606,13 +1606,13 @@ namespace ZendeLor
                 }
 
                 uint* pDestAddress = (uint*)(DestMemory.ToPointer());
-                uint* pScrMem = (uint*)(SrcMemory.ToPointer());
+                uint* pSrcMem = (uint*)(SrcMemory.ToPointer());
                 Position.SetStretch(Xb, Xbe, SrcXe, SrcWideValue, Xe, WrideValue);
                 int* pYAddress = (int*)(Position.MemoryY.ToPointer());
 
                 if (Yb < Ybe)
                 {
-                    uint* puScrMemLine;
+                    uint* puSrcMemLine;
                     uint* pByAddress;
                     int Xs;
                     int yy = (Yb - Ye) * SrcHighValue;
@@ -1628,14 +1628,14 @@ namespace ZendeLor
                     int RowCount = Ybe - Yb;
                     do
                     {
-                        puScrMemLine = (uint*)((yy / HighValue + SrcYe) * SrcMemWidth * 4 + (long)pScrMem);
+                        puSrcMemLine = (uint*)((yy / HighValue + SrcYe) * SrcMemWidth * 4 + (long)pSrcMem);
                         if (Xb < Xbe)
                         {
                             pByAddress = (uint*)(Xb * 4 + (long)puDestLineAddress);
                             Xs = Xbe - Xb;
                             do
                             {
-                                *(int*)pByAddress = *(int*)(*(int*)(TableBias + (long)pByAddress) * 4 + (long)puScrMemLine);
+                                *(int*)pByAddress = *(int*)(*(int*)(TableBias + (long)pByAddress) * 4 + (long)puSrcMemLine);
 
                                 pByAddress = (uint*)((long)pByAddress + 4);
                                 --Xs;
@@ -1729,13 +1729,13 @@ namespace ZendeLor
                 }
 
                 uint* pDestAddress = (uint*)(DestMemory.ToPointer());
-                uint* pScrMem = (uint*)(SrcMemory.ToPointer());
+                uint* pSrcMem = (uint*)(SrcMemory.ToPointer());
                 Position.SetStretch(Xb, Xbe, SrcXe, SrcWideValue, Xe, WrideValue);
                 int* pYAddress = (int*)(Position.MemoryY.ToPointer());
 
                 if (Yb < Ybe)
                 {
-                    uint* puScrMemLine;
+                    uint* puSrcMemLine;
                     uint* pByAddress;
                     int Xs;
                     int yy = (Yb - Ye) * SrcHighValue;
@@ -1747,14 +1747,14 @@ namespace ZendeLor
                     int RowCount = Ybe - Yb;
                     do
                     {
-                        puScrMemLine = (uint*)((yy / HighValue + SrcYe) * SrcMemWidth * 4 + (long)pScrMem);
+                        puSrcMemLine = (uint*)((yy / HighValue + SrcYe) * SrcMemWidth * 4 + (long)pSrcMem);
                         if (Xb < Xbe)
                         {
                             pByAddress = (uint*)(Xb * 4 + (long)puDestLineAddress);
                             Xs = Xbe - Xb;
                             do
                             {
-                                ZendeLorStretch.Blend(pByAddress, *(uint*)(*(int*)(TableBias + (long)pByAddress) * 4 + (long)puScrMemLine), 1);
+                                ZendeLorStretch.Blend(pByAddress, *(uint*)(*(int*)(TableBias + (long)pByAddress) * 4 + (long)puSrcMemLine), 1);
 
                                 pByAddress = (uint*)((long)pByAddress + 4);
                                 --Xs;
