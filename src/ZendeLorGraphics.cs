@@ -408,8 +408,8 @@ namespace ZendeLor
                         pYUVAddress = (int*)(Xb * 4 + (long)pYAddress);
                         // Distances from the Y table to the V and U tables, in bytes. The code
                         // assumes all three tables were allocated together by Position.
-                        xInc = (long)((long)pVAddress - (long)pYAddress);
-                        yInc = (long)((long)pUAddress - (long)pYAddress);
+                        xInc = (long)pVAddress - (long)pYAddress;
+                        yInc = (long)pUAddress - (long)pYAddress;
                         PY = Xbe - Xb;
                         do
                         {
@@ -419,22 +419,22 @@ namespace ZendeLor
                             // stretching.
                             if (YOffset == LastYOffset)
                             {
-                                *(int*)((long)DestAddressDinc + (long)pYUVAddress) = (int)UVPixel;
+                                *(int*)(DestAddressDinc + (long)pYUVAddress) = (int)UVPixel;
                             }
                             else
                             {
                                 LastYOffset = YOffset;
 
-                                pUUAddress = (byte*)(*(int*)((long)yInc + (long)pYUVAddress) + pSrcLineC);
-                                pVVAddress = (byte*)(*(int*)((long)xInc + (long)pYUVAddress) + pSrcLineC);
-                                pY = (byte*)(LastYOffset + pSrcLineY);
+                                pUUAddress = *(int*)(yInc + (long)pYUVAddress) + pSrcLineC;
+                                pVVAddress = *(int*)(xInc + (long)pYUVAddress) + pSrcLineC;
+                                pY = LastYOffset + pSrcLineY;
 
                                 // Forms the lookup index from V, U and Y bytes, (V * 256 + U) *
                                 // 256 + Y, and scales it by 4 for the 32-bit table entry.
                                 UUPixel = *(int*)(((*pVVAddress * 256 + *pUUAddress) * 256 + *pY) * 4 + (long)pYUVMemory);
 
                                 UVPixel = (uint)UUPixel;
-                                *(int*)((long)DestAddressDinc + (long)pYUVAddress) = (int)UVPixel;
+                                *(int*)(DestAddressDinc + (long)pYUVAddress) = (int)UVPixel;
                             }
                             pYUVAddress = (int*)((long)pYUVAddress + 4);
                             --PY;
@@ -546,12 +546,12 @@ namespace ZendeLor
                     x = Xb;
                     if (Xb < Xe)
                     {
-                        pSrcMemVV = (byte*)(pSrcMemUU + 1);
+                        pSrcMemVV = pSrcMemUU + 1;
 
                         pEndXAddress = (int*)(Xb * 4 + (long)pEndX);
                         // Offset from the EndX table to the BeginX table, so a single pointer
                         // reads both.
-                        xInc = (long)((long)pBeginX - (long)pEndX);
+                        xInc = (long)pBeginX - (long)pEndX;
 
                         do
                         {
@@ -1143,7 +1143,7 @@ namespace ZendeLor
                 PY = (Yb - Ye) * SrcHighValue;
                 // Target and U table addresses are biased so one pointer walks both, in the same
                 // way as the NV12 routine.
-                DestAddressDinc = (long)(Yb * DestWidth * 4 + (long)pDestAddress) - (long)pUAddress;
+                DestAddressDinc = (Yb * DestWidth * 4 + (long)pDestAddress) - (long)pUAddress;
                 RowCount = Ybe - Yb;
                 do
                 {
@@ -1152,14 +1152,14 @@ namespace ZendeLor
                     if (Xb < Xbe)
                     {
                         pYUVAddress = (int*)(Xb * 4 + (long)pUAddress);
-                        xInc = (long)((long)pVAddress - (long)pUAddress);
-                        yInc = (long)((long)pYAddress - (long)pUAddress);
+                        xInc = (long)pVAddress - (long)pUAddress;
+                        yInc = (long)pYAddress - (long)pUAddress;
                         Xs = Xbe - Xb;
                         do
                         {
                             *(int*)(DestAddressDinc + (long)pYUVAddress) =
                                 *(int*)(((*(byte*)(*(int*)(xInc + (long)pYUVAddress) + (long)pSrcMemY) * 256 +
-                                          *(byte*)(pSrcMemY + *pYUVAddress)) * 256 +
+                                          *(pSrcMemY + *pYUVAddress)) * 256 +
                                          *(byte*)(*(int*)(yInc + (long)pYUVAddress) + (long)pSrcMemY)) * 4 +
                                 (long)pYUVMemory);
                             pYUVAddress = (int*)((long)pYUVAddress + 4);
@@ -1347,7 +1347,7 @@ namespace ZendeLor
 
                     if ((Yb < Ybe))
                     {
-                        DestAddressDinc = (long)(Yb * DestWidth * 4 + (long)pDestAddress) - (long)pUAddress;
+                        DestAddressDinc = (Yb * DestWidth * 4 + (long)pDestAddress) - (long)pUAddress;
                         tx = Ybe - Yb;
                         do
                         {
@@ -1359,8 +1359,8 @@ namespace ZendeLor
                             if (Xb < Xbe)
                             {
                                 pYUVAddress = (int*)(Xb * 4 + (long)pUAddress);
-                                yInc = (long)((long)pVAddress - (long)pUAddress);
-                                yInc2 = (long)((long)pYAddress - (long)pUAddress);
+                                yInc = (long)pVAddress - (long)pUAddress;
+                                yInc2 = (long)pYAddress - (long)pUAddress;
                                 PY = Xbe - Xb;
                                 do
                                 {
@@ -1441,7 +1441,7 @@ namespace ZendeLor
 
                 // Bias from the U table to the current target row, so pYAddress addresses the
                 // output. It is advanced by one row per iteration.
-                xInc = (long)((long)pDestAddress - (long)pUAddress);
+                xInc = (long)pDestAddress - (long)pUAddress;
 
                 do
                 {
@@ -1450,13 +1450,13 @@ namespace ZendeLor
                     ty = 0;
                     if (0 < DestWidth)
                     {
-                        pYAddress = (int*)((long)pUAddress);
-                        yInc = (long)((long)pVAddress - (long)pUAddress);
+                        pYAddress = pUAddress;
+                        yInc = (long)pVAddress - (long)pUAddress;
                         do
                         {
                             *(int*)(xInc + (long)pYAddress) =
                                 *(int*)(((*(byte*)(*(int*)(yInc + (long)pYAddress) + (long)pSrcMemYCLine) * 256 +
-                                         *(byte*)(*pYAddress + (long)pSrcMemYCLine)) * 256 + *(byte*)(pSrcMemYY + ty)) * 4 +
+                                         *(byte*)(*pYAddress + (long)pSrcMemYCLine)) * 256 + *(pSrcMemYY + ty)) * 4 +
                                 (long)pYUVMemory);
                             ++ty;
                             pYAddress = (int*)((long)pYAddress + 4);
@@ -1624,7 +1624,7 @@ namespace ZendeLor
                     int xInc = DestWidth * -4;
                     // Bias from the target pixel address to its column-table entry, which holds
                     // the source column index.
-                    long TableBias = (long)((long)pYAddress - DestAddressDinc - (long)pDestAddress);
+                    long TableBias = (long)pYAddress - DestAddressDinc - (long)pDestAddress;
                     int RowCount = Ybe - Yb;
                     do
                     {
@@ -1743,7 +1743,7 @@ namespace ZendeLor
                     int DestAddressDinc = Yb * DestWidth * 4;
                     uint* puDestLineAddress = (uint*)(DestAddressDinc + (long)pDestAddress);
                     int xInc = DestWidth * -4;
-                    long TableBias = (long)((long)pYAddress - DestAddressDinc - (long)pDestAddress);
+                    long TableBias = (long)pYAddress - DestAddressDinc - (long)pDestAddress;
                     int RowCount = Ybe - Yb;
                     do
                     {
