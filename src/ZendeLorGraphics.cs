@@ -350,7 +350,6 @@ namespace ZendeLor
             double Value2;
             double Value3;
             int YOffset;
-            int UUPixel;
             byte* pUUAddress;
             byte* pVVAddress;
             byte* pY;
@@ -431,9 +430,7 @@ namespace ZendeLor
 
                                 // Forms the lookup index from V, U and Y bytes, (V * 256 + U) *
                                 // 256 + Y, and scales it by 4 for the 32-bit table entry.
-                                UUPixel = *(int*)(((*pVVAddress * 256 + *pUUAddress) * 256 + *pY) * 4 + (long)pYUVMemory);
-
-                                UVPixel = (uint)UUPixel;
+                                UVPixel = (uint)*(int*)(((*pVVAddress * 256 + *pUUAddress) * 256 + *pY) * 4 + (long)pYUVMemory);
                                 *(int*)(DestAddressDinc + (long)pYUVAddress) = (int)UVPixel;
                             }
                             pYUVAddress = (int*)((long)pYUVAddress + 4);
@@ -1341,9 +1338,7 @@ namespace ZendeLor
 
                     pSrcMemYC = (byte*)(SrcSampleMemWidth * SrcSampleHeight + (long)pSrcAddress);
 
-                    int tt = Yb - Ye;
-
-                    int Stretch = tt *SrcHighValue;
+                    int yy = (Yb - Ye) * SrcHighValue;
 
                     if ((Yb < Ybe))
                     {
@@ -1351,10 +1346,10 @@ namespace ZendeLor
                         tx = Ybe - Yb;
                         do
                         {
-                            pSrcMemY = (byte*)((Stretch / HighValue + SrcYe) * SrcSampleMemWidth + (long)pSrcAddress);
+                            pSrcMemY = (byte*)((yy / HighValue + SrcYe) * SrcSampleMemWidth + (long)pSrcAddress);
                             // Chroma row is half the luma row, because there is one chroma row for
                             // every two luma rows.
-                            pSrcMemYCLine = (byte*)((Stretch / HighValue + SrcYe) / 2 * SrcSampleMemWidth + (long)pSrcMemYC);
+                            pSrcMemYCLine = (byte*)((yy / HighValue + SrcYe) / 2 * SrcSampleMemWidth + (long)pSrcMemYC);
 
                             if (Xb < Xbe)
                             {
@@ -1374,7 +1369,7 @@ namespace ZendeLor
                                 } while (PY > 0);
                             }
 
-                            Stretch += SrcHighValue;
+                            yy += SrcHighValue;
                             DestAddressDinc = DestWidthBytes + DestAddressDinc;
                             --tx;
                         } while (tx > 0);
@@ -1410,7 +1405,7 @@ namespace ZendeLor
                 return;
 
             int y;
-            int ty;
+            int x;
             byte* pSrcMemYY;
             byte* pSrcMemYC;
             int DestWidthBytes;
@@ -1447,7 +1442,7 @@ namespace ZendeLor
                 {
                     pSrcMemYCLine = (byte*)((y >> 1) * SrcSampleMemWidth + (long)pSrcMemYC);
 
-                    ty = 0;
+                    x = 0;
                     if (0 < DestWidth)
                     {
                         pYAddress = pUAddress;
@@ -1456,11 +1451,11 @@ namespace ZendeLor
                         {
                             *(int*)(xInc + (long)pYAddress) =
                                 *(int*)(((*(byte*)(*(int*)(yInc + (long)pYAddress) + (long)pSrcMemYCLine) * 256 +
-                                         *(byte*)(*pYAddress + (long)pSrcMemYCLine)) * 256 + *(pSrcMemYY + ty)) * 4 +
+                                         *(byte*)(*pYAddress + (long)pSrcMemYCLine)) * 256 + *(pSrcMemYY + x)) * 4 +
                                 (long)pYUVMemory);
-                            ++ty;
+                            ++x;
                             pYAddress = (int*)((long)pYAddress + 4);
-                        } while (ty < DestWidth);
+                        } while (x < DestWidth);
                     }
 
                     ++y;
