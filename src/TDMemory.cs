@@ -138,7 +138,7 @@ namespace ZendeLor
         {
             // The result starts as an empty instance, so any rejected argument returns something
             // whose HasMemory is false.
-            TDMemoryPointer MyMemory = new TDMemoryPointer();
+            TDMemoryPointer SubPointer = new TDMemoryPointer();
             System.IntPtr t = new System.IntPtr(pMem);
             // The new range is not compared with this instance's ByteSize. The caller must keep
             // Offset + ByteSize inside the current range.
@@ -149,12 +149,12 @@ namespace ZendeLor
                 {
                     // MyOffset in the result is relative to this instance's pointer, not to the
                     // file start. Chained sub-pointers therefore do not add up their offsets.
-                    MyMemory.pMem = (System.Byte*)(Offset + p);
-                    MyMemory.MyOffset = Offset;
-                    MyMemory.MyByteSize = ByteSize;
+                    SubPointer.pMem = (System.Byte*)(Offset + p);
+                    SubPointer.MyOffset = Offset;
+                    SubPointer.MyByteSize = ByteSize;
                 }
             }
-            return MyMemory;
+            return SubPointer;
         }
 
         /// <summary>
@@ -165,7 +165,7 @@ namespace ZendeLor
         /// <returns>如果成功則返回一個新的偏移位置，否則返回一個空的指標，也就是返回一個無效的 <seealso cref="TDMemoryPointer"/> 結構實例。</returns>
         public unsafe TDMemoryPointer GetSubPointer(System.Int32 Offset, System.Int32 ByteSize)
         {
-            TDMemoryPointer MyMemory = new TDMemoryPointer();
+            TDMemoryPointer SubPointer = new TDMemoryPointer();
             System.IntPtr t = new System.IntPtr(pMem);
             // The Int32 arguments are widened first so the pointer arithmetic runs in 64 bits, the
             // same as in the Int64 overload.
@@ -176,12 +176,12 @@ namespace ZendeLor
                 System.Byte* p = (System.Byte*)t.ToPointer();
                 if (p != null)
                 {
-                    MyMemory.pMem = (System.Byte*)(i64Offset + p);
-                    MyMemory.MyOffset = i64Offset;
-                    MyMemory.MyByteSize = i64ByteSize;
+                    SubPointer.pMem = (System.Byte*)(i64Offset + p);
+                    SubPointer.MyOffset = i64Offset;
+                    SubPointer.MyByteSize = i64ByteSize;
                 }
             }
-            return MyMemory;
+            return SubPointer;
         }
 
         /// <summary>
@@ -294,11 +294,11 @@ namespace ZendeLor
             {
                 // The returned view shares this block without owning it. It becomes invalid after
                 // Release or Dispose.
-                TDMemoryPointer MyMemory = new TDMemoryPointer();
-                MyMemory.pMem = pMem;
-                MyMemory.MyOffset = 0;
-                MyMemory.MyByteSize = MyByteSize;
-                return MyMemory;
+                TDMemoryPointer MemPoint = new TDMemoryPointer();
+                MemPoint.pMem = pMem;
+                MemPoint.MyOffset = 0;
+                MemPoint.MyByteSize = MyByteSize;
+                return MemPoint;
             }
         }
 
@@ -723,10 +723,10 @@ namespace ZendeLor
                         // first mismatch returns false.
                         if (b1 >= b2)
                         {
-                            // i3 is the distance between the two blocks. Adding it to p3, the
+                            // i64Distance is the distance between the two blocks. Adding it to p3, the
                             // cursor in the other block, reads the byte at the same position in
                             // this block.
-                            System.Int64 i3 = p1 - p2;
+                            System.Int64 i64Distance = p1 - p2;
                             while (b1 <= b2)
                             {
                                 // The loop ends with true only after the last byte has matched.
@@ -737,7 +737,7 @@ namespace ZendeLor
                                 }
                                 ulSize -= 1;
                                 p3 += 1;
-                                b1 = *((System.Byte*)(i3 + p3));
+                                b1 = *((System.Byte*)(i64Distance + p3));
                                 b2 = *p3;
                                 if ((UInt32)b1 >= (UInt32)b2)
                                 {
@@ -810,12 +810,12 @@ namespace ZendeLor
                 {
                     while (i32Offset < Size)
                     {
-                        System.Int32 i32Avalible = Size - i32Offset;
+                        System.Int32 i32Available = Size - i32Offset;
                         // Only the last chunk is shortened. Once reduced, i32AllocateSize stays at
                         // that value.
-                        if (i32AllocateSize > i32Avalible)
+                        if (i32AllocateSize > i32Available)
                         {
-                            i32AllocateSize = i32Avalible;
+                            i32AllocateSize = i32Available;
                         }
                         // The offset advances by the count Read returns; a stream that ends
                         // before Size bytes fails the load.
@@ -864,10 +864,10 @@ namespace ZendeLor
                 {
                     while (i32Offset < Size)
                     {
-                        System.Int32 i32Avalible = Size - i32Offset;
-                        if (i32AllocateSize > i32Avalible)
+                        System.Int32 i32Available = Size - i32Offset;
+                        if (i32AllocateSize > i32Available)
                         {
-                            i32AllocateSize = i32Avalible;
+                            i32AllocateSize = i32Available;
                         }
                         System.Int32 i32Read = Reader.Read(Buffer, 0, i32AllocateSize);
                         if (i32Read <= 0) throw new System.IO.EndOfStreamException();
@@ -1048,16 +1048,16 @@ namespace ZendeLor
         {
             // The flag becomes true only after both fields are set. If an assignment throws, the
             // finally block disposes the base stream.
-            bool isDisposed = false;
+            bool isInitialized = false;
             try
             {
                 pMemory = (System.Byte*)Memory.ToPointer();
                 MyLength = Length;
-                isDisposed = true;
+                isInitialized = true;
             }
             finally
             {
-                if (!isDisposed)
+                if (!isInitialized)
                 {
                     base.Dispose(true);
                 }
@@ -1070,18 +1070,18 @@ namespace ZendeLor
         /// <param name="Memory">指定一個 TDMemoryPointer 的實例，其內容表示資料的記憶體指標。</param>
         public unsafe TDFileMemoryStream(TDMemoryPointer Memory)
         {
-            bool isDisposed = false;
+            bool isInitialized = false;
             try
             {
                 // The stream copies the pointer and size from the view and does not keep a
                 // reference to its owner.
                 pMemory = Memory.pMem;
                 MyLength = Memory.MyByteSize;
-                isDisposed = true;
+                isInitialized = true;
             }
             finally
             {
-                if (!isDisposed)
+                if (!isInitialized)
                 {
                     base.Dispose(true);
                 }
@@ -1109,12 +1109,12 @@ namespace ZendeLor
             {
                 long Offset;
                 long Size;
-                Int32 CSize = buffer.Length;
+                Int32 BufferLength = buffer.Length;
                 // The count is first cut to fit the buffer. For example, a buffer of 10, offset 4
                 // and count 10 give a count of 6.
-                if (offset + count > CSize)
+                if (offset + count > BufferLength)
                 {
-                    count = CSize - offset;
+                    count = BufferLength - offset;
                 }
                 if (count <= 0)
                 {
@@ -1438,17 +1438,17 @@ namespace ZendeLor
             {
                 return false;
             }
-            System.UInt32 ulHeaderSize = ((System.UInt32*)(pMem + 60))[0];
+            System.UInt32 ulHeaderOffset = ((System.UInt32*)(pMem + 60))[0];
             // This cap is what limits the second read to bytes 516 to 519.
-            if (ulHeaderSize > 516)
+            if (ulHeaderOffset > 516)
             {
                 return false;
             }
-            if (ByteSize <= ulHeaderSize + 264)
+            if (ByteSize <= ulHeaderOffset + 264)
             {
                 return false;
             }
-            return ((System.UInt32*)(pMem + ulHeaderSize))[0] == 17744;
+            return ((System.UInt32*)(pMem + ulHeaderOffset))[0] == 17744;
         }
 
         [return: MarshalAsAttribute(UnmanagedType.U1)]
@@ -1856,14 +1856,14 @@ namespace ZendeLor
                     if (ulSize != 0)
                     {
                         // The roles are mirrored from TDFileMemory.IsEquals: p3 walks this block
-                        // and i3 reaches the other one. A byte matches only when both the >= and
+                        // and i64Distance reaches the other one. A byte matches only when both the >= and
                         // the <= tests pass.
                         System.Byte* p3 = p1;
                         System.Byte b1 = *p2;
                         System.Byte b2 = *p3;
                         if (b1 >= b2)
                         {
-                            System.Int64 i3 = p2 - p1;
+                            System.Int64 i64Distance = p2 - p1;
                             while (b1 <= b2)
                             {
                                 if (ulSize == 1)
@@ -1872,7 +1872,7 @@ namespace ZendeLor
                                 }
                                 ulSize -= 1;
                                 p3 += 1;
-                                b1 = *((System.Byte*)(i3 + p3));
+                                b1 = *((System.Byte*)(i64Distance + p3));
                                 b2 = *p3;
                                 if ((UInt32)b1 >= (UInt32)b2)
                                 {
