@@ -90,7 +90,7 @@ namespace ZendeLor
                 {
                     // pMem points at the shifted address while MyOffset keeps the shift. For
                     // example, base 0x1000 with Offset 16 gives pMem 0x1010 and Offset 16.
-                    pMem = (System.Byte*)(Offset + p);
+                    pMem = Offset + p;
                     MyOffset = Offset;
                     MyByteSize = ByteSize;
                 }
@@ -139,17 +139,16 @@ namespace ZendeLor
             // The result starts as an empty instance, so any rejected argument returns something
             // whose HasMemory is false.
             TDMemoryPointer SubPointer = new TDMemoryPointer();
-            System.IntPtr t = new System.IntPtr(pMem);
             // The new range is not compared with this instance's ByteSize. The caller must keep
             // Offset + ByteSize inside the current range.
             if (Offset >= 0 && ByteSize > 0)
             {
-                System.Byte* p = (System.Byte*)t.ToPointer();
+                System.Byte* p = pMem;
                 if (p != null)
                 {
                     // MyOffset in the result is relative to this instance's pointer, not to the
                     // file start. Chained sub-pointers therefore do not add up their offsets.
-                    SubPointer.pMem = (System.Byte*)(Offset + p);
+                    SubPointer.pMem = Offset + p;
                     SubPointer.MyOffset = Offset;
                     SubPointer.MyByteSize = ByteSize;
                 }
@@ -166,17 +165,16 @@ namespace ZendeLor
         public unsafe TDMemoryPointer GetSubPointer(System.Int32 Offset, System.Int32 ByteSize)
         {
             TDMemoryPointer SubPointer = new TDMemoryPointer();
-            System.IntPtr t = new System.IntPtr(pMem);
             // The Int32 arguments are widened first so the pointer arithmetic runs in 64 bits, the
             // same as in the Int64 overload.
             System.Int64 i64Offset = Offset;
             System.Int64 i64ByteSize = ByteSize;
             if (i64Offset >= 0 && i64ByteSize > 0)
             {
-                System.Byte* p = (System.Byte*)t.ToPointer();
+                System.Byte* p = pMem;
                 if (p != null)
                 {
-                    SubPointer.pMem = (System.Byte*)(i64Offset + p);
+                    SubPointer.pMem = i64Offset + p;
                     SubPointer.MyOffset = i64Offset;
                     SubPointer.MyByteSize = i64ByteSize;
                 }
@@ -221,8 +219,7 @@ namespace ZendeLor
             // The size is cast to Int32, so this copy only works for blocks below 2 GiB. The
             // stream gets its own managed copy and stays valid after the native block is freed.
             Byte[] b = new Byte[(Int32)(MyByteSize)];
-            System.IntPtr t = new System.IntPtr(p);
-            Marshal.Copy(t, b, 0, (Int32)MyByteSize);
+            Marshal.Copy(new System.IntPtr(p), b, 0, (Int32)MyByteSize);
             return new System.IO.MemoryStream(b);
         }
 
@@ -737,7 +734,7 @@ namespace ZendeLor
                                 }
                                 ulSize -= 1;
                                 p3 += 1;
-                                b1 = *((System.Byte*)(i64Distance + p3));
+                                b1 = *(i64Distance + p3);
                                 b2 = *p3;
                                 if ((UInt32)b1 >= (UInt32)b2)
                                 {
@@ -1153,7 +1150,7 @@ namespace ZendeLor
             {
                 return -1;
             }
-            System.Byte Value = *(System.Byte*)(pMemory + CurPosition);
+            System.Byte Value = *(pMemory + CurPosition);
             MyPosition = CurPosition + 1;
             return Value;
         }
@@ -1610,7 +1607,7 @@ namespace ZendeLor
             {
                 // 先將檔案關閉掉
                 CRuntime.CloseHandle(_hFile);
-                hFile = (void*)System.IntPtr.Zero.ToPointer();
+                hFile = System.IntPtr.Zero.ToPointer();
             }
             byte* p = pNewMem;
             if (p != null)
@@ -1872,7 +1869,7 @@ namespace ZendeLor
                                 }
                                 ulSize -= 1;
                                 p3 += 1;
-                                b1 = *((System.Byte*)(i64Distance + p3));
+                                b1 = *(i64Distance + p3);
                                 b2 = *p3;
                                 if ((UInt32)b1 >= (UInt32)b2)
                                 {
