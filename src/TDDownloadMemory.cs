@@ -106,7 +106,7 @@ namespace ZendeLor
                     // The block is complete when the Int64 at offset 10 (bytes received) equals the
                     // Int64 at offset 18 (total size); a block of size 0 with nothing received
                     // also counts as complete.
-                    if (*((Int64*)(((Byte*)pDownload) + 10)) == *((Int64*)(((Byte*)pDownload) + 18)))
+                    if (pDownload->Position == pDownload->Size)
                     {
                         return true;
 
@@ -133,7 +133,7 @@ namespace ZendeLor
             {
                 // Bytes 2 to 9 of the block hold the data pointer; unlike the other properties it
                 // dereferences the block without first checking it for null.
-                return new IntPtr(*((Byte**)(((Byte*)pDownload) + 2)));
+                return new IntPtr(pDownload->pData);
             }
         }
 
@@ -147,7 +147,7 @@ namespace ZendeLor
                 }
                 else
                 {
-                    return *((Int64*)(((Byte*)pDownload) + 10));
+                    return pDownload->Position;
                 }
             }
         }
@@ -162,7 +162,7 @@ namespace ZendeLor
                 }
                 else
                 {
-                    return *((Int64*)(((Byte*)pDownload) + 18));
+                    return pDownload->Size;
                 }
             }
         }
@@ -177,7 +177,7 @@ namespace ZendeLor
             {
                 // The data buffer is freed before the block, because its pointer lives inside the
                 // block and cannot be read once the block is gone.
-                buffer = *((Byte**)(((Byte*)download) + 2));
+                buffer = download->pData;
                 if (null != buffer)
                 {
                     CRuntime.free(buffer);
@@ -196,7 +196,7 @@ namespace ZendeLor
             DOWNLOADMEMORY* download = pDownload;
             if (null != download)
             {
-                buffer = *((Byte**)(((Byte*)download) + 2));
+                buffer = download->pData;
                 if (null != buffer)
                 {
                     CRuntime.free(buffer);
@@ -214,7 +214,7 @@ namespace ZendeLor
             DOWNLOADMEMORY* download = pDownload;
             if (null != download)
             {
-                buffer = *((Byte**)(((Byte*)download) + 2));
+                buffer = download->pData;
                 if (null != buffer)
                 {
                     CRuntime.free(buffer);
@@ -234,20 +234,20 @@ namespace ZendeLor
             DOWNLOADMEMORY* download = pDownload;
             if (null != download)
             {
-                if (*((Byte**)(((Byte*)download) + 2)) != null)
+                if (download->pData != null)
                 {
-                    size = *((Int64*)(((Byte*)download) + 18));
+                    size = download->Size;
                     if (0 != size)
                     {
                         // Data is returned only after the whole block has arrived, so a partial
                         // download yields null rather than a short array.
-                        if (*((Int64*)(((Byte*)download) + 10)) == size)
+                        if (download->Position == size)
                         {
                             // The size is cast to int, so the copy holds at most Int32.MaxValue
                             // bytes.
                             result = new Byte[(int)size];
-                            source = new IntPtr(*((Byte**)(((Byte*)download) + 2)));
-                            Marshal.Copy(source, result, 0, (Int32)(*((Int64*)(((Byte*)pDownload) + 18))));
+                            source = new IntPtr(download->pData);
+                            Marshal.Copy(source, result, 0, (Int32)(pDownload->Size));
                             return result;
 
                         }
@@ -306,7 +306,7 @@ namespace ZendeLor
                         chunk = 10000;
                         offset = 0;
                         buffer = new Byte[10000];
-                        byte* target = *((Byte**)(((Byte*)download) + 2));
+                        byte* target = download->pData;
                         try
                         {
                             while (offset < Size)
@@ -341,7 +341,7 @@ namespace ZendeLor
                         // Position is the count of bytes read, so after a short read Complete is
                         // false and ToArray returns null.
                         download = memory.pDownload;
-                        *((Int64*)(((Byte*)download) + 10)) = offset;
+                        download->Position = offset;
                         return memory;
                     }
                 }
@@ -380,7 +380,7 @@ namespace ZendeLor
                         chunk = 10000;
                         offset = 0;
                         buffer = new Byte[10000];
-                        byte* target = *((Byte**)(((Byte*)download) + 2));
+                        byte* target = download->pData;
                         try
                         {
                             while (offset < Size)
@@ -407,7 +407,7 @@ namespace ZendeLor
                         }
                         // As in FromStream, the position is the count of bytes read.
                         download = memory.pDownload;
-                        *((Int64*)(((Byte*)download) + 10)) = offset;
+                        download->Position = offset;
                         return memory;
                     }
                 }
@@ -434,7 +434,7 @@ namespace ZendeLor
                 {
                     try
                     {
-                        destination = new IntPtr(*((Byte**)(((Byte*)memory.pDownload) + 2)));
+                        destination = new IntPtr(memory.pDownload->pData);
                         Marshal.Copy(ByteArray, 0, destination, ByteArray.Length);
                     }
                     catch (Exception)
@@ -443,7 +443,7 @@ namespace ZendeLor
                         return null;
                     }
                     download = memory.pDownload;
-                    *((Int64*)(((Byte*)download) + 10)) = *((Int64*)(((Byte*)download) + 18));
+                    download->Position = download->Size;
                     return memory;
                 }
             }
