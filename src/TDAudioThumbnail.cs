@@ -532,30 +532,30 @@ namespace ZendeLor
         private unsafe bool GetAsfContentDescription(byte* pMem, ulong Offset, ulong HeaderSize)
         {
             ASFCONTENT* pContent = (ASFCONTENT*)(Offset + pMem);
-            ulong ContentSize = (ulong)pContent->DataSize + Offset;
+            ulong ContentSize = (ulong)pContent->ObjectSize + Offset;
             if (ContentSize > HeaderSize) { MyHasError = true; return false; }
             Offset = Offset + 34;
-            if (((ulong)pContent->Title1Size + (ulong)pContent->Artist1Size + (ulong)pContent->Title2Size + (ulong)pContent->Artist2Size + (ulong)pContent->Description1Size + Offset) > ContentSize) 
+            if (((ulong)pContent->TitleSize + (ulong)pContent->AuthorSize + (ulong)pContent->CopyrightSize + (ulong)pContent->DescriptionSize + (ulong)pContent->RatingSize + Offset) > ContentSize) 
             { MyHasError = true; return false; }
-            if (pContent->Title1Size <= 2) MyTitle = string.Empty;
+            if (pContent->TitleSize <= 2) MyTitle = string.Empty;
             else
             {
                 MyHasInfoText = true;
-                MyTitle = new string((char*)(Offset + pMem), 0, (pContent->Title1Size >> 1) - 1);
+                MyTitle = new string((char*)(Offset + pMem), 0, (pContent->TitleSize >> 1) - 1);
             }
-            Offset = Offset + pContent->Title1Size;
-            if (pContent->Artist1Size <= 2) MyArtist = string.Empty;
+            Offset = Offset + pContent->TitleSize;
+            if (pContent->AuthorSize <= 2) MyArtist = string.Empty;
             else
             {
                 MyHasInfoText = true;
-                MyArtist = new string((char*)(Offset + pMem), 0, (pContent->Artist1Size >> 1) - 1);
+                MyArtist = new string((char*)(Offset + pMem), 0, (pContent->AuthorSize >> 1) - 1);
             }
-            Offset = Offset + pContent->Artist1Size;
-            if (pContent->Title2Size <= 2) MyCopyright = string.Empty;
+            Offset = Offset + pContent->AuthorSize;
+            if (pContent->CopyrightSize <= 2) MyCopyright = string.Empty;
             else
             {
                 MyHasInfoText = true;
-                MyCopyright = new string((char*)(Offset + pMem), 0, (pContent->Title2Size >> 1) - 1);
+                MyCopyright = new string((char*)(Offset + pMem), 0, (pContent->CopyrightSize >> 1) - 1);
             }
             MyHasAsfContent = true;
             return true;

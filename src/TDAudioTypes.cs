@@ -34,12 +34,12 @@ namespace ZendeLor
     internal struct ASFCONTENT
     {
         public Guid ObjectID;
-        public ulong DataSize;
-        public ushort Title1Size;
-        public ushort Artist1Size;
-        public ushort Title2Size;
-        public ushort Artist2Size;
-        public ushort Description1Size;
+        public ulong ObjectSize;
+        public ushort TitleSize;
+        public ushort AuthorSize;
+        public ushort CopyrightSize;
+        public ushort DescriptionSize;
+        public ushort RatingSize;
     }
 
     /// <summary>
