@@ -488,8 +488,7 @@ namespace ZendeLor
                 ulong End = Offset + Size;
                 byte* pos = pMem + Offset;
 		        /* image type? */
-		        TDAudioImageType ImageType = (TDAudioImageType)(*pos);
-		        MyImageType = ImageType;
+		        MyImageType = (TDAudioImageType)(*pos);
 		        /* byteCount */
 		        uint byteCount = *(uint*)(pos + 1); Offset = Offset + 5;
 		        /* Type */
@@ -508,8 +507,7 @@ namespace ZendeLor
 		        System.IntPtr pSrc = new IntPtr(Offset + pMem);
 		        Marshal.Copy(pSrc, bytes, 0, (int)byteCount);
 		        MemoryStream memStream = new MemoryStream(bytes, 0, (int)byteCount);
-		        Bitmap bmpOut = new Bitmap(memStream);
-		        MyImage = bmpOut;
+		        MyImage = new Bitmap(memStream);
             }
             catch (Exception e)
             {
@@ -532,10 +530,10 @@ namespace ZendeLor
         private unsafe bool GetAsfContentDescription(byte* pMem, ulong Offset, ulong HeaderSize)
         {
             ASFCONTENT* pContent = (ASFCONTENT*)(Offset + pMem);
-            ulong ContentSize = (ulong)pContent->ObjectSize + Offset;
-            if (ContentSize > HeaderSize) { MyHasError = true; return false; }
+            ulong ContentEnd = (ulong)pContent->ObjectSize + Offset;
+            if (ContentEnd > HeaderSize) { MyHasError = true; return false; }
             Offset = Offset + 34;
-            if (((ulong)pContent->TitleSize + (ulong)pContent->AuthorSize + (ulong)pContent->CopyrightSize + (ulong)pContent->DescriptionSize + (ulong)pContent->RatingSize + Offset) > ContentSize) 
+            if (((ulong)pContent->TitleSize + (ulong)pContent->AuthorSize + (ulong)pContent->CopyrightSize + (ulong)pContent->DescriptionSize + (ulong)pContent->RatingSize + Offset) > ContentEnd) 
             { MyHasError = true; return false; }
             if (pContent->TitleSize <= 2) MyTitle = string.Empty;
             else
@@ -737,18 +735,18 @@ namespace ZendeLor
 				            if (MyUseInfoAudio)
 				            {
 					            if (size == 0) { MyHasError = true; return false; }
-					            ulong iRiffByteCount = (ulong)(size) + Offset;
-					            if (iRiffByteCount > HeaderSize) { MyHasError = true; return false; }
-					            if (!GetRiffWaveInfo(pMem, Offset, iRiffByteCount)) return false;
+					            ulong fmtEnd = (ulong)(size) + Offset;
+					            if (fmtEnd > HeaderSize) { MyHasError = true; return false; }
+					            if (!GetRiffWaveInfo(pMem, Offset, fmtEnd)) return false;
 				            }
 				            break;
 			            case 0x5453494C:
 				            if (MyUseInfoText)
 				            {
 					            if (size == 0) { MyHasError = true; return false; }
-					            ulong iListByteCount = (ulong)(size) + Offset;
-					            if (iListByteCount > HeaderSize) { MyHasError = true; return false; }
-					            else if (sizes[2] == 0x4F464E49) MyHasRiffInfoText = GetRiffInfo(pMem, Offset + 4, iListByteCount);
+					            ulong listEnd = (ulong)(size) + Offset;
+					            if (listEnd > HeaderSize) { MyHasError = true; return false; }
+					            else if (sizes[2] == 0x4F464E49) MyHasRiffInfoText = GetRiffInfo(pMem, Offset + 4, listEnd);
 				            }
 				            break;
 		            }
@@ -928,8 +926,7 @@ namespace ZendeLor
 		        MyImageMIME = sMime;
 		        if (Size == 0) return null;
 		        /* ImageType */
-		        TDAudioImageType ImageType = (TDAudioImageType) (*((byte*)(Offset + pMem)));
-		        MyImageType = ImageType;
+		        MyImageType = (TDAudioImageType) (*((byte*)(Offset + pMem)));
 		        Offset = Offset + 1;
 		        Size = Size - 1; if (Size == 0) return null;
 		        /* Description */
@@ -937,8 +934,7 @@ namespace ZendeLor
 		        MyImageDescription = sDescription;
 		        if (Size == 0) return null;
 		        byte[] bytes = new byte[(int)Size];
-		        System.IntPtr pSourceX = new IntPtr(Offset + pMem);
-		        Marshal.Copy(pSourceX, bytes, 0, (int)Size);
+		        Marshal.Copy(new IntPtr(Offset + pMem), bytes, 0, (int)Size);
 		        MemoryStream memStream = new MemoryStream(bytes, 0, (int)Size);
 		        bmpOut = new Bitmap(memStream);
 		        // libgdiplus reports a stream it can't decode only when the bitmap is first used.
@@ -955,25 +951,24 @@ namespace ZendeLor
         [return: MarshalAs(UnmanagedType.U1)]
         private unsafe bool GetID3Header(byte* pMem, ulong Offset, uint HeaderSize)
         {
-            ulong olddwTagSize = HeaderSize;
+            ulong tagEnd = HeaderSize;
             ulong workOffset = Offset;
-            if (olddwTagSize > workOffset)
+            if (tagEnd > workOffset)
             {
                 do
                 {
-                    /* Read Fields and convert to tagsize */
+                    /* Read Fields and convert to framesize */
                     uint* ids = (uint*)(workOffset + pMem);
                     /* From version 4 on frame sizes are syncsafe, 7 bits a byte */
                     uint scale = (*(byte*)(pMem + 3) >= 4) ? 128u : 256u;
-                    uint tagSize = (uint)(((((((*(byte*)(pMem + (ulong)(workOffset + 4))) * scale) 
+                    uint frameSize = (uint)(((((((*(byte*)(pMem + (ulong)(workOffset + 4))) * scale) 
                         + *(byte*)(pMem + (ulong)(workOffset + 5))) * scale) 
                         + *(byte*)(pMem + (ulong)(workOffset +6))) * scale) + *(byte*)(pMem + (ulong)(workOffset +7)));
                     byte flags1 = *(byte*)(pMem + (ulong)(workOffset +8));
                     byte flags2 = *(byte*)(pMem + (ulong)(workOffset +9));
                     workOffset = workOffset + 10;
-                    ulong frameSize = tagSize;
                     ulong nextOffsetFrame = frameSize + workOffset;
-                    if (nextOffsetFrame > olddwTagSize) { MyHasError = true; return false; }
+                    if (nextOffsetFrame > tagEnd) { MyHasError = true; return false; }
                     
                     switch ((uint)ids[0])
                     {
@@ -982,52 +977,52 @@ namespace ZendeLor
                             return true;
                         case 0x32455054:
                             /* TPE2 */
-                            if (MyUseInfoText) MyBand = GetID3Text(pMem, workOffset, tagSize);
+                            if (MyUseInfoText) MyBand = GetID3Text(pMem, workOffset, frameSize);
                             break;
                         case 0x31455054:
                             /* TPE1 */
-                            if (MyUseInfoText) MyArtist = GetID3Text(pMem, workOffset, tagSize);
+                            if (MyUseInfoText) MyArtist = GetID3Text(pMem, workOffset, frameSize);
                             break;
                         case 0x32544954: 
                             /* TIT2 */
-                            if (MyUseInfoText) MyTitle = GetID3Text(pMem, workOffset, tagSize);
+                            if (MyUseInfoText) MyTitle = GetID3Text(pMem, workOffset, frameSize);
                             break;
                         case 0x424C4154: 
                             /* TALB */
-					        if (MyUseInfoText) MyAlbum = GetID3Text(pMem, workOffset, tagSize);
+					        if (MyUseInfoText) MyAlbum = GetID3Text(pMem, workOffset, frameSize);
                             break;
                         case 0x504F4354: 
                             /* TCOP */
-					        if (MyUseInfoText) MyCopyright = GetID3Text(pMem, workOffset, tagSize);
+					        if (MyUseInfoText) MyCopyright = GetID3Text(pMem, workOffset, frameSize);
                             break;
                         case 0x4B435254: 
                             /* TRCK */
-					        if (MyUseInfoText) MyNumber = GetID3Text(pMem, workOffset, tagSize);
+					        if (MyUseInfoText) MyNumber = GetID3Text(pMem, workOffset, frameSize);
                             break;
                         case 0x4E4F4354: 
                             /* TCON */
-					        if (MyUseInfoText) MyGenre = GetID3Text(pMem, workOffset, tagSize);
+					        if (MyUseInfoText) MyGenre = GetID3Text(pMem, workOffset, frameSize);
                             break;
                         case 0x43495041:  
                             /* APIC */
-					        if (MyUseImage) MyImage = GetID3Image(pMem, workOffset, tagSize);
+					        if (MyUseImage) MyImage = GetID3Image(pMem, workOffset, frameSize);
                             break;
                         case 0x52455954: 
                             /* TYER */
-                            if (MyUseInfoText) MyYear = GetID3Text(pMem, workOffset, tagSize);
+                            if (MyUseInfoText) MyYear = GetID3Text(pMem, workOffset, frameSize);
                             break;
 				        default:
 					        if (MyUseInfoExtra)
 					        {
-						        byte[] bytes = new byte[(int)tagSize];
+						        byte[] bytes = new byte[(int)frameSize];
 						        System.IntPtr pSource2 = new IntPtr(workOffset + pMem);
-						        Marshal.Copy(pSource2, bytes, 0, (int)tagSize);
+						        Marshal.Copy(pSource2, bytes, 0, (int)frameSize);
 						        MyInfoExtraList.Add(new TDAudioInfoExtra(*ids, workOffset, frameSize, flags1, flags2, bytes));
 					        }
 					        break;
 				    }
 				    workOffset = nextOffsetFrame;
-                } while (olddwTagSize > workOffset);
+                } while (tagEnd > workOffset);
             }
             return true;
         }
@@ -1042,21 +1037,19 @@ namespace ZendeLor
             MyHasMP3SyncWord = b;
             if (!b) return false;
             MyMP3Mpeg = (TDMP3Mpeg)(iHeader & 0x00080000);
-            uint iTemp = iHeader & 0x00060000;
-		    MyMP3Layer = (TDMP3Layer)iTemp;
-            bool b2 = (((iHeader >> 16) & 1) == 0);
-		    MyMP3ProtectedByCRC = b2;
-            uint iTemp2 = (iHeader & 0x0000f000);
-		    MP3BitRateMpeg1 = (TDMP3BitRateMpeg1)iTemp2;
-		    MyMP3BitRateMpeg2 = (TDMP3BitRateMpeg2)iTemp2;
-            uint iTemp3 = iHeader & 0x00000c00;
-		    MP3SampleFreq = (TDMP3SampleFreq)iTemp3;
+            uint layer = iHeader & 0x00060000;
+		    MyMP3Layer = (TDMP3Layer)layer;
+		    MyMP3ProtectedByCRC = (((iHeader >> 16) & 1) == 0);
+            uint bitRate = (iHeader & 0x0000f000);
+		    MP3BitRateMpeg1 = (TDMP3BitRateMpeg1)bitRate;
+		    MyMP3BitRateMpeg2 = (TDMP3BitRateMpeg2)bitRate;
+            uint sampleFreq = iHeader & 0x00000c00;
+		    MP3SampleFreq = (TDMP3SampleFreq)sampleFreq;
             MyMP3Mode = (TDMP3Mode)(iHeader & 0x000000c0);
-            bool b3 =(((iHeader >> 3) &1) == 1);
-		    MyMP3Copyright = b3;
+		    MyMP3Copyright =(((iHeader >> 3) &1) == 1);
             MyMP3Orginal = (TDMP3Orginal)(iHeader & 0x00000004);
             /* Check for bad values */
-		    if ((iTemp != 0) && (iTemp2 != 0) && (iTemp2 != 0x0000f000) && (iTemp3 != 0x00000c00)) return true;
+		    if ((layer != 0) && (bitRate != 0) && (bitRate != 0x0000f000) && (sampleFreq != 0x00000c00)) return true;
             MyHasError = true;
 		    return false;
         }
