@@ -675,7 +675,7 @@ namespace ZendeLor
             {
 	            do 
 	            {
-		            uint* ids = (uint*)(Offset + pMem); id = (uint)ids[0]; size = (uint)ids[1]; Offset = Offset + 8;
+		            uint* ids = (uint*)(Offset + pMem); id = ids[0]; size = ids[1]; Offset = Offset + 8;
 		            if (size == 0) { MyHasError = true; return false; }
 		            chunkSize = size;   
 		            if ((chunkSize + Offset) > InfoSize) { MyHasError = true; return false; }
@@ -712,8 +712,8 @@ namespace ZendeLor
 	        MyHasInfoAudio = true;
 	        MyAudioFormat = p->FormatTag; 
 	        MyNumChannels = p->nChannels;
-	        MySampleRate = (uint)p->nSamplesPerSec;
-	        MyByteRate = (uint)p->nAvgBytesPerSec;
+	        MySampleRate = p->nSamplesPerSec;
+	        MyByteRate = p->nAvgBytesPerSec;
 	        MyBlockAlign = p->nBlockAlign;
 	        MyBitsPerSample = p->nBitsPerSample;
             return true;
@@ -727,7 +727,7 @@ namespace ZendeLor
 	            do 
 	            {
 		            uint* sizes = (uint*)(Offset + pMem);
-		            uint size = (uint)sizes[1];
+		            uint size = sizes[1];
 		            Offset = Offset + 8;
 		            switch (sizes[0])
 		            {
@@ -960,17 +960,17 @@ namespace ZendeLor
                     /* Read Fields and convert to framesize */
                     uint* ids = (uint*)(workOffset + pMem);
                     /* From version 4 on frame sizes are syncsafe, 7 bits a byte */
-                    uint scale = (*(byte*)(pMem + 3) >= 4) ? 128u : 256u;
-                    uint frameSize = (uint)(((((((*(byte*)(pMem + (ulong)(workOffset + 4))) * scale) 
-                        + *(byte*)(pMem + (ulong)(workOffset + 5))) * scale) 
-                        + *(byte*)(pMem + (ulong)(workOffset +6))) * scale) + *(byte*)(pMem + (ulong)(workOffset +7)));
-                    byte flags1 = *(byte*)(pMem + (ulong)(workOffset +8));
-                    byte flags2 = *(byte*)(pMem + (ulong)(workOffset +9));
+                    uint scale = (*(pMem + 3) >= 4) ? 128u : 256u;
+                    uint frameSize = (((((((*(pMem + (workOffset + 4))) * scale) 
+                        + *(pMem + (workOffset + 5))) * scale) 
+                        + *(pMem + (workOffset +6))) * scale) + *(pMem + (workOffset +7)));
+                    byte flags1 = *(pMem + (workOffset +8));
+                    byte flags2 = *(pMem + (workOffset +9));
                     workOffset = workOffset + 10;
                     ulong nextOffsetFrame = frameSize + workOffset;
                     if (nextOffsetFrame > tagEnd) { MyHasError = true; return false; }
                     
-                    switch ((uint)ids[0])
+                    switch (ids[0])
                     {
                         case 0:
                             /* Padding */
