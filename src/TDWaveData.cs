@@ -181,7 +181,7 @@ namespace ZendeLor
                 {
                     return 0L;
                 }
-                return (long)MyDataSize * 10000000L / (long)(uint)header->dwAvgBytesPerSec;
+                return (long)MyDataSize * TimeSpan.TicksPerSecond / (long)header->dwAvgBytesPerSec;
             }
         }
 
@@ -194,7 +194,7 @@ namespace ZendeLor
                 {
                     return default(TimeSpan);
                 }
-                return new TimeSpan((long)MyDataSize * 10000000L / (long)(uint)header->dwAvgBytesPerSec);
+                return new TimeSpan((long)MyDataSize * TimeSpan.TicksPerSecond / (long)header->dwAvgBytesPerSec);
             }
         }
 
@@ -628,7 +628,7 @@ namespace ZendeLor
             if (offset >= 0 && offset + 3 <= MyDataSize)
             {
                 byte* sample = this.pData + offset;
-                int value = (int)(sample[2] * 256 + sample[1]) * 256 + (int)(*sample);
+                int value = (sample[2] * 256 + sample[1]) * 256 + (int)(*sample);
                 if ((value & 8388608) != 0)
                 {
                     value = (value & 8388607) - 8388608;
