@@ -820,8 +820,8 @@ namespace ZendeLor
             }
             else
             {
-                byte unicodeEncode = *(byte*)pSource;
-                if ((0xff == unicodeEncode) && (0xfe == *(byte*)(pSource + 1)))
+                byte firstByte = *pSource;
+                if ((0xff == firstByte) && (0xfe == *(pSource + 1)))
                 {
                     byte[] bytes = new byte[size - 2];
                     System.IntPtr pSource2 = new IntPtr(pSource + 2);
@@ -833,7 +833,7 @@ namespace ZendeLor
                     MyHasInfoText = true;
                     return result;
                 }
-                else if ((0xfe == unicodeEncode) && (0xff == *(byte*)(pSource + 1)))
+                else if ((0xfe == firstByte) && (0xff == *(pSource + 1)))
                 {
                     byte[] bytes = new byte[size - 2];
                     System.IntPtr pSource2 = new IntPtr(pSource + 2);
