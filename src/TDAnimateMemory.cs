@@ -80,7 +80,7 @@ public unsafe class TDAnimateMemory: IDisposable
 	{
 		this.Dispose(false);
 	}
-	private void _Dispose()
+	private void ReleaseOnDispose()
 	{
 		if (this.pMem != null)
 		{
@@ -89,7 +89,7 @@ public unsafe class TDAnimateMemory: IDisposable
 			this.MyFrames = 0;
 		}
 	}
-	private void _Dispose0()
+	private void ReleaseOnFinalize()
 	{
 		if (this.pMem != null)
 		{
@@ -153,11 +153,10 @@ public unsafe class TDAnimateMemory: IDisposable
 		byte* pe = p + (Int32)ByteSize;
 		ANIMATEMEMORY* p4;
 		ANIMATEMEMORY* p3 = this.pMem;
-		ANIMATEMEMORY* pb = p3;
 		p4 = (ANIMATEMEMORY*)(((byte*)p3 + this.MyFrames * sizeof(ANIMATEMEMORY)));
 		if (p < pe)
 		{
-			p1 = pb;
+			p1 = p3;
 			while (true)
 			{
 				// Returns false when the encoded data holds more records than the array has
@@ -167,7 +166,7 @@ public unsafe class TDAnimateMemory: IDisposable
 				// Each case's byte step must match the sizes in GetFileMemorySize and the layouts
 				// in GetFileMemory: type 0 is 1 byte, type 1 is 5, types 2–4 are 9, type 5 is 7,
 				// and types 6–8 are 11.
-				switch (*(byte*)p)
+				switch (*p)
 				{
 					case 0:
 						p1->Type = 0;
@@ -323,7 +322,7 @@ public unsafe class TDAnimateMemory: IDisposable
 	{
 		if (Position >= 0 && Position < this.MyFrames)
 		{
-			*(byte*)((byte*)pMem + Position * sizeof(ANIMATEMEMORY)) = Type;
+			*((byte*)pMem + Position * sizeof(ANIMATEMEMORY)) = Type;
 		}
 	}
 	// • 用 value，替换指定位置个数的元素的 Type
@@ -601,8 +600,8 @@ public unsafe class TDAnimateMemory: IDisposable
 		{
 			// The buffer must hold at least the encoded size. Writes are not checked against its
 			// end.
-			ZendeLorMemory tm = new ZendeLorMemory((Int64)(ByteSize <= 0 ? (UInt32)((uint)Frames * sizeof(ANIMATEMEMORY)) : ByteSize), false);
-			byte* _pm = (byte*)tm.pMem;
+			ZendeLorMemory tm = new ZendeLorMemory(ByteSize <= 0 ? (UInt32)((uint)Frames * sizeof(ANIMATEMEMORY)) : ByteSize, false);
+			byte* _pm = tm.pMem;
 			byte* pc = _pm;
 			if (pc == null)
 				return null;
@@ -622,17 +621,17 @@ public unsafe class TDAnimateMemory: IDisposable
 					switch (p[0].Type)
 					{
 						case (Byte)0:
-							*(byte*)pc = (byte)0;
+							*pc = (byte)0;
 							pc += 1;
 							break;
 						case (Byte)1:
-							*(byte*)pc = (byte)1;
+							*pc = (byte)1;
 							*(short*)(pc + 1) = p[0].PosX;
 							*(short*)(pc + 3) = p[0].PosY;
 							pc += 5;
 							break;
 						case (Byte)2:
-							*(byte*)pc = (byte)2;
+							*pc = (byte)2;
 							*(short*)(pc + 1) = p[0].PosX;
 							*(short*)(pc + 3) = p[0].PosY;
 							*(short*)(pc + 5) = p[0].Width;
@@ -640,7 +639,7 @@ public unsafe class TDAnimateMemory: IDisposable
 							pc += 9;
 							break;
 						case (Byte)3:
-							*(byte*)pc = (byte)3;
+							*pc = (byte)3;
 							*(short*)(pc + 1) = p[0].PosX;
 							*(short*)(pc + 3) = p[0].PosY;
 							*(short*)(pc + 5) = p[0].Width;
@@ -648,7 +647,7 @@ public unsafe class TDAnimateMemory: IDisposable
 							pc += 9;
 							break;
 						case (Byte)4:
-							*(byte*)pc = (byte)4;
+							*pc = (byte)4;
 							*(short*)(pc + 1) = p[0].PosX;
 							*(short*)(pc + 3) = p[0].PosY;
 							*(short*)(pc + 5) = p[0].Width;
@@ -656,14 +655,14 @@ public unsafe class TDAnimateMemory: IDisposable
 							pc += 9;
 							break;
 						case (Byte)5:
-							*(byte*)pc = (byte)5;
+							*pc = (byte)5;
 							*(short*)(pc + 1) = p[0].PosX;
 							*(short*)(pc + 3) = p[0].PosY;
 							*(short*)(pc + 5) = p[0].Index;
 							pc += 7;
 							break;
 						case (Byte)6:
-							*(byte*)pc = (byte)6;
+							*pc = (byte)6;
 							*(short*)(pc + 1) = p[0].PosX;
 							*(short*)(pc + 3) = p[0].PosY;
 							*(short*)(pc + 5) = p[0].Width;
@@ -672,7 +671,7 @@ public unsafe class TDAnimateMemory: IDisposable
 							pc += 11;
 							break;
 						case (Byte)7:
-							*(byte*)pc = (byte)7;
+							*pc = (byte)7;
 							*(short*)(pc + 1) = p[0].PosX;
 							*(short*)(pc + 3) = p[0].PosY;
 							*(short*)(pc + 5) = p[0].Width;
@@ -681,7 +680,7 @@ public unsafe class TDAnimateMemory: IDisposable
 							pc += 11;
 							break;
 						case (Byte)8:
-							*(byte*)pc = (byte)8;
+							*pc = (byte)8;
 							*(short*)(pc + 1) = p[0].PosX;
 							*(short*)(pc + 3) = p[0].PosY;
 							*(short*)(pc + 5) = p[0].Width;
@@ -751,7 +750,7 @@ public unsafe class TDAnimateMemory: IDisposable
 			}
 			return;
 		}
-		this._Dispose0();
+		this.ReleaseOnFinalize();
 	}
 	public void Dispose()
 	{
