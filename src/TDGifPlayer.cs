@@ -174,7 +174,7 @@ public partial class TDGifPlayer : IDisposable
                     {
                         // Stops at the first decode failure but still sets the index to target
                         // below.
-                        if (!GetCurrectFrame(index))
+                        if (!GetCurrentFrame(index))
                             break;
                         index = index + 1;
                     }
@@ -209,11 +209,7 @@ public partial class TDGifPlayer : IDisposable
     {
         get
         {
-            Size size;
-            int width = MyWidth;
-            int height = MyHeight;
-            size = new Size(width, height);
-            return size;
+            return new Size(MyWidth, MyHeight);
         }
     }
     public float PixelAspectRatio
@@ -366,7 +362,7 @@ public partial class TDGifPlayer : IDisposable
         }
         // The canvas is filled before frame 0 is drawn so uncovered pixels show the back color.
         FillImage(MyBackColor);
-        if (!GetCurrectFrame(0))
+        if (!GetCurrentFrame(0))
         {
             Release();
             return false;
@@ -419,7 +415,7 @@ public partial class TDGifPlayer : IDisposable
             return false;
         }
         FillImage(MyBackColor);
-        if (!GetCurrectFrame(0))
+        if (!GetCurrentFrame(0))
         {
             Release();
             return false;
@@ -474,7 +470,7 @@ public partial class TDGifPlayer : IDisposable
             return false;
         }
         FillImage(MyBackColor);
-        if (!GetCurrectFrame(0))
+        if (!GetCurrentFrame(0))
         {
             Release();
             return false;
@@ -536,7 +532,7 @@ public partial class TDGifPlayer : IDisposable
         MyState = TDPlayerState.Stop;
         // Frame 0 is redrawn so the stopped player shows the first frame, and UpdateImage reports
         // it once.
-        bool updated = GetCurrectFrame(0);
+        bool updated = GetCurrentFrame(0);
         MyUpdateImage = updated;
         return updated;
     }
@@ -582,7 +578,7 @@ public partial class TDGifPlayer : IDisposable
             { // single play
                 MyPosition = 0;
                 MyState = TDPlayerState.Stop;
-                if (GetCurrectFrame(0))
+                if (GetCurrentFrame(0))
                 {
                     return TDFrameState.Ended;
                 }
@@ -591,7 +587,7 @@ public partial class TDGifPlayer : IDisposable
             // update time for repeat
             MyFrameTime = now;
         }
-        if (GetCurrectFrame(MyFrameIndex))
+        if (GetCurrentFrame(MyFrameIndex))
             return TDFrameState.Video;
         return TDFrameState.Error;
     }
@@ -705,7 +701,7 @@ public partial class TDGifPlayer : IDisposable
     /// at its rectangle.
     /// </summary>
     [return: MarshalAs(UnmanagedType.U1)]
-    unsafe private bool GetCurrectFrame(int Index)
+    unsafe private bool GetCurrentFrame(int Index)
     {
         Rectangle rect;
         TDAnimateDisposal disposal;
