@@ -115,11 +115,7 @@ public partial class TDAnimatePlayer : IDisposable
     {
         get
         {
-            Size size;
-            int width = MyWidth;
-            int height = MyHeight;
-            size = new Size(width, height);
-            return size;
+            return new Size(MyWidth, MyHeight);
         }
     }
     public float PixelAspectRatio
@@ -373,7 +369,7 @@ public partial class TDAnimatePlayer : IDisposable
             return true;
         }
         // Ticks are 100 ns, so 10000 ticks make one ms; a gap of 250000 ticks gives a 25 ms wait.
-        waitTime = (int)((frameTime - now) / 10000L); // in ms
+        waitTime = (int)((frameTime - now) / TimeSpan.TicksPerMillisecond); // in ms
         // Returns true only when the whole wait fits in TimeOut; otherwise it sleeps TimeOut and
         // reports false so the caller can check again.
         if (TimeOut >= waitTime)
@@ -415,7 +411,7 @@ public partial class TDAnimatePlayer : IDisposable
             {
                 do
                 {
-                    if ( !GetCurrectFrame(MyFrameIndex) )
+                    if ( !GetCurrentFrame(MyFrameIndex) )
                     {
                         return TDFrameState.Error;
                     }
@@ -438,7 +434,7 @@ public partial class TDAnimatePlayer : IDisposable
             }
         }
         // load and update active frame
-        if ( !GetCurrectFrame(MyFrameIndex) )
+        if ( !GetCurrentFrame(MyFrameIndex) )
         {
             return TDFrameState.Error;
         }
@@ -493,7 +489,7 @@ public partial class TDAnimatePlayer : IDisposable
     /// 0, leaving out the frames that restore to previous.
     /// </summary>
     [return: MarshalAs(UnmanagedType.U1)]
-    unsafe private bool GetCurrectFrame(int Index)
+    unsafe private bool GetCurrentFrame(int Index)
     {
         Rectangle rect;
         TDAnimateDisposal disposal;
