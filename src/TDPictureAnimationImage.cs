@@ -25,18 +25,16 @@ namespace ZendeLor
 
 		public void Release()
 		{
-			ZendeLorImage zendeLorImage;
 			unsafe
 			{
 				ZendeLorImage image = Image;
 				if (image != null)
 				{
-					zendeLorImage = image;
 					// pMem is set to null after free, so a second Release skips the free.
-					if (zendeLorImage.pMem != null)
+					if (image.pMem != null)
 					{
-						CRuntime.free(zendeLorImage.pMem);
-						zendeLorImage.pMem = null;
+						CRuntime.free(image.pMem);
+						image.pMem = null;
 					}
 				}
 				// The reference is cleared even when no buffer was held.

@@ -23,19 +23,17 @@ namespace ZendeLor
 
 		public void Release()
 		{
-			TDAnimateMemory tDAnimateMemory;
 			unsafe
 			{
 				TDAnimateMemory memory = Memory;
 				if (memory != null)
 				{
-					tDAnimateMemory = memory;
 					// MyFrames is reset with the buffer so no frame count outlives its memory.
-					if (tDAnimateMemory.pMem != null)
+					if (memory.pMem != null)
 					{
-						CRuntime.free(tDAnimateMemory.pMem);
-						tDAnimateMemory.pMem = null;
-						tDAnimateMemory.MyFrames = 0;
+						CRuntime.free(memory.pMem);
+						memory.pMem = null;
+						memory.MyFrames = 0;
 					}
 				}
 				Memory = null;

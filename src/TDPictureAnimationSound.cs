@@ -23,20 +23,18 @@ namespace ZendeLor
 
 		public void Release()
 		{
-			TDSoundMemory tDSoundMemory;
 			unsafe
 			{
 				TDSoundMemory memory = Memory;
 				if (memory != null)
 				{
-					tDSoundMemory = memory;
 					// Clearing pMem and MyByteSize after free keeps a repeat release from freeing
 					// the buffer twice.
-					if (tDSoundMemory.pMem != null)
+					if (memory.pMem != null)
 					{
-						CRuntime.free(tDSoundMemory.pMem);
-						tDSoundMemory.pMem = null;
-						tDSoundMemory.MyByteSize = 0;
+						CRuntime.free(memory.pMem);
+						memory.pMem = null;
+						memory.MyByteSize = 0;
 					}
 				}
 				Memory = null;

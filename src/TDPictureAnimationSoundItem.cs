@@ -24,7 +24,6 @@ namespace ZendeLor
 
 		public void Release()
 		{
-			TDAnimateSoundMemory tDAnimateSoundMemory;
 			// The player is released before its position buffer is freed.
 			TDSoundPlayer player = Player;
 			if (player != null)
@@ -37,15 +36,14 @@ namespace ZendeLor
 				TDAnimateSoundMemory memory = Memory;
 				if (memory != null)
 				{
-					tDAnimateSoundMemory = memory;
 					// Frame counts are zeroed only when the buffer was present, so a missing
 					// buffer leaves them as they were.
-					if (tDAnimateSoundMemory.pPosition != null)
+					if (memory.pPosition != null)
 					{
-						CRuntime.free(tDAnimateSoundMemory.pPosition);
-						tDAnimateSoundMemory.pPosition = null;
-						tDAnimateSoundMemory.MyFrames = 0;
-						tDAnimateSoundMemory.MyFrameCount = 0;
+						CRuntime.free(memory.pPosition);
+						memory.pPosition = null;
+						memory.MyFrames = 0;
+						memory.MyFrameCount = 0;
 					}
 				}
 				Memory = null;
