@@ -41,17 +41,17 @@ namespace ZendeLor
         {
             if (PixelAspectRatio != 0)
             {
-                float PARf, PARi;
-                PARi = PixelAspectRatio;
-                PARf = System.Convert.ToSingle((PARi + 15) * 0.015625f);
-                MyPixelAspectRatio = PARf;
+                float ratio, aspect;
+                aspect = PixelAspectRatio;
+                ratio = System.Convert.ToSingle((aspect + 15) * 0.015625f);
+                MyPixelAspectRatio = ratio;
 
                 // The branch tests the raw integer, so every value of 2 or more divides the
                 // height, and only values of 1 or below multiply the width.
-                if (PARi > 1.0f)
-                    MyHeight = System.Convert.ToInt32(MyHeight / PARf);
+                if (aspect > 1.0f)
+                    MyHeight = System.Convert.ToInt32(MyHeight / ratio);
                 else
-                    MyWidth = System.Convert.ToInt32(MyWidth * PARf);
+                    MyWidth = System.Convert.ToInt32(MyWidth * ratio);
             }
         }
 
