@@ -272,7 +272,7 @@ namespace ZendeLor
             
             // Rectangles are truncated toward zero, so fractional positions and sizes lose their
             // fraction before clipping.
-            int WrideValue = (int)(double)DestRect.Width;
+            int WideValue = (int)(double)DestRect.Width;
             int HighValue = (int)(double)DestRect.Height;
             int SrcWideValue = (int)(double)SrcRect.Width;
             int SrcHighValue = (int)(double)SrcRect.Height;
@@ -284,7 +284,7 @@ namespace ZendeLor
 
             // Returns early when the target rectangle lies entirely off the buffer or the source
             // rectangle lies entirely outside the frame. Partial overlap is clipped below.
-            if (Xe >= DestWidth || Xe + WrideValue <= 0 || Ye >= DestHeight || Ye + HighValue <= 0 ||
+            if (Xe >= DestWidth || Xe + WideValue <= 0 || Ye >= DestHeight || Ye + HighValue <= 0 ||
                 SrcXe >= SrcWidth || SrcXe + SrcWideValue <= 0 || SrcYe >= SrcHeight || SrcYe + SrcHighValue <= 0) return;
 
 
@@ -304,13 +304,13 @@ namespace ZendeLor
                 Xb = Xe;
             }
 
-            if (Xe + WrideValue > DestWidth)
+            if (Xe + WideValue > DestWidth)
             {
                 Xbe = DestWidth;
             }
             else
             {
-                Xbe = WrideValue + Xe;
+                Xbe = WideValue + Xe;
             }
 
             if (Ye < 0)
@@ -736,25 +736,25 @@ namespace ZendeLor
         {
             int Xe = (int)(double)DestRect.X;
             int Ye = (int)(double)DestRect.Y;
-            int WrideValue = (int)(double)DestRect.Width;
+            int WideValue = (int)(double)DestRect.Width;
             int HighValue = (int)(double)DestRect.Height;
             int SrcXe = (int)(double)SrcRect.X;
             int SrcYe = (int)(double)SrcRect.Y;
             int SrcWideValue = (int)(double)SrcRect.Width;
             int SrcHighValue = (int)(double)SrcRect.Height;
 
-            if (WrideValue < 1 || HighValue < 1 || SrcWideValue < 1 || SrcHighValue < 1 ||
+            if (WideValue < 1 || HighValue < 1 || SrcWideValue < 1 || SrcHighValue < 1 ||
                 SrcWidth < 1 || SrcHeight < 1 || DestWidth < 1 || DestHeight < 1) return;
 
             int Xb = Math.Max(0, Xe);
-            int Xbe = Math.Min(DestWidth, Xe + WrideValue);
+            int Xbe = Math.Min(DestWidth, Xe + WideValue);
             int Yb = Math.Max(0, Ye);
             int Ybe = Math.Min(DestHeight, Ye + HighValue);
             if (Xb >= Xbe || Yb >= Ybe) return;
 
-            if (Format == SourceFormat.YUY2) Position.SetYUY2CompressX2(Xb, Xbe, SrcXe, SrcWideValue, Xe, WrideValue);
-            else if (Format == SourceFormat.NV12) Position.SetNV12CompressX2(Xb, Xbe, SrcXe, SrcWideValue, Xe, WrideValue);
-            else Position.SetCompressX2(Xb, Xbe, SrcXe, SrcWideValue, Xe, WrideValue);
+            if (Format == SourceFormat.YUY2) Position.SetYUY2CompressX2(Xb, Xbe, SrcXe, SrcWideValue, Xe, WideValue);
+            else if (Format == SourceFormat.NV12) Position.SetNV12CompressX2(Xb, Xbe, SrcXe, SrcWideValue, Xe, WideValue);
+            else Position.SetCompressX2(Xb, Xbe, SrcXe, SrcWideValue, Xe, WideValue);
             int* pY = (int*)Position.MemoryY.ToPointer();
             int* pU = (int*)Position.MemoryU.ToPointer();
             int* pV = (int*)Position.MemoryV.ToPointer();
@@ -1052,7 +1052,7 @@ namespace ZendeLor
         {
             int Xe = (int)(double)DestRect.X;
             int Ye = (int)(double)DestRect.Y;
-            int WrideValue = (int)(double)DestRect.Width;
+            int WideValue = (int)(double)DestRect.Width;
             int HighValue = (int)(double)DestRect.Height;
             int SrcXe = (int)(double)SrcRect.X;
             int SrcYe = (int)(double)SrcRect.Y;
@@ -1061,10 +1061,10 @@ namespace ZendeLor
 
             // Sizes under 1 would be zero after truncation and would divide by zero below
             // (HighValue is a divisor).
-            if (WrideValue < 1 || HighValue < 1 || SrcWideValue < 1 || SrcHighValue < 1 ||
+            if (WideValue < 1 || HighValue < 1 || SrcWideValue < 1 || SrcHighValue < 1 ||
                 SrcWidth < 1 || SrcHeight < 1 || DestWidth < 1 || DestHeight < 1) return;
 
-            if (Xe >= DestWidth || Xe + WrideValue <= 0 || Ye >= DestHeight || Ye + HighValue <= 0 ||
+            if (Xe >= DestWidth || Xe + WideValue <= 0 || Ye >= DestHeight || Ye + HighValue <= 0 ||
                 SrcXe >= SrcWidth || SrcXe + SrcWideValue <= 0 || SrcYe >= SrcHeight || SrcYe + SrcHighValue <= 0) return;
 
             int Xb;
@@ -1081,13 +1081,13 @@ namespace ZendeLor
                 Xb = Xe;
             }
 
-            if (Xe + WrideValue > DestWidth)
+            if (Xe + WideValue > DestWidth)
             {
                 Xbe = DestWidth;
             }
             else
             {
-                Xbe = WrideValue + Xe;
+                Xbe = WideValue + Xe;
             }
 
             if (Ye < 0)
@@ -1125,7 +1125,7 @@ namespace ZendeLor
             uint* pYUVMemory = ZendeLorGraphics.pYUVMemory;
             int DestWidthBytes = DestWidth * 4;
 
-            Position.SetYUY2(Xb, Xbe, SrcXe, SrcWideValue, Xe, WrideValue);
+            Position.SetYUY2(Xb, Xbe, SrcXe, SrcWideValue, Xe, WideValue);
             pYAddress = (int*)(Position.MemoryY.ToPointer());
             pUAddress = (int*)(Position.MemoryU.ToPointer());
             pVAddress = (int*)(Position.MemoryV.ToPointer());
@@ -1180,27 +1180,27 @@ namespace ZendeLor
         public static void DrawImageYUY2Quality(TDVideoPosition Position, IntPtr SrcMemory, int SrcMemWidth, 
             int SrcWidth, int SrcHeight, RectangleF SrcRect, IntPtr DestMemory, int DestWidth, int DestHeight, RectangleF DestRect)
         {
-            float WrideValue = DestRect.Width;
+            float WideValue = DestRect.Width;
             float HighValue = DestRect.Height;
             float SrcWideValue = SrcRect.Width;
             float SrcHighValue = SrcRect.Height;
 
-            if (WrideValue < 1 || HighValue < 1 || SrcWideValue < 1 || SrcHighValue < 1 ||
+            if (WideValue < 1 || HighValue < 1 || SrcWideValue < 1 || SrcHighValue < 1 ||
                 SrcWidth < 1 || SrcHeight < 1 || DestWidth < 1 || DestHeight < 1) 
                 return;
 
-            if (SrcWideValue <= WrideValue * 2 && SrcHighValue <= HighValue * 2)
+            if (SrcWideValue <= WideValue * 2 && SrcHighValue <= HighValue * 2)
             {
                 // Enlarging only when both axes are at least 1:1, and 1:1 itself takes the 2X
                 // stretch path unless it also reaches 2x. A mix of shrinking and enlarging falls
                 // to DrawImageYUY2.
-                if (SrcWideValue <= WrideValue && SrcHighValue <= HighValue)
+                if (SrcWideValue <= WideValue && SrcHighValue <= HighValue)
                 {
-                    if (SrcWideValue * 2 <= WrideValue && SrcHighValue * 2 <= HighValue)
+                    if (SrcWideValue * 2 <= WideValue && SrcHighValue * 2 <= HighValue)
                     {
-                        if (SrcWideValue * 3 <= WrideValue && SrcHighValue * 3 <= HighValue)
+                        if (SrcWideValue * 3 <= WideValue && SrcHighValue * 3 <= HighValue)
                         {
-                            if (SrcWideValue * 4 <= WrideValue && SrcHighValue * 4 <= HighValue)
+                            if (SrcWideValue * 4 <= WideValue && SrcHighValue * 4 <= HighValue)
                             {
                                 DrawImageYUY2StretchQuality5X(Position, SrcMemory, SrcMemWidth, SrcWidth, SrcHeight, 
                                     SrcRect, DestMemory, DestWidth, DestHeight, DestRect);
@@ -1249,22 +1249,22 @@ namespace ZendeLor
         {
             int Xe = (int)(double)DestRect.X;
             int Ye = (int)(double)DestRect.Y;
-            int WrideValue = (int)(double)DestRect.Width;
+            int WideValue = (int)(double)DestRect.Width;
             int HighValue = (int)(double)DestRect.Height;
             int SrcXe = (int)(double)SrcRect.X;
             int SrcYe = (int)(double)SrcRect.Y;
             int SrcWideValue = (int)(double)SrcRect.Width;
             int SrcHighValue = (int)(double)SrcRect.Height;
 
-            if (WrideValue < 1 || HighValue < 1 || SrcWideValue < 1 || SrcHighValue < 1 ||
+            if (WideValue < 1 || HighValue < 1 || SrcWideValue < 1 || SrcHighValue < 1 ||
                 SrcWidth < 1 || SrcHeight < 1 || DestWidth < 1 || DestHeight < 1)
                 return;
 
-            if (SrcWideValue * 2 <= WrideValue && SrcHighValue * 2 <= HighValue)
+            if (SrcWideValue * 2 <= WideValue && SrcHighValue * 2 <= HighValue)
             {
-                if (SrcWideValue * 5 <= WrideValue && SrcHighValue * 5 <= HighValue)
+                if (SrcWideValue * 5 <= WideValue && SrcHighValue * 5 <= HighValue)
                 {
-                    if (Xe >= DestWidth || Xe + WrideValue <= 0 || Ye >= DestHeight || Ye + HighValue <= 0 ||
+                    if (Xe >= DestWidth || Xe + WideValue <= 0 || Ye >= DestHeight || Ye + HighValue <= 0 ||
                         SrcXe >= SrcWidth || SrcXe + SrcWideValue <= 0 || SrcYe >= SrcHeight || SrcYe + SrcHighValue <= 0) return;
 
                     int Xb;
@@ -1281,13 +1281,13 @@ namespace ZendeLor
                         Xb = Xe;
                     }
 
-                    if (Xe + WrideValue > DestWidth)
+                    if (Xe + WideValue > DestWidth)
                     {
                         Xbe = DestWidth;
                     }
                     else
                     {
-                        Xbe = WrideValue + Xe;
+                        Xbe = WideValue + Xe;
                     }
 
                     if (Ye < 0)
@@ -1331,7 +1331,7 @@ namespace ZendeLor
 
                     pSrcAddress = (byte*)(SrcMemory.ToPointer());
 
-                    Position.SetNV12Stretch(Xb, Xbe, SrcXe, SrcWideValue, Xe, WrideValue);
+                    Position.SetNV12Stretch(Xb, Xbe, SrcXe, SrcWideValue, Xe, WideValue);
                     pYAddress = (int*)(Position.MemoryY.ToPointer());
                     pUAddress = (int*)(Position.MemoryU.ToPointer());
                     pVAddress = (int*)(Position.MemoryV.ToPointer());
@@ -1474,24 +1474,24 @@ namespace ZendeLor
             int SrcSampleHeight, IntPtr SrcMemory, int SrcWidth, int SrcHeight, RectangleF SrcRect, 
             IntPtr DestMemory, int DestWidth, int DestHeight, RectangleF DestRect)
         {
-            float WrideValue = DestRect.Width;
+            float WideValue = DestRect.Width;
             float HighValue = DestRect.Height;
             float SrcWideValue = SrcRect.Width;
             float SrcHighValue = SrcRect.Height;
 
-            if (WrideValue < 1 || HighValue < 1 || SrcWideValue < 1 || SrcHighValue < 1 ||
+            if (WideValue < 1 || HighValue < 1 || SrcWideValue < 1 || SrcHighValue < 1 ||
                 SrcWidth < 1 || SrcHeight < 1 || DestWidth < 1 || DestHeight < 1)
                 return;
 
-            if (SrcWideValue <= WrideValue * 2 && SrcHighValue <= HighValue * 2)
+            if (SrcWideValue <= WideValue * 2 && SrcHighValue <= HighValue * 2)
             {
-                if (SrcWideValue <= WrideValue && SrcHighValue <= HighValue)
+                if (SrcWideValue <= WideValue && SrcHighValue <= HighValue)
                 {
-                    if (SrcWideValue * 2 <= WrideValue && SrcHighValue * 2 <= HighValue)
+                    if (SrcWideValue * 2 <= WideValue && SrcHighValue * 2 <= HighValue)
                     {
-                        if (SrcWideValue * 3 <= WrideValue && SrcHighValue * 3 <= HighValue)
+                        if (SrcWideValue * 3 <= WideValue && SrcHighValue * 3 <= HighValue)
                         {
-                            if (SrcWideValue * 4 <= WrideValue && SrcHighValue * 4 <= HighValue)
+                            if (SrcWideValue * 4 <= WideValue && SrcHighValue * 4 <= HighValue)
                             {
                                 DrawImageNV12StretchQuality5X(Position, SrcSampleMemWidth, SrcSampleHeight, SrcMemory,
                                     SrcWidth, SrcHeight, SrcRect, DestMemory, DestWidth, DestHeight, DestRect);
@@ -1542,21 +1542,21 @@ namespace ZendeLor
         {
             int Xe = (int)(double)DestRect.X;
             int Ye = (int)(double)DestRect.Y;
-            int WrideValue = (int)(double)DestRect.Width;
+            int WideValue = (int)(double)DestRect.Width;
             int HighValue = (int)(double)DestRect.Height;
             int SrcXe = (int)(double)SrcRect.X;
             int SrcYe = (int)(double)SrcRect.Y;
             int SrcWideValue = (int)(double)SrcRect.Width;
             int SrcHighValue = (int)(double)SrcRect.Height;
 
-            if (WrideValue < 1 || HighValue < 1 || SrcWideValue < 1 || SrcHighValue < 1 ||
+            if (WideValue < 1 || HighValue < 1 || SrcWideValue < 1 || SrcHighValue < 1 ||
                 SrcWidth < 1 || SrcHeight < 1 || DestWidth < 1 || DestHeight < 1) return;
 
             // A shrinking source that does not match the target size fails both tests and is sent
             // to Quality2X, because SrcWide * 2 exceeds the target.
-            if (SrcWideValue == WrideValue && SrcHighValue == HighValue || SrcWideValue * 5 <= WrideValue && SrcHighValue * 5 <= HighValue)
+            if (SrcWideValue == WideValue && SrcHighValue == HighValue || SrcWideValue * 5 <= WideValue && SrcHighValue * 5 <= HighValue)
             {
-                if (Xe >= DestWidth || Xe + WrideValue <= 0 || Ye >= DestHeight || Ye + HighValue <= 0 ||
+                if (Xe >= DestWidth || Xe + WideValue <= 0 || Ye >= DestHeight || Ye + HighValue <= 0 ||
                 SrcXe >= SrcWidth || SrcXe + SrcWideValue <= 0 || SrcYe >= SrcHeight || SrcYe + SrcHighValue <= 0) return;
 
                 int Xb;
@@ -1573,13 +1573,13 @@ namespace ZendeLor
                     Xb = Xe;
                 }
 
-                if (Xe + WrideValue > DestWidth)
+                if (Xe + WideValue > DestWidth)
                 {
                     Xbe = DestWidth;
                 }
                 else
                 {
-                    Xbe = WrideValue + Xe;
+                    Xbe = WideValue + Xe;
                 }
 
                 if (Ye < 0)
@@ -1602,7 +1602,7 @@ namespace ZendeLor
 
                 uint* pDestAddress = (uint*)(DestMemory.ToPointer());
                 uint* pSrcMem = (uint*)(SrcMemory.ToPointer());
-                Position.SetStretch(Xb, Xbe, SrcXe, SrcWideValue, Xe, WrideValue);
+                Position.SetStretch(Xb, Xbe, SrcXe, SrcWideValue, Xe, WideValue);
                 int* pYAddress = (int*)(Position.MemoryY.ToPointer());
 
                 if (Yb < Ybe)
@@ -1643,7 +1643,7 @@ namespace ZendeLor
                     } while (RowCount > 0);
                 }
             }
-            else if (SrcWideValue << 1 > WrideValue || SrcHighValue << 1 > HighValue)
+            else if (SrcWideValue << 1 > WideValue || SrcHighValue << 1 > HighValue)
             {
                 DrawImageStretchQuality2X(Position, SrcMemory, SrcMemWidth, SrcWidth, SrcHeight, SrcRect,
                     DestMemory, DestWidth, DestHeight, DestRect);
@@ -1667,19 +1667,19 @@ namespace ZendeLor
         {
             int Xe = (int)(double)DestRect.X;
             int Ye = (int)(double)DestRect.Y;
-            int WrideValue = (int)(double)DestRect.Width;
+            int WideValue = (int)(double)DestRect.Width;
             int HighValue = (int)(double)DestRect.Height;
             int SrcXe = (int)(double)SrcRect.X;
             int SrcYe = (int)(double)SrcRect.Y;
             int SrcWideValue = (int)(double)SrcRect.Width;
             int SrcHighValue = (int)(double)SrcRect.Height;
 
-            if (WrideValue < 1 || HighValue < 1 || SrcWideValue < 1 || SrcHighValue < 1 ||
+            if (WideValue < 1 || HighValue < 1 || SrcWideValue < 1 || SrcHighValue < 1 ||
                 SrcWidth < 1 || SrcHeight < 1 || DestWidth < 1 || DestHeight < 1) return;
 
-            if (SrcWideValue == WrideValue && SrcHighValue == HighValue || SrcWideValue * 5 <= WrideValue && SrcHighValue * 5 <= HighValue)
+            if (SrcWideValue == WideValue && SrcHighValue == HighValue || SrcWideValue * 5 <= WideValue && SrcHighValue * 5 <= HighValue)
             {
-                if (Xe >= DestWidth || Xe + WrideValue <= 0 || Ye >= DestHeight || Ye + HighValue <= 0 ||
+                if (Xe >= DestWidth || Xe + WideValue <= 0 || Ye >= DestHeight || Ye + HighValue <= 0 ||
                 SrcXe >= SrcWidth || SrcXe + SrcWideValue <= 0 || SrcYe >= SrcHeight || SrcYe + SrcHighValue <= 0) return;
 
                 int Xb;
@@ -1696,13 +1696,13 @@ namespace ZendeLor
                     Xb = Xe;
                 }
 
-                if (Xe + WrideValue > DestWidth)
+                if (Xe + WideValue > DestWidth)
                 {
                     Xbe = DestWidth;
                 }
                 else
                 {
-                    Xbe = WrideValue + Xe;
+                    Xbe = WideValue + Xe;
                 }
 
                 if (Ye < 0)
@@ -1725,7 +1725,7 @@ namespace ZendeLor
 
                 uint* pDestAddress = (uint*)(DestMemory.ToPointer());
                 uint* pSrcMem = (uint*)(SrcMemory.ToPointer());
-                Position.SetStretch(Xb, Xbe, SrcXe, SrcWideValue, Xe, WrideValue);
+                Position.SetStretch(Xb, Xbe, SrcXe, SrcWideValue, Xe, WideValue);
                 int* pYAddress = (int*)(Position.MemoryY.ToPointer());
 
                 if (Yb < Ybe)
@@ -1764,7 +1764,7 @@ namespace ZendeLor
             }
             else
             {
-                if (SrcWideValue * 2 > WrideValue || SrcHighValue * 2 > HighValue)
+                if (SrcWideValue * 2 > WideValue || SrcHighValue * 2 > HighValue)
                 {
                     DrawImageStretchQuality2XAlpha(Position, SrcMemory, SrcMemWidth, SrcWidth, SrcHeight, SrcRect,
                         DestMemory, DestWidth, DestHeight, DestRect);
@@ -1787,25 +1787,25 @@ namespace ZendeLor
             IntPtr DestMemory, int DestWidth, int DestHeight, RectangleF DestRect)
         {
 
-            float WrideValue = DestRect.Width;
+            float WideValue = DestRect.Width;
             float HighValue = DestRect.Height;
             float SrcWideValue = SrcRect.Width;
             float SrcHighValue = SrcRect.Height;
 
-            if (WrideValue < 1 || HighValue < 1 || SrcWideValue < 1 || SrcHighValue < 1 ||
+            if (WideValue < 1 || HighValue < 1 || SrcWideValue < 1 || SrcHighValue < 1 ||
                 SrcWidth < 1 || SrcHeight < 1 || DestWidth < 1 || DestHeight < 1) return;
 
-            if (SrcWideValue <= WrideValue * 2 && SrcHighValue <= HighValue * 2)
+            if (SrcWideValue <= WideValue * 2 && SrcHighValue <= HighValue * 2)
             {
                 // The test is strict here, unlike in the YUY2 and NV12 choosers, so an exact 1:1
                 // size goes to DrawImage and its direct copy.
-                if (SrcWideValue < WrideValue && SrcHighValue < HighValue)
+                if (SrcWideValue < WideValue && SrcHighValue < HighValue)
                 {
-                    if (SrcWideValue * 2 <= WrideValue && SrcHighValue * 2 <= HighValue)
+                    if (SrcWideValue * 2 <= WideValue && SrcHighValue * 2 <= HighValue)
                     {
-                        if (SrcWideValue * 3 <= WrideValue && SrcHighValue * 3 <= HighValue)
+                        if (SrcWideValue * 3 <= WideValue && SrcHighValue * 3 <= HighValue)
                         {
-                            if (SrcWideValue * 4 <= WrideValue && SrcHighValue * 4 <= HighValue)
+                            if (SrcWideValue * 4 <= WideValue && SrcHighValue * 4 <= HighValue)
                             {
                                 DrawImageStretchQuality5X(Position, SrcMemory, SrcMemWidth, SrcWidth, SrcHeight, SrcRect,
                                      DestMemory, DestWidth, DestHeight, DestRect);
@@ -1850,23 +1850,23 @@ namespace ZendeLor
             IntPtr DestMemory, int DestWidth, int DestHeight, RectangleF DestRect)
         {
 
-            float WrideValue = DestRect.Width;
+            float WideValue = DestRect.Width;
             float HighValue = DestRect.Height;
             float SrcWideValue = SrcRect.Width;
             float SrcHighValue = SrcRect.Height;
 
-            if (WrideValue < 1 || HighValue < 1 || SrcWideValue < 1 || SrcHighValue < 1 ||
+            if (WideValue < 1 || HighValue < 1 || SrcWideValue < 1 || SrcHighValue < 1 ||
                 SrcWidth < 1 || SrcHeight < 1 || DestWidth < 1 || DestHeight < 1) return;
 
-            if (SrcWideValue <= WrideValue * 2 && SrcHighValue <= HighValue * 2)
+            if (SrcWideValue <= WideValue * 2 && SrcHighValue <= HighValue * 2)
             {
-                if (SrcWideValue < WrideValue && SrcHighValue < HighValue)
+                if (SrcWideValue < WideValue && SrcHighValue < HighValue)
                 {
-                    if (SrcWideValue * 2 <= WrideValue && SrcHighValue * 2 <= HighValue)
+                    if (SrcWideValue * 2 <= WideValue && SrcHighValue * 2 <= HighValue)
                     {
-                        if (SrcWideValue * 3 <= WrideValue && SrcHighValue * 3 <= HighValue)
+                        if (SrcWideValue * 3 <= WideValue && SrcHighValue * 3 <= HighValue)
                         {
-                            if (SrcWideValue * 4 <= WrideValue && SrcHighValue * 4 <= HighValue)
+                            if (SrcWideValue * 4 <= WideValue && SrcHighValue * 4 <= HighValue)
                             {
                                 DrawImageStretchQuality5XAlpha(Position, SrcMemory, SrcMemWidth, SrcWidth, SrcHeight, SrcRect,
                                      DestMemory, DestWidth, DestHeight, DestRect);
