@@ -277,15 +277,15 @@ namespace ZendeLor
             int SrcWideValue = (int)(double)SrcRect.Width;
             int SrcHighValue = (int)(double)SrcRect.Height;
 
-            int Xe = (int)(double)DestRect.X;
-            int Ye = (int)(double)DestRect.Y;
-            int SrcXe = (int)(double)SrcRect.X;
-            int SrcYe = (int)(double)SrcRect.Y;
+            int DestX = (int)(double)DestRect.X;
+            int DestY = (int)(double)DestRect.Y;
+            int SrcX = (int)(double)SrcRect.X;
+            int SrcY = (int)(double)SrcRect.Y;
 
             // Returns early when the target rectangle lies entirely off the buffer or the source
             // rectangle lies entirely outside the frame. Partial overlap is clipped below.
-            if (Xe >= DestWidth || Xe + WideValue <= 0 || Ye >= DestHeight || Ye + HighValue <= 0 ||
-                SrcXe >= SrcWidth || SrcXe + SrcWideValue <= 0 || SrcYe >= SrcHeight || SrcYe + SrcHighValue <= 0) return;
+            if (DestX >= DestWidth || DestX + WideValue <= 0 || DestY >= DestHeight || DestY + HighValue <= 0 ||
+                SrcX >= SrcWidth || SrcX + SrcWideValue <= 0 || SrcY >= SrcHeight || SrcY + SrcHighValue <= 0) return;
 
 
             int Xb;
@@ -294,41 +294,41 @@ namespace ZendeLor
             int Ybe;
 
             // Clamps the target span to [0, DestWidth) x [0, DestHeight). The unclipped origin
-            // Xe/Ye is kept so source mapping still measures from the real image edge.
-            if (Xe < 0)
+            // DestX/DestY is kept so source mapping still measures from the real image edge.
+            if (DestX < 0)
             {
                 Xb = 0;
             }
             else
             {
-                Xb = Xe;
+                Xb = DestX;
             }
 
-            if (Xe + WideValue > DestWidth)
+            if (DestX + WideValue > DestWidth)
             {
                 Xbe = DestWidth;
             }
             else
             {
-                Xbe = WideValue + Xe;
+                Xbe = WideValue + DestX;
             }
 
-            if (Ye < 0)
+            if (DestY < 0)
             {
                 Yb = 0;
             }
             else
             {
-                Yb = Ye;
+                Yb = DestY;
             }
 
-            if (Ye + HighValue > DestHeight)
+            if (DestY + HighValue > DestHeight)
             {
                 Ybe = DestHeight;
             }
             else
             {
-                Ybe = HighValue + Ye;
+                Ybe = HighValue + DestY;
             }
 
             int* pYUVAddress;
@@ -734,27 +734,27 @@ namespace ZendeLor
         private static unsafe void DrawImageCompressX2(TDVideoPosition Position, SourceFormat Format, bool Alpha, IntPtr SrcMemory, int SrcMemWidth, int SrcSampleHeight,
             int SrcWidth, int SrcHeight, RectangleF SrcRect, IntPtr DestMemory, int DestWidth, int DestHeight, RectangleF DestRect)
         {
-            int Xe = (int)(double)DestRect.X;
-            int Ye = (int)(double)DestRect.Y;
+            int DestX = (int)(double)DestRect.X;
+            int DestY = (int)(double)DestRect.Y;
             int WideValue = (int)(double)DestRect.Width;
             int HighValue = (int)(double)DestRect.Height;
-            int SrcXe = (int)(double)SrcRect.X;
-            int SrcYe = (int)(double)SrcRect.Y;
+            int SrcX = (int)(double)SrcRect.X;
+            int SrcY = (int)(double)SrcRect.Y;
             int SrcWideValue = (int)(double)SrcRect.Width;
             int SrcHighValue = (int)(double)SrcRect.Height;
 
             if (WideValue < 1 || HighValue < 1 || SrcWideValue < 1 || SrcHighValue < 1 ||
                 SrcWidth < 1 || SrcHeight < 1 || DestWidth < 1 || DestHeight < 1) return;
 
-            int Xb = Math.Max(0, Xe);
-            int Xbe = Math.Min(DestWidth, Xe + WideValue);
-            int Yb = Math.Max(0, Ye);
-            int Ybe = Math.Min(DestHeight, Ye + HighValue);
+            int Xb = Math.Max(0, DestX);
+            int Xbe = Math.Min(DestWidth, DestX + WideValue);
+            int Yb = Math.Max(0, DestY);
+            int Ybe = Math.Min(DestHeight, DestY + HighValue);
             if (Xb >= Xbe || Yb >= Ybe) return;
 
-            if (Format == SourceFormat.YUY2) Position.SetYUY2CompressX2(Xb, Xbe, SrcXe, SrcWideValue, Xe, WideValue);
-            else if (Format == SourceFormat.NV12) Position.SetNV12CompressX2(Xb, Xbe, SrcXe, SrcWideValue, Xe, WideValue);
-            else Position.SetCompressX2(Xb, Xbe, SrcXe, SrcWideValue, Xe, WideValue);
+            if (Format == SourceFormat.YUY2) Position.SetYUY2CompressX2(Xb, Xbe, SrcX, SrcWideValue, DestX, WideValue);
+            else if (Format == SourceFormat.NV12) Position.SetNV12CompressX2(Xb, Xbe, SrcX, SrcWideValue, DestX, WideValue);
+            else Position.SetCompressX2(Xb, Xbe, SrcX, SrcWideValue, DestX, WideValue);
             int* pY = (int*)Position.MemoryY.ToPointer();
             int* pU = (int*)Position.MemoryU.ToPointer();
             int* pV = (int*)Position.MemoryV.ToPointer();
@@ -769,8 +769,8 @@ namespace ZendeLor
             {
                 // Rows the same way the tables pick columns: the run [Start, Start + Span) and
                 // samples at its thirds.
-                int Start = (y - Ye) * SrcHighValue / HighValue + SrcYe;
-                int Span = (y - Ye + 1) * SrcHighValue / HighValue + SrcYe - Start;
+                int Start = (y - DestY) * SrcHighValue / HighValue + SrcY;
+                int Span = (y - DestY + 1) * SrcHighValue / HighValue + SrcY - Start;
                 int Row1 = Span / 3 + Start;
                 int Row2 = (Span << 1) / 3 + Start;
                 uint* pDestLine = pDestMemory + (long)y * DestWidth;
@@ -1050,12 +1050,12 @@ namespace ZendeLor
         public static unsafe void DrawImageYUY2(TDVideoPosition Position, IntPtr SrcMemory, int SrcMemWidth, 
             int SrcWidth, int SrcHeight, RectangleF SrcRect, IntPtr DestMemory, int DestWidth, int DestHeight, RectangleF DestRect)
         {
-            int Xe = (int)(double)DestRect.X;
-            int Ye = (int)(double)DestRect.Y;
+            int DestX = (int)(double)DestRect.X;
+            int DestY = (int)(double)DestRect.Y;
             int WideValue = (int)(double)DestRect.Width;
             int HighValue = (int)(double)DestRect.Height;
-            int SrcXe = (int)(double)SrcRect.X;
-            int SrcYe = (int)(double)SrcRect.Y;
+            int SrcX = (int)(double)SrcRect.X;
+            int SrcY = (int)(double)SrcRect.Y;
             int SrcWideValue = (int)(double)SrcRect.Width;
             int SrcHighValue = (int)(double)SrcRect.Height;
 
@@ -1064,48 +1064,48 @@ namespace ZendeLor
             if (WideValue < 1 || HighValue < 1 || SrcWideValue < 1 || SrcHighValue < 1 ||
                 SrcWidth < 1 || SrcHeight < 1 || DestWidth < 1 || DestHeight < 1) return;
 
-            if (Xe >= DestWidth || Xe + WideValue <= 0 || Ye >= DestHeight || Ye + HighValue <= 0 ||
-                SrcXe >= SrcWidth || SrcXe + SrcWideValue <= 0 || SrcYe >= SrcHeight || SrcYe + SrcHighValue <= 0) return;
+            if (DestX >= DestWidth || DestX + WideValue <= 0 || DestY >= DestHeight || DestY + HighValue <= 0 ||
+                SrcX >= SrcWidth || SrcX + SrcWideValue <= 0 || SrcY >= SrcHeight || SrcY + SrcHighValue <= 0) return;
 
             int Xb;
             int Xbe;
             int Yb;
             int Ybe;
 
-            if (Xe < 0)
+            if (DestX < 0)
             {
                 Xb = 0;
             }
             else
             {
-                Xb = Xe;
+                Xb = DestX;
             }
 
-            if (Xe + WideValue > DestWidth)
+            if (DestX + WideValue > DestWidth)
             {
                 Xbe = DestWidth;
             }
             else
             {
-                Xbe = WideValue + Xe;
+                Xbe = WideValue + DestX;
             }
 
-            if (Ye < 0)
+            if (DestY < 0)
             {
                 Yb = 0;
             }
             else
             {
-                Yb = Ye;
+                Yb = DestY;
             }
 
-            if (Ye + HighValue > DestHeight)
+            if (DestY + HighValue > DestHeight)
             {
                 Ybe = DestHeight;
             }
             else
             {
-                Ybe = HighValue + Ye;
+                Ybe = HighValue + DestY;
             }
 
             int* pYUVAddress;
@@ -1125,7 +1125,7 @@ namespace ZendeLor
             uint* pYUVMemory = ZendeLorGraphics.pYUVMemory;
             int DestWidthBytes = DestWidth * 4;
 
-            Position.SetYUY2(Xb, Xbe, SrcXe, SrcWideValue, Xe, WideValue);
+            Position.SetYUY2(Xb, Xbe, SrcX, SrcWideValue, DestX, WideValue);
             pYAddress = (int*)(Position.MemoryY.ToPointer());
             pUAddress = (int*)(Position.MemoryU.ToPointer());
             pVAddress = (int*)(Position.MemoryV.ToPointer());
@@ -1135,16 +1135,16 @@ namespace ZendeLor
 
             if ((Yb < Ybe))
             {
-                // Fixed-point row accumulator: the source row is PY / HighValue + SrcYe, and PY
+                // Fixed-point row accumulator: the source row is PY / HighValue + SrcY, and PY
                 // starts at the clipped-off row count so the image is not shifted.
-                PY = (Yb - Ye) * SrcHighValue;
+                PY = (Yb - DestY) * SrcHighValue;
                 // Target and U table addresses are biased so one pointer walks both, in the same
                 // way as the NV12 routine.
                 DestAddressDinc = (Yb * DestWidth * 4 + (long)pDestAddress) - (long)pUAddress;
                 RowCount = Ybe - Yb;
                 do
                 {
-                    pSrcMemY = (byte*)((PY / HighValue + SrcYe) * SrcMemWidth + (long)pSrcAddress);
+                    pSrcMemY = (byte*)((PY / HighValue + SrcY) * SrcMemWidth + (long)pSrcAddress);
 
                     if (Xb < Xbe)
                     {
@@ -1247,12 +1247,12 @@ namespace ZendeLor
         public static unsafe void DrawImageNV12(TDVideoPosition Position, int SrcSampleMemWidth, int SrcSampleHeight,
             IntPtr SrcMemory, int SrcWidth, int SrcHeight, RectangleF SrcRect, IntPtr DestMemory, int DestWidth, int DestHeight, RectangleF DestRect)
         {
-            int Xe = (int)(double)DestRect.X;
-            int Ye = (int)(double)DestRect.Y;
+            int DestX = (int)(double)DestRect.X;
+            int DestY = (int)(double)DestRect.Y;
             int WideValue = (int)(double)DestRect.Width;
             int HighValue = (int)(double)DestRect.Height;
-            int SrcXe = (int)(double)SrcRect.X;
-            int SrcYe = (int)(double)SrcRect.Y;
+            int SrcX = (int)(double)SrcRect.X;
+            int SrcY = (int)(double)SrcRect.Y;
             int SrcWideValue = (int)(double)SrcRect.Width;
             int SrcHighValue = (int)(double)SrcRect.Height;
 
@@ -1264,48 +1264,48 @@ namespace ZendeLor
             {
                 if (SrcWideValue * 5 <= WideValue && SrcHighValue * 5 <= HighValue)
                 {
-                    if (Xe >= DestWidth || Xe + WideValue <= 0 || Ye >= DestHeight || Ye + HighValue <= 0 ||
-                        SrcXe >= SrcWidth || SrcXe + SrcWideValue <= 0 || SrcYe >= SrcHeight || SrcYe + SrcHighValue <= 0) return;
+                    if (DestX >= DestWidth || DestX + WideValue <= 0 || DestY >= DestHeight || DestY + HighValue <= 0 ||
+                        SrcX >= SrcWidth || SrcX + SrcWideValue <= 0 || SrcY >= SrcHeight || SrcY + SrcHighValue <= 0) return;
 
                     int Xb;
                     int Xbe;
                     int Yb;
                     int Ybe;
 
-                    if (Xe < 0)
+                    if (DestX < 0)
                     {
                         Xb = 0;
                     }
                     else
                     {
-                        Xb = Xe;
+                        Xb = DestX;
                     }
 
-                    if (Xe + WideValue > DestWidth)
+                    if (DestX + WideValue > DestWidth)
                     {
                         Xbe = DestWidth;
                     }
                     else
                     {
-                        Xbe = WideValue + Xe;
+                        Xbe = WideValue + DestX;
                     }
 
-                    if (Ye < 0)
+                    if (DestY < 0)
                     {
                         Yb = 0;
                     }
                     else
                     {
-                        Yb = Ye;
+                        Yb = DestY;
                     }
 
-                    if (Ye + HighValue > DestHeight)
+                    if (DestY + HighValue > DestHeight)
                     {
                         Ybe = DestHeight;
                     }
                     else
                     {
-                        Ybe = HighValue + Ye;
+                        Ybe = HighValue + DestY;
                     }
 
                     int* pYUVAddress;
@@ -1331,14 +1331,14 @@ namespace ZendeLor
 
                     pSrcAddress = (byte*)(SrcMemory.ToPointer());
 
-                    Position.SetNV12Stretch(Xb, Xbe, SrcXe, SrcWideValue, Xe, WideValue);
+                    Position.SetNV12Stretch(Xb, Xbe, SrcX, SrcWideValue, DestX, WideValue);
                     pYAddress = (int*)(Position.MemoryY.ToPointer());
                     pUAddress = (int*)(Position.MemoryU.ToPointer());
                     pVAddress = (int*)(Position.MemoryV.ToPointer());
 
                     pSrcMemYC = (byte*)(SrcSampleMemWidth * SrcSampleHeight + (long)pSrcAddress);
 
-                    int yy = (Yb - Ye) * SrcHighValue;
+                    int yy = (Yb - DestY) * SrcHighValue;
 
                     if ((Yb < Ybe))
                     {
@@ -1346,10 +1346,10 @@ namespace ZendeLor
                         tx = Ybe - Yb;
                         do
                         {
-                            pSrcMemY = (byte*)((yy / HighValue + SrcYe) * SrcSampleMemWidth + (long)pSrcAddress);
+                            pSrcMemY = (byte*)((yy / HighValue + SrcY) * SrcSampleMemWidth + (long)pSrcAddress);
                             // Chroma row is half the luma row, because there is one chroma row for
                             // every two luma rows.
-                            pSrcMemYCLine = (byte*)((yy / HighValue + SrcYe) / 2 * SrcSampleMemWidth + (long)pSrcMemYC);
+                            pSrcMemYCLine = (byte*)((yy / HighValue + SrcY) / 2 * SrcSampleMemWidth + (long)pSrcMemYC);
 
                             if (Xb < Xbe)
                             {
@@ -1540,12 +1540,12 @@ namespace ZendeLor
         public static unsafe void DrawImage(TDVideoPosition Position, IntPtr SrcMemory, int SrcMemWidth, int SrcWidth, int SrcHeight, RectangleF SrcRect,
             IntPtr DestMemory, int DestWidth, int DestHeight, RectangleF DestRect)
         {
-            int Xe = (int)(double)DestRect.X;
-            int Ye = (int)(double)DestRect.Y;
+            int DestX = (int)(double)DestRect.X;
+            int DestY = (int)(double)DestRect.Y;
             int WideValue = (int)(double)DestRect.Width;
             int HighValue = (int)(double)DestRect.Height;
-            int SrcXe = (int)(double)SrcRect.X;
-            int SrcYe = (int)(double)SrcRect.Y;
+            int SrcX = (int)(double)SrcRect.X;
+            int SrcY = (int)(double)SrcRect.Y;
             int SrcWideValue = (int)(double)SrcRect.Width;
             int SrcHighValue = (int)(double)SrcRect.Height;
 
@@ -1556,53 +1556,53 @@ namespace ZendeLor
             // to Quality2X, because SrcWide * 2 exceeds the target.
             if (SrcWideValue == WideValue && SrcHighValue == HighValue || SrcWideValue * 5 <= WideValue && SrcHighValue * 5 <= HighValue)
             {
-                if (Xe >= DestWidth || Xe + WideValue <= 0 || Ye >= DestHeight || Ye + HighValue <= 0 ||
-                SrcXe >= SrcWidth || SrcXe + SrcWideValue <= 0 || SrcYe >= SrcHeight || SrcYe + SrcHighValue <= 0) return;
+                if (DestX >= DestWidth || DestX + WideValue <= 0 || DestY >= DestHeight || DestY + HighValue <= 0 ||
+                SrcX >= SrcWidth || SrcX + SrcWideValue <= 0 || SrcY >= SrcHeight || SrcY + SrcHighValue <= 0) return;
 
                 int Xb;
                 int Xbe;
                 int Yb;
                 int Ybe;
 
-                if (Xe < 0)
+                if (DestX < 0)
                 {
                     Xb = 0;
                 }
                 else
                 {
-                    Xb = Xe;
+                    Xb = DestX;
                 }
 
-                if (Xe + WideValue > DestWidth)
+                if (DestX + WideValue > DestWidth)
                 {
                     Xbe = DestWidth;
                 }
                 else
                 {
-                    Xbe = WideValue + Xe;
+                    Xbe = WideValue + DestX;
                 }
 
-                if (Ye < 0)
+                if (DestY < 0)
                 {
                     Yb = 0;
                 }
                 else
                 {
-                    Yb = Ye;
+                    Yb = DestY;
                 }
 
-                if (Ye + HighValue > DestHeight)
+                if (DestY + HighValue > DestHeight)
                 {
                     Ybe = DestHeight;
                 }
                 else
                 {
-                    Ybe = HighValue + Ye;
+                    Ybe = HighValue + DestY;
                 }
 
                 uint* pDestAddress = (uint*)(DestMemory.ToPointer());
                 uint* pSrcMem = (uint*)(SrcMemory.ToPointer());
-                Position.SetStretch(Xb, Xbe, SrcXe, SrcWideValue, Xe, WideValue);
+                Position.SetStretch(Xb, Xbe, SrcX, SrcWideValue, DestX, WideValue);
                 int* pYAddress = (int*)(Position.MemoryY.ToPointer());
 
                 if (Yb < Ybe)
@@ -1610,7 +1610,7 @@ namespace ZendeLor
                     uint* puSrcMemLine;
                     uint* pByAddress;
                     int Xs;
-                    int yy = (Yb - Ye) * SrcHighValue;
+                    int yy = (Yb - DestY) * SrcHighValue;
                     int DestWidthBytes = DestWidth * 4;
                     int DestAddressDinc = Yb * DestWidth * 4;
                     uint* puDestLineAddress = (uint*)(DestAddressDinc + (long)pDestAddress);
@@ -1623,7 +1623,7 @@ namespace ZendeLor
                     int RowCount = Ybe - Yb;
                     do
                     {
-                        puSrcMemLine = (uint*)((yy / HighValue + SrcYe) * SrcMemWidth * 4 + (long)pSrcMem);
+                        puSrcMemLine = (uint*)((yy / HighValue + SrcY) * SrcMemWidth * 4 + (long)pSrcMem);
                         if (Xb < Xbe)
                         {
                             pByAddress = (uint*)(Xb * 4 + (long)puDestLineAddress);
@@ -1665,12 +1665,12 @@ namespace ZendeLor
         public static unsafe void DrawImageAlpha(TDVideoPosition Position, IntPtr SrcMemory, int SrcMemWidth, int SrcWidth, int SrcHeight, RectangleF SrcRect,
             IntPtr DestMemory, int DestWidth, int DestHeight, RectangleF DestRect)
         {
-            int Xe = (int)(double)DestRect.X;
-            int Ye = (int)(double)DestRect.Y;
+            int DestX = (int)(double)DestRect.X;
+            int DestY = (int)(double)DestRect.Y;
             int WideValue = (int)(double)DestRect.Width;
             int HighValue = (int)(double)DestRect.Height;
-            int SrcXe = (int)(double)SrcRect.X;
-            int SrcYe = (int)(double)SrcRect.Y;
+            int SrcX = (int)(double)SrcRect.X;
+            int SrcY = (int)(double)SrcRect.Y;
             int SrcWideValue = (int)(double)SrcRect.Width;
             int SrcHighValue = (int)(double)SrcRect.Height;
 
@@ -1679,53 +1679,53 @@ namespace ZendeLor
 
             if (SrcWideValue == WideValue && SrcHighValue == HighValue || SrcWideValue * 5 <= WideValue && SrcHighValue * 5 <= HighValue)
             {
-                if (Xe >= DestWidth || Xe + WideValue <= 0 || Ye >= DestHeight || Ye + HighValue <= 0 ||
-                SrcXe >= SrcWidth || SrcXe + SrcWideValue <= 0 || SrcYe >= SrcHeight || SrcYe + SrcHighValue <= 0) return;
+                if (DestX >= DestWidth || DestX + WideValue <= 0 || DestY >= DestHeight || DestY + HighValue <= 0 ||
+                SrcX >= SrcWidth || SrcX + SrcWideValue <= 0 || SrcY >= SrcHeight || SrcY + SrcHighValue <= 0) return;
 
                 int Xb;
                 int Xbe;
                 int Yb;
                 int Ybe;
 
-                if (Xe < 0)
+                if (DestX < 0)
                 {
                     Xb = 0;
                 }
                 else
                 {
-                    Xb = Xe;
+                    Xb = DestX;
                 }
 
-                if (Xe + WideValue > DestWidth)
+                if (DestX + WideValue > DestWidth)
                 {
                     Xbe = DestWidth;
                 }
                 else
                 {
-                    Xbe = WideValue + Xe;
+                    Xbe = WideValue + DestX;
                 }
 
-                if (Ye < 0)
+                if (DestY < 0)
                 {
                     Yb = 0;
                 }
                 else
                 {
-                    Yb = Ye;
+                    Yb = DestY;
                 }
 
-                if (Ye + HighValue > DestHeight)
+                if (DestY + HighValue > DestHeight)
                 {
                     Ybe = DestHeight;
                 }
                 else
                 {
-                    Ybe = HighValue + Ye;
+                    Ybe = HighValue + DestY;
                 }
 
                 uint* pDestAddress = (uint*)(DestMemory.ToPointer());
                 uint* pSrcMem = (uint*)(SrcMemory.ToPointer());
-                Position.SetStretch(Xb, Xbe, SrcXe, SrcWideValue, Xe, WideValue);
+                Position.SetStretch(Xb, Xbe, SrcX, SrcWideValue, DestX, WideValue);
                 int* pYAddress = (int*)(Position.MemoryY.ToPointer());
 
                 if (Yb < Ybe)
@@ -1733,7 +1733,7 @@ namespace ZendeLor
                     uint* puSrcMemLine;
                     uint* pByAddress;
                     int Xs;
-                    int yy = (Yb - Ye) * SrcHighValue;
+                    int yy = (Yb - DestY) * SrcHighValue;
                     int DestWidthBytes = DestWidth * 4;
                     int DestAddressDinc = Yb * DestWidth * 4;
                     uint* puDestLineAddress = (uint*)(DestAddressDinc + (long)pDestAddress);
@@ -1742,7 +1742,7 @@ namespace ZendeLor
                     int RowCount = Ybe - Yb;
                     do
                     {
-                        puSrcMemLine = (uint*)((yy / HighValue + SrcYe) * SrcMemWidth * 4 + (long)pSrcMem);
+                        puSrcMemLine = (uint*)((yy / HighValue + SrcY) * SrcMemWidth * 4 + (long)pSrcMem);
                         if (Xb < Xbe)
                         {
                             pByAddress = (uint*)(Xb * 4 + (long)puDestLineAddress);
