@@ -527,11 +527,11 @@ namespace ZendeLor
         }
 
         [return: MarshalAs(UnmanagedType.U1)]
-        private unsafe bool GetAsfContentDescription(byte* pMem, ulong Offset, ulong HeaderSize)
+        private unsafe bool GetAsfContentDescription(byte* pMem, ulong Offset, ulong HeaderEnd)
         {
             ASFCONTENT* pContent = (ASFCONTENT*)(Offset + pMem);
             ulong ContentEnd = (ulong)pContent->ObjectSize + Offset;
-            if (ContentEnd > HeaderSize) { MyHasError = true; return false; }
+            if (ContentEnd > HeaderEnd) { MyHasError = true; return false; }
             Offset = Offset + 34;
             if (((ulong)pContent->TitleSize + (ulong)pContent->AuthorSize + (ulong)pContent->CopyrightSize + (ulong)pContent->DescriptionSize + (ulong)pContent->RatingSize + Offset) > ContentEnd) 
             { MyHasError = true; return false; }
@@ -560,17 +560,17 @@ namespace ZendeLor
         }
         
         [return: MarshalAs(UnmanagedType.U1)]
-        private unsafe bool GetAsfExtendedContentDescription(byte* pMem, ulong Offset, ulong HeaderSize)
+        private unsafe bool GetAsfExtendedContentDescription(byte* pMem, ulong Offset, ulong HeaderEnd)
         {
             ulong ObjectSize = *(ulong*)(pMem + Offset + 16);
-            if ((ObjectSize > HeaderSize) || ((ulong)(Offset + ObjectSize) > HeaderSize)) { MyHasError = true; return false; }
+            if ((ObjectSize > HeaderEnd) || ((ulong)(Offset + ObjectSize) > HeaderEnd)) { MyHasError = true; return false; }
             ulong ObjectEnd = Offset + ObjectSize;
             MyHasAsfExtendedContent = true;
             Offset = (Offset + 24);
             if ((Offset + 2) > ObjectEnd) { MyHasError = true; return false; }
             /* Anzahl der Elemente */
             ushort Count = *(ushort*)(Offset + pMem); Offset = Offset + 2;
-            ushort nameSize; ushort dataSize; ushort typus;
+            ushort nameSize; ushort dataSize; ushort dataType;
             string name;
             bool handled;
             byte[] bytes;
@@ -589,11 +589,11 @@ namespace ZendeLor
                 Offset = (Offset + nameSize);
                 /* Datenelement */
                 byte* pSource = (byte*)(pMem + Offset);
-                typus = *(ushort*)pSource;
+                dataType = *(ushort*)pSource;
                 dataSize = *(ushort*)(pSource + 2); Offset = Offset + 4;
                 if (((ulong)dataSize + Offset) > ObjectEnd) { MyHasError = true; return false; }
                 handled = false;
-                if ((nameSize >= 14) && (typus == 0))
+                if ((nameSize >= 14) && (dataType == 0))
                 {
                     switch (name[3])
                     {
@@ -632,7 +632,7 @@ namespace ZendeLor
                             break;
                     }
                 }
-                if ((typus == 1) && (name == "WM/Picture"))
+                if ((dataType == 1) && (name == "WM/Picture"))
                 {
                     if (MyUseImage) GetAsfImage(pMem, Offset, dataSize);
                     handled = true;
@@ -667,18 +667,18 @@ namespace ZendeLor
         }
 
         [return: MarshalAs(UnmanagedType.U1)]
-        private unsafe bool GetRiffInfo(byte* pMem, ulong Offset, ulong InfoSize)
+        private unsafe bool GetRiffInfo(byte* pMem, ulong Offset, ulong InfoEnd)
         {
             uint id, size;
 	        ulong chunkSize;
-            if (InfoSize > Offset)
+            if (InfoEnd > Offset)
             {
 	            do 
 	            {
 		            uint* ids = (uint*)(Offset + pMem); id = ids[0]; size = ids[1]; Offset = Offset + 8;
 		            if (size == 0) { MyHasError = true; return false; }
 		            chunkSize = size;   
-		            if ((chunkSize + Offset) > InfoSize) { MyHasError = true; return false; }
+		            if ((chunkSize + Offset) > InfoEnd) { MyHasError = true; return false; }
 		            switch (id) 
 		            {
                         case 0x4D414E49: /* INAM */ MyTitle = GetRiffText(pMem, Offset, size); break;
@@ -699,15 +699,15 @@ namespace ZendeLor
 				            break;
 		            }
 		            Offset = (((chunkSize + Offset) + 1) >> 1) << 1;
-	            } while (InfoSize > Offset);
+	            } while (InfoEnd > Offset);
             }
             return true;
         }
 
         [return: MarshalAs(UnmanagedType.U1)]
-        private unsafe bool GetRiffWaveInfo(byte* pMem, ulong Offset, ulong InfoSize)
+        private unsafe bool GetRiffWaveInfo(byte* pMem, ulong Offset, ulong InfoEnd)
         {
-            if ((Offset + 16) > InfoSize) { MyHasError = true; return false; }
+            if ((Offset + 16) > InfoEnd) { MyHasError = true; return false; }
 	        WAVEHEADER* p = (WAVEHEADER*)(Offset + pMem);
 	        MyHasInfoAudio = true;
 	        MyAudioFormat = p->FormatTag; 
@@ -720,9 +720,9 @@ namespace ZendeLor
         }
 
         [return: MarshalAs(UnmanagedType.U1)]
-        private unsafe bool GetRiffHeader(byte* pMem, ulong Offset, ulong HeaderSize)
+        private unsafe bool GetRiffHeader(byte* pMem, ulong Offset, ulong HeaderEnd)
         {
-            if (HeaderSize > Offset)
+            if (HeaderEnd > Offset)
             {
 	            do 
 	            {
@@ -736,7 +736,7 @@ namespace ZendeLor
 				            {
 					            if (size == 0) { MyHasError = true; return false; }
 					            ulong fmtEnd = (ulong)(size) + Offset;
-					            if (fmtEnd > HeaderSize) { MyHasError = true; return false; }
+					            if (fmtEnd > HeaderEnd) { MyHasError = true; return false; }
 					            if (!GetRiffWaveInfo(pMem, Offset, fmtEnd)) return false;
 				            }
 				            break;
@@ -745,13 +745,13 @@ namespace ZendeLor
 				            {
 					            if (size == 0) { MyHasError = true; return false; }
 					            ulong listEnd = (ulong)(size) + Offset;
-					            if (listEnd > HeaderSize) { MyHasError = true; return false; }
+					            if (listEnd > HeaderEnd) { MyHasError = true; return false; }
 					            else if (sizes[2] == 0x4F464E49) MyHasRiffInfoText = GetRiffInfo(pMem, Offset + 4, listEnd);
 				            }
 				            break;
 		            }
 		            Offset = (((Offset + size) + 1) >> 1) << 1;
-	            } while (HeaderSize > Offset);
+	            } while (HeaderEnd > Offset);
             }
             return true;
         }
@@ -764,13 +764,13 @@ namespace ZendeLor
             /* test wellformed */
             if (*(byte*)(pMem + (ulong)(Offset + 1)) == 0xff) return false;
 	        if (*((byte*)(pMem + (Offset + 2))) != 0) return false;
-	        uint HTagSize = (uint)(*(byte*)((ulong)(Offset + 6) + pMem) 
+	        uint tagSize = (uint)(*(byte*)((ulong)(Offset + 6) + pMem) 
 		        + (*(byte*)((ulong)(Offset + 5) + pMem)
 		        + ((*(byte*)((ulong)(Offset + 4) + pMem)
 		        + (*(byte*)((ulong)(Offset + 3) + pMem) * 128)) * 128)) * 128);
-	        HeaderSize = HTagSize;
+	        HeaderSize = tagSize;
 	        /* If tagsize is greater than ByteSize then return false */
-	        if ((HTagSize + 14) >= ByteSize) return false;
+	        if ((tagSize + 14) >= ByteSize) return false;
             if (!MyUseInfoHeader) return true;
 	        MyHasID3v2TagHeader = true;
 	        MyID3v2TagVersion = *((byte*)(pMem + Offset));
@@ -949,11 +949,10 @@ namespace ZendeLor
         }
 
         [return: MarshalAs(UnmanagedType.U1)]
-        private unsafe bool GetID3Header(byte* pMem, ulong Offset, uint HeaderSize)
+        private unsafe bool GetID3Header(byte* pMem, ulong Offset, uint HeaderEnd)
         {
-            ulong tagEnd = HeaderSize;
             ulong workOffset = Offset;
-            if (tagEnd > workOffset)
+            if (HeaderEnd > workOffset)
             {
                 do
                 {
@@ -968,7 +967,7 @@ namespace ZendeLor
                     byte flags2 = *(pMem + (workOffset +9));
                     workOffset = workOffset + 10;
                     ulong nextOffsetFrame = frameSize + workOffset;
-                    if (nextOffsetFrame > tagEnd) { MyHasError = true; return false; }
+                    if (nextOffsetFrame > HeaderEnd) { MyHasError = true; return false; }
                     
                     switch (ids[0])
                     {
@@ -1022,7 +1021,7 @@ namespace ZendeLor
 					        break;
 				    }
 				    workOffset = nextOffsetFrame;
-                } while (tagEnd > workOffset);
+                } while (HeaderEnd > workOffset);
             }
             return true;
         }
