@@ -504,8 +504,7 @@ namespace ZendeLor
 		        /* image data (bitmap from memory) */
 		        if ((byteCount >= Size) || ((ulong)byteCount > (End - Offset))) { MyHasError = true; return false; }
 		        byte[] bytes = new byte[byteCount];
-		        System.IntPtr pSrc = new IntPtr(Offset + pMem);
-		        Marshal.Copy(pSrc, bytes, 0, (int)byteCount);
+		        Marshal.Copy(new IntPtr(Offset + pMem), bytes, 0, (int)byteCount);
 		        MemoryStream memStream = new MemoryStream(bytes, 0, (int)byteCount);
 		        MyImage = new Bitmap(memStream);
             }
@@ -640,8 +639,7 @@ namespace ZendeLor
                 if (MyUseInfoExtra && !handled)
                 {
                     bytes = new byte[(int)dataSize];
-                    System.IntPtr pData = new IntPtr(Offset + pMem);
-                    Marshal.Copy(pData, bytes, 0, (int)dataSize);
+                    Marshal.Copy(new IntPtr(Offset + pMem), bytes, 0, (int)dataSize);
                     MyInfoExtraList.Add(new TDAudioInfoExtra((name), Offset, (ulong)dataSize, bytes));
                 }
                 Offset = Offset + dataSize;
@@ -670,15 +668,13 @@ namespace ZendeLor
         private unsafe bool GetRiffInfo(byte* pMem, ulong Offset, ulong InfoEnd)
         {
             uint id, size;
-	        ulong chunkSize;
             if (InfoEnd > Offset)
             {
 	            do 
 	            {
 		            uint* ids = (uint*)(Offset + pMem); id = ids[0]; size = ids[1]; Offset = Offset + 8;
 		            if (size == 0) { MyHasError = true; return false; }
-		            chunkSize = size;   
-		            if ((chunkSize + Offset) > InfoEnd) { MyHasError = true; return false; }
+		            if ((size + Offset) > InfoEnd) { MyHasError = true; return false; }
 		            switch (id) 
 		            {
                         case 0x4D414E49: /* INAM */ MyTitle = GetRiffText(pMem, Offset, size); break;
@@ -692,13 +688,12 @@ namespace ZendeLor
 				            if (MyUseInfoExtra)
 				            {
 					            byte[] bytes = new byte[(int)size];
-					            System.IntPtr pSource = new IntPtr(Offset + pMem);
-					            Marshal.Copy(pSource, bytes, 0, (int)size);
-					            MyInfoExtraList.Add(new TDAudioInfoExtra(id, Offset, chunkSize, 0, 0, bytes));
+					            Marshal.Copy(new IntPtr(Offset + pMem), bytes, 0, (int)size);
+					            MyInfoExtraList.Add(new TDAudioInfoExtra(id, Offset, size, 0, 0, bytes));
 				            }	
 				            break;
 		            }
-		            Offset = (((chunkSize + Offset) + 1) >> 1) << 1;
+		            Offset = (((size + Offset) + 1) >> 1) << 1;
 	            } while (InfoEnd > Offset);
             }
             return true;
@@ -824,8 +819,7 @@ namespace ZendeLor
                 if ((0xff == firstByte) && (0xfe == *(pSource + 1)))
                 {
                     byte[] bytes = new byte[size - 2];
-                    System.IntPtr pSource2 = new IntPtr(pSource + 2);
-                    Marshal.Copy(pSource2, bytes, 0, (int)size - 2);
+                    Marshal.Copy(new IntPtr(pSource + 2), bytes, 0, (int)size - 2);
                     Offset = Offset + (size + 2);
                     Size = Size + (0xfffffffe - size);
                     result = Encoding.Unicode.GetString(bytes);
@@ -836,8 +830,7 @@ namespace ZendeLor
                 else if ((0xfe == firstByte) && (0xff == *(pSource + 1)))
                 {
                     byte[] bytes = new byte[size - 2];
-                    System.IntPtr pSource2 = new IntPtr(pSource + 2);
-                    Marshal.Copy(pSource2, bytes, 0, (int)size - 2);
+                    Marshal.Copy(new IntPtr(pSource + 2), bytes, 0, (int)size - 2);
                     Offset = Offset + (size + 2);
                     Size = Size + (0xfffffffe - size);
                     result = Encoding.BigEndianUnicode.GetString(bytes);
@@ -877,8 +870,7 @@ namespace ZendeLor
                     else
                     {
                         byte[] bytes = new byte[(int)Size - 3];
-                        System.IntPtr pSource2 = new IntPtr(pSource + 3);
-                        Marshal.Copy(pSource2, bytes, 0, (int)Size - 3);
+                        Marshal.Copy(new IntPtr(pSource + 3), bytes, 0, (int)Size - 3);
                         result = Encoding.Unicode.GetString(bytes);
                     }
                     if ((result.Length > 0) && ((result = result.Split('\0')[0]).Length == 0)) return string.Empty;
@@ -891,8 +883,7 @@ namespace ZendeLor
                     else
                     {
                         byte[] bytes = new byte[(int)Size - 3];
-                        System.IntPtr pSource2 = new IntPtr(pSource + 3);
-                        Marshal.Copy(pSource2, bytes, 0, (int)Size - 3);
+                        Marshal.Copy(new IntPtr(pSource + 3), bytes, 0, (int)Size - 3);
                         result = Encoding.BigEndianUnicode.GetString(bytes);
                     }
                     
@@ -922,16 +913,14 @@ namespace ZendeLor
 		        Offset = Offset + 1;
 		        Size = Size - 1; if (Size == 0) { return null; }
 		        /* MimeType */
-		        string sMime = GetID3Text(pMem, 0, ref Offset, ref Size);
-		        MyImageMIME = sMime;
+		        MyImageMIME = GetID3Text(pMem, 0, ref Offset, ref Size);
 		        if (Size == 0) return null;
 		        /* ImageType */
 		        MyImageType = (TDAudioImageType) (*((byte*)(Offset + pMem)));
 		        Offset = Offset + 1;
 		        Size = Size - 1; if (Size == 0) return null;
 		        /* Description */
-		        string sDescription = GetID3Text(pMem, encode, ref Offset, ref Size);
-		        MyImageDescription = sDescription;
+		        MyImageDescription = GetID3Text(pMem, encode, ref Offset, ref Size);
 		        if (Size == 0) return null;
 		        byte[] bytes = new byte[(int)Size];
 		        Marshal.Copy(new IntPtr(Offset + pMem), bytes, 0, (int)Size);
@@ -1014,8 +1003,7 @@ namespace ZendeLor
 					        if (MyUseInfoExtra)
 					        {
 						        byte[] bytes = new byte[(int)frameSize];
-						        System.IntPtr pSource2 = new IntPtr(workOffset + pMem);
-						        Marshal.Copy(pSource2, bytes, 0, (int)frameSize);
+						        Marshal.Copy(new IntPtr(workOffset + pMem), bytes, 0, (int)frameSize);
 						        MyInfoExtraList.Add(new TDAudioInfoExtra(*ids, workOffset, frameSize, flags1, flags2, bytes));
 					        }
 					        break;
