@@ -562,7 +562,7 @@ namespace ZendeLor
         private unsafe bool GetAsfExtendedContentDescription(byte* pMem, ulong Offset, ulong HeaderEnd)
         {
             ulong ObjectSize = *(ulong*)(pMem + Offset + 16);
-            if ((ObjectSize > HeaderEnd) || ((ulong)(Offset + ObjectSize) > HeaderEnd)) { MyHasError = true; return false; }
+            if ((ObjectSize > HeaderEnd) || ((Offset + ObjectSize) > HeaderEnd)) { MyHasError = true; return false; }
             ulong ObjectEnd = Offset + ObjectSize;
             MyHasAsfExtendedContent = true;
             Offset = (Offset + 24);
@@ -587,7 +587,7 @@ namespace ZendeLor
                 }
                 Offset = (Offset + nameSize);
                 /* Datenelement */
-                byte* pSource = (byte*)(pMem + Offset);
+                byte* pSource = pMem + Offset;
                 dataType = *(ushort*)pSource;
                 dataSize = *(ushort*)(pSource + 2); Offset = Offset + 4;
                 if (((ulong)dataSize + Offset) > ObjectEnd) { MyHasError = true; return false; }
@@ -755,22 +755,22 @@ namespace ZendeLor
         private unsafe bool IsID3Header(byte* pMem, ulong Offset, ulong ByteSize, ref uint HeaderSize)
         {
             /* Check id3 version */
-            if ((*(byte*)(pMem + Offset) < 3) || (*(byte*)(pMem + Offset) > 10)) return false;
+            if ((*(pMem + Offset) < 3) || (*(pMem + Offset) > 10)) return false;
             /* test wellformed */
-            if (*(byte*)(pMem + (ulong)(Offset + 1)) == 0xff) return false;
-	        if (*((byte*)(pMem + (Offset + 2))) != 0) return false;
-	        uint tagSize = (uint)(*(byte*)((ulong)(Offset + 6) + pMem) 
-		        + (*(byte*)((ulong)(Offset + 5) + pMem)
-		        + ((*(byte*)((ulong)(Offset + 4) + pMem)
-		        + (*(byte*)((ulong)(Offset + 3) + pMem) * 128)) * 128)) * 128);
+            if (*(pMem + (Offset + 1)) == 0xff) return false;
+	        if (*(pMem + (Offset + 2)) != 0) return false;
+	        uint tagSize = (uint)(*((Offset + 6) + pMem) 
+		        + (*((Offset + 5) + pMem)
+		        + ((*((Offset + 4) + pMem)
+		        + (*((Offset + 3) + pMem) * 128)) * 128)) * 128);
 	        HeaderSize = tagSize;
 	        /* If tagsize is greater than ByteSize then return false */
 	        if ((tagSize + 14) >= ByteSize) return false;
             if (!MyUseInfoHeader) return true;
 	        MyHasID3v2TagHeader = true;
-	        MyID3v2TagVersion = *((byte*)(pMem + Offset));
-	        MyID3v2TagRevision = *((byte*)(pMem + (ulong)(Offset + 1)));
-	        MyID3v2TagFlags = *((byte*)(pMem + (ulong)(Offset + 2)));
+	        MyID3v2TagVersion = *(pMem + Offset);
+	        MyID3v2TagRevision = *(pMem + (Offset + 1));
+	        MyID3v2TagFlags = *(pMem + (Offset + 2));
 	        MyID3v2TagHeaderSize = HeaderSize;
 	        return true;
         }
@@ -854,17 +854,17 @@ namespace ZendeLor
         private unsafe string GetID3Text(byte* pMem, ulong Offset, uint Size)
         {
             byte* pSource = pMem + Offset; string result; 
-            if ((*(byte*)pSource == 0) || (*(byte*)pSource == 3))
+            if ((*pSource == 0) || (*pSource == 3))
             {
 	            if (Size <= 1) return string.Empty; 
-	            else result = new string((sbyte*)(pSource + 1), 0, (int)Size - 1, (*(byte*)pSource == 3) ? Encoding.UTF8 : Encoding.GetEncoding(28591));
+	            else result = new string((sbyte*)(pSource + 1), 0, (int)Size - 1, (*pSource == 3) ? Encoding.UTF8 : Encoding.GetEncoding(28591));
 	            if ((result.Length > 0) && ((result = result.Split('\0')[0]).Length == 0)) return string.Empty;
 	            MyHasInfoText = true;
 	            return result;
             }
             else
             {
-                if ((*(byte*)(pMem + Offset + 1) == 0xff) && (*(byte*)(pMem + Offset + 2) == 0xfe))
+                if ((*(pMem + Offset + 1) == 0xff) && (*(pMem + Offset + 2) == 0xfe))
                 {
                     if (Size <= 3) return string.Empty; 
                     else
@@ -877,7 +877,7 @@ namespace ZendeLor
                     MyHasInfoText = true;
                     return result;
                 }
-                else if ((*(byte*)(pMem + Offset + 1) == 0xfe) && (*(byte*)(pMem + Offset + 2) == 0xff))
+                else if ((*(pMem + Offset + 1) == 0xfe) && (*(pMem + Offset + 2) == 0xff))
                 {
                     if (Size <= 3) return string.Empty;
                     else
@@ -909,14 +909,14 @@ namespace ZendeLor
 	        Bitmap bmpOut;
 	        try
 	        {
-		        byte encode = *((byte*)(Offset + pMem));
+		        byte encode = *(Offset + pMem);
 		        Offset = Offset + 1;
 		        Size = Size - 1; if (Size == 0) { return null; }
 		        /* MimeType */
 		        MyImageMIME = GetID3Text(pMem, 0, ref Offset, ref Size);
 		        if (Size == 0) return null;
 		        /* ImageType */
-		        MyImageType = (TDAudioImageType) (*((byte*)(Offset + pMem)));
+		        MyImageType = (TDAudioImageType) (*(Offset + pMem));
 		        Offset = Offset + 1;
 		        Size = Size - 1; if (Size == 0) return null;
 		        /* Description */
@@ -1018,7 +1018,7 @@ namespace ZendeLor
         private unsafe bool GetMP3Header(byte* pMem, ulong Offset)
         {
             /* Read Bitfields of frame header */
-            uint iHeader = (uint)(((((((*(byte*)(pMem + Offset)) * 256) + *(byte*)(pMem + (ulong)(Offset + 1))) * 256) + *(byte*)(pMem + (ulong)(Offset + 2))) * 256) + *(byte*)(pMem + (ulong)(Offset + 3)));
+            uint iHeader = (uint)(((((((*(pMem + Offset)) * 256) + *(pMem + (Offset + 1))) * 256) + *(pMem + (Offset + 2))) * 256) + *(pMem + (Offset + 3)));
             /* Test SyncWord */
             bool b = (iHeader & 0xfff00000) == 0xfff00000;
             MyHasMP3SyncWord = b;
