@@ -338,8 +338,7 @@ namespace ZendeLor
         {
             byte* Pointer = (byte*)Memory.ToPointer();
             if (Pointer == null) return false;
-            Bitmap SourceBitmap = MyBitmap;
-            if (SourceBitmap == null) return false;
+            if (MyBitmap == null) return false;
             int MemoryStride = MemoryWidth << 2;
 
             Graphics Canvas;
@@ -349,7 +348,7 @@ namespace ZendeLor
             Canvas = Graphics.FromImage(MemoryBitmap);
             Canvas.InterpolationMode = InterpolationMode.Bicubic;
             Canvas.PixelOffsetMode = PixelOffsetMode.HighQuality;
-            Canvas.DrawImage(SourceBitmap, DestRectF, SourceRectF, GraphicsUnit.Pixel);
+            Canvas.DrawImage(MyBitmap, DestRectF, SourceRectF, GraphicsUnit.Pixel);
             // The Graphics is disposed before the Bitmap it draws on.
             Canvas.Dispose(); Canvas = null;
             // libgdiplus draws into a copy of caller memory behind a 32-bit ARGB bitmap; locking the
@@ -368,8 +367,7 @@ namespace ZendeLor
         {
             byte* Pointer = (byte*)Memory.ToPointer();
             if (Pointer == null) return false;
-            Bitmap SourceBitmap = MyBitmap;
-            if (SourceBitmap == null) return false;
+            if (MyBitmap == null) return false;
             int MemoryStride = MemoryWidth << 2;
 
             Graphics Canvas;
@@ -377,7 +375,7 @@ namespace ZendeLor
             Canvas = Graphics.FromImage(MemoryBitmap);
             Canvas.InterpolationMode = InterpolationMode.Bicubic;
             Canvas.PixelOffsetMode = PixelOffsetMode.HighQuality;
-            Canvas.DrawImage(SourceBitmap, Rect);
+            Canvas.DrawImage(MyBitmap, Rect);
             Canvas.Dispose(); Canvas = null;
             MemoryBitmap.UnlockBits(MemoryBitmap.LockBits(new Rectangle(0, 0, MemoryWidth, MemoryHeight), ImageLockMode.ReadWrite, PixelFormat.Format32bppArgb));
             MemoryBitmap.Dispose();
@@ -390,8 +388,7 @@ namespace ZendeLor
         {
             byte* Pointer = (byte*)Memory.ToPointer();
             if (Pointer == null) return false;
-            Bitmap SourceBitmap = MyBitmap;
-            if (SourceBitmap == null) return false;
+            if (MyBitmap == null) return false;
             int MemoryStride = MemoryWidth << 2;
 
             Graphics Canvas;
@@ -399,7 +396,7 @@ namespace ZendeLor
             Canvas = Graphics.FromImage(MemoryBitmap);
             Canvas.InterpolationMode = InterpolationMode.HighQualityBilinear;
             Canvas.PixelOffsetMode = PixelOffsetMode.HighQuality;
-            Canvas.DrawImage(SourceBitmap, DestRectF, SourceRectF, GraphicsUnit.Pixel);
+            Canvas.DrawImage(MyBitmap, DestRectF, SourceRectF, GraphicsUnit.Pixel);
             Canvas.Dispose(); Canvas = null;
             MemoryBitmap.UnlockBits(MemoryBitmap.LockBits(new Rectangle(0, 0, MemoryWidth, MemoryHeight), ImageLockMode.ReadWrite, PixelFormat.Format32bppArgb));
             MemoryBitmap.Dispose();
@@ -412,8 +409,7 @@ namespace ZendeLor
         {
             byte* Pointer = (byte*)Memory.ToPointer();
             if (Pointer == null) return false;
-            Bitmap SourceBitmap = MyBitmap;
-            if (SourceBitmap == null) return false;
+            if (MyBitmap == null) return false;
             int MemoryStride = MemoryWidth << 2;
 
             Graphics Canvas;
@@ -421,7 +417,7 @@ namespace ZendeLor
             Canvas = Graphics.FromImage(MemoryBitmap);
             Canvas.InterpolationMode = InterpolationMode.HighQualityBicubic;
             Canvas.PixelOffsetMode = PixelOffsetMode.HighQuality;
-            Canvas.DrawImage(SourceBitmap, Rect);
+            Canvas.DrawImage(MyBitmap, Rect);
             Canvas.Dispose(); Canvas = null;
             MemoryBitmap.UnlockBits(MemoryBitmap.LockBits(new Rectangle(0, 0, MemoryWidth, MemoryHeight), ImageLockMode.ReadWrite, PixelFormat.Format32bppArgb));
             MemoryBitmap.Dispose();
@@ -438,11 +434,10 @@ namespace ZendeLor
         {
             byte* Pointer = (byte*)Memory.ToPointer();
             if (Pointer == null) return false;
-            Bitmap SourceBitmap = MyBitmap;
-            if (SourceBitmap == null) return false;
+            if (MyBitmap == null) return false;
 
-            if (MyHasAlpha) ZendeLorGraphics.DrawImageQualityStretch32Bit(QualityFactor, MaxFactor, SourceBitmap, Memory, MemoryWidth, MemoryHeight, Rect);
-            else ZendeLorGraphics.DrawImageQualityStretch24Bit(QualityFactor, MaxFactor, SourceBitmap, Memory, MemoryWidth, MemoryHeight, Rect);
+            if (MyHasAlpha) ZendeLorGraphics.DrawImageQualityStretch32Bit(QualityFactor, MaxFactor, MyBitmap, Memory, MemoryWidth, MemoryHeight, Rect);
+            else ZendeLorGraphics.DrawImageQualityStretch24Bit(QualityFactor, MaxFactor, MyBitmap, Memory, MemoryWidth, MemoryHeight, Rect);
             return true;
         } // MakeImageQuality
 
@@ -450,11 +445,10 @@ namespace ZendeLor
         {
             byte* Pointer = (byte*)Memory.ToPointer();
             if (Pointer == null) return false;
-            Bitmap SourceBitmap = MyBitmap;
-            if (SourceBitmap == null) return false;
+            if (MyBitmap == null) return false;
 
-            if (MyHasAlpha) ZendeLorGraphics.DrawImageQualityStretch32Bit(QualityFactor, MaxFactor, SourceBitmap, Memory, MemoryWidth, MemoryHeight);
-            else ZendeLorGraphics.DrawImageQualityStretch24Bit(QualityFactor, MaxFactor, SourceBitmap, Memory, MemoryWidth, MemoryHeight);
+            if (MyHasAlpha) ZendeLorGraphics.DrawImageQualityStretch32Bit(QualityFactor, MaxFactor, MyBitmap, Memory, MemoryWidth, MemoryHeight);
+            else ZendeLorGraphics.DrawImageQualityStretch24Bit(QualityFactor, MaxFactor, MyBitmap, Memory, MemoryWidth, MemoryHeight);
             return true;
         } // MakeImageQuality
 
