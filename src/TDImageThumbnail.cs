@@ -374,19 +374,18 @@ namespace ZendeLor
             if (Memory == IntPtr.Zero)
                 return false;
 
-            var _Bitmap = MyBitmap;
-            if (_Bitmap == null)
+            if (MyBitmap == null)
                 return false;
 
             // Alpha images go through the 32-bit stretch and all others through the 24-bit one.
             // QualityFactor and MaxFactor pass through unchanged.
             if (MyHasAlpha)
             {
-                ZendeLorGraphics.DrawImageQualityStretch32Bit(QualityFactor, MaxFactor, _Bitmap, Memory, MemoryWidth, MemoryHeight, Rect);
+                ZendeLorGraphics.DrawImageQualityStretch32Bit(QualityFactor, MaxFactor, MyBitmap, Memory, MemoryWidth, MemoryHeight, Rect);
             }
             else
             {
-                ZendeLorGraphics.DrawImageQualityStretch24Bit(QualityFactor, MaxFactor, _Bitmap, Memory, MemoryWidth, MemoryHeight, Rect);
+                ZendeLorGraphics.DrawImageQualityStretch24Bit(QualityFactor, MaxFactor, MyBitmap, Memory, MemoryWidth, MemoryHeight, Rect);
             }
             return true;
         }
@@ -396,17 +395,16 @@ namespace ZendeLor
             if (Memory == IntPtr.Zero)
                 return false;
 
-            var _Bitmap = MyBitmap;
-            if (_Bitmap == null)
+            if (MyBitmap == null)
                 return false;
 
             if (MyHasAlpha)
             {
-                ZendeLorGraphics.DrawImageQualityStretch32Bit(QualityFactor, MaxFactor, _Bitmap, Memory, MemoryWidth, MemoryHeight);
+                ZendeLorGraphics.DrawImageQualityStretch32Bit(QualityFactor, MaxFactor, MyBitmap, Memory, MemoryWidth, MemoryHeight);
             }
             else
             {
-                ZendeLorGraphics.DrawImageQualityStretch24Bit(QualityFactor, MaxFactor, _Bitmap, Memory, MemoryWidth, MemoryHeight);
+                ZendeLorGraphics.DrawImageQualityStretch24Bit(QualityFactor, MaxFactor, MyBitmap, Memory, MemoryWidth, MemoryHeight);
             }
             return true;
         }
