@@ -153,11 +153,9 @@ namespace ZendeLor
 
         private unsafe Boolean HasResourceIconGroup(byte* pMem, UInt64 Offset, UInt64 ByteSize)
         {
-            UInt64[] IconOffsets;
             tagBITMAPINFOHEADER* pHeader;
             Boolean result;
             int HeaderCount;
-            int Width;
             int i;
             int HeaderWidth;
             int HeaderHeight;
@@ -196,15 +194,13 @@ namespace ZendeLor
             i = 0;
             if (0 < HeaderCount)
             {
-                IconOffsets = MyIconOffsets;
-                Width = MyWidth;
                 do
                 {
-                    pHeader = (tagBITMAPINFOHEADER*)(IconOffsets[i] + pMem);
+                    pHeader = (tagBITMAPINFOHEADER*)(MyIconOffsets[i] + pMem);
                     // A PNG image (0x89 "PNG") has no BITMAPINFOHEADER: width -1 passes it over.
                     HeaderWidth = pHeader->biSize == 0x474E5089 ? -1 : pHeader->biWidth;
                     HeaderHeight = pHeader->biHeight / 2;
-                    if (HeaderWidth == Width && HeaderHeight == MyHeight)
+                    if (HeaderWidth == MyWidth && HeaderHeight == MyHeight)
                     {
                         if (pHeader->biBitCount > MatchBitCount)
                         {
@@ -212,7 +208,7 @@ namespace ZendeLor
                             MatchIndex = i;
                         }
                     }
-                    if (HeaderWidth > Width && HeaderHeight > MyHeight)
+                    if (HeaderWidth > MyWidth && HeaderHeight > MyHeight)
                     {
                         if (HeaderWidth < NearlyWidth && HeaderHeight < NearlyHeight || HeaderWidth == NearlyWidth && HeaderHeight == NearlyHeight && pHeader->biBitCount > NearlyBitCount)
                         {
@@ -234,15 +230,15 @@ namespace ZendeLor
                 while (i < HeaderCount);
                 if (MatchIndex != -1)
                 {
-                    result = this.SetIconResource(pMem, MyIconByteSizes[MatchIndex], IconOffsets[MatchIndex], ByteSize);
+                    result = this.SetIconResource(pMem, MyIconByteSizes[MatchIndex], MyIconOffsets[MatchIndex], ByteSize);
                 }
                 else if (NearlyIndex != -1)
                 {
-                    result = this.SetIconResource(pMem, MyIconByteSizes[NearlyIndex], IconOffsets[NearlyIndex], ByteSize);
+                    result = this.SetIconResource(pMem, MyIconByteSizes[NearlyIndex], MyIconOffsets[NearlyIndex], ByteSize);
                 }
                 else if (LargestIndex != -1)
                 {
-                    result = this.SetIconResource(pMem, MyIconByteSizes[LargestIndex], IconOffsets[LargestIndex], ByteSize);
+                    result = this.SetIconResource(pMem, MyIconByteSizes[LargestIndex], MyIconOffsets[LargestIndex], ByteSize);
                 }
                 else
                 {
@@ -590,7 +586,6 @@ namespace ZendeLor
             int HeaderHeight;
             UInt16 Index;
             Int32 FileOffset32;
-            int width;
 
             if (ByteSize <= (UInt32)(Count * 16) + Offset)
             {
@@ -619,7 +614,6 @@ namespace ZendeLor
                     if (0U < Count)
                     {
                         FileOffset32 = (Int32)FileOffset;
-                        width = MyWidth;
                         do
                         {
                             if (IsInRange((UInt64)pEnt[Index].dwImageOffset + FileOffset, (UInt64)sizeof(tagBITMAPINFOHEADER), ByteSize))
@@ -628,7 +622,7 @@ namespace ZendeLor
                                 // A PNG image (0x89 "PNG") has no BITMAPINFOHEADER: width -1 passes it over.
                                 HeaderWidth = pHeader->biSize == 0x474E5089 ? -1 : pHeader->biWidth;
                                 HeaderHeight = pHeader->biHeight / 2;
-                                if (HeaderWidth == width && HeaderHeight == MyHeight)
+                                if (HeaderWidth == MyWidth && HeaderHeight == MyHeight)
                                 {
                                     if (pHeader->biBitCount > MatchBitCount)
                                     {
@@ -636,7 +630,7 @@ namespace ZendeLor
                                         MatchIndex = Index;
                                     }
                                 }
-                                if (HeaderWidth > width && HeaderHeight > MyHeight)
+                                if (HeaderWidth > MyWidth && HeaderHeight > MyHeight)
                                 {
                                     if (HeaderWidth < NearlyWidth && HeaderHeight < NearlyHeight || HeaderWidth == NearlyWidth && HeaderHeight == NearlyHeight && pHeader->biBitCount > NearlyBitCount)
                                     {
@@ -695,7 +689,6 @@ namespace ZendeLor
             int HeaderHeight;
             UInt16 Index;
             Int32 FileOffset32;
-            int width;
 
             if (ByteSize <= (UInt32)(Count * 16) + Offset)
             {
@@ -724,7 +717,6 @@ namespace ZendeLor
                     if (0U < Count)
                     {
                         FileOffset32 = (Int32)FileOffset;
-                        width = MyWidth;
                         do
                         {
                             if (IsInRange((UInt64)pEnt[Index].dwImageOffset + FileOffset, (UInt64)sizeof(tagBITMAPINFOHEADER), ByteSize))
@@ -733,7 +725,7 @@ namespace ZendeLor
                                 // A PNG image (0x89 "PNG") has no BITMAPINFOHEADER: width -1 passes it over.
                                 HeaderWidth = pHeader->biSize == 0x474E5089 ? -1 : pHeader->biWidth;
                                 HeaderHeight = pHeader->biHeight / 2;
-                                if (HeaderWidth == width && HeaderHeight == MyHeight)
+                                if (HeaderWidth == MyWidth && HeaderHeight == MyHeight)
                                 {
                                     if (pHeader->biBitCount > MatchBitCount)
                                     {
@@ -741,7 +733,7 @@ namespace ZendeLor
                                         MatchIndex = Index;
                                     }
                                 }
-                                if (HeaderWidth > width && HeaderHeight > MyHeight)
+                                if (HeaderWidth > MyWidth && HeaderHeight > MyHeight)
                                 {
                                     if (HeaderWidth < NearlyWidth && HeaderHeight < NearlyHeight || HeaderWidth == NearlyWidth && HeaderHeight == NearlyHeight && pHeader->biBitCount > NearlyBitCount)
                                     {
@@ -901,23 +893,23 @@ namespace ZendeLor
                 else
                 {
                     UInt32 Offset;
-                    int Offset0;
+                    int NtHeaderOffset;
 
-                    Offset0 = *(Int32*)(pMem + 60);
-                    if (Offset0 < 0 || Offset0 > 516)
+                    NtHeaderOffset = *(Int32*)(pMem + 60);
+                    if (NtHeaderOffset < 0 || NtHeaderOffset > 516)
                     {
                         result = false;
                     }
                     else
                     {
-                        Offset = (UInt32)Offset0;
+                        Offset = (UInt32)NtHeaderOffset;
                         if (ByteSize <= Offset + 264U)
                         {
                             result = false;
                         }
                         else
                         {
-                            if (*(UInt32*)(Offset0 + pMem) == 0x00004550U)
+                            if (*(UInt32*)(NtHeaderOffset + pMem) == 0x00004550U)
                             {
                                 result = true;
                             }
