@@ -151,17 +151,16 @@ public unsafe class TDAnimateMemory: IDisposable
 		// The encoded buffer holds one type byte per record, followed by that type's fields. The
 		// remaining fields of each record keep whatever values they held before.
 		byte* pe = p + (Int32)ByteSize;
-		ANIMATEMEMORY* p4;
-		ANIMATEMEMORY* p3 = this.pMem;
-		p4 = (ANIMATEMEMORY*)(((byte*)p3 + this.MyFrames * sizeof(ANIMATEMEMORY)));
+		ANIMATEMEMORY* pRecordEnd;
+		pRecordEnd = (ANIMATEMEMORY*)(((byte*)this.pMem + this.MyFrames * sizeof(ANIMATEMEMORY)));
 		if (p < pe)
 		{
-			p1 = p3;
+			p1 = this.pMem;
 			while (true)
 			{
 				// Returns false when the encoded data holds more records than the array has
 				// frames. Records decoded up to that point stay written.
-				if (p1 >= p4)
+				if (p1 >= pRecordEnd)
 					return false;
 				// Each case's byte step must match the sizes in GetFileMemorySize and the layouts
 				// in GetFileMemory: type 0 is 1 byte, type 1 is 5, types 2–4 are 9, type 5 is 7,
@@ -594,7 +593,7 @@ public unsafe class TDAnimateMemory: IDisposable
 	// 反回：当前列表数据格式化保存到内存
 	public ZendeLorMemory GetFileMemory(ref Int64 ByteSize)
 	{
-		ANIMATEMEMORY* p, p1, pe, pm;
+		ANIMATEMEMORY* p, pe, pm;
 		Int32 Frames = this.MyFrames;
 		if (Frames != 0 && this.pMem != null)
 		{
@@ -606,14 +605,13 @@ public unsafe class TDAnimateMemory: IDisposable
 			if (pc == null)
 				return null;
 			pm = this.pMem;
-			p1 = pm;
 			pe = (ANIMATEMEMORY*)((byte*)pm + Frames * sizeof(ANIMATEMEMORY));
-			if (p1 < pe)
+			if (pm < pe)
 			{
-				p = p1;
-				// This count equals Frames, computed the same way as in AddItemRange. The p1 < pe
+				p = pm;
+				// This count equals Frames, computed the same way as in AddItemRange. The pm < pe
 				// check makes sure the do-while runs only when there is at least one record.
-				UInt32 c = ((uint)((byte*)pe - (byte*)p1 - 1) / (uint)sizeof(ANIMATEMEMORY)) + 1;
+				UInt32 c = ((uint)((byte*)pe - (byte*)pm - 1) / (uint)sizeof(ANIMATEMEMORY)) + 1;
 				do
 				{
 					// A record whose Type is outside 0–8 writes nothing and takes no space, which
