@@ -117,15 +117,15 @@ public unsafe class TDAnimateMemory: IDisposable
 		if (this.pMem != null)
 		{
 			ANIMATEMEMORY* p;
-			ANIMATEMEMORY* p1 = this.pMem;
-			ANIMATEMEMORY* p2 = (ANIMATEMEMORY*)((byte*)p1 + this.MyFrames * sizeof(ANIMATEMEMORY));
-			p = p1;
-			if (p1 < p2)
+			ANIMATEMEMORY* pm = this.pMem;
+			ANIMATEMEMORY* pe = (ANIMATEMEMORY*)((byte*)pm + this.MyFrames * sizeof(ANIMATEMEMORY));
+			p = pm;
+			if (pm < pe)
 			{
 				// This count equals MyFrames. For example, 3 records of s bytes give (3s - 1) / s
-				// + 1 = 3. The earlier p1 < p2 check keeps the subtraction from underflowing when
+				// + 1 = 3. The earlier pm < pe check keeps the subtraction from underflowing when
 				// there are no frames.
-				UInt32 c = ((uint)((byte*)p2 - (byte*)p1 - 1) / (uint)sizeof(ANIMATEMEMORY)) + 1;
+				UInt32 c = ((uint)((byte*)pe - (byte*)pm - 1) / (uint)sizeof(ANIMATEMEMORY)) + 1;
 				while (c > 0)
 				{
 					// The sum is cast back to short, so it wraps around. For example, 32767 + 1
